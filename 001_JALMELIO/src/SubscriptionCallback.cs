@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+
+public class SubscriptionCallback 
+{
+	public Dictionary<string, object> query;
+	public string uri;
+}

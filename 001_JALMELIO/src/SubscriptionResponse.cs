@@ -1,0 +1,4 @@
+public class SubscriptionResponse
+{
+	public bool success;
+}

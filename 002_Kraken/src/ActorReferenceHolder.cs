@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class ActorReferenceHolder : MonoBehaviour
+{
+	void OnDestroy () 
+    {
+        AssetStore.Instance.ClearQueriedAssets(this);
+	}
+}

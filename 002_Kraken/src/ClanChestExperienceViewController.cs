@@ -1,0 +1,29 @@
+using UnityEngine;
+using UnityEngine.UI;
+using JALMELIO;
+
+public class ClanChestExperienceViewController : Tacticsoft.TableViewCell {
+	[Header("Info")]
+	public Text nextLevelInfo;
+	public ProgressBarStyleController progressBarStyle;
+
+	/// <summary>
+	/// Nothing changes for null stats; a null levelExperienceEnd means max level.
+	/// </summary>
+	public void Setup(ClanChestRewardStats stats) {
+		if (stats != null) {
+			if (stats.levelExperienceEnd != null) {
+				nextLevelInfo.text = "Next level: " + (stats.level + 1);
+				// The bar total is the end value itself while progress is measured from
+				// levelExperienceStart.
+				progressBarStyle.Setup((int) stats.levelExperienceEnd);
+				progressBarStyle.SetProgress(stats.experience - stats.levelExperienceStart);
+			} else {
+				nextLevelInfo.text = "Level " + stats.level;
+				
+				progressBarStyle.SetRemainder(0f);
+				progressBarStyle.SetTextOverride("Max level!");
+			}
+		}
+	}
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+using JALMELIO;
+using JALMELIOText;
+
+public class DragonInfoModalController : KrakenModalController
+{
+    #region Controller Methods
+
+    /// <summary>
+    /// Only hides itself; nothing else is cleaned up.
+    /// </summary>
+    public void OnContinueButtonClicked()
+    {
+        // Close the modal
+        KrakenScreenController.Instance.HideModal<DragonInfoModalController>();
+    }
+
+    #endregion
+}

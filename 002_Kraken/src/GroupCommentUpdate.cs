@@ -1,0 +1,7 @@
+/// <summary>
+/// Wraps one updated clan comment.
+/// </summary>
+public class GroupCommentUpdate
+{
+    public GroupComment groupComment;
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Wraps the user's clan info.
+/// </summary>
+public class GroupInfoPacket
+{
+    public GroupInfo groupInfo;
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+using DG.Tweening;
+using GuiAnimator;
+using Video;
+
+/// <summary>
+/// Adds no behaviour to its base.
+/// </summary>
+public class KrakenSplashScreenController : BaseKrakenScreenController {
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Wraps troop training state returned by a poll.
+/// </summary>
+public class PollTroopTrainingPacket
+{
+    public TroopTraining troopTraining;
+}

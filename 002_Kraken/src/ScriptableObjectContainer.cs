@@ -1,0 +1,10 @@
+using UnityEngine;
+using JALMELIO.Utility.Attribute;
+
+/// <summary>
+/// Holds a reward display order asset for other components to reach.
+/// </summary>
+public class ScriptableObjectContainer : MonoBehaviour
+{
+    public RewardDisplayOrder rewardDisplayOrder;
+}

@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds only a troop id.
+/// </summary>
+public class TestRealmCombatCharacterAudioController : MonoBehaviour {
+    public int troopId;
+}

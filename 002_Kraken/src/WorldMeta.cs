@@ -1,0 +1,11 @@
+using System;
+using JALMELIO.Realm.ProceduralMap;
+
+/// <summary>
+/// Serializable holder for a world's file name.
+/// </summary>
+[Serializable]
+public class WorldMeta
+{
+  public string filename;
+}
