@@ -1,0 +1,1 @@
+namespace DG.Tweening { public static class DOTween { } }
