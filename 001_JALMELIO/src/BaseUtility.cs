@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using MiniJSON;
 using UnityEngine;
 using System.Security.Cryptography;
 using runtime = System.Runtime;

@@ -6,7 +6,6 @@ using Org.BouncyCastle.Crypto.Tls;
 using Org.BouncyCastle.Asn1.X509;
 using Newtonsoft.Json.Linq;
 using Frankfort.Threading;
-using JALMELIO.Hosting;
 using JALMELIO.Utility;
 using System.Threading;
 using BestHTTP.WebSocket;

@@ -87,7 +87,7 @@ public class CoroutineRunner : SingletonBehaviour<CoroutineRunner>
 
 	public void StartCoroutine(
 		CoroutineFunction coroutineFunction,
-		MonoBehaviour owner
+		MonoBehaviour owner = null
 	)
 	{
 		// A null owner means the runner itself owns the coroutine.
@@ -126,7 +126,7 @@ public class CoroutineRunner : SingletonBehaviour<CoroutineRunner>
 		}
 	}
 
-	public void StopCoroutine(CoroutineFunction coroutineFunction, MonoBehaviour owner)
+	public void StopCoroutine(CoroutineFunction coroutineFunction, MonoBehaviour owner = null)
 	{
 		if (owner == null)
 		{

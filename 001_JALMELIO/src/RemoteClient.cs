@@ -61,7 +61,7 @@ public abstract class RemoteClient
     
     public abstract void PostHttp(string path, Dictionary<string, object> data, RemoteSuccessCallback<JObject> success, RemoteFailureCallback<JObject> failure, bool retry = false, int overwriteTimeout = 0);
     protected abstract void Connect();
-    public abstract void Disconnect(bool reconnect);
+    public abstract void Disconnect(bool reconnect = false);
     protected abstract void SendMessage(string path, string message);
 
     protected readonly SimpleObservable<bool> responseHookTransactionObservable = new SimpleObservable<bool>();

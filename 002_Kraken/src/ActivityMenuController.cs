@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using JALMELIO.Observation;
-using Mercenary.Buildings;
 
 public class ActivityMenuController : BaseMovingHUDController
 {
@@ -1013,7 +1012,7 @@ public class ActivityMenuController : BaseMovingHUDController
       () =>
       {
         ResearchService.ResearchLink(
-          aggregateContext: true
+          openOngoingResearch: true
         );
       },
       ResearchService.ResearchLink,

@@ -32,12 +32,12 @@ public class AssetBundleService {
 	/// With a null name the callback gets null whether or not withDefault is set, because the
 	/// default getter always returns null.
 	/// </summary>
-	public static void GetQuestRewardTierDialogAssetAsync(object caller, String assetName, Action<QuestRewardTierDialogAsset> callback, bool withDefault = false)
+	public static void GetQuestRewardTierDialogAssetAsync(object caller, String assetName, Action<QuestRewardTierDialogAsset> callback, bool withDefault = false, bool sendRequestImmediately = true)
 	{
 		QuestRewardTierDialogAsset defaultTheme = withDefault? GetDefaultQuestRewardTierDialogAsset(caller): null;
 		if (assetName != null) {
 			string assetPath = AssetStore.GetAssetName(AssetChannel.QuestRewardTier, "Dialog", assetName, null);
-			AssetStore.Instance.GetAssetAsync(caller, assetPath, callback, defaultTheme);
+			AssetStore.Instance.GetAssetAsync(caller, assetPath, callback, defaultTheme, sendRequestImmediately);
 		}
 		else {
 			callback(defaultTheme);

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using JALMELIO.Utility.PlayControls;
 using JALMELIO.Utility;
 
 /// <summary>

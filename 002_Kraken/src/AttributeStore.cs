@@ -3,7 +3,6 @@ using System;
 using JALMELIO.Extension;
 using JALMELIO.Observation;
 using JALMELIO.Utility;
-using JALMELIO.Ad.Common.Constant;
 using UnityEngine;
 
 public class AttributeStore : KrakenBaseStore<AttributeStore> {

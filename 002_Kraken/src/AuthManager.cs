@@ -66,7 +66,7 @@ public class AuthManager : SharedAuthManager
 		KrakenApplication.Instance.remoteClient.PerformRemoteCall("game/auth/resume_connection/", payloadParameters, Wrap(success), failure, retry, false, LOGIN_TIMEOUT);
 	}
 
-	public static void Ping(double? serverTimestamp, double? clientTimestamp, RemoteSuccessCallback<JObject> success, RemoteFailureCallback<JObject> failure = null)
+	public static void Ping(double? serverTimestamp = null, double? clientTimestamp = null, RemoteSuccessCallback<JObject> success = null, RemoteFailureCallback<JObject> failure = null)
 	{
 		// With neither timestamp, the call sends null parameters instead of an empty dictionary.
 		Dictionary<string, object> parameters = null;

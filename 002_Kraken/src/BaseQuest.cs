@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using FeatureManager;
 using JetBrains.Annotations;
 
 public class BaseQuest : IComparable<BaseQuest>

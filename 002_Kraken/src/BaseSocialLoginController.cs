@@ -1,7 +1,6 @@
 using JALMELIO;
 using JALMELIO.SharedAuthManager;
 using JALMELIO.Utility;
-using EaseLib.Utilities;
 using Kraken;
 using Newtonsoft.Json.Linq;
 using System;
@@ -90,14 +89,14 @@ public abstract class BaseSocialLoginController : MonoBehaviour
         int gameUserId = UserStore.Instance.gameUser.userId;
         int currentGameId = 0;
         GameUser currentGameUser = null;
-        List<Tuple<int, GameUser>> linkedGames = new List<Tuple<int, GameUser>>();
+        List<JALMELIO.Tuple<int, GameUser>> linkedGames = new List<JALMELIO.Tuple<int, GameUser>>();
         foreach (KeyValuePair<int, List<GameUser>> linkContainer in selectionsPacket.linkSelections)
         {
             foreach (GameUser user in linkContainer.Value)
             {
                 if (user.userId != gameUserId)
                 {
-                    linkedGames.Add(new Tuple<int, GameUser>(linkContainer.Key, user));
+                    linkedGames.Add(new JALMELIO.Tuple<int, GameUser>(linkContainer.Key, user));
                 }
                 else
                 {

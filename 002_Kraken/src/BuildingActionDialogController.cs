@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using JALMELIO.Common;
 using JALMELIO.Extension;
 using JALMELIO.Observation;
 using JALMELIO.Utility;
-using Kraken.Amazon.IAP;
-using Kraken.Experience.Tooltip;
 using Kraken.Utility;
 using Random = System.Random;
 using DG.Tweening;

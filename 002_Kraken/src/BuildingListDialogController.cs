@@ -1,9 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using System.Collections;
-using UniRx;
 using System.Collections.Generic;
-using GameDataModels;
 using Newtonsoft.Json.Linq;
 
 /// <summary>

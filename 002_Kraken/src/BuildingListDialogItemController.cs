@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using UnityEngine.UI;
-using UniRx;
-using GameDataModels;
 using Newtonsoft.Json.Linq;
 using JALMELIO.Observation;
 using JALMELIO.Extension;

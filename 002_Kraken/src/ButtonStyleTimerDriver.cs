@@ -3,7 +3,6 @@ using UnityEngine.UI;
 using System;
 using JALMELIO.Observation;
 using JALMELIO.Utility;
-using JALMELIO.Utility.Asset;
 
 /// <summary>
 /// Awake still logs if the controller is absent, though this attribute adds it when the component
@@ -215,7 +214,7 @@ public class ButtonStyleTimerDriver : MonoBehaviour
     }
 
     //setup function
-    public void Setup(AbstractTimerTracker tracker, 
+    public void Setup(AbstractTimerTracker tracker = null, 
                       ObserverCallback onStartClick = null,
                       ObserverCallback onHelpClick = null,
                       ObserverCallback onSpeedupClick = null,

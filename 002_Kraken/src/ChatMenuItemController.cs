@@ -33,7 +33,7 @@ public class ChatMenuItemController : TableViewCell {
     public float messageMaxHeight = 499f;
     public Color realmTimeColor;
     public Color defaultTimeColor;
-    public ClanChestViewController.StyleEnum clanChestStyle = ClanChestViewController.StyleEnum.SMALL;
+    public ClanChestViewController.StyleEnum clanChestStyle = ClanChestViewController.StyleEnum.DEFAULT;
 
     private ClanChestViewController  clanChestView;
     private List<HotLinkMarkController> hotLinks = new List<HotLinkMarkController>();

@@ -1,5 +1,4 @@
 using UnityEngine;
-using GameDataModels;
 using UnityEngine.UI;
 using Newtonsoft.Json.Linq;
 using TMPro;

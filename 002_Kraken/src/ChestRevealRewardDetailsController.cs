@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using System.Collections.Generic;
-using JalmelioWeb;
 using JALMELIO;
 
 public class ChestRevealRewardDetailsController : MonoBehaviour

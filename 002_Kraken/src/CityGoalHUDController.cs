@@ -195,7 +195,7 @@ public class CityGoalHUDController : BaseQuestHudController {
                 OnCityGoalButtonClickHelper();
             };
 
-            NavigationController.Instance.NavigateToCity(onNavigationComplete: callback);
+            NavigationController.Instance.NavigateToCity(after: callback);
             return;
         }
     }

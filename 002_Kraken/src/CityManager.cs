@@ -1,5 +1,4 @@
 using JALMELIO;
-using Core;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Collections.Generic;

@@ -61,7 +61,7 @@ public class CitySelectionMenuButton : MonoBehaviour
 		detailOutlineNotInteractable = new Color (detailTextOutlineView.effectColor.r, detailTextOutlineView.effectColor.g, detailTextOutlineView.effectColor.b, detailTextOutlineView.effectColor.a * 0.7f);
 	}
 
-	public void Setup(string buttonText, Sprite buttonIcon, ObserverCallback onClick, string detailText = null, Sprite detailIcon = null)
+	public void Setup(string buttonText, Sprite buttonIcon, ObserverCallback onClick = null, string detailText = null, Sprite detailIcon = null)
 	{
 		buttonTextView.text = buttonText;
 		buttonIconView.sprite = buttonIcon;

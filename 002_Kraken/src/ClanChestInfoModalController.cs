@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using JALMELIO;
-using JALMELIOText;
 
 public class ClanChestInfoModalController : KrakenModalController
 {

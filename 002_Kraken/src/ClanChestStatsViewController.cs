@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using JALMELIO;
 using JALMELIO.Extension;
-using JALMELIO.Log;
 using TMPro;
 
 /// <summary>

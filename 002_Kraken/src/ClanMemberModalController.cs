@@ -4,7 +4,6 @@ using TMPro;
 using System.Collections.Generic;
 using JALMELIO;
 using JALMELIO.Utility;
-using JALMELIOText;
 using JALMELIO.UI;
 
 public class ClanMemberModalController : KrakenModalController, ICollectionViewDataSource {

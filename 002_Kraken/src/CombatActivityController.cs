@@ -1320,7 +1320,7 @@ public class CombatActivityController : ActivityController
             tent.transform.localPosition = tentPosition;
             
             tent.GetComponent<SpriteRenderer>().sortingOrder = RealmHelper.GetActivitySortingOrder();
-            popup.PerformPopup(tent.transform);
+            popup.PerformPopup(new[] { tent.transform });
         });
     }
 

@@ -23,7 +23,7 @@ public class CombatAllyLayoutController : MonoBehaviour {
         bonusLayout.SetBonus(bonus);
     }
 
-    public void SetBiomeMultiplier(string biomeName, int bonus, bool shorten)
+    public void SetBiomeMultiplier(string biomeName, int bonus, bool shorten = false)
     {
         bonusLayout.SetBiome(biomeName, shorten);
         bonusLayout.SetBonus(bonus);

@@ -821,15 +821,15 @@ public class CombatDialogItemController : TableViewCell
 		{
 			if (notice.combatInstanceId != Notice.NULL)
 			{
-				CombatManager.GetCombat(instanceId.Value, OnGetReportDataSuccess, KrakenUtility.GetDefaultFailureCallback(failCallbackData: OnGetReportDataFailure), showError: true);
+				CombatManager.GetCombat(instanceId.Value, OnGetReportDataSuccess, KrakenUtility.GetDefaultFailureCallback(failCallbackData: OnGetReportDataFailure));
 			}
 			else if (notice.scoutInstanceId != Notice.NULL)
 			{
-				CombatManager.GetScout(instanceId.Value, OnGetReportDataSuccess, KrakenUtility.GetDefaultFailureCallback(failCallbackData: OnGetReportDataFailure), showError: true);
+				CombatManager.GetScout(instanceId.Value, OnGetReportDataSuccess, KrakenUtility.GetDefaultFailureCallback(failCallbackData: OnGetReportDataFailure));
 			}
 			else if (notice.gatheringInstanceId != Notice.NULL)
 			{
-				CombatManager.GetGathering(instanceId.Value, OnGetReportDataSuccess, KrakenUtility.GetDefaultFailureCallback(failCallbackData: OnGetReportDataFailure), showError: true);
+				CombatManager.GetGathering(instanceId.Value, OnGetReportDataSuccess, KrakenUtility.GetDefaultFailureCallback(failCallbackData: OnGetReportDataFailure));
 			}
 		}
 	}

@@ -240,7 +240,7 @@ public class CombatManager : BaseManager
         long deletionHandle,
         int? combatInstanceId = null, int? scoutInstanceId = null, int? gatheringInstanceId = null,
         RemoteSuccessCallback<JObject> success = null,
-        RemoteFailureCallback<JObject> failure = null,
+        RemoteFailureCallback<JObject> onFailureCallback = null,
         bool retry = true)
     {
         var payload = new Dictionary<string, object>
@@ -269,7 +269,7 @@ public class CombatManager : BaseManager
                 "game/combat/remove_result_notice",
                 payload,
                 success,
-                failure,
+                onFailureCallback,
                 retry
             );
     }

@@ -1,6 +1,5 @@
 using JALMELIO;
 using JALMELIO.UI;
-using JALMELIO.UI.Animation;
 using JALMELIO.Audio;
 using UnityEngine.UI;
 using JALMELIO.Utility;

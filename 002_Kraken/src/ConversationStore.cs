@@ -100,7 +100,7 @@ public class ConversationStore : KrakenBaseStore<ConversationStore> {
 		foreach(UserConversation conv in Singleton<ConversationStore>.Instance.userConversations) {
 			// A conversation with the default trigger mode counts as pending, as does any tutorial
 			// conversation.
-			if(conv.ConcreteConversation.triggerMode == default(ConcreteConversation.TriggerMode)) {
+			if(conv.ConcreteConversation.triggerMode == default(Conversation.TriggerMode)) {
 				return true;
 			}
 		}

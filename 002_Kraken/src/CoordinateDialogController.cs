@@ -1,4 +1,3 @@
-using JALMELIO.Patterns.Observation.Utility;
 using JALMELIO.Utility;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,8 +1,6 @@
 using Fabric.Crashlytics;
 using Frankfort.Threading;
-using JALMELIO.AsyncOperations;
 using JALMELIO.Utility;
-using Kraken.Managers;
 using System;
 using UnityEngine;
 

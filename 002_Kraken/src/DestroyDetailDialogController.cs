@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.UI;
-using GameDataModels;
-using UniRx;
 using JALMELIO.Utility;
 using JALMELIO.Extension;
 

@@ -1,6 +1,5 @@
 using UnityEngine.UI;
 using JALMELIO.Utility;
-using JALMELIO.Patterns.Observation.Utility;
 
 public class DialogController : KrakenDialogController
 {

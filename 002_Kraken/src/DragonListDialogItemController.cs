@@ -1,6 +1,4 @@
 using JALMELIO;
-using JALMELIO.Multiplayer;
-using JALMELIO.UI.Animation;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

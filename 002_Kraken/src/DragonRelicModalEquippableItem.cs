@@ -48,7 +48,7 @@ public class DragonRelicModalEquippableItem : DragonRelicModalItem {
         requirementsText.color = dragonRelic.RequirementsMet() ? requirementsMetTextColor : requirementsNotMetTextColor;
 
         attributeDisplay.Clean();
-        attributeDisplay.DisplayAttributes(dragonRelic.slot.SimpleAttributes);
+        attributeDisplay.DisplayAttributes(dragonRelic.slot.SimpleAttributes, dragonRelic.slot.SimpleAttributes);
 
         Text buttonText = button.gameObject.GetComponentInChildren<Text>();
 

@@ -1,13 +1,11 @@
 using UnityEngine;
 using UnityEngine.UI;
-using GameBalance;
 using TMPro;
 using System.Collections.Generic;
 using System.Collections;
 using DG.Tweening;
 using JALMELIO.Utility;
 using JALMELIO.Observation;
-using SimpleJSON;
 using JALMELIO.Extension;
 using Kraken.AnimationExtentions;
 using Newtonsoft.Json.Linq;
@@ -730,7 +728,7 @@ public class DragonSpireDialogController : KrakenDialogController
 
             dragonType.AnimateTextPop(WorldService.GetBiomeName(userHero.HeroTier.biome));
 
-            var attackMultiplier = AttributeStore.Instance.Query(AttributeType.ATTACK_MULTIPLIER, 0f, targetHeroTypes: new List<int>(1) { userHero.heroType });
+            var attackMultiplier = AttributeStore.Instance.Query(AttributeType.ATTACK_MULTIPLIER, 0f, heroTypes: new List<int>(1) { userHero.heroType });
             attackBonus.AnimateTextPop(string.Format("+{0}", AttributeDisplayRuleExtensions.ApplyRule(AttributeDisplayRule.DisplayPercent, attackMultiplier)));
 
             assetStore.GetHeroTierAssetAsync(this, userHero.heroTier, (sprite) =>

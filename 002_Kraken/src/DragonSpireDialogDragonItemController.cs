@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using JALMELIO;
-using JALMELIO.BuildingMode.Scripts;
 using JALMELIO.Extension;
 using JALMELIO.UI;
-using JALMELIO.UnityUtilities;
 using JALMELIO.Utility;
 using DG.Tweening;
-using Tweening;
 using UnityEngine;
 using Logger = JALMELIO.Utility.Logging;
 using Object = UnityEngine.Object;

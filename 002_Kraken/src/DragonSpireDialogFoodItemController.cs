@@ -1,7 +1,6 @@
 using System;
 using JALMELIO;
 using JALMELIO.UI;
-using Tweening;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

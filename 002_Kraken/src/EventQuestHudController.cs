@@ -1,7 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using JALMELIO.UserInterface.ObserverInterface;
-using JALMELIO.Communication;
 
 /// <summary>
 /// HUD for event competitions. It shows one active competition driver at a time, plus its progress

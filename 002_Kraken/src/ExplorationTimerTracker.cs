@@ -1,4 +1,3 @@
-using ClientDataTypes;
 
 /// <summary>
 /// Tracks an exploration from startDate to completionDate.

@@ -1,6 +1,5 @@
 using JALMELIO;
 using JALMELIO.SharedAuthManager;
-using EaseLib.Utilities;
 using Facebook.Unity;
 using Kraken;
 using Kraken.Utility;

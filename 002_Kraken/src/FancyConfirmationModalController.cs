@@ -4,12 +4,8 @@ using System;
 using TMPro;
 using JALMELIO;
 using JALMELIO.Observation;
-using JALMELIO.Platform;
-using JALMELIO.Datastore;
 using JALMELIO.UI;
 using JALMELIO.Utility;
-using Thinksquirrel;
-using Thinksquirrel.Decoupler;
 
 
 /// <summary>

@@ -1,20 +1,8 @@
 using System;
 using System.Collections.Generic;
-using JALMELIO.Kraken;
 using JALMELIO.Observation;
-using JALMELIO.Kraken.Remote;
 using JALMELIO.Utility;
-using Kraken.Controller.MapCity;
-using Kraken.Manager;
-using Kraken.Model;
-using Kraken.Screen;
-using Kraken.Screen.Dialogs;
-using Kraken.Service;
-using Kraken.Store;
-using Kraken.Unfolding;
 using Kraken.Utility;
-using Kraken.View;
-using Kraken.View.MapCity;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using ClientDataTypes;
 using UnityEngine;
 using System.Collections.Generic;
 

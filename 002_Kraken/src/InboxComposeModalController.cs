@@ -1,5 +1,4 @@
 using UnityEngine.UI;
-using MEC;
 using JALMELIO.UI;
 using Newtonsoft.Json.Linq;
 using TMPro;

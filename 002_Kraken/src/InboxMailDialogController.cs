@@ -4,7 +4,6 @@ using Stopwatch = System.Diagnostics.Stopwatch;
 using JALMELIO.Extension;
 using JALMELIO.Utility;
 using JALMELIO.Observation;
-using JALMELIO.Service;
 using JALMELIO;
 
 /// <summary>

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using JALMELIO.Datastore;
 using JALMELIO.Observation;
 using JALMELIO.UI;
 using JALMELIO.Utility;

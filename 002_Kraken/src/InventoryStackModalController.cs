@@ -1,14 +1,10 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using JALMELIO.Datastore;
 using JALMELIO.Observation;
 using JALMELIO.UI;
 using JALMELIO.Utility;
 using JALMELIO;
-using Thinksquirrel;
-using Thinksquirrel.Decoupler;
-using MEC;
 
 /// <summary>
 /// Uses a chosen number of stacked items through a slider.

@@ -1,6 +1,5 @@
 using JALMELIO;
 using JALMELIO.SharedAuthManager;
-using EaseLib.Utilities;
 using Kraken.Utility;
 using Newtonsoft.Json.Linq;
 using System;

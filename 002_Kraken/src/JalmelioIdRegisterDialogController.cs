@@ -3,7 +3,6 @@ using TMPro;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 
-using KrakenJSON;
 
 /// <summary>
 /// Dialog that creates an account; args[0] true shows the login hint.

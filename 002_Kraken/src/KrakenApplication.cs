@@ -9,7 +9,6 @@ using Newtonsoft.Json.Linq;
 using System.Text.RegularExpressions;
 using JALMELIO;
 using JALMELIO.Utility;
-using BestHTTP.Cookies;
 using UnityEngine.SceneManagement;
 using DG.Tweening;
 

@@ -2,8 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using DG.Tweening;
-using GuiAnimator;
-using Video;
 
 /// <summary>
 /// Adds no behaviour to its base.

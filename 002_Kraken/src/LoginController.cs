@@ -4,9 +4,6 @@ using System.Collections.Generic;
 using JALMELIO;
 using JALMELIO.Utility;
 using Kraken;
-using Kraken.Networking;
-using Kraken.Properties;
-using Kraken.Store;
 using Kraken.Utility;
 using Newtonsoft.Json.Linq;
 using TMPro;
@@ -112,7 +109,7 @@ public class LoginController : MonoBehaviour {
             } else {
                 // Any finished state other than Done is treated as a failure and sends the player
                 // to the error screen.
-                var success = assetStore.status.status == AssetDownloadStatus.Status.Done;
+                var success = assetStore.status.status == AssetDownloadStatus.Status.SUCCESS;
 
                 // The timing context opened in DownloadAssets is closed here on both success and
                 // failure.

@@ -1,4 +1,3 @@
-using JALMELIO.ObservableCollections;
 using JALMELIO.Observation;
 using JALMELIO.Extension;
 using System;
@@ -117,7 +116,7 @@ public class MarchController : PoolableObject, IClickListener
             sourceTimePast = false;
             arrivalTimePast = false;
 
-            if(oldMarch == null || march.state == March.MarchState.MEDIC)
+            if(oldMarch == null || march.state == MarchState.MEDIC)
             {
                 // Dragons are kept here and only troops are cleared. CreateCharacters then adds a
                 // fresh set of dragons to the dragons set and positionInfo, alongside the ones
@@ -254,7 +253,7 @@ public class MarchController : PoolableObject, IClickListener
 
         foreach(KeyValuePair<RealmCharacterController, CharacterPositionInfo> entry in positionInfo)
         {
-            if(march.state == March.MarchState.RALLY)
+            if(march.state == MarchState.RALLY)
             {
                 // During a rally, characters restart from the tile's upper centre, not from their
                 // formation offsets.
@@ -297,7 +296,7 @@ public class MarchController : PoolableObject, IClickListener
         || march.marchType == MarchType.USER_GATHERING || march.marchType == MarchType.USER_RALLY_JOIN)
         {
             // Only a hidden medic character is created when returning from triage
-            if(march.returning && march.state == March.MarchState.MEDIC && march.level.HasValue && march.level.Value == 1)
+            if(march.returning && march.state == MarchState.MEDIC && march.level.HasValue && march.level.Value == 1)
             {
                 RealmCharacterController character = (RealmCharacterController)SingletonBehaviour<RealmController>.Instance.InstantiateRealmCharacter();
                 character.transform.SetParent(this.characterContainer, true);

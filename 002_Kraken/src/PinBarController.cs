@@ -1,6 +1,4 @@
 using JALMELIO.Extension;
-using JALMELIO.Foundation.Concurrent;
-using Pritaro.FlowControl;
 using DG.Tweening;
 using UnityEngine;
 using UnityEngine.UI;

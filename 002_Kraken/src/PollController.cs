@@ -2,14 +2,9 @@ using JALMELIO;
 using JALMELIO.Extension;
 using JALMELIO.Observation;
 using JALMELIO.Utility;
-using GridsMX;
-using GUIAnimatorFREE;
-using MarchingBytes;
-using MenuAnimatorDemo;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Converters;
 using Newtonsoft.Json.Linq;
-using PlayMaker;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -1115,10 +1110,10 @@ public class PollController : SingletonBehaviour<PollController> {
 				if(!KrakenApplication.Instance.remoteClient.IsSubscribing) {
 					switch(expectedActivity.siteObjectType)
 					{
-						case WorldModelType.RESOURCE_NODE:
+						case (int)WorldModelType.RESOURCE_NODE:
 							WorldManager.GetResourceNodeInstance(expectedActivity.siteObjectId, null, null, true);
 							break;
-						case WorldModelType.PVE_SMALL:
+						case (int)WorldModelType.PVE_SMALL:
 							WorldManager.GetSmallPve(expectedActivity.siteObjectId, null, null, true);
 							break;
 					}

@@ -1,9 +1,5 @@
 using JALMELIO;
-using JALMELIO.Foundation.Concurrent;
-using JALMELIO.Foundation.Event;
-using Pritaro.FlowControl;
 using DG.Tweening;
-using GameAnalyticsSDK;
 using System;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using SharedUI;
 using TMPro;
 using JALMELIO;
 using JALMELIO.Prerequisite;
@@ -65,9 +64,9 @@ public class PrerequisiteSetDisplay : MonoBehaviour
 							case PrerequisiteType.SKILL:
 							case PrerequisiteType.STAT:
 							case PrerequisiteType.UPGRADE:
-								PrerequisiteBasicDisplay basicPrereq = SingletonBehaviour<SharedUIPoolSingleton>.Instance.prerequisiteBasicDisplayPool.GetObject<PrerequisiteBasicDisplay>();
-								basicPrereq.Setup(subInnerPrereq as BasicPrerequisite, nameDelegate, valueDelegate, hotlinkDelegate, overallMet);
-								basicPrereq.transform.SetParent(transform, false);
+								PrerequisiteBasicDisplay subBasicPrereq = SingletonBehaviour<SharedUIPoolSingleton>.Instance.prerequisiteBasicDisplayPool.GetObject<PrerequisiteBasicDisplay>();
+								subBasicPrereq.Setup(subInnerPrereq as BasicPrerequisite, nameDelegate, valueDelegate, hotlinkDelegate, overallMet);
+								subBasicPrereq.transform.SetParent(transform, false);
 								break;
 						}
 					}

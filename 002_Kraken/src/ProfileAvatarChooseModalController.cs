@@ -7,15 +7,8 @@ using TMPro;
 using JALMELIO;
 using JALMELIO.UI;
 using JALMELIO.Utility;
-using JALMELIO.Datastore;
 using JALMELIO.Observation;
-using JALMELIO.Binding;
-using JALMELIO.Platform;
-using PlayFab;
-using PlayFab.ClientModels;
-using PlayFab.Json;
 using Newtonsoft.Json.Linq;
-using Linkin.LinqEnumerable;
 
 
 /// <summary>

@@ -1,6 +1,5 @@
 using UnityEngine.UI;
 using UnityEngine;
-using JALMELIO.Datastore;
 using JALMELIO;
 using JALMELIO.Utility;
 using TMPro;

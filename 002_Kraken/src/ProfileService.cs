@@ -1,5 +1,4 @@
 using UnityEngine;
-using JALMELIO.Foundation.Analytics.Package;
 
 /// <summary>
 /// Static helpers for opening player profiles and summing the current player's power.

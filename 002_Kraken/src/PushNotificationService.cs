@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using JALMELIO;
-using JALMELIO.Foundation.Analytics.Package;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using JALMELIO.Extension;
-using JALMELIO.Foundation.DesignPattern;
 using JALMELIO.Utility;
-using SharedLogic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using SharedUI;
 using JALMELIO;
 using TMPro;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using SharedUI;
 
 /// <summary>
 /// Plain stat entry whose texts default to "Unknown" and whose reuse id defaults to "attribute"

@@ -1,5 +1,6 @@
 using HutongGames.PlayMaker;
 using UnityEngine;
+using TooltipAttribute = HutongGames.PlayMaker.TooltipAttribute;
 
 /// <summary>
 /// Each play action fires once on entering a state and finishes at once, so the FSM never waits for

@@ -3,7 +3,6 @@ using System.Linq;
 using JALMELIO.Observation;
 using UnityEngine;
 using UnityEngine.UI;
-using Pritaro.FlowControl;
 using JALMELIO;
 using Newtonsoft.Json.Linq;
 using TMPro;

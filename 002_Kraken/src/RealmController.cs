@@ -4,7 +4,6 @@ using UnityEngine;
 using JALMELIO.Observation;
 using JALMELIO.Extension;
 using JALMELIO.Utility;
-using GameUser;
 
 public class RealmController : SingletonBehaviour<RealmController> {
     public CombatActivityController combatActivityPrefab;
@@ -956,10 +955,10 @@ public class RealmController : SingletonBehaviour<RealmController> {
 
         ActivityController activityController = null;
         if (!activityControllers.TryGetValue(key, out activityController)) {
-            if (activity.activityType == Activity.ActivityType.COMBAT) {
+            if (activity.activityType == ActivityType.COMBAT) {
                 activityController = combatPool.GetObject<ActivityController>();
 
-            } else if (activity.activityType == Activity.ActivityType.RESOURCE_GATHERING) {
+            } else if (activity.activityType == ActivityType.RESOURCE_GATHERING) {
                 activityController = gatheringPool.GetObject<ActivityController>();
             }
 
@@ -1156,7 +1155,7 @@ public class RealmController : SingletonBehaviour<RealmController> {
 
 		var combatInProgress = false;
 		foreach (var activity in Singleton<RealmStore>.Instance.activities.Values) {
-			if (activity.activityType == Activity.ActivityType.COMBAT &&
+			if (activity.activityType == ActivityType.COMBAT &&
 					activity.OwnedByMe && activity.IsInRange(renderRange)) {
 				// Combat counts only within its scheduled or start time and its end time,
 				// inclusive.

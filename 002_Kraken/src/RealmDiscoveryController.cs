@@ -114,7 +114,7 @@ public class RealmDiscoveryController : AbstractViewController
                     addedIndicator = true;
                 }
                 // Update our indicator.
-                bookmarkIndicator.Setup(bookmark.x, bookmark.y, otherIcons[0]);
+                bookmarkIndicator.Setup(bookmark.x, bookmark.y, otherIcons[0], null);
             }
             else if (bookmarkIndicator != null)
             {
@@ -184,7 +184,7 @@ public class RealmDiscoveryController : AbstractViewController
                 var coordinate = march.CurrentCoordinate;
                 // Only creates indicators; Update moves them every frame, so existing ones are not
                 // set up here.
-                marchTracker.Setup(coordinate.x, coordinate.y, otherIcons[4], march, animate: true);
+                marchTracker.Setup(coordinate.x, coordinate.y, otherIcons[4], march, immediateEnterIfOnScreen: true);
 
                 addedIndicator = true;
             }
@@ -282,7 +282,7 @@ public class RealmDiscoveryController : AbstractViewController
                         position = mc.transform.localPosition / RealmLayoutTileController.TILE_SIZE;
                 }
 
-                keyValuePair.Value.Setup(position.x - 0.5f, position.y - 0.5f, otherIcons[4], march, animate: keyValuePair.Value.ImmediateEnter);
+                keyValuePair.Value.Setup(position.x - 0.5f, position.y - 0.5f, otherIcons[4], march, immediateEnterIfOnScreen: keyValuePair.Value.ImmediateEnter);
             }
         }
     }

@@ -1,15 +1,11 @@
 using UnityEngine;
 using UnityEngine.UI;
-using KrakenExtentions.GraphicsExtention;
 using System;
 using JALMELIO;
 using TMPro;
 
 using Random = UnityEngine.Random;
 using JALMELIO.UI;
-using Atlas;
-using GridsMX;
-using UtopiaDataStore;
 
 /// <summary>
 /// Marker pinned to the screen edge that points at an off-screen realm tile, plays enter/exit

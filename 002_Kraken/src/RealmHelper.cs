@@ -195,7 +195,7 @@ public class RealmHelper {
             switch (march.marchType) {
                 case MarchType.USER_OFFENSIVE_STATIC: {
                     if (offensiveToTent) {
-                        RealmKey activityKey = RealmObject.GetObjectKey((int)MapType.COMBAT, (long)march.targetActivityId);
+                        RealmKey activityKey = RealmObject.GetObjectKey((int)MapType.COMBAT, (int)march.targetActivityId);
                         destinationPosition = Singleton<RealmStore>.Instance.activityPositions.GetValueOrDefault(activityKey, RealmLayoutTileController.TILE_LOWER_CENTER);
                     } else if (character.character == RealmCharacterType.Dragon) {
                         destinationPosition = CalculateCharacterPosition(RealmLayoutTileController.TILE_BOTTOM, RealmLayoutTileController.TILE_UPPER_CENTER, angle, MARCH_DRAGON_DISTANCE_MULTIPLIER, true);
@@ -337,7 +337,7 @@ public class RealmHelper {
 	/// PvE is always enemy. Matching clan groups are clan, and any other group is enemy. With no
 	/// group, only the player's own user counts as clan.
 	/// </summary>
-	public static OwnerColorType GetOwnerColorType(int? ownerUserId, int? ownerGroupId, bool isPve) {
+	public static OwnerColorType GetOwnerColorType(int? ownerUserId, int? ownerGroupId, bool isPve = false) {
 		OwnerColorType color = OwnerColorType.NONE;
 
 		int? groupId = Singleton<GroupStore>.Instance.groupId;

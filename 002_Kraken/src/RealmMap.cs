@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using JALMELIO.Galaxy;
 using UnityEngine;
 
 /// <summary>

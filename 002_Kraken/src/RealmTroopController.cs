@@ -1,6 +1,5 @@
 using JALMELIO;
 using HutongGames.PlayMaker;
-using ProgressBar;
 using UnityEngine;
 
 [RequireComponent(typeof(RealmTroopAnimator))]

@@ -1,8 +1,6 @@
 using System;
 using System.Linq;
-using JALMELIO.Foundation.DesignPattern;
 using JALMELIO.Utility;
-using SharedLogic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

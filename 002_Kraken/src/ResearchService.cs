@@ -1,5 +1,4 @@
 using System;
-using JALMELIO.Foundation.Analytics.Package;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using JALMELIO.Utility;
-using JALMELIO.Utility.Attribute;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections;

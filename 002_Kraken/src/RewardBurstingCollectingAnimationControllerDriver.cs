@@ -1,4 +1,3 @@
-using JALMELIO.Exceptions;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Phast;
 
 /// <summary>
 /// Pooled reward icon with an optional detail line; every SetUp resets the icon scale, detail

@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Phast;
 
 /// <summary>
 /// Pooled icon plus label; the TMP label wins over the legacy Text when both are assigned.

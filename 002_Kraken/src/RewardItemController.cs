@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
-using Phast;
 
 /// <summary>
 /// Pooled large reward icon whose amount, detail and per-type icon placement come from a

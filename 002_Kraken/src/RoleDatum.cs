@@ -1,6 +1,4 @@
 using UnityEngine;
-using Phast;
-using JALMELIO.Collections;
 
 /// <summary>
 /// Rank datum for a role; name, description and icon are resolved once in the constructor from the

@@ -1,4 +1,3 @@
-using JALMELIO.Service;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,5 +1,4 @@
 using JALMELIO.Extension;
-using JALMELIO.Service;
 using JALMELIO.UI;
 using TMPro;
 using UnityEngine;

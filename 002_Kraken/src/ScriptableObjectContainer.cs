@@ -1,5 +1,4 @@
 using UnityEngine;
-using JALMELIO.Utility.Attribute;
 
 /// <summary>
 /// Holds a reward display order asset for other components to reach.

@@ -6,7 +6,6 @@ using JALMELIO.Extension;
 using TMPro;
 using UnityEngine.UI;
 
-using KrakenLinkService;
 
 public class SettingsAccountDetailsController : MonoBehaviour 
 {

@@ -1,5 +1,4 @@
 using System;
-using JALMELIO.Service;
 using JALMELIO.Utility;
 using Fabric.Crashlytics;
 using Newtonsoft.Json.Linq;

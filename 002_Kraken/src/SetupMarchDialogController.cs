@@ -431,9 +431,9 @@ public class SetupMarchDialogController : DragonDioramaDialogController, ITableV
         if (marchType == MarchType.USER_OFFENSIVE_STATIC || marchType == MarchType.USER_GATHERING || userLandPve != null) {
             marchCap = (ulong) Singleton<AttributeStore>.Instance.Query(AttributeType.MARCH_TROOP_CAP, 0f, AttributeContext.NONE, AttributeTarget.GENERAL, AttributeModifier.ALL, selectedHeros.Keys.ToList(), null, true, true, true);
         } else if (marchType == MarchType.USER_RALLY_JOIN) {
-            marchCap = (ulong) Singleton<AttributeStore>.Instance.Query(AttributeType.ATTACKER_REINFORCEMENT_MARCH_CAP, showErrors: true);
+            marchCap = (ulong) Singleton<AttributeStore>.Instance.Query(AttributeType.ATTACKER_REINFORCEMENT_MARCH_CAP);
         } else if (marchType == MarchType.USER_DEFENSIVE) {
-            marchCap = (ulong) Singleton<AttributeStore>.Instance.Query(AttributeType.DEFENDER_REINFORCEMENT_MARCH_CAP, showErrors: true);
+            marchCap = (ulong) Singleton<AttributeStore>.Instance.Query(AttributeType.DEFENDER_REINFORCEMENT_MARCH_CAP);
             if (site != null) {
                 ulong maxReinforcements = site.GetAccumulatedComponentSize(RealmComponentType.SITE_REINFORCEMENT_CAP);
                 ulong curReinforcements = site.GetAccumulatedComponentSize(RealmComponentType.SITE_REINFORCEMENT_SIZE);

@@ -3,7 +3,6 @@ using UnityEngine;
 using JALMELIO;
 using JALMELIO.UI;
 
-using UtopiaDataStore;
 
 /// <summary>
 /// Side tabs controller.

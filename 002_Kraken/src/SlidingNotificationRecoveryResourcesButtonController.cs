@@ -54,7 +54,7 @@ public class SlidingNotificationRecoveryResourcesButtonController : SlidingNotif
         }
         Action onCollect = () =>
         {
-            ResourceManager.ClaimRecoveryResources(null, KrakenUtility.GetDefaultFailureCallback(), claim: true);
+            ResourceManager.ClaimRecoveryResources(null, KrakenUtility.GetDefaultFailureCallback());
         };
         KrakenScreenController.Instance.ShowAlertModalAsync("Resource Chest", $"You've been attacked!\n\nHere's {stringBuilder.ToString()}\nto get back on your feet.", ((object caller, Action<Sprite> OnIconUpdate) => AssetStore.Instance.GetChestSpriteAsync(caller, "Gold_Chest", OnIconUpdate, "Icon")), onCollect, "Collect");
     }

@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using GUIAnimator;
 
 /// <summary>
 /// Animated bubble. targetQuestInfoData is what was asked for and currentQuestInfoData is what is

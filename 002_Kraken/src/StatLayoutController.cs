@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Phast;
-using KrakenUtil;
 using TMPro;
 
 
@@ -82,12 +80,12 @@ public class StatLayoutController : MonoBehaviour
         AssetStore.Instance.ClearQueriedAssets(this);
     }
 
-	public void SetBiome(int biomeId, bool shorten)
+	public void SetBiome(int biomeId, bool shorten = false)
 	{
 		this.SetBiome(WorldService.GetBiomeName(biomeId), shorten);
 	}
 
-    public void SetBiome(string biomeName, bool shorten)
+    public void SetBiome(string biomeName, bool shorten = false)
     {
         // Releases the previous biome icon before loading a new one.
         this.Clean();

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using JALMELIO;
-using JALMELIO.Services.Audio;
 using JALMELIO.Utility;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using JALMELIO.UI;
-using JALMELIO.Collections;
 using JALMELIO.Extension;
 
 /// <summary>

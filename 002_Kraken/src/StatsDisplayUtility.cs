@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using KrakenUtil;
 using JALMELIO.Extension;
 using UnityEngine;
 

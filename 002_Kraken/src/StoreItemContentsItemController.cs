@@ -1,4 +1,3 @@
-using JALMELIO.Graphics;
 using Tacticsoft;
 using TMPro;
 using UnityEngine;

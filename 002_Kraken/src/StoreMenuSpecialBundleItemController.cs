@@ -120,18 +120,18 @@ public class StoreMenuSpecialBundleItemController : StoreMenuRowController {
             // clan gift; only it shows a quantity.
             if(i == 0 && !hasClanGiftIcon) {
                 rewardItem.Setup(reward, new RewardItemController.RewardDisplayStyle(
-                    showLabel: false,
-                    showImage: true,
-                    showQuantity: true
+                    owned: false,
+                    showAmount: true,
+                    amountAsDetail: false
                 ));
 
                 rewardItem.SetSize(largeRewardItemHeight);
                 rewardItem.transform.SetParent(largeRewardItemContainer.transform, false);
             } else {
                 rewardItem.Setup(reward, new RewardItemController.RewardDisplayStyle(
-                    showLabel: false,
-                    showImage: true,
-                    showQuantity: false
+                    owned: false,
+                    showAmount: false,
+                    amountAsDetail: false
                 ));
 
                 rewardItem.SetSize(rewardItemHeight);

@@ -180,10 +180,10 @@ public class StoreModalController : KrakenModalController
 	{
 		// Missing amount is target minus owned, rounded up, e.g. a target of 500 with 320.4 owned
 		// gives 180.
-		int gold = Mathf.CeilToInt(this.targetGoldAmount - ResourceStore.Instance.displayedResources[Resource.GOLD].amount);
-		int food = Mathf.CeilToInt(this.targetFoodAmount - ResourceStore.Instance.displayedResources[Resource.FOOD].amount);
-		int stone = Mathf.CeilToInt(this.targetStoneAmount - ResourceStore.Instance.displayedResources[Resource.STONE].amount);
-		int villager = Mathf.CeilToInt(this.targetVillagerAmount - ResourceStore.Instance.displayedResources[Resource.VILLAGER].amount);
+		int gold = Mathf.CeilToInt(this.targetGoldAmount - ResourceStore.Instance.displayedResources[(int)ResourceType.GOLD].amount);
+		int food = Mathf.CeilToInt(this.targetFoodAmount - ResourceStore.Instance.displayedResources[(int)ResourceType.FOOD].amount);
+		int stone = Mathf.CeilToInt(this.targetStoneAmount - ResourceStore.Instance.displayedResources[(int)ResourceType.STONE].amount);
+		int villager = Mathf.CeilToInt(this.targetVillagerAmount - ResourceStore.Instance.displayedResources[(int)ResourceType.VILLAGER].amount);
 
 		// Only positive shortfalls count; if none remain the modal hides itself.
 		if (gold > 0 || food > 0 || stone > 0 || villager > 0)

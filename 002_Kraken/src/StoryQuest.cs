@@ -1,6 +1,4 @@
 using System;
-using FeatureManager;
-using FeatureManager.Model;
 using JetBrains.Annotations;
 
 public class StoryQuestProperties : CityQuestProperties

@@ -1,6 +1,4 @@
 using UnityEngine;
-using JALMELIO.Communication;
-using JALMELIO.UserInterface.ObserverInterface;
 using Newtonsoft.Json.Linq;
 
 /// <summary>

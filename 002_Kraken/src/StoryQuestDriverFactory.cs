@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
-using JALMELIO.Communication;
-using JALMELIO.Log;
 using JALMELIO.Observation;
 
 /// <summary>

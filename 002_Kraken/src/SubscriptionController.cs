@@ -1,6 +1,5 @@
 using JALMELIO.Observation;
 using JALMELIO.Utility;
-using JALMELIO.Utility.Attribute;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections;

@@ -108,11 +108,11 @@ public class TaskListDialogController : KrakenDialogController
 
 		ActivityIndicatorController.StartActivityIndicator(this.gameObject, false);
 		PollManager.PollCompetitions(CompetitionStore.Instance.competitionInstances.Keys, CompetitionStore.Instance.lastInstanceUpdatedDate,
-			onSuccess: (JObject data) =>
+			success: (JObject data) =>
 			{
 				ActivityIndicatorController.StopActivityIndicator(this.gameObject);
 			},
-			onFailure: KrakenUtility.GetDefaultFailureCallback(this.gameObject)
+			failure: KrakenUtility.GetDefaultFailureCallback(this.gameObject)
 		);
 	}
 

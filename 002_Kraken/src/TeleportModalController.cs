@@ -1,8 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using JALMELIO.Datastore;
 using JALMELIO.Observation;
-using JALMELIO.Platform;
 using JALMELIO.Utility;
 using Newtonsoft.Json.Linq;
 

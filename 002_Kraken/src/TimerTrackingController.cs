@@ -339,7 +339,7 @@ public class TimerTrackingController : SingletonBehaviour<TimerTrackingControlle
     /// </summary>
     /// <param name="timerType">The type of timer being tracked. See TimerType.</param>
     /// <param name="timerId">The ID of the timer being tracked.</param>
-    public AbstractTimerTracker GetTracker(TimerType timerType, int timerId)
+    public AbstractTimerTracker GetTracker(TimerType timerType, int timerId = 0)
     {
         AbstractTimerTracker tracker = null;
         // A missing tracker is created with a null model and stored, so later store updates fill

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using TMPro;
 using JALMELIO;
-using ATAU;
 using System.Linq;
 
 public class TroopActivityRallyInfoDialogController : TableViewMarchItemControllerParentBaseController, Tacticsoft.ITableViewDataSource, ITableViewExpansionStateDelegate {

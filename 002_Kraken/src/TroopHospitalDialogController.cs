@@ -707,13 +707,13 @@ public class TroopHospitalDialogController : KrakenDialogController, ISliderMenu
 		{
 			healButton.gameObject.SetActive(false);
 			freeHealButton.gameObject.SetActive(true);
-			sliderBar.SetStyle(ProgressBarStyleEnum.PROGRESS_BAR_STYLE_PURPLE);
+			sliderBar.SetStyle(ProgressBarStyleEnum.PROGRESS_BAR_STYLE_PURPLE, ProgressBarBackgroundEnum.PROGRESS_BAR_BACKGROUND_NONE);
 		}
 		else
 		{
 			healButton.gameObject.SetActive(true);
 			freeHealButton.gameObject.SetActive(false);
-			sliderBar.SetStyle(ProgressBarStyleEnum.PROGRESS_BAR_STYLE_GREEN);
+			sliderBar.SetStyle(ProgressBarStyleEnum.PROGRESS_BAR_STYLE_GREEN, ProgressBarBackgroundEnum.PROGRESS_BAR_BACKGROUND_NONE);
 		}
 
 		// The label, the costs and the button state are refreshed from the value set above,

@@ -109,11 +109,11 @@ public class TroopService : AbstractPointsService {
 						onComplete?.Invoke();
 					},
 					KrakenUtility.GetDefaultFailureCallback(requesting: requestingController, extraCallback: onFailure),
-					allowRetry: true
+					retry: true
 				);
 			},
 			KrakenUtility.GetDefaultFailureCallback(requesting: requestingController, extraCallback: onFailure),
-			allowRetry: true
+			resetScheduledSync: true
 		);
 	}
 	
@@ -281,11 +281,11 @@ public class TroopService : AbstractPointsService {
 						onComplete?.Invoke();
 					},
 					KrakenUtility.GetDefaultFailureCallback(requesting: requestingController, extraCallback: onFailure),
-					allowRetry: true
+					retry: true
 				);
 			},
 			KrakenUtility.GetDefaultFailureCallback(requesting: requestingController, extraCallback: onFailure),
-			allowRetry: true
+			resetScheduledSync: true
 		);
 	}
 	

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using JALMELIO.Foundation;
 using JALMELIO.Observation;
 using JALMELIO.UI;
 using JALMELIO.Utility;
@@ -447,7 +446,7 @@ public class TroopTrainingDialogController : KrakenDialogController, JALMELIO.UI
 					troopTraining = enumerator.Current.Value;
 					troopTrainingCompletionDateTime = troopTraining.completionDate.TimestampToDateTime();
 
-					tracker = (TrainingTimerTracker)TimerTrackingController.Instance.GetTracker(TimerType.TimerType_TrainingTroops, enumerator.Current.Key);
+					tracker = (TrainingTimerTracker)TimerTrackingController.Instance.GetTracker(TimerType.TRAINING, enumerator.Current.Key);
 				}
 			}
 

@@ -2,7 +2,6 @@ using JALMELIO;
 using JALMELIO.Extension;
 using JALMELIO.Observation;
 using JALMELIO.Utility;
-using JsonFx.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections;

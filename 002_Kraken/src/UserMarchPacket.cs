@@ -1,4 +1,3 @@
-using JALMELIO.CastleDuels.Towns;
 using UnityEngine;
 
 /// <summary>

@@ -1,5 +1,4 @@
 using System;
-using JALMELIO.Realm.ProceduralMap;
 
 /// <summary>
 /// Serializable holder for a world's file name.

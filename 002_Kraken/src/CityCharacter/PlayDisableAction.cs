@@ -1,5 +1,4 @@
 using HutongGames.PlayMaker;
-using ProjectCitadel.Assets;
 
 namespace CityCharacter
 {

@@ -1,4 +1,3 @@
-using ProjectCitadel.Assets;
 using HutongGames.PlayMaker;
 
 namespace CityCharacter

@@ -52,7 +52,7 @@ namespace Metrics {
       bool appendUsername = true;
       var metricName = KrakenApplication.Instance.clientMetrics.FormatMetricName(context.name, removeRegion, appendUsername);
       // The value is truncated to whole milliseconds.
-      metricToSubmit.SetValues(metricName, (int)elapsedRealtimeMs, Metrics.ClientMetric.MetricType.TIMING);
+      metricToSubmit.SetValues(metricName, (int)elapsedRealtimeMs, ClientMetric.MetricType.TIMING);
       KrakenApplication.Instance.clientMetrics.SendMetric(metricToSubmit);
     }
    }

@@ -1,4 +1,3 @@
-using DataTypes;
 
 namespace Kraken.Timer {
 public static class HealingTimerExtension {

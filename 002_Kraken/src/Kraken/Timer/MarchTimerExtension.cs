@@ -1,5 +1,4 @@
 using System;
-using DataTypes;
 
 namespace Kraken.Timer {
 public static class MarchTimerExtension {

@@ -1,4 +1,3 @@
-using ClientDataTypes;
 
 namespace Kraken.Timer {
 public static class QuestRefreshTimerExtension {

@@ -1,0 +1,6 @@
+/// <summary>
+/// A pool whose prefab is set in the scene.
+/// </summary>
+public class ObjectPool : BaseObjectPool
+{
+}

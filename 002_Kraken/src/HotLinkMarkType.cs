@@ -1,0 +1,9 @@
+/// <summary>
+/// What a link in a chat message points at.
+/// </summary>
+public enum HotLinkMarkType
+{
+    COORDINATE,
+    COMBAT,
+    SCOUT_RESULT,
+}

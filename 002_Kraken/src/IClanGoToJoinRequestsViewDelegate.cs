@@ -1,0 +1,7 @@
+/// <summary>
+/// Opens the clan's list of join requests.
+/// </summary>
+public interface IClanGoToJoinRequestsViewDelegate
+{
+    void GoToJoinRequests();
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// View of one stats display line.
+/// </summary>
+public interface IStatItem
+{
+    void Clean();
+
+    void SetupDatum(IStatDatum statDatum);
+}

@@ -1,0 +1,26 @@
+/// <summary>
+/// Kind of a notice the server sends in the news feed.
+/// </summary>
+public enum NoticeType
+{
+	MESSAGE = 0,
+	IMPORTANT_NEWS = 1,
+	COMBAT = 2,
+	SCOUT = 3,
+	SCOUTED = 4,
+	GATHERING = 5,
+	DEFENDED_CITY_UNDER_ATTACK = 6,
+	OFFENSIVE_REINFORCEMENT = 7,
+	DEFENSIVE_REINFORCEMENT = 8,
+	RESOURCES_RECEIVED = 9,
+	RESOURCES_RETURNED = 10,
+	TROOPS_RECEIVED = 11,
+	SPEEDUP_RECEIVED = 12,
+	GROUP_MESSAGE = 13,
+	GROUP_ALERT = 14,
+	BLOCKING = 15,
+	ALLY_HIRE = 16,
+	ALLY_DROP = 17,
+	ALLY_REFUND = 18,
+	ALLY_SOLD = 19
+}

@@ -1,0 +1,17 @@
+/// <summary>
+/// Fill colour of a styled progress bar; NONE keeps the current one.
+/// </summary>
+public enum ProgressBarStyleEnum
+{
+    PROGRESS_BAR_STYLE_NONE,
+    PROGRESS_BAR_STYLE_GREEN,
+    PROGRESS_BAR_STYLE_BLUE,
+    PROGRESS_BAR_STYLE_YELLOW,
+    PROGRESS_BAR_STYLE_RED,
+    PROGRESS_BAR_STYLE_PURPLE,
+    PROGRESS_BAR_STYLE_COMMON,
+    PROGRESS_BAR_STYLE_RARE,
+    PROGRESS_BAR_STYLE_EPIC,
+    PROGRESS_BAR_STYLE_UPGRADE,
+    PROGRESS_BAR_STYLE_UPGRADING,
+}

@@ -1,0 +1,12 @@
+/// <summary>
+/// Kind of character drawn on the realm map.
+/// </summary>
+public enum RealmCharacterType
+{
+	Troop,
+	Dragon,
+	Scout,
+	Medic,
+	Trader,
+	Wizard
+}

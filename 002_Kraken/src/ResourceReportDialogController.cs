@@ -1,0 +1,72 @@
+using System.Collections.Generic;
+using System.Text;
+using TMPro;
+
+/// <summary>
+/// Report of resources sent to the player: who sent them, when, the notice's message and the
+/// amounts received. Args: the RESOURCES_RECEIVED Notice.
+/// </summary>
+public class ResourceReportDialogController : KrakenDialogController
+{
+    private static readonly string[] ResourceKeys = { "res1", "res2", "res3", "res4" };
+    private static readonly string[] ResourceNames = { "Gold", "Food", "Stone", "Villagers" };
+
+    public TMP_Text titleText;
+    public TMP_Text senderText;
+    public TMP_Text timeText;
+    public TMP_Text messageText;
+    public TMP_Text resourcesText;
+
+    private Notice notice;
+
+    public override void Setup(params object[] args)
+    {
+        notice = args.Length > 0 ? args[0] as Notice : null;
+        if (notice == null)
+        {
+            return;
+        }
+        if (titleText != null)
+        {
+            titleText.text = "Resources Received!";
+        }
+        if (senderText != null)
+        {
+            senderText.text = notice.fromUsername;
+        }
+        if (timeText != null)
+        {
+            timeText.text = notice.timestamp.TimestampToTimeSince();
+        }
+        if (messageText != null)
+        {
+            messageText.text = notice.message;
+        }
+        if (resourcesText != null)
+        {
+            resourcesText.text = DescribeResources(notice);
+        }
+    }
+
+    /// <summary>
+    /// One "name: amount" line per resource the notice carries.
+    /// </summary>
+    private static string DescribeResources(Notice notice)
+    {
+        StringBuilder builder = new StringBuilder();
+        for (int i = 0; i < ResourceKeys.Length; i++)
+        {
+            long amount = notice.GetLong(ResourceKeys[i], 0);
+            if (amount <= 0)
+            {
+                continue;
+            }
+            if (builder.Length > 0)
+            {
+                builder.Append('\n');
+            }
+            builder.AppendFormat("{0}: {1}", ResourceNames[i], KrakenUtility.FormatDecimal(amount, false, true));
+        }
+        return builder.ToString();
+    }
+}

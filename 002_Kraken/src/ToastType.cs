@@ -1,0 +1,35 @@
+/// <summary>
+/// Kinds of in-game toast; toasts of one kind are grouped and shown as one.
+/// </summary>
+public enum ToastType
+{
+    ConstructionComplete,
+    ExploreComplete,
+    ResearchComplete,
+    TroopTrainingComplete,
+    TroopHealingComplete,
+    QuestComplete,
+    CityGoalComplete,
+    HeroTieredUp,
+    HeroRankedUp,
+    BattleComplete,
+    CityAttacked,
+    ScoutingComplete,
+    Scouted,
+    GatheringComplete,
+    GiftReceived,
+    GiftReturned,
+    IncomingAttackOnOwnCity,
+    IncomingAttackOnResourceNode,
+    AllyOffensiveReinforcementInitiate,
+    AllyOffensiveReinforcementCancel,
+    EnemyOffensiveReinforcementInitiateOnOwnCity,
+    EnemyOffensiveReinforcementInitiateOnResourceNode,
+    EnemyOffensiveReinforcementInitiateOnDefendedCity,
+    EnemyOffensiveReinforcementInitiateOnClanMember,
+    EnemyOffensiveReinforcementCancel,
+    MailSent,
+    CombatResultShared,
+    ScoutReportSharedConfirmation,
+    CoordinateShared,
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// One entry of a troop row (a troop stack or a hero) shown by TroopRowItemController.
+/// </summary>
+public abstract class TroopRowItem
+{
+}

@@ -1,0 +1,8 @@
+/// <summary>
+/// What a notice reward gives: an item, or jewels.
+/// </summary>
+public enum UnlockType
+{
+	JEWEL,
+	ITEM,
+}

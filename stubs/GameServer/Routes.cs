@@ -1,0 +1,88 @@
+// Part of the game server stand-in: the game/... paths, each answering with the slices the client reads.
+using System.Text.Json.Nodes;
+
+public partial class Game
+{
+    void AddRoutes()
+    {
+        openRoutes["game/auth/login"] = Login;
+        openRoutes["game/auth/create_user"] = CreateUser;
+        routes["game/auth/resume_connection"] = call => LoginPacket(call.user, call.Int("version", -1));
+        routes["game/auth/ping"] = call => new JsonObject();
+        routes["game/tutorial/set_first_download"] = call =>
+        {
+            call.state["firstDownloadDone"] = call.Text("done") ?? call.Text("is_done") ?? "true";
+            return new JsonObject();
+        };
+    }
+
+    static string NewToken() => Guid.NewGuid().ToString("N");
+
+    /// <summary>
+    /// A known refresh token logs its user in; an unknown or missing one is a new player: the answer has a fresh
+    /// refresh token and no access token, and create_user then makes the user with that token.
+    /// </summary>
+    JsonObject Login(Call call)
+    {
+        var refreshToken = call.Text("refresh_token");
+        var user = users.FirstOrDefault(u => u["refreshToken"]?.ToString() == refreshToken && refreshToken != null);
+        if (user == null)
+        {
+            return new JsonObject { ["refreshToken"] = NewToken(), ["accessToken"] = null };
+        }
+        return LoginPacket(user.AsObject(), call.Int("version", -1));
+    }
+
+    JsonObject CreateUser(Call call)
+    {
+        var refreshToken = call.Text("refresh_token");
+        var username = call.Text("username") ?? "";
+        if (string.IsNullOrEmpty(refreshToken))
+        {
+            throw new GameError(400, "Missing refresh_token");
+        }
+        if (users.Any(u => string.Equals(u["username"]?.ToString(), username, StringComparison.OrdinalIgnoreCase)))
+        {
+            throw new GameError(400, $"The name {username} is taken", new JsonObject { ["code"] = "ACTIVE_USER_EXISTS" });
+        }
+        var userId = users.Max(u => u["userId"].GetValue<int>()) + 1;
+        var user = new JsonObject { ["userId"] = userId, ["username"] = username, ["avatarType"] = 0, ["avatarId"] = 1, ["power"] = 0, ["refreshToken"] = refreshToken };
+        users.Add(user);
+        var state = newGameState.DeepClone().AsObject();
+        states[userId.ToString()] = state;
+        return LoginPacket(user, call.Int("version", -1));
+    }
+
+    /// <summary>
+    /// The login answer: the tokens, the user, the configs and the game state; the tech tree only when the client's
+    /// version differs from the server's.
+    /// </summary>
+    JsonObject LoginPacket(JsonObject user, int clientVersion)
+    {
+        user["accessToken"] = NewToken();
+        var state = states[user["userId"].ToString()];
+        var publicUser = PublicUser(user);
+        var packet = new JsonObject
+        {
+            ["accessToken"] = user["accessToken"].ToString(),
+            ["refreshToken"] = user["refreshToken"].ToString(),
+            ["user"] = publicUser,
+            ["config"] = config["game"].DeepClone(),
+            ["deviceConfig"] = config["device"].DeepClone(),
+            ["gameState"] = state.DeepClone(),
+        };
+        if (techTree["version"].GetValue<int>() != clientVersion)
+        {
+            packet["tech_tree"] = techTree.DeepClone();
+        }
+        return packet;
+    }
+
+    static JsonObject PublicUser(JsonObject user)
+    {
+        var copy = user.DeepClone().AsObject();
+        copy.Remove("accessToken");
+        copy.Remove("refreshToken");
+        return copy;
+    }
+}

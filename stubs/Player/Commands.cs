@@ -1,0 +1,251 @@
+// Part of the Player: the typed commands that stand for a player's touches.
+//   list                      what is on screen: active objects with their texts, buttons and input fields
+//   press NAME|TEXT           presses the active button whose object path ends with NAME or whose label is TEXT
+//   type NAME TEXT            types TEXT into the active input field whose path ends with NAME
+//   call TYPE.METHOD [ARG..]  calls a public method of an active component, as an editor-wired button would
+//   frames N | wait SECONDS   runs frames (each takes one frame time of real time)
+//   until TEXT [SECONDS]      runs frames until TEXT is on screen (default 30 s); prints "timeout" otherwise
+//   objects TYPE              the active objects holding a component of TYPE
+//   show TYPE.MEMBER[.MEMBER] a value of the game's state, as an inspector shows it (e.g. UserStore.Instance.gameUser)
+//   quit
+using System.Reflection;
+using System.Text;
+using TMPro;
+using UnityEngine;
+using Object = UnityEngine.Object;
+using UnityEngine.UI;
+
+public class Commands
+{
+    public bool Run(string line)
+    {
+        if (line.Length == 0 || line.StartsWith("#"))
+        {
+            return true;
+        }
+        var space = line.IndexOf(' ');
+        var verb = space < 0 ? line : line.Substring(0, space);
+        var rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+        Console.WriteLine("> " + line);
+        try
+        {
+            switch (verb)
+            {
+                case "list": Console.Write(Screen()); break;
+                case "press": Press(rest); break;
+                case "type": Type(rest); break;
+                case "call": Call(rest); break;
+                case "frames": Frames(int.Parse(rest)); break;
+                case "wait": Frames((int)(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture) / EngineLoop.FrameTime)); break;
+                case "until": Until(rest); break;
+                case "objects": Objects(rest); break;
+                case "show": Show(rest); break;
+                case "quit": return false;
+                default: Console.WriteLine("unknown command " + verb); break;
+            }
+        }
+        catch (Exception e)
+        {
+            Console.WriteLine("error: " + (e.InnerException ?? e).Message);
+        }
+        Console.Out.Flush();
+        return true;
+    }
+
+    public void Frames(int count)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            var start = DateTime.UtcNow;
+            EngineLoop.Frame();
+            var left = TimeSpan.FromSeconds(EngineLoop.FrameTime) - (DateTime.UtcNow - start);
+            if (left > TimeSpan.Zero)
+            {
+                Thread.Sleep(left);
+            }
+        }
+    }
+
+    void Until(string rest)
+    {
+        var seconds = 30f;
+        var text = rest.Trim('"');
+        var quote = rest.LastIndexOf('"');
+        if (rest.StartsWith("\"") && quote > 0)
+        {
+            text = rest.Substring(1, quote - 1);
+            float.TryParse(rest.Substring(quote + 1), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds);
+            seconds = seconds > 0 ? seconds : 30f;
+        }
+        var deadline = DateTime.UtcNow.AddSeconds(seconds);
+        while (!Screen().Contains(text))
+        {
+            if (DateTime.UtcNow > deadline)
+            {
+                Console.WriteLine("timeout");
+                return;
+            }
+            Frames(1);
+        }
+        Console.WriteLine("seen: " + text);
+    }
+
+    static IEnumerable<GameObject> Roots()
+    {
+        return Object.FindObjectsOfType<Transform>().Where(t => t.parent == null && t.gameObject.activeInHierarchy).Select(t => t.gameObject).OrderBy(g => g.name);
+    }
+
+    static IEnumerable<(string path, GameObject gameObject)> Active()
+    {
+        var stack = new Stack<(string, GameObject)>(Roots().Reverse().Select(g => (g.name, g)));
+        while (stack.Count > 0)
+        {
+            var (path, gameObject) = stack.Pop();
+            yield return (path, gameObject);
+            var transform = gameObject.transform;
+            for (int i = transform.childCount - 1; i >= 0; i--)
+            {
+                var child = transform.GetChild(i).gameObject;
+                if (child.activeSelf)
+                {
+                    stack.Push((path + "/" + child.name, child));
+                }
+            }
+        }
+    }
+
+    static string Label(GameObject gameObject)
+    {
+        var tmp = gameObject.GetComponentInChildren<TMP_Text>();
+        if (tmp != null && !string.IsNullOrEmpty(tmp.text))
+        {
+            return tmp.text;
+        }
+        var text = gameObject.GetComponentInChildren<Text>();
+        return text != null ? text.text : null;
+    }
+
+    public static string Screen()
+    {
+        var output = new StringBuilder();
+        foreach (var (path, gameObject) in Active())
+        {
+            foreach (var component in gameObject.GetComponents<Component>())
+            {
+                switch (component)
+                {
+                    case TMP_InputField field: output.AppendLine($"{path} [input] \"{field.text}\""); break;
+                    case InputField field: output.AppendLine($"{path} [input] \"{field.text}\""); break;
+                    case TMP_Text text when !string.IsNullOrEmpty(text.text): output.AppendLine($"{path}: \"{text.text}\""); break;
+                    case Text text when !string.IsNullOrEmpty(text.text): output.AppendLine($"{path}: \"{text.text}\""); break;
+                    case Button button: output.AppendLine($"{path} [button{(button.interactable ? "" : ", not interactable")}]"); break;
+                }
+            }
+        }
+        return output.ToString();
+    }
+
+    static T Find<T>(string name, Func<T, GameObject, bool> extra = null) where T : Component
+    {
+        foreach (var (path, gameObject) in Active())
+        {
+            var component = gameObject.GetComponent<T>();
+            if (component != null && (path == name || path.EndsWith("/" + name) || (extra != null && extra(component, gameObject))))
+            {
+                return component;
+            }
+        }
+        throw new InvalidOperationException("nothing active named " + name);
+    }
+
+    static void Press(string name)
+    {
+        var button = Find<Button>(name, (b, g) => Label(g) == name);
+        if (!button.interactable)
+        {
+            throw new InvalidOperationException(name + " is not interactable");
+        }
+        button.onClick.Invoke();
+        Console.WriteLine("pressed " + button.name);
+    }
+
+    static void Type(string rest)
+    {
+        var space = rest.IndexOf(' ');
+        var name = space < 0 ? rest : rest.Substring(0, space);
+        var text = space < 0 ? "" : rest.Substring(space + 1);
+        foreach (var (path, gameObject) in Active())
+        {
+            if (path != name && !path.EndsWith("/" + name))
+            {
+                continue;
+            }
+            var tmp = gameObject.GetComponent<TMP_InputField>();
+            if (tmp != null)
+            {
+                tmp.text = text;
+                tmp.onEndEdit.Invoke(text);
+                Console.WriteLine("typed into " + path);
+                return;
+            }
+            var field = gameObject.GetComponent<InputField>();
+            if (field != null)
+            {
+                field.text = text;
+                field.onEndEdit.Invoke(text);
+                Console.WriteLine("typed into " + path);
+                return;
+            }
+        }
+        throw new InvalidOperationException("no active input field named " + name);
+    }
+
+    static System.Type TypeNamed(string name)
+    {
+        return AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes()).First(t => t.Name == name);
+    }
+
+    static void Objects(string typeName)
+    {
+        var type = TypeNamed(typeName);
+        foreach (var (path, gameObject) in Active().Where(a => a.gameObject.GetComponent(type) != null))
+        {
+            Console.WriteLine(path);
+        }
+    }
+
+    static void Show(string expression)
+    {
+        var parts = expression.Split('.');
+        var type = TypeNamed(parts[0]);
+        object value = null;
+        foreach (var name in parts.Skip(1))
+        {
+            var flags = BindingFlags.Public | (value == null ? BindingFlags.Static : BindingFlags.Instance) | BindingFlags.FlattenHierarchy;
+            var property = type.GetProperty(name, flags);
+            var field = property == null ? type.GetField(name, flags) : null;
+            value = property != null ? property.GetValue(value) : field != null ? field.GetValue(value) : throw new InvalidOperationException("no member " + name + " on " + type.Name);
+            if (value == null)
+            {
+                break;
+            }
+            type = value.GetType();
+        }
+        var settings = new Newtonsoft.Json.JsonSerializerSettings { ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Ignore, MaxDepth = 4, Error = (sender, args) => args.ErrorContext.Handled = true };
+        Console.WriteLine(expression + " = " + (value == null ? "null" : value is string || value.GetType().IsPrimitive ? value.ToString() : Newtonsoft.Json.JsonConvert.SerializeObject(value, settings)));
+    }
+
+    static void Call(string rest)
+    {
+        var parts = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        var dot = parts[0].LastIndexOf('.');
+        var typeName = parts[0].Substring(0, dot);
+        var methodName = parts[0].Substring(dot + 1);
+        var type = TypeNamed(typeName);
+        var target = Object.FindObjectsOfType(type).Cast<Component>().First(c => c.gameObject.activeInHierarchy);
+        var method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).First(m => m.Name == methodName && m.GetParameters().Length == parts.Length - 1);
+        var values = method.GetParameters().Select((p, i) => Convert.ChangeType(parts[i + 1], p.ParameterType, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        var result = method.Invoke(target, values);
+        Console.WriteLine("called " + parts[0] + (result != null ? " = " + result : ""));
+    }
+}

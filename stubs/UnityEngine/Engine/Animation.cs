@@ -1,0 +1,289 @@
+// Stand-in for Unity's animation types (Animator, AnimatorStateInfo, StateMachineBehaviour, Animation, AnimationClip, AnimationCurve, Keyframe...): parameters and states are kept and recorded, curves really evaluate; nothing moves.
+using System;
+using System.Collections.Generic;
+using System.Text;
+
+namespace UnityEngine
+{
+	public enum AnimatorControllerParameterType { Float = 1, Int = 3, Bool = 4, Trigger = 9 }
+	public enum WrapMode { Once = 1, Loop = 2, PingPong = 4, Default = 0, ClampForever = 8, Clamp = 1 }
+
+	public class AnimatorControllerParameter
+	{
+		public string name { get; set; }
+		public int nameHash { get { return Animator.StringToHash(name); } }
+		public AnimatorControllerParameterType type { get; set; }
+		public float defaultFloat { get; set; }
+		public int defaultInt { get; set; }
+		public bool defaultBool { get; set; }
+	}
+
+	public struct AnimatorStateInfo
+	{
+		internal int m_FullPath;
+		internal int m_Name;
+		internal int m_Path;
+		internal int m_Tag;
+		internal float m_NormalizedTime;
+		internal float m_Length;
+		internal float m_Speed;
+		internal bool m_Loop;
+
+		public bool IsName(string name) { int h = Animator.StringToHash(name); return h == m_FullPath || h == m_Name || h == m_Path; }
+		public bool IsTag(string tag) { return Animator.StringToHash(tag) == m_Tag; }
+		public int fullPathHash { get { return m_FullPath; } }
+		public int nameHash { get { return m_Path; } }
+		public int shortNameHash { get { return m_Name; } }
+		public int tagHash { get { return m_Tag; } }
+		public float normalizedTime { get { return m_NormalizedTime; } }
+		public float length { get { return m_Length; } }
+		public float speed { get { return m_Speed; } }
+		public float speedMultiplier { get { return 1f; } }
+		public bool loop { get { return m_Loop; } }
+	}
+
+	public class RuntimeAnimatorController : Object
+	{
+		public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
+	}
+
+	public abstract class StateMachineBehaviour : ScriptableObject
+	{
+		public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+		public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+		public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+		public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+		public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
+		public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash) { }
+		public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash) { }
+	}
+
+	// No controller asset: the animator keeps the parameters and states it is given, records triggers
+	// (TriggerHistory) and played states (StateHistory), and reports the last state played as current,
+	// its normalized time running with Time at one second a loop.
+	public class Animator : Behaviour
+	{
+		sealed class Param
+		{
+			public AnimatorControllerParameterType Type;
+			public float Value;
+		}
+		sealed class LayerState
+		{
+			public string Name = "";
+			public float StartTime;
+		}
+
+		readonly Dictionary<string, Param> m_Params = new Dictionary<string, Param>();
+		readonly List<string> m_ParamOrder = new List<string>();
+		readonly Dictionary<int, LayerState> m_Layers = new Dictionary<int, LayerState>();
+		readonly List<string> m_TriggerHistory = new List<string>();
+		readonly List<string> m_StateHistory = new List<string>();
+
+		public IList<string> TriggerHistory { get { return m_TriggerHistory; } }
+		public IList<string> StateHistory { get { return m_StateHistory; } }
+
+		public float speed { get; set; } = 1f;
+		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+
+		public static int StringToHash(string name)
+		{
+			if (name == null) return 0;
+			uint crc = 0xFFFFFFFF;
+			foreach (byte b in Encoding.UTF8.GetBytes(name))
+			{
+				crc ^= b;
+				for (int k = 0; k < 8; k++) crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
+			}
+			return (int)~crc;
+		}
+
+		Param Get(string name, AnimatorControllerParameterType type)
+		{
+			Param p;
+			if (!m_Params.TryGetValue(name, out p))
+			{
+				p = new Param { Type = type };
+				m_Params[name] = p;
+				m_ParamOrder.Add(name);
+			}
+			return p;
+		}
+		float Value(string name) { Param p; return m_Params.TryGetValue(name, out p) ? p.Value : 0f; }
+
+		public AnimatorControllerParameter[] parameters
+		{
+			get
+			{
+				List<AnimatorControllerParameter> l = new List<AnimatorControllerParameter>();
+				foreach (string n in m_ParamOrder) l.Add(new AnimatorControllerParameter { name = n, type = m_Params[n].Type });
+				return l.ToArray();
+			}
+		}
+
+		public void SetBool(string name, bool value) { Param p = Get(name, AnimatorControllerParameterType.Bool); p.Value = value ? 1f : 0f; }
+		public bool GetBool(string name) { return Value(name) != 0f; }
+		public void SetFloat(string name, float value) { Get(name, AnimatorControllerParameterType.Float).Value = value; }
+		public void SetFloat(string name, float value, float dampTime, float deltaTime) { SetFloat(name, value); }
+		public float GetFloat(string name) { return Value(name); }
+		public void SetInteger(string name, int value) { Get(name, AnimatorControllerParameterType.Int).Value = value; }
+		public int GetInteger(string name) { return (int)Value(name); }
+		public void SetTrigger(string name)
+		{
+			Get(name, AnimatorControllerParameterType.Trigger).Value = 1f;
+			m_TriggerHistory.Add(name);
+		}
+		public void ResetTrigger(string name) { Param p; if (m_Params.TryGetValue(name, out p)) p.Value = 0f; }
+
+		LayerState Layer(int layer)
+		{
+			if (layer < 0) layer = 0;
+			LayerState s;
+			if (!m_Layers.TryGetValue(layer, out s)) { s = new LayerState(); m_Layers[layer] = s; }
+			return s;
+		}
+
+		public void Play(string stateName) { Play(stateName, -1, float.NegativeInfinity); }
+		public void Play(string stateName, int layer) { Play(stateName, layer, float.NegativeInfinity); }
+		public void Play(string stateName, int layer, float normalizedTime)
+		{
+			LayerState s = Layer(layer);
+			string n = stateName ?? "";
+			int dot = n.LastIndexOf('.');
+			s.Name = dot >= 0 ? n.Substring(dot + 1) : n;
+			s.StartTime = Time.time - (float.IsInfinity(normalizedTime) ? 0f : normalizedTime);
+			m_StateHistory.Add(s.Name);
+		}
+		public void Play(int stateNameHash) { Play(stateNameHash, -1, float.NegativeInfinity); }
+		public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, float.NegativeInfinity); }
+		public void Play(int stateNameHash, int layer, float normalizedTime) { Play("#" + stateNameHash, layer, normalizedTime); }
+		public void CrossFade(string stateName, float normalizedTransitionDuration) { Play(stateName); }
+		public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) { Play(stateName, layer); }
+		public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset) { Play(stateName, layer, normalizedTimeOffset); }
+		public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) { Play(stateHashName, layer, normalizedTimeOffset); }
+
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+		{
+			LayerState s = Layer(layerIndex);
+			string layerName = layerIndex <= 0 ? "Base Layer" : "Layer " + layerIndex;
+			AnimatorStateInfo i = new AnimatorStateInfo();
+			i.m_Name = s.Name.StartsWith("#") ? ParseHash(s.Name) : StringToHash(s.Name);
+			i.m_FullPath = s.Name.StartsWith("#") ? i.m_Name : StringToHash(layerName + "." + s.Name);
+			i.m_Path = i.m_FullPath;
+			i.m_Length = 1f;
+			i.m_Speed = speed;
+			i.m_NormalizedTime = Math.Max(0f, (Time.time - s.StartTime) * speed);
+			return i;
+		}
+		static int ParseHash(string s) { int h; int.TryParse(s.Substring(1), out h); return h; }
+		public bool IsInTransition(int layerIndex) { return false; }
+		public void Rebind() { }
+	}
+
+	[Serializable]
+	public struct Keyframe
+	{
+		public float time;
+		public float value;
+		public float inTangent;
+		public float outTangent;
+		public Keyframe(float time, float value) { this.time = time; this.value = value; inTangent = 0f; outTangent = 0f; }
+		public Keyframe(float time, float value, float inTangent, float outTangent) { this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent; }
+	}
+
+	// Hermite curve through its keys, as Unity evaluates it.
+	[Serializable]
+	public class AnimationCurve
+	{
+		public Keyframe[] m_Keys;
+
+		public AnimationCurve() { m_Keys = new Keyframe[0]; }
+		public AnimationCurve(params Keyframe[] keys) { m_Keys = keys == null ? new Keyframe[0] : (Keyframe[])keys.Clone(); Sort(); }
+
+		public Keyframe[] keys { get { return (Keyframe[])m_Keys.Clone(); } set { m_Keys = value == null ? new Keyframe[0] : (Keyframe[])value.Clone(); Sort(); } }
+		public int length { get { return m_Keys.Length; } }
+		public Keyframe this[int index] { get { return m_Keys[index]; } }
+		public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
+		public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
+
+		void Sort() { Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time)); }
+
+		public float Evaluate(float time)
+		{
+			if (m_Keys.Length == 0) return 0f;
+			if (m_Keys.Length == 1) return m_Keys[0].value;
+			Keyframe first = m_Keys[0], last = m_Keys[m_Keys.Length - 1];
+			float span = last.time - first.time;
+			if (span > 0f && (time < first.time || time > last.time))
+			{
+				WrapMode mode = time < first.time ? preWrapMode : postWrapMode;
+				if (mode == WrapMode.Loop) time = first.time + Mathf.Repeat(time - first.time, span);
+				else if (mode == WrapMode.PingPong) time = first.time + Mathf.PingPong(time - first.time, span);
+			}
+			if (time <= first.time) return first.value;
+			if (time >= last.time) return last.value;
+			for (int i = 0; i < m_Keys.Length - 1; i++)
+			{
+				Keyframe a = m_Keys[i], b = m_Keys[i + 1];
+				if (time > b.time) continue;
+				float dt = b.time - a.time;
+				if (dt <= 0f) return b.value;
+				if (float.IsInfinity(a.outTangent) || float.IsInfinity(b.inTangent)) return a.value;
+				float t = (time - a.time) / dt, t2 = t * t, t3 = t2 * t;
+				float h00 = 2f * t3 - 3f * t2 + 1f, h10 = t3 - 2f * t2 + t, h01 = -2f * t3 + 3f * t2, h11 = t3 - t2;
+				return h00 * a.value + h10 * dt * a.outTangent + h01 * b.value + h11 * dt * b.inTangent;
+			}
+			return last.value;
+		}
+
+		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd)
+		{
+			if (timeStart == timeEnd) return new AnimationCurve(new Keyframe(timeStart, valueStart));
+			float tangent = (valueEnd - valueStart) / (timeEnd - timeStart);
+			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
+		}
+	}
+
+	public sealed class AnimationClip : Object
+	{
+		public float length { get; set; } = 1f;
+		public WrapMode wrapMode { get; set; }
+	}
+
+	// Legacy Animation: plays its clip (or a named one) for the clip's length, or until stopped when it loops.
+	public sealed class Animation : Behaviour
+	{
+		readonly List<string> m_Played = new List<string>();
+		string m_Current;
+		float m_Start;
+		bool m_Playing;
+
+		public AnimationClip clip { get; set; }
+		public WrapMode wrapMode { get; set; }
+		// The names played, in order (for the Player and tests).
+		public IList<string> PlayHistory { get { return m_Played; } }
+
+		public bool isPlaying
+		{
+			get
+			{
+				if (!m_Playing) return false;
+				bool loops = wrapMode == WrapMode.Loop || wrapMode == WrapMode.PingPong || ((object)clip != null && (clip.wrapMode == WrapMode.Loop || clip.wrapMode == WrapMode.PingPong));
+				float length = (object)clip == null ? 1f : clip.length;
+				return loops || Time.time - m_Start < length;
+			}
+		}
+		public bool IsPlaying(string name) { return m_Current == name && isPlaying; }
+		public bool Play() { return (object)clip != null && Play(clip.name); }
+		public bool Play(string animation)
+		{
+			if (animation == null) return false;
+			m_Current = animation;
+			m_Start = Time.time;
+			m_Playing = true;
+			m_Played.Add(animation);
+			return true;
+		}
+		public void Stop() { m_Playing = false; }
+	}
+}

@@ -1,0 +1,261 @@
+// Stand-in for Unity's prefab and asset files: blank prefabs (a GameObject with the asked component, its null serialized references filled with blank children) and placeholder assets.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Text;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Serialization;
+
+namespace UnityEngine
+{
+	public static class BlankAssets
+	{
+		const int MaxDepth = 3;
+		const int MaxObjects = 400;
+
+		static readonly Assembly s_EngineAssembly = typeof(Object).Assembly;
+		static readonly Dictionary<string, Type> s_ComponentByName = new Dictionary<string, Type>();
+		static int s_Made;
+
+		// A blank asset of the type asked, named after the last part of the name (a path may be given).
+		public static Object Create(Type type, string name)
+		{
+			if (type == null) type = typeof(GameObject);
+			string shortName = ShortName(name);
+			if (type == typeof(Object)) type = typeof(GameObject);
+			if (type == typeof(GameObject))
+			{
+				Type guess = ComponentNamed(shortName);
+				return guess == null ? MakePrefab(shortName, null).gameObject : MakePrefab(shortName, guess).gameObject;
+			}
+			if (typeof(Component).IsAssignableFrom(type))
+			{
+				if (type.IsAbstract || type.IsInterface) { Type guess = ComponentNamed(shortName); if (guess == null || !type.IsAssignableFrom(guess)) return null; type = guess; }
+				return MakePrefab(shortName, type);
+			}
+			if (typeof(ScriptableObject).IsAssignableFrom(type)) return Settings(type, shortName);
+			Object asset = Placeholder(type, name);
+			if ((object)asset != null) asset.name = shortName;
+			return asset;
+		}
+
+		public static T Create<T>(string name) where T : Object { return Create(typeof(T), name) as T; }
+
+		// Fills the null serialized object references of a component with blank children, as a prefab or scene file would hold.
+		public static void Fill(Component component)
+		{
+			if ((object)component == null) return;
+			bool asset = component.gameObject.m_IsAsset;
+			if (asset) Runtime.s_AssetMode++;
+			Runtime.SuspendActivation();
+			try { s_Made = 0; FillObject(component, component.gameObject, 1); }
+			finally
+			{
+				if (asset) Runtime.s_AssetMode--;
+				Runtime.ResumeActivation();
+			}
+		}
+
+		static string ShortName(string name)
+		{
+			if (string.IsNullOrEmpty(name)) return "Blank";
+			string n = name.Replace('\\', '/');
+			int slash = n.LastIndexOf('/');
+			if (slash >= 0) n = n.Substring(slash + 1);
+			int dot = n.LastIndexOf('.');
+			if (dot > 0) n = n.Substring(0, dot);
+			return n;
+		}
+
+		static Type ComponentNamed(string name)
+		{
+			lock (s_ComponentByName)
+			{
+				Type t;
+				if (s_ComponentByName.TryGetValue(name, out t)) return t;
+				t = null;
+				foreach (Assembly a in AppDomain.CurrentDomain.GetAssemblies())
+				{
+					if (a.IsDynamic) continue;
+					foreach (Type c in Runtime.SafeTypes(a))
+						if (c.Name == name && typeof(MonoBehaviour).IsAssignableFrom(c) && !c.IsAbstract && !c.IsGenericTypeDefinition) { t = c; break; }
+					if (t != null) break;
+				}
+				s_ComponentByName[name] = t;
+				return t;
+			}
+		}
+
+		static Component MakePrefab(string name, Type componentType)
+		{
+			Runtime.s_AssetMode++;
+			try
+			{
+				GameObject go = new GameObject(name, typeof(RectTransform));
+				if (componentType == null) return go.transform;
+				Component c = go.AddComponent(componentType);
+				s_Made = 0;
+				FillObject(c, go, 1);
+				return c;
+			}
+			finally { Runtime.s_AssetMode--; }
+		}
+
+		static IEnumerable<FieldInfo> FillableFields(Type type)
+		{
+			foreach (FieldInfo f in Cloner.Fields(type))
+			{
+				if (f.DeclaringType.Assembly == s_EngineAssembly) continue;
+				if (!Cloner.IsSerialized(f)) continue;
+				yield return f;
+			}
+		}
+
+		static void FillObject(object target, GameObject owner, int depth)
+		{
+			foreach (FieldInfo f in FillableFields(target.GetType()))
+			{
+				object value;
+				try { value = f.GetValue(target); } catch (Exception) { continue; }
+				Type ft = f.FieldType;
+				object filled = null;
+				if (value is Object && (Object)value != null) continue;
+				if (value != null && !(value is Object))
+				{
+					if (IsPlainSerializable(ft) && depth < MaxDepth) FillObject(value, owner, depth + 1);
+					continue;
+				}
+				if (ft == typeof(string)) filled = "";
+				else if (ft.IsArray && ft.GetArrayRank() == 1) filled = Array.CreateInstance(ft.GetElementType(), 0);
+				else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>)) filled = Activator.CreateInstance(ft);
+				else if (typeof(Object).IsAssignableFrom(ft)) filled = Reference(ft, f.Name, owner, depth);
+				else if (IsPlainSerializable(ft) && depth < MaxDepth)
+				{
+					try { filled = Runtime.CreateObject(ft); } catch (Exception) { filled = null; }
+					if (filled != null) FillObject(filled, owner, depth + 1);
+				}
+				if (filled == null) continue;
+				try { f.SetValue(target, filled); } catch (Exception) { }
+			}
+		}
+
+		static bool IsPlainSerializable(Type t)
+		{
+			return t.IsClass && !typeof(Object).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute), false)
+				&& t.Assembly != typeof(object).Assembly && !typeof(Delegate).IsAssignableFrom(t) && !t.IsAbstract;
+		}
+
+		static object Reference(Type ft, string fieldName, GameObject owner, int depth)
+		{
+			if (ft == typeof(Object)) return null;
+			if (ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))
+			{
+				if ((object)owner == null) return null;
+				if (depth > MaxDepth || s_Made >= MaxObjects) return null;
+				if (ft.IsAbstract || ft.IsInterface) return null;
+				s_Made++;
+				GameObject child = new GameObject(fieldName, typeof(RectTransform));
+				child.transform.SetParent(owner.transform, false);
+				if (ft == typeof(GameObject)) return child;
+				if (typeof(Transform).IsAssignableFrom(ft)) return child.GetComponent(ft);
+				Component c = child.AddComponent(ft);
+				FillObject(c, child, depth + 1);
+				return c;
+			}
+			if (typeof(ScriptableObject).IsAssignableFrom(ft))
+			{
+				if (ft.IsAbstract) return null;
+				return Resources.Load(ft.Name, ft);
+			}
+			if (ft.IsAbstract) return null;
+			Object asset = Placeholder(ft, fieldName);
+			if ((object)asset != null) asset.name = fieldName;
+			return asset;
+		}
+
+		// A ScriptableObject filled from <streamingAssetsPath>/<name>.json when that file exists.
+		static ScriptableObject Settings(Type type, string name)
+		{
+			if (type.IsAbstract) return null;
+			ScriptableObject so = ScriptableObject.CreateUnawakened(type);
+			so.name = name;
+			string file = Path.Combine(Application.streamingAssetsPath, name + ".json");
+			if (File.Exists(file))
+			{
+				try { JsonConvert.PopulateObject(File.ReadAllText(file), so, new JsonSerializerSettings { ObjectCreationHandling = ObjectCreationHandling.Replace, ContractResolver = UnityFieldsResolver.Instance }); }
+				catch (Exception e) { Debug.LogError("Settings file " + file + " could not be read: " + e.Message); }
+			}
+			int made = s_Made;
+			s_Made = 0;
+			FillObject(so, null, 1);
+			s_Made = made;
+			ISerializationCallbackReceiver receiver = so as ISerializationCallbackReceiver;
+			if (receiver != null) Runtime.Guard(receiver.OnAfterDeserialize);
+			ScriptableObject.Awaken(so);
+			return so;
+		}
+
+		static Object Placeholder(Type type, string name)
+		{
+			if (type == typeof(Sprite) || type == typeof(Texture2D) || type == typeof(Texture))
+			{
+				Texture2D tex = new Texture2D(4, 4);
+				tex.name = ShortName(name);
+				if (type != typeof(Sprite)) return tex;
+				return Sprite.Create(tex, new Rect(0f, 0f, 4f, 4f), new Vector2(0.5f, 0.5f));
+			}
+			if (type == typeof(Material)) return new Material(Shader.Find("Sprites/Default"));
+			if (type == typeof(Shader)) return Shader.Find(ShortName(name));
+			if (type == typeof(AudioClip)) return new AudioClip { length = 1f };
+			if (typeof(TextAsset).IsAssignableFrom(type)) return new TextAsset(TextFile(name));
+			if (type.IsAbstract || !typeof(Object).IsAssignableFrom(type)) return null;
+			try { return (Object)Runtime.CreateObject(type); }
+			catch (Exception) { return null; }
+		}
+
+		// A text asset's content comes from a file of that name in the streaming assets folder when it ships one.
+		static byte[] TextFile(string name)
+		{
+			string root = Application.streamingAssetsPath;
+			string rel = (name ?? "").Replace('\\', '/');
+			foreach (string candidate in new[] { rel, ShortName(rel) })
+				foreach (string ext in new[] { "", ".txt", ".json", ".bytes", ".xml", ".csv" })
+				{
+					string p = Path.Combine(root, candidate + ext);
+					if (candidate.Length > 0 && File.Exists(p)) return File.ReadAllBytes(p);
+				}
+			return new byte[0];
+		}
+	}
+
+	// Reads JSON into the fields Unity would serialize: public fields and [SerializeField] private ones, by field name.
+	internal sealed class UnityFieldsResolver : DefaultContractResolver
+	{
+		internal static readonly UnityFieldsResolver Instance = new UnityFieldsResolver();
+		static readonly Assembly s_Engine = typeof(Object).Assembly;
+
+		static bool UsesUnityRules(Type t)
+		{
+			if (t.Assembly == s_Engine || t.Assembly == typeof(object).Assembly) return false;
+			return typeof(Object).IsAssignableFrom(t) || (t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Delegate).IsAssignableFrom(t));
+		}
+
+		protected override List<MemberInfo> GetSerializableMembers(Type objectType)
+		{
+			if (!UsesUnityRules(objectType)) return base.GetSerializableMembers(objectType);
+			List<MemberInfo> l = new List<MemberInfo>();
+			foreach (FieldInfo f in Cloner.Fields(objectType))
+				if (f.DeclaringType.Assembly != s_Engine && Cloner.IsSerialized(f)) l.Add(f);
+			return l;
+		}
+
+		protected override JsonProperty CreateProperty(MemberInfo member, MemberSerialization memberSerialization)
+		{
+			JsonProperty p = base.CreateProperty(member, memberSerialization);
+			if (member is FieldInfo && UsesUnityRules(member.DeclaringType)) { p.Readable = true; p.Writable = true; }
+			return p;
+		}
+	}
+}

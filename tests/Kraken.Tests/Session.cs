@@ -1,0 +1,116 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Sockets;
+
+/// <summary>
+/// Runs the program as README starts it: the server stand-in on free loopback ports, then the Player with a script of
+/// typed commands, and gives back what the Player printed.
+/// </summary>
+public sealed class Session : IDisposable
+{
+    static readonly string Root = FindRoot();
+    static readonly string Configuration = AppContext.BaseDirectory.Contains("/Release/") ? "Release" : "Debug";
+    readonly string data = Directory.CreateTempSubdirectory("kraken-player").FullName;
+    Process server;
+    public int Port { get; private set; }
+
+    static string FindRoot()
+    {
+        var dir = new DirectoryInfo(AppContext.BaseDirectory);
+        while (!File.Exists(Path.Combine(dir.FullName, "Kraken.sln")))
+        {
+            dir = dir.Parent;
+        }
+        return dir.FullName;
+    }
+
+    static string Program(string name) => Path.Combine(Root, "stubs", name, "bin", Configuration, "net10.0", name + ".dll");
+
+    public Session(bool startServer = true)
+    {
+        Port = FreePorts();
+        if (startServer)
+        {
+            StartServer();
+        }
+    }
+
+    static int FreePorts()
+    {
+        while (true)
+        {
+            var first = new TcpListener(IPAddress.Loopback, 0);
+            first.Start();
+            var port = ((IPEndPoint)first.LocalEndpoint).Port;
+            try
+            {
+                var second = new TcpListener(IPAddress.Loopback, port + 1);
+                second.Start();
+                second.Stop();
+                return port;
+            }
+            catch (SocketException)
+            {
+            }
+            finally
+            {
+                first.Stop();
+            }
+        }
+    }
+
+    public void StartServer()
+    {
+        server = Process.Start(new ProcessStartInfo("dotnet", $"\"{Program("GameServer")}\" --urls \"https://127.0.0.1:{Port};http://127.0.0.1:{Port + 1}\"")
+        {
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+        });
+        var deadline = DateTime.UtcNow.AddSeconds(30);
+        while (DateTime.UtcNow < deadline)
+        {
+            try
+            {
+                using var client = new TcpClient();
+                client.Connect(IPAddress.Loopback, Port);
+                return;
+            }
+            catch (SocketException)
+            {
+                Thread.Sleep(200);
+            }
+        }
+        throw new TimeoutException("the server stand-in did not start");
+    }
+
+    /// <summary>Runs the Player with these commands, one a line, and returns everything it printed.</summary>
+    public string Play(params string[] commands)
+    {
+        var script = Path.Combine(data, "script.txt");
+        File.WriteAllLines(script, commands);
+        var player = Process.Start(new ProcessStartInfo("dotnet", $"\"{Program("Player")}\" --server https://127.0.0.1:{Port} --data \"{data}\" --script \"{script}\"")
+        {
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+        });
+        var error = player.StandardError.ReadToEndAsync();
+        var output = player.StandardOutput.ReadToEnd();
+        player.WaitForExit();
+        return output + error.Result;
+    }
+
+    public void Dispose()
+    {
+        if (server != null && !server.HasExited)
+        {
+            server.Kill(true);
+        }
+        try
+        {
+            Directory.Delete(data, true);
+        }
+        catch (IOException)
+        {
+        }
+    }
+}
