@@ -29,7 +29,7 @@ public class RemoteClientConfiguration
 	/// Format of the asset bundle location: {0} is the asset server, {1} the bundle version.
 	/// </summary>
 	public string assetServerFormat = "{0}/{1}";
-	public string techTreeCache = "tech_tree.bin";
+	public string techTreeCache = "/tech_tree.bin";
 
 	public bool iapEnabled = true;
 	public bool helpfishEnabled = false;

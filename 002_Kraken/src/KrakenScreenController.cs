@@ -10,7 +10,23 @@ using UnityEngine;
 /// </summary>
 public class KrakenScreenController : BaseKrakenScreenController
 {
-    public static KrakenScreenController Instance { get; private set; }
+    static KrakenScreenController instance;
+
+    /// <summary>
+    /// Set when the screen wakes; read before that (by a view waking first), the loaded screen is looked up.
+    /// </summary>
+    public static KrakenScreenController Instance
+    {
+        get
+        {
+            if (instance == null)
+            {
+                instance = FindObjectOfType<KrakenScreenController>();
+            }
+            return instance;
+        }
+        private set { instance = value; }
+    }
 
     [Header("Canvas")]
     public Canvas rootCanvas;

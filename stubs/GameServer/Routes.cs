@@ -9,11 +9,36 @@ public partial class Game
         openRoutes["game/auth/create_user"] = CreateUser;
         routes["game/auth/resume_connection"] = call => LoginPacket(call.user, call.Int("version", -1));
         routes["game/auth/ping"] = call => new JsonObject();
+        // Polls and lookups answer with the state slices under the keys the client's response hooks read.
+        routes["game/poll/notices"] = call => Slices(call, ("notices", "notices"));
+        routes["game/poll/mail"] = call => Slices(call, ("mails", "mails"));
+        routes["game/poll/chat"] = call => Slices(call, ("global_messages", "globalMessages"), ("group_chats", "groupChats"), ("group_comments", "groupComments"));
+        routes["game/poll/quests"] = call => Slices(call, ("quests", "quests"));
+        routes["game/poll/competitions"] = call => Slices(call, ("competition_instances", "competitionInstances"), ("competition_progresses", "competitionProgresses"));
+        routes["game/world/get_user_city"] = call => Slices(call, ("user_city", "userCity"));
+        routes["game/duration_quests/get_city_quests"] = call => Slices(call, ("duration_quests", "durationQuests"));
+        routes["game/duration_quests/get_clan_quests"] = call => Slices(call, ("duration_quests", "durationQuests"));
+        routes["game/metrics/send_client_metrics"] = call => new JsonObject();
+        routes["game/metrics/android/event"] = call => new JsonObject();
+        routes["game/message/send_feedback"] = call => new JsonObject();
         routes["game/tutorial/set_first_download"] = call =>
         {
             call.state["firstDownloadDone"] = call.Text("done") ?? call.Text("is_done") ?? "true";
             return new JsonObject();
         };
+    }
+
+    static JsonObject Slices(Call call, params (string key, string field)[] slices)
+    {
+        var answer = new JsonObject();
+        foreach (var (key, field) in slices)
+        {
+            if (call.state[field] != null)
+            {
+                answer[key] = call.state[field].DeepClone();
+            }
+        }
+        return answer;
     }
 
     static string NewToken() => Guid.NewGuid().ToString("N");

@@ -116,12 +116,12 @@ public class Commands
 
     static string Label(GameObject gameObject)
     {
-        var tmp = gameObject.GetComponentInChildren<TMP_Text>();
+        var tmp = gameObject.GetComponentsInChildren<TMP_Text>().FirstOrDefault();
         if (tmp != null && !string.IsNullOrEmpty(tmp.text))
         {
             return tmp.text;
         }
-        var text = gameObject.GetComponentInChildren<Text>();
+        var text = gameObject.GetComponentsInChildren<Text>().FirstOrDefault();
         return text != null ? text.text : null;
     }
 
@@ -149,7 +149,7 @@ public class Commands
     {
         foreach (var (path, gameObject) in Active())
         {
-            var component = gameObject.GetComponent<T>();
+            var component = gameObject.GetComponents<T>().FirstOrDefault();
             if (component != null && (path == name || path.EndsWith("/" + name) || (extra != null && extra(component, gameObject))))
             {
                 return component;
@@ -180,7 +180,7 @@ public class Commands
             {
                 continue;
             }
-            var tmp = gameObject.GetComponent<TMP_InputField>();
+            var tmp = gameObject.GetComponents<TMP_InputField>().FirstOrDefault();
             if (tmp != null)
             {
                 tmp.text = text;
@@ -188,7 +188,7 @@ public class Commands
                 Console.WriteLine("typed into " + path);
                 return;
             }
-            var field = gameObject.GetComponent<InputField>();
+            var field = gameObject.GetComponents<InputField>().FirstOrDefault();
             if (field != null)
             {
                 field.text = text;
@@ -208,7 +208,7 @@ public class Commands
     static void Objects(string typeName)
     {
         var type = TypeNamed(typeName);
-        foreach (var (path, gameObject) in Active().Where(a => a.gameObject.GetComponent(type) != null))
+        foreach (var (path, gameObject) in Active().Where(a => a.gameObject.GetComponents(type).Length > 0))
         {
             Console.WriteLine(path);
         }
@@ -221,9 +221,14 @@ public class Commands
         object value = null;
         foreach (var name in parts.Skip(1))
         {
-            var flags = BindingFlags.Public | (value == null ? BindingFlags.Static : BindingFlags.Instance) | BindingFlags.FlattenHierarchy;
-            var property = type.GetProperty(name, flags);
-            var field = property == null ? type.GetField(name, flags) : null;
+            var flags = BindingFlags.Public | (value == null ? BindingFlags.Static : BindingFlags.Instance) | BindingFlags.DeclaredOnly;
+            PropertyInfo property = null;
+            FieldInfo field = null;
+            for (var declaring = type; declaring != null && property == null && field == null; declaring = declaring.BaseType)
+            {
+                property = declaring.GetProperty(name, flags);
+                field = property == null ? declaring.GetField(name, flags) : null;
+            }
             value = property != null ? property.GetValue(value) : field != null ? field.GetValue(value) : throw new InvalidOperationException("no member " + name + " on " + type.Name);
             if (value == null)
             {

@@ -28,34 +28,47 @@ public static class Scenes
 
     static void Splash(Scene scene)
     {
-        Spawn<CoroutineRunner>("CoroutineRunner");
-        Spawn<StringContainerController>("StringContainer");
-        Spawn<AssetContainerController>("AssetContainer");
-        // The application reads its config in Awake, so it is set before the object wakes.
+        // The application object outlives the splash scene (DontDestroyOnLoad), with the app-wide parts on it.
+        // It reads its config in Awake, so the config is set before the object wakes.
         var application = new GameObject("KrakenApplication");
         application.SetActive(false);
-        var krakenApplication = application.AddComponent<KrakenApplication>();
-        krakenApplication.config = config;
+        application.AddComponent<CoroutineRunner>();
+        application.AddComponent<KrakenApplication>().config = config;
+        Spawn<StringContainerController>("StringContainer").transform.SetParent(application.transform);
+        Spawn<AssetContainerController>("AssetContainer").transform.SetParent(application.transform);
+        Spawn<AudioController>("AudioController").transform.SetParent(application.transform);
         application.SetActive(true);
-        Spawn<AudioController>("AudioController");
         Spawn<KrakenSplashScreenController>("SplashScreen");
         Spawn<LoginController>("Login");
     }
 
     static void Main(Scene scene)
     {
-        Spawn<KrakenScreenController>("Screen");
+        var screen = Spawn<KrakenScreenController>("Screen");
+        // Each resource meter of the top HUD shows the resource it is named after.
+        var topHud = screen.GetComponentInChildren<ResourceTopHudController>(true);
+        if (topHud != null)
+        {
+            topHud.foodMeter.resourceType = ResourceType.FOOD;
+            topHud.goldMeter.resourceType = ResourceType.GOLD;
+            topHud.stoneMeter.resourceType = ResourceType.STONE;
+        }
+        Spawn<TutorialController>("Tutorial");
         Spawn<PollController>("PollController");
         Spawn<SubscriptionController>("SubscriptionController");
         Spawn<TimerTrackingController>("TimerTracking");
         Spawn<ResourceUpdateController>("ResourceUpdate");
-        Spawn<NavigationController>("Navigation");
+        // The loading text and bar are parts of the transition overlay, shown while it is.
+        var navigation = Spawn<NavigationController>("Navigation");
+        navigation.loadingMessage.transform.SetParent(navigation.transitionOverlay.transform, false);
+        navigation.progressBar.transform.SetParent(navigation.transitionOverlay.transform, false);
     }
 
     static void City(Scene scene)
     {
         var loading = Spawn<CityLoadingController>("CityLoading");
         loading.gameObject.tag = "SceneLoadingController";
+        Spawn<PolyNav2D>("PolyNav");
         Spawn<CityLayoutController>("CityLayout");
         Spawn<VillageController>("Village");
     }

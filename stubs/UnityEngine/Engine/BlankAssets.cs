@@ -12,8 +12,8 @@ namespace UnityEngine
 {
 	public static class BlankAssets
 	{
-		const int MaxDepth = 3;
-		const int MaxObjects = 400;
+		const int MaxDepth = 6;
+		const int MaxObjects = 3000;
 
 		static readonly Assembly s_EngineAssembly = typeof(Object).Assembly;
 		static readonly Dictionary<string, Type> s_ComponentByName = new Dictionary<string, Type>();
@@ -94,6 +94,7 @@ namespace UnityEngine
 			try
 			{
 				GameObject go = new GameObject(name, typeof(RectTransform));
+				go.m_Blank = true;
 				if (componentType == null) return go.transform;
 				Component c = go.AddComponent(componentType);
 				s_Made = 0;
@@ -113,7 +114,37 @@ namespace UnityEngine
 			}
 		}
 
+		static List<Action> s_Pending = new List<Action>();
+
+		// A component the code asks a blank object for, added and filled as the prefab would hold it.
+		internal static Component AddBlank(GameObject go, Type type)
+		{
+			Runtime.SuspendActivation();
+			try
+			{
+				Component c = go.AddComponent(type);
+				int made = s_Made;
+				s_Made = 0;
+				FillObject(c, go, 1);
+				s_Made = made;
+				return c;
+			}
+			finally { Runtime.ResumeActivation(); }
+		}
+
+		// Fills every reference of the target before the references' own fields, so that the first levels are
+		// complete whatever the object budget leaves for the deeper ones.
 		static void FillObject(object target, GameObject owner, int depth)
+		{
+			List<Action> outer = s_Pending;
+			s_Pending = new List<Action>();
+			FillFields(target, owner, depth);
+			List<Action> pending = s_Pending;
+			s_Pending = outer;
+			foreach (Action fill in pending) fill();
+		}
+
+		static void FillFields(object target, GameObject owner, int depth)
 		{
 			foreach (FieldInfo f in FillableFields(target.GetType()))
 			{
@@ -122,6 +153,13 @@ namespace UnityEngine
 				Type ft = f.FieldType;
 				object filled = null;
 				if (value is Object && (Object)value != null) continue;
+				if (ft.IsEnum && !ft.IsDefined(typeof(FlagsAttribute), false) && !Enum.IsDefined(ft, value))
+				{
+					// An enum field is saved with one of its values, as the inspector only offers those.
+					Array values = Enum.GetValues(ft);
+					if (values.Length > 0) try { f.SetValue(target, values.GetValue(0)); } catch (Exception) { }
+					continue;
+				}
 				if (value != null && !(value is Object))
 				{
 					if (IsPlainSerializable(ft) && depth < MaxDepth) FillObject(value, owner, depth + 1);
@@ -157,11 +195,12 @@ namespace UnityEngine
 				if (ft.IsAbstract || ft.IsInterface) return null;
 				s_Made++;
 				GameObject child = new GameObject(fieldName, typeof(RectTransform));
+				child.m_Blank = true;
 				child.transform.SetParent(owner.transform, false);
 				if (ft == typeof(GameObject)) return child;
 				if (typeof(Transform).IsAssignableFrom(ft)) return child.GetComponent(ft);
 				Component c = child.AddComponent(ft);
-				FillObject(c, child, depth + 1);
+				s_Pending.Add(() => FillObject(c, child, depth + 1));
 				return c;
 			}
 			if (typeof(ScriptableObject).IsAssignableFrom(ft))

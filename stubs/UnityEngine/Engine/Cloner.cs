@@ -64,6 +64,7 @@ namespace UnityEngine
 			bool rect = src.transform is RectTransform;
 			GameObject go = rect ? new GameObject(src.name, typeof(RectTransform)) : new GameObject(src.name);
 			go.m_ActiveSelf = src.m_ActiveSelf;
+			go.m_Blank = src.m_Blank;
 			go.tag = src.tag;
 			go.layer = src.layer;
 			go.transform.CopyLocal(src.transform);

@@ -14,6 +14,8 @@ namespace UnityEngine
 		[NonSerialized] internal bool m_ActiveSelf = true;
 		[NonSerialized] internal int m_SceneHandle;
 		[NonSerialized] internal bool m_IsAsset;
+		// A blank prefab's object: like a prefab file, it holds whatever component the code asks it for.
+		[NonSerialized] internal bool m_Blank;
 		[NonSerialized] Transform m_Transform;
 
 		public GameObject() : this("New Game Object") { }
@@ -94,7 +96,7 @@ namespace UnityEngine
 			if (componentType.IsAbstract || componentType.IsInterface) throw new ArgumentException("Cannot add an abstract component " + componentType.Name);
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (t != null && !t.IsAbstract && GetComponent(t) == null) AddComponent(t);
+					if (t != null && !t.IsAbstract && FindComponent(t) == null) AddComponent(t);
 			Component c = Runtime.CreateComponent(componentType);
 			c.m_GameObject = this;
 			c.name = name;
@@ -106,6 +108,12 @@ namespace UnityEngine
 		public T GetComponent<T>() { return (T)(object)GetComponent(typeof(T)); }
 		public Component GetComponent(Type type)
 		{
+			Component found = FindComponent(type);
+			if ((object)found == null && m_Blank && !m_Destroyed && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface) return BlankAssets.AddBlank(this, type);
+			return found;
+		}
+		internal Component FindComponent(Type type)
+		{
 			foreach (Component c in m_Components)
 				if (!c.m_Destroyed && type.IsInstanceOfType(c)) return c;
 			return null;
@@ -116,7 +124,7 @@ namespace UnityEngine
 				if (!c.m_Destroyed && c.GetType().Name == type) return c;
 			return null;
 		}
-		public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null && !(component is Object && (Object)(object)component == null); }
+		public bool TryGetComponent<T>(out T component) { component = (T)(object)FindComponent(typeof(T)); return component != null && !(component is Object && (Object)(object)component == null); }
 		public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
 		public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 		public Component[] GetComponents(Type type)
@@ -131,9 +139,10 @@ namespace UnityEngine
 		{
 			foreach (GameObject go in Hierarchy(includeInactive))
 			{
-				Component c = go.GetComponent(type);
+				Component c = go.FindComponent(type);
 				if ((object)c != null) return c;
 			}
+			if (m_Blank && !m_Destroyed && typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.IsInterface) return BlankAssets.AddBlank(this, type);
 			return null;
 		}
 		public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren(typeof(T), false).Cast<T>().ToArray(); }
@@ -154,7 +163,7 @@ namespace UnityEngine
 			for (Transform t = m_Transform; (object)t != null; t = t.m_Parent)
 			{
 				if (!includeInactive && !t.m_GameObject.activeInHierarchy) continue;
-				Component c = t.m_GameObject.GetComponent(type);
+				Component c = t.m_GameObject.FindComponent(type);
 				if ((object)c != null) return c;
 			}
 			return null;
