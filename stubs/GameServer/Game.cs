@@ -52,6 +52,7 @@ public partial class Game
             states[user["userId"].ToString()] = Load("game_state_" + user["userId"]);
         }
         AddRoutes();
+        AddSessionRoutes();
     }
 
     static long Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
@@ -102,7 +103,7 @@ public partial class Game
     JsonObject UserByToken(string authorization)
     {
         var token = authorization?.Split("id=").LastOrDefault();
-        return string.IsNullOrEmpty(token) ? null : users.FirstOrDefault(u => u["accessToken"]?.ToString() == token)?.AsObject();
+        return string.IsNullOrEmpty(token) ? null : users.FirstOrDefault(u => AccessToken(u.AsObject()) == token)?.AsObject();
     }
 
     public void Connected(Subscriber subscriber, string authorization)
@@ -119,35 +120,6 @@ public partial class Game
         lock (gate)
         {
             subscribers.Remove(subscriber);
-        }
-    }
-
-    public (int, JsonObject) Subscription(Subscriber subscriber, string uri, bool subscribe)
-    {
-        lock (gate)
-        {
-            if (subscriber.user == null)
-            {
-                return (401, new JsonObject { ["exception"] = "Not logged in" });
-            }
-            if (subscribe)
-            {
-                subscriber.channels.Add(uri);
-            }
-            else
-            {
-                subscriber.channels.Remove(uri);
-            }
-            return (200, new JsonObject { ["channel"] = uri, ["subscribed"] = subscribe });
-        }
-    }
-
-    /// <summary>Pushes a DATA message to every socket subscribed to the channel.</summary>
-    public void Push(string channel, JsonObject payload)
-    {
-        foreach (var subscriber in subscribers.Where(s => s.channels.Contains(channel)).ToList())
-        {
-            _ = subscriber.Send(Subscriber.DATA, payload.DeepClone().AsObject());
         }
     }
 }

@@ -15,6 +15,11 @@ app.Use(async (ctx, next) =>
 {
     if (ctx.WebSockets.IsWebSocketRequest)
     {
+        if (!game.SocketsOpen)
+        {
+            ctx.Response.StatusCode = 503;
+            return;
+        }
         using var socket = await ctx.WebSockets.AcceptWebSocketAsync();
         await new Subscriber(game, socket, ctx.Request.Headers.Authorization.ToString()).Run();
         return;
@@ -38,6 +43,35 @@ app.MapGet("/{version}/assets/{platform}/{file}", (string file) =>
     var path = Path.Combine(bundles, Path.GetFileName(file));
     return File.Exists(path) ? Results.File(path, "application/octet-stream") : Results.NotFound();
 });
+// Loopback-only admin paths that stand for the server's own events: POST /admin/notice (user, message[, type]) makes a
+// notice for a player and pushes it to the player's notice channel; POST /admin/sockets (open=false|true) drops every
+// subscription socket and refuses new ones, or takes them again; POST /admin/push (channel, payload JSON) pushes a DATA
+// message to a channel's subscribers.
+app.MapPost("/admin/{action}", async (HttpContext ctx, string action) =>
+{
+    if (ctx.Connection.RemoteIpAddress == null || !System.Net.IPAddress.IsLoopback(ctx.Connection.RemoteIpAddress))
+    {
+        return Results.StatusCode(403);
+    }
+    var form = ctx.Request.HasFormContentType ? await ctx.Request.ReadFormAsync() : null;
+    string Field(string key) => form != null && form.TryGetValue(key, out var value) ? value.ToString() : ctx.Request.Query[key].ToString();
+    try
+    {
+        JsonObject answer = action switch
+        {
+            "notice" => game.AddNotice(Field("user"), Field("message"), int.TryParse(Field("type"), out var type) ? type : 0),
+            "sockets" => game.SetSockets(Field("open") != "false"),
+            "push" => new JsonObject { ["pushed"] = game.Push(Field("channel"), JsonNode.Parse(Field("payload")).AsObject()) },
+            _ => throw new GameError(404, "Unknown admin path " + action),
+        };
+        Console.WriteLine($"ADMIN {action} {answer.ToJsonString()}");
+        return Results.Text(answer.ToJsonString(), "application/json");
+    }
+    catch (GameError e)
+    {
+        return Results.Text(new JsonObject { ["exception"] = e.Message }.ToJsonString(), "application/json", statusCode: e.status);
+    }
+});
 app.MapPost("/{**path}", async (HttpContext ctx, string path) =>
 {
     var query = new JsonObject();
@@ -49,10 +83,13 @@ app.MapPost("/{**path}", async (HttpContext ctx, string path) =>
         }
     }
     var (status, body) = game.Handle(path, query, ctx.Request.Headers.Authorization.ToString(), null);
+    Console.WriteLine($"POST {path} {status}");
     ctx.Response.StatusCode = status;
     ctx.Response.ContentType = "application/json";
     await ctx.Response.WriteAsync(body.ToJsonString());
 });
+// Stopping the server drops the subscription sockets at once instead of waiting for them to end.
+app.Lifetime.ApplicationStopping.Register(() => game.SetSockets(false));
 app.Run();
 
 static X509Certificate2 SelfSigned()

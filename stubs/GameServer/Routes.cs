@@ -7,7 +7,6 @@ public partial class Game
     {
         openRoutes["game/auth/login"] = Login;
         openRoutes["game/auth/create_user"] = CreateUser;
-        routes["game/auth/resume_connection"] = call => LoginPacket(call.user, call.Int("version", -1));
         routes["game/auth/ping"] = call => new JsonObject();
         // Polls and lookups answer with the state slices under the keys the client's response hooks read.
         routes["game/poll/notices"] = call => Slices(call, ("notices", "notices"));
@@ -44,6 +43,13 @@ public partial class Game
     static string NewToken() => Guid.NewGuid().ToString("N");
 
     /// <summary>
+    /// A user's access token follows from its refresh token, so a session outlives a restart of the server (as the
+    /// real server keeps its sessions), and a resume keeps the token that the subscription socket was opened with.
+    /// </summary>
+    static string AccessToken(JsonObject user) =>
+        Convert.ToHexStringLower(System.Security.Cryptography.SHA256.HashData(System.Text.Encoding.UTF8.GetBytes("access:" + user["refreshToken"]))).Substring(0, 32);
+
+    /// <summary>
     /// A known refresh token logs its user in; an unknown or missing one is a new player: the answer has a fresh
     /// refresh token and no access token, and create_user then makes the user with that token.
     /// </summary>
@@ -60,11 +66,12 @@ public partial class Game
 
     JsonObject CreateUser(Call call)
     {
+        // The client sends no refresh token of its own (the new-user dialog passes none): the new user gets one.
         var refreshToken = call.Text("refresh_token");
         var username = call.Text("username") ?? "";
         if (string.IsNullOrEmpty(refreshToken))
         {
-            throw new GameError(400, "Missing refresh_token");
+            refreshToken = NewToken();
         }
         if (users.Any(u => string.Equals(u["username"]?.ToString(), username, StringComparison.OrdinalIgnoreCase)))
         {
@@ -74,6 +81,13 @@ public partial class Game
         var user = new JsonObject { ["userId"] = userId, ["username"] = username, ["avatarType"] = 0, ["avatarId"] = 1, ["power"] = 0, ["refreshToken"] = refreshToken };
         users.Add(user);
         var state = newGameState.DeepClone().AsObject();
+        // The new player's city on the world map is the player's own.
+        foreach (var site in (state["worldState"]?["sites"] as JsonObject) ?? new JsonObject())
+        {
+            site.Value["ownerUserId"] = userId;
+            site.Value["ownerUsername"] = username;
+            site.Value["name"] = username;
+        }
         states[userId.ToString()] = state;
         return LoginPacket(user, call.Int("version", -1));
     }
@@ -84,12 +98,11 @@ public partial class Game
     /// </summary>
     JsonObject LoginPacket(JsonObject user, int clientVersion)
     {
-        user["accessToken"] = NewToken();
         var state = states[user["userId"].ToString()];
         var publicUser = PublicUser(user);
         var packet = new JsonObject
         {
-            ["accessToken"] = user["accessToken"].ToString(),
+            ["accessToken"] = AccessToken(user),
             ["refreshToken"] = user["refreshToken"].ToString(),
             ["user"] = publicUser,
             ["config"] = config["game"].DeepClone(),

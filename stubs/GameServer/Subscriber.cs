@@ -10,11 +10,13 @@ public class Subscriber
     // The message types of the client's RemoteClient (SubscriptionDataType).
     public const int DATA = 1;
     public const int RESPONSE = 2;
+    const int HEARTBEAT_SECONDS = 10;
 
     readonly Game game;
     readonly WebSocket socket;
     readonly SemaphoreSlim sending = new SemaphoreSlim(1, 1);
     readonly string authorization;
+    readonly CancellationTokenSource stopped = new CancellationTokenSource();
     public readonly HashSet<string> channels = new HashSet<string>();
     public JsonObject user;
 
@@ -28,6 +30,7 @@ public class Subscriber
     public async Task Run()
     {
         game.Connected(this, authorization);
+        _ = Heartbeat();
         try
         {
             var buffer = new byte[64 * 1024];
@@ -37,7 +40,7 @@ public class Subscriber
                 WebSocketReceiveResult result;
                 do
                 {
-                    result = await socket.ReceiveAsync(buffer, CancellationToken.None);
+                    result = await socket.ReceiveAsync(buffer, stopped.Token);
                     if (result.MessageType == WebSocketMessageType.Close)
                     {
                         await socket.CloseAsync(WebSocketCloseStatus.NormalClosure, null, CancellationToken.None);
@@ -51,10 +54,40 @@ public class Subscriber
         catch (WebSocketException)
         {
         }
+        catch (OperationCanceledException)
+        {
+        }
         finally
         {
+            stopped.Cancel();
             game.Disconnected(this);
         }
+    }
+
+    /// <summary>
+    /// "server_time" pushed every HEARTBEAT_SECONDS: the subscription channel's heart-beat that the client's
+    /// connectivity store watches.
+    /// </summary>
+    async Task Heartbeat()
+    {
+        try
+        {
+            while (!stopped.IsCancellationRequested)
+            {
+                await Task.Delay(TimeSpan.FromSeconds(HEARTBEAT_SECONDS), stopped.Token);
+                await Send(DATA, new JsonObject { ["server_time"] = DateTimeOffset.UtcNow.ToUnixTimeSeconds() });
+            }
+        }
+        catch (OperationCanceledException)
+        {
+        }
+    }
+
+    /// <summary>Cuts the connection, as a dropped network does: the socket is aborted, not closed.</summary>
+    public void Drop()
+    {
+        stopped.Cancel();
+        socket.Abort();
     }
 
     async Task Receive(JsonObject request)
@@ -67,12 +100,13 @@ public class Subscriber
         JsonObject response;
         if (method == "SUBSCRIBE" || method == "UNSUBSCRIBE")
         {
-            (status, response) = game.Subscription(this, uri, method == "SUBSCRIBE");
+            (status, response) = game.Subscription(this, uri, query, method == "SUBSCRIBE");
         }
         else
         {
             (status, response) = game.Handle(uri, query, null, this);
         }
+        Console.WriteLine($"WS {method} {uri} {status}");
         await Send(RESPONSE, new JsonObject { ["id"] = id, ["status_code"] = status, ["response"] = response });
     }
 

@@ -7,6 +7,7 @@
 //   until TEXT [SECONDS]      runs frames until TEXT is on screen (default 30 s); prints "timeout" otherwise
 //   objects TYPE              the active objects holding a component of TYPE
 //   show TYPE.MEMBER[.MEMBER] a value of the game's state, as an inspector shows it (e.g. UserStore.Instance.gameUser)
+//   pause | resume            the app goes to the background and comes back (OnApplicationPause, as the OS makes Unity send)
 //   quit
 using System.Reflection;
 using System.Text;
@@ -40,6 +41,8 @@ public class Commands
                 case "until": Until(rest); break;
                 case "objects": Objects(rest); break;
                 case "show": Show(rest); break;
+                case "pause": EngineLoop.Pause(true); Console.WriteLine("paused"); break;
+                case "resume": EngineLoop.Pause(false); Console.WriteLine("resumed"); break;
                 case "quit": return false;
                 default: Console.WriteLine("unknown command " + verb); break;
             }
@@ -47,6 +50,7 @@ public class Commands
         catch (Exception e)
         {
             Console.WriteLine("error: " + (e.InnerException ?? e).Message);
+            Console.Error.WriteLine((e.InnerException ?? e).ToString());
         }
         Console.Out.Flush();
         return true;
@@ -138,6 +142,7 @@ public class Commands
                     case InputField field: output.AppendLine($"{path} [input] \"{field.text}\""); break;
                     case TMP_Text text when !string.IsNullOrEmpty(text.text): output.AppendLine($"{path}: \"{text.text}\""); break;
                     case Text text when !string.IsNullOrEmpty(text.text): output.AppendLine($"{path}: \"{text.text}\""); break;
+                    case GradientButton gradient when !gradient.Actionable: output.AppendLine($"{path} [button, not actionable]"); break;
                     case Button button: output.AppendLine($"{path} [button{(button.interactable ? "" : ", not interactable")}]"); break;
                 }
             }
@@ -161,11 +166,12 @@ public class Commands
     static void Press(string name)
     {
         var button = Find<Button>(name, (b, g) => Label(g) == name);
-        if (!button.interactable)
+        if (!button.IsInteractable())
         {
             throw new InvalidOperationException(name + " is not interactable");
         }
-        button.onClick.Invoke();
+        // A touch reaches the button as a pointer click, which the button's own class may refuse (GradientButton).
+        button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
         Console.WriteLine("pressed " + button.name);
     }
 

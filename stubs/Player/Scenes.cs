@@ -17,6 +17,38 @@ public static class Scenes
         SceneManager.RegisterScene("City", 2, City);
         SceneManager.RegisterScene("Realm", 3, Realm);
         SceneManager.RegisterScene("Restart", 4, scene => { });
+        Prefabs();
+    }
+
+    /// <summary>
+    /// The events that the prefabs' files wire in the editor (a field's change, a button's click, calling a method
+    /// of the prefab's own controller).
+    /// </summary>
+    static void Prefabs()
+    {
+        BlankAssets.RegisterPrefab<NewUserDialogController>(dialog =>
+        {
+            dialog.usernameField.onValueChanged.AddListener(text => dialog.OnUsernameChanged());
+            dialog.button.onClick.AddListener(dialog.OnCreateButtonClicked);
+            // The dialog's second button, for a player who has an account: no field names it.
+            Button(dialog.transform, "loginButton", "Log in").onClick.AddListener(dialog.OnLogin);
+        });
+    }
+
+    /// <summary>A labelled button child of the prefab, found again in a copy of it.</summary>
+    static UnityEngine.UI.Button Button(Transform parent, string name, string label)
+    {
+        var existing = parent.Find(name);
+        if (existing != null)
+        {
+            return existing.GetComponent<UnityEngine.UI.Button>();
+        }
+        var button = new GameObject(name, typeof(RectTransform)).AddComponent<UnityEngine.UI.Button>();
+        button.transform.SetParent(parent, false);
+        var text = new GameObject("label", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
+        text.transform.SetParent(button.transform, false);
+        text.text = label;
+        return button;
     }
 
     static T Spawn<T>(string name) where T : Component
@@ -52,6 +84,15 @@ public static class Scenes
             topHud.foodMeter.resourceType = ResourceType.FOOD;
             topHud.goldMeter.resourceType = ResourceType.GOLD;
             topHud.stoneMeter.resourceType = ResourceType.STONE;
+        }
+        // The no-connection overlay's texts, as its prefab sets them.
+        var overlay = screen.noInternetConnectionOverlayController;
+        if (overlay != null)
+        {
+            overlay.internetConfig.title = "No Internet Connection";
+            overlay.internetConfig.message = "Check your connection. The game carries on when it is back.";
+            overlay.subscriptionConfig.title = "Connection Lost";
+            overlay.subscriptionConfig.message = "Reconnecting to the server...";
         }
         Spawn<TutorialController>("Tutorial");
         Spawn<PollController>("PollController");

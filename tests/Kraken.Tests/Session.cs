@@ -13,6 +13,7 @@ public sealed class Session : IDisposable
     readonly string data = Directory.CreateTempSubdirectory("kraken-player").FullName;
     Process server;
     public int Port { get; private set; }
+    public string Data => data;
 
     static string FindRoot()
     {
@@ -83,12 +84,21 @@ public sealed class Session : IDisposable
         throw new TimeoutException("the server stand-in did not start");
     }
 
+    public void StopServer()
+    {
+        server.Kill(true);
+        server.WaitForExit();
+    }
+
     /// <summary>Runs the Player with these commands, one a line, and returns everything it printed.</summary>
-    public string Play(params string[] commands)
+    public string Play(params string[] commands) => PlayAs(null, commands);
+
+    /// <summary>As Play, on a device that logged in before with this refresh token.</summary>
+    public string PlayAs(string refreshToken, params string[] commands)
     {
         var script = Path.Combine(data, "script.txt");
         File.WriteAllLines(script, commands);
-        var player = Process.Start(new ProcessStartInfo("dotnet", $"\"{Program("Player")}\" --server https://127.0.0.1:{Port} --data \"{data}\" --script \"{script}\"")
+        var player = Process.Start(new ProcessStartInfo("dotnet", $"\"{Program("Player")}\" --server https://127.0.0.1:{Port} --data \"{data}\" --script \"{script}\"" + (refreshToken != null ? " --refresh-token " + refreshToken : ""))
         {
             RedirectStandardOutput = true,
             RedirectStandardError = true,

@@ -88,6 +88,25 @@ namespace UnityEngine
 			}
 		}
 
+		static readonly Dictionary<Type, Action<Component>> s_Wiring = new Dictionary<Type, Action<Component>>();
+
+		// What a prefab file holds beyond its references: the editor-wired events (a button's onClick calling its
+		// dialog's method). The start registers it per component type; each blank prefab of that type and each copy
+		// of one gets it.
+		public static void RegisterPrefab<T>(Action<T> wiring) where T : Component
+		{
+			lock (s_Wiring) s_Wiring[typeof(T)] = c => wiring((T)c);
+		}
+
+		// Runs the registered wiring of the component's type on a prefab or on its copy (Instantiate), so that the
+		// wired events call into that object.
+		internal static void Wire(Component c)
+		{
+			Action<Component> wiring;
+			lock (s_Wiring) s_Wiring.TryGetValue(c.GetType(), out wiring);
+			if (wiring != null) wiring(c);
+		}
+
 		static Component MakePrefab(string name, Type componentType)
 		{
 			Runtime.s_AssetMode++;
@@ -99,6 +118,7 @@ namespace UnityEngine
 				Component c = go.AddComponent(componentType);
 				s_Made = 0;
 				FillObject(c, go, 1);
+				Wire(c);
 				return c;
 			}
 			finally { Runtime.s_AssetMode--; }
@@ -179,6 +199,30 @@ namespace UnityEngine
 			}
 		}
 
+		static readonly Dictionary<Type, Type> s_Concrete = new Dictionary<Type, Type>();
+
+		// An abstract engine component field (TMP_Text, Graphic, Selectable) holds one of its engine subclasses in a
+		// prefab: the nearest one, by name when two are as near.
+		static Type ConcreteEngineType(Type abstractType)
+		{
+			if (abstractType.Assembly != s_EngineAssembly) return null;
+			lock (s_Concrete)
+			{
+				Type found;
+				if (s_Concrete.TryGetValue(abstractType, out found)) return found;
+				int best = int.MaxValue;
+				foreach (Type t in Runtime.SafeTypes(s_EngineAssembly))
+				{
+					if (t.IsAbstract || t.IsGenericTypeDefinition || !abstractType.IsAssignableFrom(t)) continue;
+					int distance = 0;
+					for (Type b = t; b != abstractType; b = b.BaseType) distance++;
+					if (distance < best || (distance == best && string.CompareOrdinal(t.Name, found.Name) < 0)) { best = distance; found = t; }
+				}
+				s_Concrete[abstractType] = found;
+				return found;
+			}
+		}
+
 		static bool IsPlainSerializable(Type t)
 		{
 			return t.IsClass && !typeof(Object).IsAssignableFrom(t) && t.IsDefined(typeof(SerializableAttribute), false)
@@ -192,7 +236,8 @@ namespace UnityEngine
 			{
 				if ((object)owner == null) return null;
 				if (depth > MaxDepth || s_Made >= MaxObjects) return null;
-				if (ft.IsAbstract || ft.IsInterface) return null;
+				if (ft.IsAbstract) ft = ConcreteEngineType(ft);
+				if (ft == null || ft.IsAbstract || ft.IsInterface) return null;
 				s_Made++;
 				GameObject child = new GameObject(fieldName, typeof(RectTransform));
 				child.m_Blank = true;

@@ -32,6 +32,7 @@ namespace UnityEngine
 					if ((object)from == null || from is Transform) continue;
 					CopyFields(from, (Component)kv.Value, map);
 				}
+				foreach (Object made in new List<Object>(map.Values)) if (made is Component && !(made is Transform)) BlankAssets.Wire((Component)made);
 				copy.name = srcGo.name + "(Clone)";
 				Transform t = copy.transform;
 				if (position.HasValue)
