@@ -12,6 +12,19 @@ public sealed class Session : IDisposable
     static readonly string Configuration = AppContext.BaseDirectory.Contains("/Release/") ? "Release" : "Debug";
     readonly string data = Directory.CreateTempSubdirectory("kraken-player").FullName;
     Process server;
+    readonly System.Text.StringBuilder serverLog = new System.Text.StringBuilder();
+
+    /// <summary>What the server stand-in logged so far: a line a request ("POST game/auth/ping 200", "WS SUBSCRIBE ...").</summary>
+    public string ServerLog
+    {
+        get
+        {
+            lock (serverLog)
+            {
+                return serverLog.ToString();
+            }
+        }
+    }
     public int Port { get; private set; }
     public string Data => data;
 
@@ -67,6 +80,16 @@ public sealed class Session : IDisposable
             RedirectStandardOutput = true,
             RedirectStandardError = true,
         });
+        server.OutputDataReceived += (sender, line) =>
+        {
+            lock (serverLog)
+            {
+                serverLog.AppendLine(line.Data);
+            }
+        };
+        server.ErrorDataReceived += (sender, line) => { };
+        server.BeginOutputReadLine();
+        server.BeginErrorReadLine();
         var deadline = DateTime.UtcNow.AddSeconds(30);
         while (DateTime.UtcNow < deadline)
         {
@@ -82,6 +105,28 @@ public sealed class Session : IDisposable
             }
         }
         throw new TimeoutException("the server stand-in did not start");
+    }
+
+    /// <summary>Waits until the server stand-in has logged this text.</summary>
+    public void WaitForServerLog(string text, int seconds = 60)
+    {
+        var deadline = DateTime.UtcNow.AddSeconds(seconds);
+        while (!ServerLog.Contains(text))
+        {
+            if (DateTime.UtcNow > deadline)
+            {
+                throw new TimeoutException("the server never logged " + text);
+            }
+            Thread.Sleep(100);
+        }
+    }
+
+    /// <summary>Calls one of the server stand-in's loopback admin paths (its own events: a notice, dropped sockets).</summary>
+    public void Admin(string action, string form)
+    {
+        using var client = new HttpClient();
+        var answer = client.PostAsync($"http://127.0.0.1:{Port + 1}/admin/{action}", new StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded")).Result;
+        answer.EnsureSuccessStatusCode();
     }
 
     public void StopServer()
