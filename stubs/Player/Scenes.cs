@@ -13,7 +13,7 @@ public static class Scenes
     {
         config = krakenConfig;
         SceneManager.RegisterScene("Splash", 0, Splash);
-        SceneManager.RegisterScene("Main", 1, Main);
+        SceneManager.RegisterScene("Main", 1, MainScene);
         SceneManager.RegisterScene("City", 2, City);
         SceneManager.RegisterScene("Realm", 3, Realm);
         SceneManager.RegisterScene("Restart", 4, scene => { });
@@ -74,9 +74,11 @@ public static class Scenes
         Spawn<LoginController>("Login");
     }
 
-    static void Main(Scene scene)
+    static void MainScene(Scene scene)
     {
         var screen = Spawn<KrakenScreenController>("Screen");
+        // The screen is the root canvas of the UI.
+        screen.rootCanvas = screen.gameObject.AddComponent<Canvas>();
         // Each resource meter of the top HUD shows the resource it is named after.
         var topHud = screen.GetComponentInChildren<ResourceTopHudController>(true);
         if (topHud != null)

@@ -12,7 +12,7 @@ namespace UnityEngine
 {
 	public static class BlankAssets
 	{
-		const int MaxDepth = 6;
+		const int MaxDepth = 8;
 		const int MaxObjects = 3000;
 
 		static readonly Assembly s_EngineAssembly = typeof(Object).Assembly;
