@@ -28,7 +28,6 @@ public class ChatMenuController : KrakenMenuController, ITableViewDataSource, IC
 
     [Header("Input")]
     public TMP_InputField messageInput;
-    public Button sendButton;
 
     public ChatMenuMode mode { get; private set; }
 

@@ -13,7 +13,6 @@ public class CityDefenceDialogController : KrakenDialogController
     public Transform heroListParent;
     public Toggle heroTogglePrefab;
     public TMPro.TMP_Text summaryText;
-    public Button confirmButton;
 
     private readonly Dictionary<int, Toggle> heroToggles = new Dictionary<int, Toggle>();
 

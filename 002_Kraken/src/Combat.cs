@@ -94,14 +94,6 @@ public class Combat
 		}
 	}
 
-	public DateTime EndDateTime
-	{
-		get
-		{
-			return KrakenUtility.TimestampToDateTime(endTime);
-		}
-	}
-
 	/// <summary>
 	/// Settled the moment it started, without a fight shown over time.
 	/// </summary>

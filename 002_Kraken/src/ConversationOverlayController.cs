@@ -25,11 +25,6 @@ public class ConversationOverlayController : AbstractViewController
     private int stageIndex;
     private bool observing;
 
-    public bool IsPlaying
-    {
-        get { return current != null; }
-    }
-
     public bool IsPaused
     {
         get { return pauseCount > 0; }

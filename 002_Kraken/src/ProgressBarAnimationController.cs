@@ -18,11 +18,6 @@ public class ProgressBarAnimationController : MonoBehaviour
     private Callback onComplete;
     private Callback onFull;
 
-    public bool IsAccumulating
-    {
-        get { return accumulating; }
-    }
-
     private ProgressBarStyleController Bar
     {
         get

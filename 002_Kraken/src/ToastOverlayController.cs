@@ -53,11 +53,6 @@ public abstract class ToastOverlayController<T> : MonoBehaviour
     private bool paused;
     private float shownTime;
 
-    public bool IsShowing
-    {
-        get { return shownToasts != null; }
-    }
-
     #region Lifecycle
 
     protected virtual void Awake()

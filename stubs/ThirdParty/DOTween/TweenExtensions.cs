@@ -56,12 +56,6 @@ namespace DG.Tweening
 			return t;
 		}
 
-		public static T OnStart<T>(this T t, TweenCallback action) where T : Tween
-		{
-			t.onStart = action;
-			return t;
-		}
-
 		public static T OnUpdate<T>(this T t, TweenCallback action) where T : Tween
 		{
 			t.onUpdate = action;

@@ -21,11 +21,6 @@ namespace FMODUnity
 			get { lock (eventLog) return eventLog.ToArray(); }
 		}
 
-		public static void ClearEventLog()
-		{
-			lock (eventLog) eventLog.Clear();
-		}
-
 		/// <summary>Any event path ("event:/..." or a "{guid}") is known; anything else is not.</summary>
 		public static EventDescription GetEventDescription(string path)
 		{

@@ -22,7 +22,6 @@ namespace Facebook.Unity
 
 	public class AccessToken
 	{
-		public AccessToken(string tokenString) { TokenString = tokenString; }
 		public string TokenString { get; private set; }
 	}
 

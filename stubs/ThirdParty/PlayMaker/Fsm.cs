@@ -73,12 +73,6 @@ namespace HutongGames.PlayMaker
 			return state;
 		}
 
-		/// <summary>A transition taken from any state when eventName is sent.</summary>
-		public void AddGlobalTransition(string eventName, string toState)
-		{
-			globalTransitions[eventName] = toState;
-		}
-
 		public FsmState GetState(string name)
 		{
 			FsmState state;

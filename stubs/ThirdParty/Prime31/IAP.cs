@@ -11,23 +11,12 @@ namespace Prime31
 		public string title;
 		public string price;
 		public string description;
-		public string currencyCode;
 	}
 
 	public static class IAP
 	{
 		private static List<IAPProduct> testProducts = new List<IAPProduct>();
 		private static bool testPurchasesSucceed;
-
-		/// <summary>
-		/// For tests only: the products the store lists and whether purchases go through. Without this
-		/// call the store lists nothing and no purchase is paid.
-		/// </summary>
-		public static void SetTestAnswers(List<IAPProduct> products, bool purchasesSucceed)
-		{
-			testProducts = products ?? new List<IAPProduct>();
-			testPurchasesSucceed = purchasesSucceed;
-		}
 
 		public static void init(string androidPublicKey)
 		{

@@ -11,7 +11,6 @@ namespace UnityEngine
 	public class AnimatorControllerParameter
 	{
 		public string name { get; set; }
-		public int nameHash { get { return Animator.StringToHash(name); } }
 		public AnimatorControllerParameterType type { get; set; }
 		public float defaultFloat { get; set; }
 		public int defaultInt { get; set; }
@@ -28,23 +27,15 @@ namespace UnityEngine
 		internal float m_Length;
 		internal float m_Speed;
 		internal bool m_Loop;
-
-		public bool IsName(string name) { int h = Animator.StringToHash(name); return h == m_FullPath || h == m_Name || h == m_Path; }
 		public bool IsTag(string tag) { return Animator.StringToHash(tag) == m_Tag; }
-		public int fullPathHash { get { return m_FullPath; } }
-		public int nameHash { get { return m_Path; } }
-		public int shortNameHash { get { return m_Name; } }
-		public int tagHash { get { return m_Tag; } }
 		public float normalizedTime { get { return m_NormalizedTime; } }
 		public float length { get { return m_Length; } }
 		public float speed { get { return m_Speed; } }
-		public float speedMultiplier { get { return 1f; } }
 		public bool loop { get { return m_Loop; } }
 	}
 
 	public class RuntimeAnimatorController : Object
 	{
-		public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
 	}
 
 	public abstract class StateMachineBehaviour : ScriptableObject
@@ -52,8 +43,6 @@ namespace UnityEngine
 		public virtual void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 		public virtual void OnStateUpdate(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 		public virtual void OnStateExit(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-		public virtual void OnStateMove(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
-		public virtual void OnStateIK(Animator animator, AnimatorStateInfo stateInfo, int layerIndex) { }
 		public virtual void OnStateMachineEnter(Animator animator, int stateMachinePathHash) { }
 		public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash) { }
 	}
@@ -125,9 +114,7 @@ namespace UnityEngine
 		public bool GetBool(string name) { return Value(name) != 0f; }
 		public void SetFloat(string name, float value) { Get(name, AnimatorControllerParameterType.Float).Value = value; }
 		public void SetFloat(string name, float value, float dampTime, float deltaTime) { SetFloat(name, value); }
-		public float GetFloat(string name) { return Value(name); }
 		public void SetInteger(string name, int value) { Get(name, AnimatorControllerParameterType.Int).Value = value; }
-		public int GetInteger(string name) { return (int)Value(name); }
 		public void SetTrigger(string name)
 		{
 			Get(name, AnimatorControllerParameterType.Trigger).Value = 1f;
@@ -157,10 +144,6 @@ namespace UnityEngine
 		public void Play(int stateNameHash) { Play(stateNameHash, -1, float.NegativeInfinity); }
 		public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, float.NegativeInfinity); }
 		public void Play(int stateNameHash, int layer, float normalizedTime) { Play("#" + stateNameHash, layer, normalizedTime); }
-		public void CrossFade(string stateName, float normalizedTransitionDuration) { Play(stateName); }
-		public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) { Play(stateName, layer); }
-		public void CrossFade(string stateName, float normalizedTransitionDuration, int layer, float normalizedTimeOffset) { Play(stateName, layer, normalizedTimeOffset); }
-		public void CrossFade(int stateHashName, float normalizedTransitionDuration, int layer = -1, float normalizedTimeOffset = float.NegativeInfinity) { Play(stateHashName, layer, normalizedTimeOffset); }
 
 		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
 		{
@@ -177,7 +160,6 @@ namespace UnityEngine
 		}
 		static int ParseHash(string s) { int h; int.TryParse(s.Substring(1), out h); return h; }
 		public bool IsInTransition(int layerIndex) { return false; }
-		public void Rebind() { }
 	}
 
 	[Serializable]
@@ -202,7 +184,6 @@ namespace UnityEngine
 
 		public Keyframe[] keys { get { return (Keyframe[])m_Keys.Clone(); } set { m_Keys = value == null ? new Keyframe[0] : (Keyframe[])value.Clone(); Sort(); } }
 		public int length { get { return m_Keys.Length; } }
-		public Keyframe this[int index] { get { return m_Keys[index]; } }
 		public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;
 		public WrapMode postWrapMode { get; set; } = WrapMode.ClampForever;
 
@@ -273,7 +254,6 @@ namespace UnityEngine
 				return loops || Time.time - m_Start < length;
 			}
 		}
-		public bool IsPlaying(string name) { return m_Current == name && isPlaying; }
 		public bool Play() { return (object)clip != null && Play(clip.name); }
 		public bool Play(string animation)
 		{

@@ -48,21 +48,17 @@ namespace UnityEngine
 
 		public static string persistentDataPath { get { return Folder("persistent"); } }
 		public static string streamingAssetsPath { get { return Folder("StreamingAssets"); } }
-		public static string temporaryCachePath { get { return Folder("cache"); } }
 		public static string dataPath { get { return Folder("Data"); } }
 
 		// A mobile build (Android) unless the Player says otherwise.
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
 		public static bool isEditor { get { return false; } }
-		public static bool isPlaying { get { return true; } }
-		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
 		public static string version { get; set; } = "1.0.0";
 		public static string identifier { get; set; } = "com.jalmelio.kraken";
 		public static string bundleIdentifier { get { return identifier; } }
 		public static string productName { get; set; } = "Kraken";
 		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static int targetFrameRate { get; set; } = -1;
-		public static bool runInBackground { get; set; }
 		// True once Quit was asked for (OnApplicationQuit has been sent).
 		public static bool isQuitting { get { return s_IsQuitting; } }
 
@@ -83,7 +79,6 @@ namespace UnityEngine
 	{
 		public static int width { get; set; } = 1920;
 		public static int height { get; set; } = 1080;
-		public static float dpi { get; set; } = 320f;
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 	}
 

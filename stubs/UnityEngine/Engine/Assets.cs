@@ -46,8 +46,6 @@ namespace UnityEngine
 
 		public Texture2D texture { get { return m_Texture; } }
 		public Rect rect { get { return m_Rect; } }
-		public Rect textureRect { get { return m_Rect; } }
-		public Vector2 pivot { get { return m_Pivot; } }
 		public float pixelsPerUnit { get { return m_PixelsPerUnit; } }
 		public Vector4 border { get { return m_Border; } }
 		public Bounds bounds
@@ -87,15 +85,10 @@ namespace UnityEngine
 		T Get<T>(string n, T def) { object v; return m_Props.TryGetValue(n, out v) && v is T ? (T)v : def; }
 		public bool HasProperty(string n) { return true; }
 		public void SetFloat(string n, float value) { m_Props[n] = value; }
-		public float GetFloat(string n) { return Get(n, 0f); }
-		public void SetInt(string n, int value) { m_Props[n] = (float)value; }
-		public int GetInt(string n) { return (int)GetFloat(n); }
 		public void SetColor(string n, Color value) { m_Props[n] = value; }
 		public Color GetColor(string n) { return Get(n, Color.white); }
 		public void SetVector(string n, Vector4 value) { m_Props[n] = value; }
-		public Vector4 GetVector(string n) { return Get(n, Vector4.zero); }
 		public void SetMatrix(string n, Matrix4x4 value) { m_Props[n] = value; }
-		public Matrix4x4 GetMatrix(string n) { return Get(n, Matrix4x4.identity); }
 	}
 
 	public class TextAsset : Object

@@ -50,7 +50,6 @@ namespace UnityEngine
 		public readonly int minLines;
 		public readonly int maxLines;
 		public TextAreaAttribute() { minLines = 3; maxLines = 3; }
-		public TextAreaAttribute(int minLines, int maxLines) { this.minLines = minLines; this.maxLines = maxLines; }
 	}
 
 	[AttributeUsage(AttributeTargets.Field, Inherited = true, AllowMultiple = false)]
@@ -58,7 +57,6 @@ namespace UnityEngine
 	{
 		public readonly int lines;
 		public MultilineAttribute() { lines = 3; }
-		public MultilineAttribute(int lines) { this.lines = lines; }
 	}
 
 	[AttributeUsage(AttributeTargets.Class, AllowMultiple = true, Inherited = true)]
@@ -73,16 +71,12 @@ namespace UnityEngine
 	}
 
 	[AttributeUsage(AttributeTargets.Class, Inherited = false)]
-	public sealed class DisallowMultipleComponent : Attribute { }
-
-	[AttributeUsage(AttributeTargets.Class, Inherited = false)]
 	public sealed class ExecuteInEditMode : Attribute { }
 
 	[AttributeUsage(AttributeTargets.Class, Inherited = false)]
 	public sealed class CreateAssetMenuAttribute : Attribute
 	{
 		public string menuName { get; set; }
-		public string fileName { get; set; }
 		public int order { get; set; }
 	}
 
@@ -101,10 +95,9 @@ namespace UnityEngine
 
 namespace UnityEngine.Serialization
 {
+	// Kept (without members) because scripts name the namespace in a using line.
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true, Inherited = false)]
 	public class FormerlySerializedAsAttribute : Attribute
 	{
-		public string oldName { get; private set; }
-		public FormerlySerializedAsAttribute(string oldName) { this.oldName = oldName; }
 	}
 }

@@ -43,21 +43,6 @@ namespace UnityEngine
 
 		public static T Create<T>(string name) where T : Object { return Create(typeof(T), name) as T; }
 
-		// Fills the null serialized object references of a component with blank children, as a prefab or scene file would hold.
-		public static void Fill(Component component)
-		{
-			if ((object)component == null) return;
-			bool asset = component.gameObject.m_IsAsset;
-			if (asset) Runtime.s_AssetMode++;
-			Runtime.SuspendActivation();
-			try { s_Made = 0; FillObject(component, component.gameObject, 1); }
-			finally
-			{
-				if (asset) Runtime.s_AssetMode--;
-				Runtime.ResumeActivation();
-			}
-		}
-
 		static string ShortName(string name)
 		{
 			if (string.IsNullOrEmpty(name)) return "Blank";

@@ -35,7 +35,6 @@ namespace UnityEngine
 		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(CultureInfo.InvariantCulture, format, args), ""); }
 		public static void LogException(Exception exception) { Write(LogType.Exception, exception.GetType().Name + ": " + exception.Message + "\n" + exception.StackTrace, exception.StackTrace ?? ""); }
 		public static void LogException(Exception exception, Object context) { LogException(exception); }
-		public static void LogAssertion(object message) { Write(LogType.Assert, Str(message), ""); }
 	}
 }
 
@@ -44,21 +43,5 @@ namespace UnityEngine.Assertions
 	public class AssertionException : Exception
 	{
 		public AssertionException(string message, string userMessage) : base(userMessage == null ? message : message + "\n" + userMessage) { }
-	}
-
-	public static class Assert
-	{
-		static void Fail(string message, string userMessage) { throw new AssertionException(message, userMessage); }
-		public static void IsTrue(bool condition, string message = null) { if (!condition) Fail("Value was False", message); }
-		public static void IsFalse(bool condition, string message = null) { if (condition) Fail("Value was True", message); }
-		public static void IsNotNull(object value, string message = null)
-		{
-			bool isNull = value is Object ? (Object)value == null : value == null;
-			if (isNull) Fail("Value was Null", message);
-		}
-		public static void AreEqual<T>(T expected, T actual, string message = null)
-		{
-			if (!System.Collections.Generic.EqualityComparer<T>.Default.Equals(expected, actual)) Fail("Values are not equal. Expected: " + expected + " But was: " + actual, message);
-		}
 	}
 }

@@ -413,12 +413,6 @@ namespace UnityEngine
 			foreach (InvokeEntry e in s_Invokes)
 				if ((object)e.Owner == owner && (name == null || e.Name == name)) e.Cancelled = true;
 		}
-		internal static bool IsInvoking(MonoBehaviour owner, string name)
-		{
-			foreach (InvokeEntry e in s_Invokes)
-				if (!e.Cancelled && (object)e.Owner == owner && (name == null || e.Name == name)) return true;
-			return false;
-		}
 		internal static void RunInvokes()
 		{
 			foreach (InvokeEntry e in s_Invokes.ToArray())

@@ -124,7 +124,6 @@ namespace UnityEngine
 				if (!c.m_Destroyed && c.GetType().Name == type) return c;
 			return null;
 		}
-		public bool TryGetComponent<T>(out T component) { component = (T)(object)FindComponent(typeof(T)); return component != null && !(component is Object && (Object)(object)component == null); }
 		public T[] GetComponents<T>() { return GetComponents(typeof(T)).Cast<T>().ToArray(); }
 		public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(GetComponents<T>()); }
 		public Component[] GetComponents(Type type)
@@ -134,7 +133,6 @@ namespace UnityEngine
 
 		public T GetComponentInChildren<T>() { return (T)(object)GetComponentInChildren(typeof(T), false); }
 		public T GetComponentInChildren<T>(bool includeInactive) { return (T)(object)GetComponentInChildren(typeof(T), includeInactive); }
-		public Component GetComponentInChildren(Type type) { return GetComponentInChildren(type, false); }
 		public Component GetComponentInChildren(Type type, bool includeInactive)
 		{
 			foreach (GameObject go in Hierarchy(includeInactive))
@@ -157,7 +155,6 @@ namespace UnityEngine
 
 		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T), false); }
 		public T GetComponentInParent<T>(bool includeInactive) { return (T)(object)GetComponentInParent(typeof(T), includeInactive); }
-		public Component GetComponentInParent(Type type) { return GetComponentInParent(type, false); }
 		public Component GetComponentInParent(Type type, bool includeInactive)
 		{
 			for (Transform t = m_Transform; (object)t != null; t = t.m_Parent)
@@ -198,28 +195,6 @@ namespace UnityEngine
 			foreach (Component c in m_Components.ToArray())
 				if (c is MonoBehaviour && !c.m_Destroyed) any |= Runtime.SendMessageTo((MonoBehaviour)c, methodName, value);
 			if (!any && options == SendMessageOptions.RequireReceiver) Debug.LogError("SendMessage " + methodName + " has no receiver!");
-		}
-
-		// ---- find ----
-		public static GameObject Find(string name)
-		{
-			if (name == null) return null;
-			if (name.Contains("/"))
-			{
-				string path = name.TrimStart('/');
-				string[] parts = path.Split('/');
-				foreach (GameObject root in Runtime.LiveGameObjects())
-				{
-					if ((object)root.m_Transform.m_Parent != null || root.name != parts[0] || !root.activeInHierarchy) continue;
-					if (parts.Length == 1) return root;
-					Transform t = root.m_Transform.Find(string.Join("/", parts, 1, parts.Length - 1));
-					if ((object)t != null && t.gameObject.activeInHierarchy) return t.gameObject;
-				}
-				if (name.StartsWith("/")) return null;
-			}
-			foreach (GameObject go in Runtime.LiveGameObjects())
-				if (go.name == name && go.activeInHierarchy) return go;
-			return null;
 		}
 	}
 }

@@ -10,9 +10,6 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
-		public int tapCount { get; set; }
 		public TouchPhase phase { get; set; }
 	}
 
@@ -25,21 +22,9 @@ namespace UnityEngine
 
 		public static Vector3 mousePosition { get; set; }
 		public static Touch[] touches { get; set; } = new Touch[0];
-		public static int touchCount { get { return touches.Length; } }
-		public static Touch GetTouch(int index) { return touches[index]; }
 		public static bool GetMouseButton(int button) { return s_Buttons.Contains(button); }
 		public static bool GetMouseButtonDown(int button) { return s_Down.Contains(button); }
-		public static bool GetMouseButtonUp(int button) { return s_Up.Contains(button); }
 		public static bool GetKey(KeyCode key) { return s_Keys.Contains(key); }
-
-		// For the Player: press or release a mouse button (Down/Up last until the end of the frame).
-		public static void SetMouseButton(int button, bool pressed)
-		{
-			if (pressed) { if (s_Buttons.Add(button)) s_Down.Add(button); }
-			else if (s_Buttons.Remove(button)) s_Up.Add(button);
-		}
-		// For the Player: hold or release a key (Escape stands for Android's back button).
-		public static void SetKey(KeyCode key, bool pressed) { if (pressed) s_Keys.Add(key); else s_Keys.Remove(key); }
 		internal static void EndFrame() { s_Down.Clear(); s_Up.Clear(); }
 	}
 

@@ -16,8 +16,6 @@ namespace UnityEngine
 		[NonSerialized] string m_Name = "";
 
 		public virtual string name { get { return m_Name; } set { m_Name = value ?? ""; } }
-
-		public int GetInstanceID() { return m_InstanceId; }
 		public override int GetHashCode() { return m_InstanceId; }
 		public override bool Equals(object other)
 		{
@@ -67,7 +65,6 @@ namespace UnityEngine
 
 		// ---- Find ----
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
-		public static T FindObjectOfType<T>(bool includeInactive) where T : Object { return (T)FindObjectOfType(typeof(T), includeInactive); }
 		public static T[] FindObjectsOfType<T>() where T : Object { return FindObjectsOfType(typeof(T)).Cast<T>().ToArray(); }
 		public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object { return FindObjectsOfType(typeof(T), includeInactive).Cast<T>().ToArray(); }
 		public static Object FindObjectOfType(Type type) { return FindObjectOfType(type, false); }
@@ -95,6 +92,5 @@ namespace UnityEngine
 				if (type.IsInstanceOfType(o)) result.Add(o);
 			return result.ToArray();
 		}
-		public static T[] FindObjectsOfTypeAll<T>() where T : Object { return FindObjectsOfType(typeof(T), true).Cast<T>().ToArray(); }
 	}
 }

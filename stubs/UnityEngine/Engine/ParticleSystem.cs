@@ -16,7 +16,6 @@ namespace UnityEngine
 		{
 			public float constant { get; set; }
 			public MinMaxCurve(float constant) : this() { this.constant = constant; }
-			public float Evaluate(float time) { return constant; }
 			public static implicit operator MinMaxCurve(float constant) { return new MinMaxCurve(constant); }
 		}
 
@@ -42,14 +41,8 @@ namespace UnityEngine
 		public struct MainModule
 		{
 			readonly Settings s;
-			internal MainModule(Settings s) { this.s = s; }
 			public float duration { get { return s.Duration; } set { s.Duration = value; } }
 			public bool loop { get { return s.Loop; } set { s.Loop = value; } }
-			public MinMaxCurve startDelay { get { return s.StartDelay; } set { s.StartDelay = value.constant; } }
-			public MinMaxCurve startLifetime { get { return s.StartLifetime; } set { s.StartLifetime = value.constant; } }
-			public float simulationSpeed { get { return s.SimulationSpeed; } set { s.SimulationSpeed = value; } }
-			public bool playOnAwake { get { return s.PlayOnAwake; } set { s.PlayOnAwake = value; } }
-			public int maxParticles { get { return s.MaxParticles; } set { s.MaxParticles = value; } }
 		}
 
 		public struct EmissionModule
@@ -57,7 +50,6 @@ namespace UnityEngine
 			readonly Settings s;
 			internal EmissionModule(Settings s) { this.s = s; }
 			public bool enabled { get { return s.EmissionEnabled; } set { s.EmissionEnabled = value; } }
-			public MinMaxCurve rateOverTime { get { return s.RateOverTime; } set { s.RateOverTime = value.constant; } }
 			public MinMaxCurve rate { get { return s.RateOverTime; } set { s.RateOverTime = value.constant; } }
 		}
 
@@ -80,8 +72,6 @@ namespace UnityEngine
 		[NonSerialized] int m_Emitted;
 
 		Settings S { get { if (m_Settings == null) m_Settings = new Settings(); return m_Settings; } }
-
-		public MainModule main { get { return new MainModule(S); } }
 		public EmissionModule emission { get { return new EmissionModule(S); } }
 		public ShapeModule shape { get { return new ShapeModule(S); } }
 
@@ -97,22 +87,10 @@ namespace UnityEngine
 		bool Finished { get { return !S.Loop && Elapsed >= S.StartDelay + S.Duration + S.StartLifetime; } }
 
 		public bool isPlaying { get { return m_Playing && !m_Paused && !Finished; } }
-		public bool isEmitting { get { return isPlaying && m_Emitting && (S.Loop || Elapsed < S.StartDelay + S.Duration); } }
-		public bool isStopped { get { return !m_Playing || Finished; } }
-		public bool isPaused { get { return m_Paused; } }
 		public float time
 		{
 			get { float e = Math.Max(0f, Elapsed - S.StartDelay); return S.Duration > 0f ? (S.Loop ? e % S.Duration : Math.Min(e, S.Duration)) : 0f; }
 			set { m_Start = Time.time - (value + S.StartDelay) / Math.Max(0.0001f, S.SimulationSpeed); }
-		}
-		public int particleCount
-		{
-			get
-			{
-				if (!isPlaying) return m_Emitted;
-				int emitted = S.EmissionEnabled && m_Emitting ? (int)(S.RateOverTime * Math.Min(Math.Max(0f, Elapsed - S.StartDelay), S.StartLifetime)) : 0;
-				return Math.Min(S.MaxParticles, m_Emitted + emitted);
-			}
 		}
 
 		IEnumerable<ParticleSystem> Systems(bool withChildren)
@@ -144,20 +122,8 @@ namespace UnityEngine
 				if (stopBehavior == ParticleSystemStopBehavior.StopEmittingAndClear) p.m_Emitted = 0;
 			}
 		}
-		public void Pause() { Pause(true); }
-		public void Pause(bool withChildren)
-		{
-			foreach (ParticleSystem p in Systems(withChildren))
-				if (p.m_Playing && !p.m_Paused) { p.m_PausedTime = p.Elapsed; p.m_Paused = true; }
-		}
 		public void Clear() { Clear(true); }
 		public void Clear(bool withChildren) { foreach (ParticleSystem p in Systems(withChildren)) p.m_Emitted = 0; }
-		public bool IsAlive() { return IsAlive(true); }
-		public bool IsAlive(bool withChildren)
-		{
-			foreach (ParticleSystem p in Systems(withChildren)) if (p.isPlaying) return true;
-			return false;
-		}
 		public void Emit(int count) { m_Emitted = Math.Min(S.MaxParticles, m_Emitted + Math.Max(0, count)); }
 	}
 }

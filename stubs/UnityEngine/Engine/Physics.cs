@@ -32,10 +32,6 @@ namespace UnityEngine
 		public Plane(Vector3 inNormal, Vector3 inPoint) { m_Normal = inNormal.normalized; m_Distance = -Vector3.Dot(m_Normal, inPoint); }
 		public Plane(Vector3 inNormal, float d) { m_Normal = inNormal.normalized; m_Distance = d; }
 		public Vector3 normal { get { return m_Normal; } set { m_Normal = value; } }
-		public float distance { get { return m_Distance; } set { m_Distance = value; } }
-		public float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(m_Normal, point) + m_Distance; }
-		public bool GetSide(Vector3 point) { return GetDistanceToPoint(point) > 0f; }
-		public Vector3 ClosestPointOnPlane(Vector3 point) { return point - m_Normal * GetDistanceToPoint(point); }
 		public bool Raycast(Ray ray, out float enter)
 		{
 			float vdot = Vector3.Dot(ray.direction, m_Normal);
@@ -54,7 +50,6 @@ namespace UnityEngine
 		public int value { get { return m_Mask; } set { m_Mask = value; } }
 		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
 		public static implicit operator LayerMask(int intVal) { LayerMask m = new LayerMask(); m.m_Mask = intVal; return m; }
-		public static string LayerToName(int layer) { return layer >= 0 && layer < s_Names.Length ? s_Names[layer] : ""; }
 		public static int NameToLayer(string layerName) { return Array.IndexOf(s_Names, layerName); }
 	}
 
@@ -159,7 +154,6 @@ namespace UnityEngine
 		public Vector2[] points { get { return m_Paths[0]; } set { m_Paths = new[] { value ?? new Vector2[0] }; } }
 		public int pathCount { get { return m_Paths.Length; } set { Array.Resize(ref m_Paths, value); for (int i = 0; i < value; i++) if (m_Paths[i] == null) m_Paths[i] = new Vector2[0]; } }
 		public Vector2[] GetPath(int index) { return m_Paths[index]; }
-		public void SetPath(int index, Vector2[] points) { if (index >= m_Paths.Length) pathCount = index + 1; m_Paths[index] = points; }
 		public override Bounds bounds
 		{
 			get
@@ -189,9 +183,7 @@ namespace UnityEngine
 
 	public static class Physics2D
 	{
-		public const int IgnoreRaycastLayer = 4;
 		public const int DefaultRaycastLayers = -5;
-		public const int AllLayers = -1;
 
 		public static bool queriesHitTriggers { get; set; } = true;
 		public static bool queriesStartInColliders { get; set; } = true;
@@ -215,9 +207,6 @@ namespace UnityEngine
 			RaycastHit2D[] all = RaycastAll(origin, direction, distance, layerMask, minDepth, maxDepth);
 			return all.Length > 0 ? all[0] : new RaycastHit2D();
 		}
-		public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction) { return RaycastAll(origin, direction, float.PositiveInfinity, DefaultRaycastLayers); }
-		public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance) { return RaycastAll(origin, direction, distance, DefaultRaycastLayers); }
-		public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance, int layerMask) { return RaycastAll(origin, direction, distance, layerMask, float.NegativeInfinity, float.PositiveInfinity); }
 		public static RaycastHit2D[] RaycastAll(Vector2 origin, Vector2 direction, float distance, int layerMask, float minDepth, float maxDepth)
 		{
 			Vector2 dir = direction.normalized;
@@ -242,8 +231,6 @@ namespace UnityEngine
 			RaycastHit2D[] all = GetRayIntersectionAll(ray, distance, layerMask);
 			return all.Length > 0 ? all[0] : new RaycastHit2D();
 		}
-		public static RaycastHit2D[] GetRayIntersectionAll(Ray ray) { return GetRayIntersectionAll(ray, float.PositiveInfinity, DefaultRaycastLayers); }
-		public static RaycastHit2D[] GetRayIntersectionAll(Ray ray, float distance) { return GetRayIntersectionAll(ray, distance, DefaultRaycastLayers); }
 		// Each collider lies in the plane z = its transform's z; the ray hits it where it crosses that plane inside the shape.
 		public static RaycastHit2D[] GetRayIntersectionAll(Ray ray, float distance, int layerMask)
 		{
@@ -261,12 +248,6 @@ namespace UnityEngine
 			}
 			hits.Sort((a, b) => a.distance.CompareTo(b.distance));
 			return hits.ToArray();
-		}
-		public static Collider2D OverlapPoint(Vector2 point) { return OverlapPoint(point, DefaultRaycastLayers); }
-		public static Collider2D OverlapPoint(Vector2 point, int layerMask)
-		{
-			foreach (Collider2D c in Live(layerMask)) if (c.OverlapPoint(point)) return c;
-			return null;
 		}
 	}
 }

@@ -68,9 +68,7 @@ namespace UnityEngine
 			JToken v = Get(key);
 			return v != null && v.Type == JTokenType.String ? v.Value<string>() : defaultValue;
 		}
-		public static bool HasKey(string key) { return Get(key) != null; }
 		public static void DeleteKey(string key) { lock (s_Lock) { if (Values.Remove(key)) Save(); } }
-		public static void DeleteAll() { lock (s_Lock) { Values.Clear(); Save(); } }
 		public static void Save()
 		{
 			lock (s_Lock)

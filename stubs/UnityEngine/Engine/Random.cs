@@ -27,13 +27,5 @@ namespace UnityEngine
 				return new Vector2((float)(Math.Cos(a) * r), (float)(Math.Sin(a) * r));
 			}
 		}
-		public static Vector3 onUnitSphere
-		{
-			get
-			{
-				double z = s_Rng.NextDouble() * 2 - 1, a = s_Rng.NextDouble() * Math.PI * 2, r = Math.Sqrt(1 - z * z);
-				return new Vector3((float)(r * Math.Cos(a)), (float)(r * Math.Sin(a)), (float)z);
-			}
-		}
 	}
 }

@@ -10,7 +10,6 @@ namespace UnityEngine
 		bool m_OwnMaterials;
 
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-		public bool isVisible { get { return m_Enabled && (object)gameObject != null && gameObject.activeInHierarchy; } }
 		public int sortingOrder { get; set; }
 		public int sortingLayerID { get; set; }
 		public string sortingLayerName { get { return SortingLayer.IDToName(sortingLayerID); } set { sortingLayerID = SortingLayer.NameToID(value); } }
@@ -45,7 +44,6 @@ namespace UnityEngine
 		public Sprite sprite { get; set; }
 		public Color color { get; set; } = Color.white;
 		public bool flipX { get; set; }
-		public bool flipY { get; set; }
 		public override Bounds bounds
 		{
 			get
@@ -78,6 +76,5 @@ namespace UnityEngine
 		public Color endColor { get; set; } = Color.white;
 		public bool useWorldSpace { get; set; } = true;
 		public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
-		public Vector3 GetPosition(int index) { return m_Positions[index]; }
 	}
 }

@@ -16,9 +16,6 @@ namespace UnityEngine.SceneManagement
 		public int handle { get { return m_Handle; } }
 		SceneManager.SceneData Data { get { return SceneManager.DataFor(m_Handle); } }
 		public string name { get { SceneManager.SceneData d = Data; return d == null ? null : d.Name; } set { SceneManager.SceneData d = Data; if (d != null) d.Name = value; } }
-		public int buildIndex { get { SceneManager.SceneData d = Data; return d == null ? -1 : d.BuildIndex; } }
-		public bool isLoaded { get { SceneManager.SceneData d = Data; return d != null && d.Loaded; } }
-		public bool IsValid() { return Data != null; }
 		public GameObject[] GetRootGameObjects()
 		{
 			List<GameObject> l = new List<GameObject>();

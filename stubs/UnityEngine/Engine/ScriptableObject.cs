@@ -6,19 +6,6 @@ namespace UnityEngine
 	[Serializable]
 	public class ScriptableObject : Object
 	{
-		public static ScriptableObject CreateInstance(string className)
-		{
-			foreach (System.Reflection.Assembly a in AppDomain.CurrentDomain.GetAssemblies())
-			{
-				Type t;
-				try { t = a.GetType(className, false); } catch { continue; }
-				if (t == null)
-					foreach (Type c in Runtime.SafeTypes(a))
-						if (c.Name == className && typeof(ScriptableObject).IsAssignableFrom(c)) { t = c; break; }
-				if (t != null && typeof(ScriptableObject).IsAssignableFrom(t)) return CreateInstance(t);
-			}
-			return null;
-		}
 		public static ScriptableObject CreateInstance(Type type)
 		{
 			ScriptableObject so = CreateUnawakened(type);
@@ -38,7 +25,5 @@ namespace UnityEngine
 			Runtime.SendOptional(so, "OnEnable");
 		}
 		public static T CreateInstance<T>() where T : ScriptableObject { return (T)CreateInstance(typeof(T)); }
-
-		public void SetDirty() { }
 	}
 }

@@ -29,17 +29,10 @@ namespace UnityEngine
 		}
 
 		public static float time { get { return s_Time; } }
-		public static float unscaledTime { get { return s_UnscaledTime; } }
 		public static float deltaTime { get { return s_DeltaTime; } }
 		public static float unscaledDeltaTime { get { return s_UnscaledDeltaTime; } }
 		public static float smoothDeltaTime { get { return s_DeltaTime; } }
-		public static float timeSinceLevelLoad { get { return s_Time - s_LevelLoadTime; } }
 		public static int frameCount { get { return s_FrameCount; } }
 		public static float realtimeSinceStartup { get { return (float)s_Real.Elapsed.TotalSeconds + s_RealOffset; } }
-		public static float timeScale
-		{
-			get { return s_TimeScale; }
-			set { s_TimeScale = value < 0f ? 0f : value; }
-		}
 	}
 }

@@ -23,23 +23,6 @@ namespace UnityEngine
 		public void AddField(string fieldName, string value) { AddField(fieldName, value, Encoding.UTF8); }
 		public void AddField(string fieldName, string value, Encoding e) { m_Fields.Add(new Field { Name = fieldName, Data = e.GetBytes(value ?? ""), MimeType = "text/plain; charset=\"utf-8\"" }); }
 		public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture)); }
-		public void AddBinaryData(string fieldName, byte[] contents) { AddBinaryData(fieldName, contents, null, null); }
-		public void AddBinaryData(string fieldName, byte[] contents, string fileName) { AddBinaryData(fieldName, contents, fileName, null); }
-		public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
-		{
-			m_Multipart = true;
-			m_Fields.Add(new Field { Name = fieldName, Data = contents ?? new byte[0], FileName = fileName ?? fieldName + ".dat", MimeType = mimeType ?? "application/octet-stream" });
-		}
-
-		public Dictionary<string, string> headers
-		{
-			get
-			{
-				Dictionary<string, string> h = new Dictionary<string, string>();
-				h["Content-Type"] = m_Multipart ? "multipart/form-data; boundary=\"" + m_Boundary + "\"" : "application/x-www-form-urlencoded";
-				return h;
-			}
-		}
 
 		public byte[] data
 		{

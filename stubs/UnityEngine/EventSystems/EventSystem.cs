@@ -7,11 +7,6 @@ namespace UnityEngine.EventSystems
 
 		GameObject m_CurrentSelected;
 
-		public GameObject currentSelectedGameObject
-		{
-			get { return m_CurrentSelected; }
-		}
-
 		public void SetSelectedGameObject(GameObject selected)
 		{
 			m_CurrentSelected = selected;

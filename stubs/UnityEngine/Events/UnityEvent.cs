@@ -30,11 +30,6 @@ namespace UnityEngine.Events
 			if (call != null) Calls.Add(call);
 		}
 
-		protected void RemoveCall(Delegate call)
-		{
-			Calls.RemoveAll(c => c.Equals(call));
-		}
-
 		protected Delegate[] GetCalls()
 		{
 			return Calls.ToArray();
@@ -45,7 +40,6 @@ namespace UnityEngine.Events
 	public class UnityEvent : UnityEventBase
 	{
 		public void AddListener(UnityAction call) { AddCall(call); }
-		public void RemoveListener(UnityAction call) { RemoveCall(call); }
 
 		public void Invoke()
 		{
@@ -57,7 +51,6 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0> call) { AddCall(call); }
-		public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
 
 		public void Invoke(T0 arg0)
 		{
@@ -69,7 +62,6 @@ namespace UnityEngine.Events
 	public class UnityEvent<T0, T1> : UnityEventBase
 	{
 		public void AddListener(UnityAction<T0, T1> call) { AddCall(call); }
-		public void RemoveListener(UnityAction<T0, T1> call) { RemoveCall(call); }
 
 		public void Invoke(T0 arg0, T1 arg1)
 		{

@@ -31,20 +31,5 @@ namespace UnityEngine
 		{
 			get { return m_Camera != null ? m_Camera.pixelRect : new Rect(0f, 0f, Screen.width, Screen.height); }
 		}
-
-		/// <summary>The outermost canvas this one sits in (itself when it has none above).</summary>
-		public Canvas rootCanvas
-		{
-			get
-			{
-				Canvas root = this;
-				for (Transform t = transform.parent; t != null; t = t.parent)
-				{
-					Canvas canvas = t.GetComponent<Canvas>();
-					if (canvas != null) root = canvas;
-				}
-				return root;
-			}
-		}
 	}
 }

@@ -20,17 +20,6 @@ namespace UnityEngine.UI
 			set { m_Placeholder = value; UpdateLabel(); }
 		}
 
-		/// <summary>0 means no limit; a longer text is cut, as typing stops at the limit.</summary>
-		public int characterLimit
-		{
-			get { return m_CharacterLimit; }
-			set
-			{
-				m_CharacterLimit = Math.Max(0, value);
-				if (m_CharacterLimit > 0 && m_Text.Length > m_CharacterLimit) text = m_Text;
-			}
-		}
-
 		public TChangeEvent onValueChanged
 		{
 			get { return m_OnValueChanged ?? (m_OnValueChanged = new TChangeEvent()); }

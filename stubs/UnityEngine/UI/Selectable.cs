@@ -6,18 +6,11 @@ namespace UnityEngine.UI
 	[System.Serializable]
 	public struct ColorBlock
 	{
-		public Color normalColor;
-		public Color highlightedColor;
-		public Color pressedColor;
-		public Color disabledColor;
 	}
 
 	[System.Serializable]
 	public struct SpriteState
 	{
-		public Sprite highlightedSprite;
-		public Sprite pressedSprite;
-		public Sprite disabledSprite;
 	}
 
 	public class Selectable : UIBehaviour

@@ -33,16 +33,6 @@ namespace JALMELIO.Observation
             }
         }
 
-        public void Remove(ITransactional transactional)
-        {
-            members.Remove(transactional);
-        }
-
-        public int Count
-        {
-            get { return members.Count; }
-        }
-
         /// <summary>
         /// True when at least one member began a transaction because of this call.
         /// </summary>

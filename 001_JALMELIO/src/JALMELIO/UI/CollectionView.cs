@@ -21,11 +21,6 @@ namespace JALMELIO.UI
         private readonly Dictionary<BasePoolableObject, int> itemIndices = new Dictionary<BasePoolableObject, int>();
         private readonly HashSet<BasePoolableObject> wiredItems = new HashSet<BasePoolableObject>();
 
-        public int ItemCount
-        {
-            get { return items.Count; }
-        }
-
         private Transform Content
         {
             get { return content != null ? content : transform; }

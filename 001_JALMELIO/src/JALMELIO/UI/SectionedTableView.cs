@@ -42,11 +42,6 @@ namespace JALMELIO.UI
             }
         }
 
-        public float ContentHeight
-        {
-            get { return contentHeight; }
-        }
-
         public void ReloadData()
         {
             foreach (TableViewCell cell in cells)
