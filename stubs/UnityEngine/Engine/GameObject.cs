@@ -96,7 +96,7 @@ namespace UnityEngine
 			if (componentType.IsAbstract || componentType.IsInterface) throw new ArgumentException("Cannot add an abstract component " + componentType.Name);
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (t != null && !t.IsAbstract && FindComponent(t) == null) AddComponent(t);
+					if (t != null && !t.IsAbstract && FindComponent(t) == null) { if (m_Blank) BlankAssets.AddBlank(this, t); else AddComponent(t); }
 			Component c = Runtime.CreateComponent(componentType);
 			c.m_GameObject = this;
 			c.name = name;
