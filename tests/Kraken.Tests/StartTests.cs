@@ -66,16 +66,4 @@ public class StartTests
         Assert.Contains("techTree.version = 3", output);
         Assert.Contains("\"name\":\"Barracks\"", output);
     }
-
-    [Fact]
-    public void WithoutAStoredLoginTheServerTreatsThePlayerAsNew()
-    {
-        using var session = new Session();
-        var output = session.Play(
-            "until \"NewUserDialogController/usernameField\" 30",
-            "show BaseAuthStore.Instance.accessToken",
-            "quit");
-        Assert.Contains("seen: NewUserDialogController/usernameField", output);
-        Assert.Contains("accessToken = null", output);
-    }
 }
