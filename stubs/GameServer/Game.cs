@@ -49,7 +49,9 @@ public partial class Game
         newGameState = Load("new_game_state");
         foreach (var user in users)
         {
-            states[user["userId"].ToString()] = Load("game_state_" + user["userId"]);
+            // A player with no state file of its own (one that others only meet) starts as a new player does.
+            var file = Path.Combine(dataDir, "game_state_" + user["userId"] + ".json");
+            states[user["userId"].ToString()] = File.Exists(file) ? Load("game_state_" + user["userId"]) : newGameState.DeepClone().AsObject();
         }
         AddRoutes();
         AddSessionRoutes();
