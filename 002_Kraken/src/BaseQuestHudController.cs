@@ -44,7 +44,8 @@ public abstract class BaseQuestHudController : MonoBehaviour
         {
             factory.StartFactory(this);
         }
-        ResetTimedUpdate(questInfoProcessingInterval);
+        // OnEnable ran before Start, when the HUD was not started yet: what it starts runs now.
+        OnEnable();
     }
 
     protected virtual void OnEnable()

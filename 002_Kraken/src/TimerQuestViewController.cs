@@ -15,8 +15,8 @@ public class TimerQuestViewController : MonoBehaviour
     public Image background;
     public Outline stroke;
     public TimerQuestProgressBarController progressBar;
-    public GameObject startButton;
-    public GameObject collectButton;
+    public Button startButton;
+    public Button collectButton;
 
     private TimerQuestDialogController parent;
     private TimerQuestDialogController.ViewState viewState;
@@ -73,11 +73,11 @@ public class TimerQuestViewController : MonoBehaviour
         bool finished = Finished;
         if (startButton != null)
         {
-            startButton.SetActive(!quest.Started);
+            startButton.gameObject.SetActive(!quest.Started);
         }
         if (collectButton != null)
         {
-            collectButton.SetActive(finished);
+            collectButton.gameObject.SetActive(finished);
         }
         if (progressBar != null)
         {
@@ -92,7 +92,7 @@ public class TimerQuestViewController : MonoBehaviour
     private void Update()
     {
         // The card turns to collect by itself when the quest's time is up.
-        if (quest != null && collectButton != null && !collectButton.activeSelf && Finished)
+        if (quest != null && collectButton != null && !collectButton.gameObject.activeSelf && Finished)
         {
             Refresh();
         }
@@ -140,7 +140,7 @@ public class TimerQuestViewController : MonoBehaviour
             ActivityIndicatorController.StopActivityIndicator(requester);
             if (collectButton != null)
             {
-                collectButton.SetActive(false);
+                collectButton.gameObject.SetActive(false);
             }
         }, KrakenUtility.GetDefaultFailureCallback(requester));
     }

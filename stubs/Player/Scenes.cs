@@ -33,6 +33,50 @@ public static class Scenes
             // The dialog's second button, for a player who has an account: no field names it.
             Button(dialog.transform, "loginButton", "Log in").onClick.AddListener(dialog.OnLogin);
         });
+        // The quest HUDs: a tap on the HUD, the speech bubble's and the goal's collect buttons, the goal's go-to button.
+        BlankAssets.RegisterPrefab<StoryQuestHudController>(hud =>
+        {
+            Tap(hud.content).AddListener(hud.OnDisplayClicked);
+            hud.speechBubbleController.collectButton.onClick.AddListener(hud.OnCollectClicked);
+        });
+        BlankAssets.RegisterPrefab<CityGoalHUDController>(hud =>
+        {
+            Tap(hud.content).AddListener(hud.OnDisplayClicked);
+            hud.collectButton.onClick.AddListener(hud.OnCollectButton);
+            hud.goalButton.onClick.AddListener(hud.OnCityGoalButtonClick);
+        });
+        BlankAssets.RegisterPrefab<TaskInfoCityBriefViewController>(cell =>
+        {
+            cell.viewDetailsButton.onClick.AddListener(cell.OnViewDetails);
+            cell.startButton.onClick.AddListener(cell.OnStartQuest);
+            cell.cancelButton.onClick.AddListener(cell.OnCancelQuest);
+            cell.collectButton.onClick.AddListener(cell.OnCollectQuest);
+        });
+        BlankAssets.RegisterPrefab<TimerQuestViewController>(card =>
+        {
+            card.startButton.onClick.AddListener(card.OnStartClicked);
+            card.collectButton.onClick.AddListener(card.OnCollectClicked);
+        });
+        BlankAssets.RegisterPrefab<TimerQuestDialogController>(dialog =>
+        {
+            dialog.cityTimerQuestToggle.onValueChanged.AddListener(on => { if (on) dialog.ShowCityTimerQuests(); });
+            dialog.clanTimerQuestToggle.onValueChanged.AddListener(on => { if (on) dialog.ShowClanTimerQuests(); });
+        });
+        BlankAssets.RegisterPrefab<LeaderboardDialogController>(dialog =>
+        {
+            foreach (var tab in new[] { dialog.userPowerTab, dialog.groupPowerTab, dialog.userTroopKillTab })
+            {
+                tab.tab.onValueChanged.AddListener(dialog.OnTabClicked);
+                tab.tab.group = dialog.userPowerTab.tab.group ?? dialog.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
+                tab.AddTabView(tab.tableView.gameObject);
+            }
+        });
+    }
+
+    /// <summary>The click event of a part that the player taps as a whole (a button on it).</summary>
+    static UnityEngine.Events.UnityEvent Tap(GameObject part)
+    {
+        return (part.GetComponent<UnityEngine.UI.Button>() ?? part.AddComponent<UnityEngine.UI.Button>()).onClick;
     }
 
     /// <summary>A labelled button child of the prefab, found again in a copy of it.</summary>
@@ -96,6 +140,11 @@ public static class Scenes
             overlay.subscriptionConfig.title = "Connection Lost";
             overlay.subscriptionConfig.message = "Reconnecting to the server...";
         }
+        // The quest HUDs on the screen: the story quests' (with the factory of its drivers) and the city goal's.
+        var storyHud = Spawn<StoryQuestHudController>("StoryQuestHud");
+        storyHud.gameObject.AddComponent<StoryQuestDriverFactory>();
+        storyHud.transform.SetParent(screen.transform, false);
+        Spawn<CityGoalHUDController>("CityGoalHud").transform.SetParent(screen.transform, false);
         Spawn<TutorialController>("Tutorial");
         Spawn<PollController>("PollController");
         Spawn<SubscriptionController>("SubscriptionController");
