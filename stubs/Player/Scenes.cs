@@ -45,6 +45,21 @@ public static class Scenes
             hud.collectButton.onClick.AddListener(hud.OnCollectButton);
             hud.goalButton.onClick.AddListener(hud.OnCityGoalButtonClick);
         });
+        BlankAssets.RegisterPrefab<EventQuestHudController>(hud =>
+        {
+            Tap(hud.content).AddListener(hud.OnDisplayClicked);
+            hud.speechBubbleController.collectButton.onClick.AddListener(hud.OnCollectClicked);
+        });
+        BlankAssets.RegisterPrefab<TaskListItemController>(card =>
+        {
+            Tap(card.gameObject).AddListener(card.OnViewDetails);
+            card.collectButton.onClick.AddListener(card.OnCollect);
+            card.joinClanButton.onClick.AddListener(card.OnFindClan);
+        });
+        Back<TaskDetailsDialogController>();
+        Back<CityGoalDialogController>();
+        Back<TaskListDialogController>();
+        Back<CompetitionDetailDialogController>();
         BlankAssets.RegisterPrefab<TaskInfoCityBriefViewController>(cell =>
         {
             cell.viewDetailsButton.onClick.AddListener(cell.OnViewDetails);
@@ -61,6 +76,7 @@ public static class Scenes
         {
             dialog.cityTimerQuestToggle.onValueChanged.AddListener(on => { if (on) dialog.ShowCityTimerQuests(); });
             dialog.clanTimerQuestToggle.onValueChanged.AddListener(on => { if (on) dialog.ShowClanTimerQuests(); });
+            Tap(dialog.dialogBackButton).AddListener(dialog.OnBackButtonClicked);
         });
         BlankAssets.RegisterPrefab<LeaderboardDialogController>(dialog =>
         {
@@ -70,7 +86,14 @@ public static class Scenes
                 tab.tab.group = dialog.userPowerTab.tab.group ?? dialog.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
                 tab.AddTabView(tab.tableView.gameObject);
             }
+            dialog.backButton.onClick.AddListener(dialog.OnBackButtonClicked);
         });
+    }
+
+    /// <summary>The dialog's back button.</summary>
+    static void Back<T>() where T : KrakenDialogController
+    {
+        BlankAssets.RegisterPrefab<T>(dialog => Tap(dialog.dialogBackButton).AddListener(dialog.OnBackButtonClicked));
     }
 
     /// <summary>The click event of a part that the player taps as a whole (a button on it).</summary>
@@ -140,11 +163,15 @@ public static class Scenes
             overlay.subscriptionConfig.title = "Connection Lost";
             overlay.subscriptionConfig.message = "Reconnecting to the server...";
         }
-        // The quest HUDs on the screen: the story quests' (with the factory of its drivers) and the city goal's.
+        // The quest HUDs on the screen: the story quests' (with the factory of its drivers), the city goal's and the competitions'.
         var storyHud = Spawn<StoryQuestHudController>("StoryQuestHud");
         storyHud.gameObject.AddComponent<StoryQuestDriverFactory>();
         storyHud.transform.SetParent(screen.transform, false);
         Spawn<CityGoalHUDController>("CityGoalHud").transform.SetParent(screen.transform, false);
+        var eventHud = Spawn<EventQuestHudController>("EventQuestHud");
+        var competitions = eventHud.gameObject.AddComponent<EventQuestCompetitionDriverFactory>();
+        competitions.beginningWarningTime = competitions.endingWarningTime = 3600; // a warning an hour ahead
+        eventHud.transform.SetParent(screen.transform, false);
         Spawn<TutorialController>("Tutorial");
         Spawn<PollController>("PollController");
         Spawn<SubscriptionController>("SubscriptionController");

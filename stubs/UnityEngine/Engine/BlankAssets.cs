@@ -113,7 +113,9 @@ namespace UnityEngine
 		{
 			foreach (FieldInfo f in Cloner.Fields(type))
 			{
-				if (f.DeclaringType.Assembly == s_EngineAssembly) continue;
+				// The engine's own serialized parts are left as its components make them, but for a scroll view's content
+				// and an image's sprite.
+				if (f.DeclaringType.Assembly == s_EngineAssembly && f.FieldType != typeof(RectTransform) && f.FieldType != typeof(Sprite)) continue;
 				if (!Cloner.IsSerialized(f)) continue;
 				yield return f;
 			}
@@ -221,6 +223,14 @@ namespace UnityEngine
 			{
 				if ((object)owner == null) return null;
 				if (depth > MaxDepth || s_Made >= MaxObjects) return null;
+				// A reference back to a component of the prefab's own objects above (a view naming its controller) points
+				// there, as in a prefab file, instead of holding a new copy of that component.
+				if (ft.Assembly != s_EngineAssembly)
+					for (Transform up = owner.transform; (object)up != null; up = up.parent)
+					{
+						Component above = up.gameObject.m_Blank ? up.gameObject.FindComponent(ft) : null;
+						if ((object)above != null) return above;
+					}
 				if (ft.IsAbstract) ft = ConcreteEngineType(ft);
 				if (ft == null || ft.IsAbstract || ft.IsInterface) return null;
 				s_Made++;
