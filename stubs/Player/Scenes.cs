@@ -34,22 +34,14 @@ public static class Scenes
             Button(dialog.transform, "loginButton", "Log in").onClick.AddListener(dialog.OnLogin);
         });
         // The quest HUDs: a tap on the HUD, the speech bubble's and the goal's collect buttons, the goal's go-to button.
-        BlankAssets.RegisterPrefab<StoryQuestHudController>(hud =>
-        {
-            Tap(hud.content).AddListener(hud.OnDisplayClicked);
-            hud.speechBubbleController.collectButton.onClick.AddListener(hud.OnCollectClicked);
-        });
+        QuestHud<StoryQuestHudController>();
         BlankAssets.RegisterPrefab<CityGoalHUDController>(hud =>
         {
             Tap(hud.content).AddListener(hud.OnDisplayClicked);
             hud.collectButton.onClick.AddListener(hud.OnCollectButton);
             hud.goalButton.onClick.AddListener(hud.OnCityGoalButtonClick);
         });
-        BlankAssets.RegisterPrefab<EventQuestHudController>(hud =>
-        {
-            Tap(hud.content).AddListener(hud.OnDisplayClicked);
-            hud.speechBubbleController.collectButton.onClick.AddListener(hud.OnCollectClicked);
-        });
+        QuestHud<EventQuestHudController>();
         BlankAssets.RegisterPrefab<TaskListItemController>(card =>
         {
             Tap(card.gameObject).AddListener(card.OnViewDetails);
@@ -87,6 +79,16 @@ public static class Scenes
                 tab.AddTabView(tab.tableView.gameObject);
             }
             dialog.backButton.onClick.AddListener(dialog.OnBackButtonClicked);
+        });
+    }
+
+    /// <summary>A quest HUD speaking through its speech bubble: a tap on it and the bubble's collect button.</summary>
+    static void QuestHud<T>() where T : BaseQuestHudController
+    {
+        BlankAssets.RegisterPrefab<T>(hud =>
+        {
+            Tap(hud.content).AddListener(hud.OnDisplayClicked);
+            hud.speechBubbleController.collectButton.onClick.AddListener(hud.OnCollectClicked);
         });
     }
 

@@ -1,0 +1,184 @@
+using Xunit;
+
+/// <summary>Jobs 27 to 30: quests, duration quests, competitions and leaderboards, from the city's screen.</summary>
+public class QuestTests
+{
+    const string Aldric = "aldric-refresh-token";
+    const string StoryList = "Screen/dialogContainer/TaskDetailsDialogController/contentView/taskInfoCityBriefPrefab(Clone)";
+
+    static string After(string output, string command) => output.Substring(output.LastIndexOf("> " + command));
+
+    [Fact]
+    public void StoryQuestsAndCityGoalsAreCollectedAndStartedAndAnUnfinishedGoalIsTurnedAway()
+    {
+        using var session = new Session();
+        var output = session.PlayAs(Aldric,
+            "until \"The Lost Crown Part 1 has completed!\" 60",
+            "press StoryQuestHud/speechBubbleController/collectButton",
+            "frames 3",
+            "list",
+            "press StoryQuestHud/content",
+            "wait 1",
+            "press startButton",
+            "wait 1",
+            "list",
+            "press dialogBackButton",
+            "press CityGoalHud/content",
+            "wait 1",
+            "press collectButton",
+            "wait 1",
+            "press dialogBackButton",
+            "press CityGoalHud/collectButton",
+            "wait 1",
+            "list",
+            "show BankStore.Instance.bankAccountAmounts",
+            "quit");
+        // The story quest's 25 jewels burst into the HUD and reach the bank; its second part begins.
+        Assert.Contains("jewelAmountTextPool/container/poolableObject(Clone): \"25\"", output);
+        Assert.Contains("bankAccountAmounts = {\"2\":175}", output);
+        // The second story quest is started from the list: its start button is gone.
+        Assert.Contains(StoryList + "/taskSubtitleText: \"The Harbour Watch\"", output);
+        Assert.DoesNotContain(StoryList + "/startButton", After(output, "press startButton"));
+        var log = session.ServerLog;
+        Assert.Contains("POST game/quests/collect_story_quest_rewards/ 200", log);
+        Assert.Contains("POST game/quests/start_story_quest/ 200", log);
+        Assert.Contains("POST game/quests/collect_city_quest_rewards/ 200", log);
+        // The goal's button stays after its level is collected: pressed again, the goal is not finished.
+        Assert.Contains("POST game/quests/collect_city_quest_rewards/ 400", log);
+        Assert.Contains("message: \"Raise a Farm is not finished\"", After(output, "list"));
+    }
+
+    [Fact]
+    public void DurationQuestsStartRunTheirTimeAndAreCollected()
+    {
+        using var session = new Session();
+        var output = session.PlayAs(Aldric,
+            "until \"CityBuilding_1_3\" 60",
+            "call ActionMenuController.OnTimerQuestButtonClick",
+            "until \"Escort the Merchant\" 10",
+            "press startButton",
+            "until \"timerQuestViewPrefab(Clone)/collectButton\" 10",
+            "press collectButton",
+            "wait 1",
+            "list",
+            "press clanTimerQuestToggle",
+            "wait 1",
+            "list",
+            "quit");
+        var collected = After(output, "press collectButton");
+        Assert.DoesNotContain("Escort the Merchant", collected.Substring(0, collected.IndexOf("> press clanTimerQuestToggle")));
+        Assert.Contains("cityQuestMount/timerQuestViewPrefab(Clone)/titleText: \"Clear the Old Mine\"", collected);
+        Assert.Matches("cityRefreshTimerMount/refreshTimerPrefab\\(Clone\\)/counter: \"59m", output);
+        Assert.Contains("clanQuestMount/timerQuestViewPrefab(Clone)/titleText: \"Hold the Walls\"", After(output, "list"));
+        var log = session.ServerLog;
+        Assert.Contains("POST game/duration_quests/start_city_quest/ 200", log);
+        Assert.Contains("POST game/duration_quests/collect_city_quest/ 200", log);
+    }
+
+    [Fact]
+    public void CompetitionsAreListedCollectedAndDetailed()
+    {
+        using var session = new Session();
+        var output = session.PlayAs(Aldric,
+            "until \"Monster Hunt is ending soon!\" 60",
+            "press EventQuestHud/content",
+            "wait 1",
+            "list",
+            "press collectButton",
+            "frames 3",
+            "list",
+            "wait 2",
+            "show CompetitionStore.Instance.competitionProgresses",
+            "press Monster Hunt",
+            "wait 1",
+            "list",
+            "quit");
+        Assert.Contains("taskCardPrefab(Clone)/messageText: \"Bronze Complete!\"", output);
+        Assert.Contains("taskCardPrefab(Clone)/lowerRightMessage: \"5th Place\"", output);
+        Assert.Contains("goldAmountTextPool/container/poolableObject(Clone): \"300\"", output);
+        Assert.Contains("\"501\":{\"gameId\":19,\"userId\":1,\"competitionInstanceId\":501,\"classId\":1,\"divisionId\":1,\"participantId\":9001,\"state\":0,\"levelsCollected\":[1],\"uncollectedLevels\":[]", output);
+        var details = After(output, "list");
+        Assert.Contains("overviewPrefab/title: \"Monster Hunt\"", details);
+        Assert.Contains("tierRewardsPrefab/rowControllerPrefab(Clone)/title: \"100 PTS\"", details);
+        Assert.Contains("POST game/competition/collect_rewards/ 200", session.ServerLog);
+    }
+
+    [Fact]
+    public void TheLeaderboardsRankThePlayersAndTheClans()
+    {
+        using var session = new Session();
+        var output = session.PlayAs(Aldric,
+            "until \"CityBuilding_1_3\" 60",
+            "call TopHudController.OnProfileClicked",
+            "wait 1",
+            "call ProfileDialogController.OnLeaderboardButtonClicked",
+            "wait 1",
+            "list",
+            "press groupPowerTab/tab",
+            "wait 1",
+            "list",
+            "press userTroopKillTab/tab",
+            "wait 1",
+            "list",
+            "quit");
+        const string Row = "Screen/dialogContainer/LeaderboardDialogController/{0}/tableView/m_Content/leaderboardItemPrefab(Clone)/{1}";
+        var shown = output.Substring(output.IndexOf("> list"));
+        Assert.Contains(string.Format(Row, "userPowerTab", "subtitle: \"Might: 4,800\""), shown);
+        Assert.Contains(string.Format(Row, "groupPowerTab", "title: \"<color=#00000000>[IWF]</color> <color=#00000000>Iron Wolves</color>\""), shown);
+        Assert.Contains(string.Format(Row, "groupPowerTab", "subtitle: \"Might: 7,900\""), shown);
+        Assert.Contains(string.Format(Row, "userTroopKillTab", "subtitle: \"Troop Kills: 990\""), shown);
+        Assert.Contains(string.Format(Row, "userTroopKillTab", "rank: \"4.\""), shown);
+        var log = session.ServerLog;
+        Assert.Contains("POST game/leaderboard/get_user_power_leaderboard/ 200", log);
+        Assert.Contains("POST game/leaderboard/get_group_power_leaderboard/ 200", log);
+        Assert.Contains("POST game/leaderboard/get_user_troopkill_leaderboard/ 200", log);
+    }
+}
+
+/// <summary>The quest rules the HUDs and lists rest on.</summary>
+public class QuestRuleTests
+{
+    [Fact]
+    public void ProgressMessagesComeOnlyWhenAThresholdIsCrossed()
+    {
+        var properties = new BaseQuestProperties { displayProgress = true, progressThresholds = new List<ulong> { 10, 20 } };
+        Assert.True(properties.AreInDifferentThresholds(5, 15));
+        Assert.False(properties.AreInDifferentThresholds(12, 18));
+        Assert.True(properties.AreInDifferentThresholds(12, 20));
+        Assert.False(properties.AreInDifferentThresholds(15, 5));
+        Assert.False(new BaseQuestProperties { displayProgress = false }.AreInDifferentThresholds(1, 50));
+        Assert.True(new BaseQuestProperties { displayProgress = true }.AreInDifferentThresholds(1, 2));
+    }
+
+    [Fact]
+    public void RewardsArePendingForAnUncollectedLevelOrADoneGoal()
+    {
+        var goal = new CityQuest { visibleScore = 3, visibleRequiredScore = 10, visibleLevel = 1 };
+        Assert.False(goal.completed);
+        Assert.False(goal.rewardsPending);
+        goal.visibleScore = 10;
+        Assert.True(goal.completed);
+        Assert.True(goal.rewardsPending);
+        goal.completedLevel = 1;
+        Assert.False(goal.rewardsPending);
+        var story = new StoryQuest { maxLevel = 2, completedLevel = 1, uncollectedLevel = 1 };
+        Assert.True(story.rewardsPending);
+        Assert.False(story.completed);
+        Assert.True(story.startable);
+        Assert.False(story.cancellable);
+    }
+
+    [Fact]
+    public void AnUpdateKeepsTheQuestListsItLacks()
+    {
+        var info = new QuestInfo { cityQuests = new List<CityQuest> { new CityQuest { questInstanceId = 101 } }, lastUpdated = 5 };
+        var update = new QuestInfo { storyQuests = new List<StoryQuest> { new StoryQuest { questInstanceId = 201 } } };
+        Assert.False(info.Equals(update));
+        info.Update(update);
+        Assert.Equal(101, info.cityQuests.Single().questInstanceId);
+        Assert.Equal(201, info.storyQuests.Single().questInstanceId);
+        Assert.Equal(5, info.lastUpdated);
+        var same = new QuestInfo { cityQuests = new List<CityQuest> { new CityQuest { questInstanceId = 101 } }, storyQuests = new List<StoryQuest> { new StoryQuest { questInstanceId = 201 } }, lastUpdated = 5 };
+        Assert.True(info.Equals(same));
+    }
+}
