@@ -124,12 +124,8 @@ public class StoryQuestDriver : BaseQuestDriver
 
     #region Handle server requests
 
-    /// <summary>
-    /// Tapping the story quest HUD opens the story quests' list, where they are started and collected.
-    /// </summary>
     public override void OnClick()
     {
-        KrakenScreenController.Instance.ShowDialog<TaskDetailsDialogController>(QuestType.STORY_QUEST, BaseQuest.GetQuestTypeName(QuestType.STORY_QUEST));
     }
 
     public override void OnCollect(GameObject caller, RewardBurstingCollectingAnimationControllerDriver rewardBurstingDriver)

@@ -4,12 +4,11 @@ using Xunit;
 public class QuestTests
 {
     const string Aldric = "aldric-refresh-token";
-    const string StoryList = "Screen/dialogContainer/TaskDetailsDialogController/contentView/taskInfoCityBriefPrefab(Clone)";
 
     static string After(string output, string command) => output.Substring(output.LastIndexOf("> " + command));
 
     [Fact]
-    public void StoryQuestsAndCityGoalsAreCollectedAndStartedAndAnUnfinishedGoalIsTurnedAway()
+    public void StoryQuestsAndCityGoalsAreCollectedAndAnUnfinishedGoalIsTurnedAway()
     {
         using var session = new Session();
         var output = session.PlayAs(Aldric,
@@ -17,12 +16,6 @@ public class QuestTests
             "press StoryQuestHud/speechBubbleController/collectButton",
             "frames 3",
             "list",
-            "press StoryQuestHud/content",
-            "wait 1",
-            "press startButton",
-            "wait 1",
-            "list",
-            "press dialogBackButton",
             "press CityGoalHud/content",
             "wait 1",
             "press collectButton",
@@ -33,15 +26,11 @@ public class QuestTests
             "list",
             "show BankStore.Instance.bankAccountAmounts",
             "quit");
-        // The story quest's 25 jewels burst into the HUD and reach the bank; its second part begins.
+        // The story quest's 25 jewels burst into the HUD and reach the bank.
         Assert.Contains("jewelAmountTextPool/container/poolableObject(Clone): \"25\"", output);
         Assert.Contains("bankAccountAmounts = {\"2\":175}", output);
-        // The second story quest is started from the list: its start button is gone.
-        Assert.Contains(StoryList + "/taskSubtitleText: \"The Harbour Watch\"", output);
-        Assert.DoesNotContain(StoryList + "/startButton", After(output, "press startButton"));
         var log = session.ServerLog;
         Assert.Contains("POST game/quests/collect_story_quest_rewards/ 200", log);
-        Assert.Contains("POST game/quests/start_story_quest/ 200", log);
         Assert.Contains("POST game/quests/collect_city_quest_rewards/ 200", log);
         // The goal's button stays after its level is collected: pressed again, the goal is not finished.
         Assert.Contains("POST game/quests/collect_city_quest_rewards/ 400", log);
