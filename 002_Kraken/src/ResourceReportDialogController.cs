@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Text;
 using TMPro;
 
@@ -17,35 +16,14 @@ public class ResourceReportDialogController : KrakenDialogController
     public TMP_Text messageText;
     public TMP_Text resourcesText;
 
-    private Notice notice;
-
     public override void Setup(params object[] args)
     {
-        notice = args.Length > 0 ? args[0] as Notice : null;
-        if (notice == null)
-        {
-            return;
-        }
-        if (titleText != null)
-        {
-            titleText.text = "Resources Received!";
-        }
-        if (senderText != null)
-        {
-            senderText.text = notice.fromUsername;
-        }
-        if (timeText != null)
-        {
-            timeText.text = notice.timestamp.TimestampToTimeSince();
-        }
-        if (messageText != null)
-        {
-            messageText.text = notice.message;
-        }
-        if (resourcesText != null)
-        {
-            resourcesText.text = DescribeResources(notice);
-        }
+        Notice notice = args[0] as Notice;
+        titleText.text = "Resources Received!";
+        senderText.text = notice.fromUsername;
+        timeText.text = notice.timestamp.TimestampToTimeSince();
+        messageText.text = notice.message;
+        resourcesText.text = DescribeResources(notice);
     }
 
     /// <summary>

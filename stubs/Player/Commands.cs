@@ -1,6 +1,6 @@
 // Part of the Player: the typed commands that stand for a player's touches.
 //   list                      what is on screen: active objects with their texts, buttons and input fields
-//   press NAME|TEXT           presses the active button whose object path ends with NAME or whose label is TEXT
+//   press NAME|TEXT[#N]       presses the active button whose object path ends with NAME or whose label is TEXT (the Nth)
 //   type NAME TEXT            types TEXT into the active input field whose path ends with NAME
 //   call TYPE.METHOD [ARG..]  calls a public method of an active component, as an editor-wired button would
 //   frames N | wait SECONDS   runs frames (each takes one frame time of real time)
@@ -143,6 +143,7 @@ public class Commands
                     case TMP_Text text when !string.IsNullOrEmpty(text.text): output.AppendLine($"{path}: \"{text.text}\""); break;
                     case Text text when !string.IsNullOrEmpty(text.text): output.AppendLine($"{path}: \"{text.text}\""); break;
                     case GradientButton gradient when !gradient.Actionable: output.AppendLine($"{path} [button, not actionable]"); break;
+                    case Toggle toggle: output.AppendLine($"{path} [toggle {(toggle.isOn ? "on" : "off")}]"); break;
                     case Button button: output.AppendLine($"{path} [button{(button.interactable ? "" : ", not interactable")}]"); break;
                 }
             }
@@ -150,12 +151,12 @@ public class Commands
         return output.ToString();
     }
 
-    static T Find<T>(string name, Func<T, GameObject, bool> extra = null) where T : Component
+    static T Find<T>(string name, Func<T, GameObject, bool> extra = null, int skip = 0) where T : Component
     {
         foreach (var (path, gameObject) in Active())
         {
             var component = gameObject.GetComponents<T>().FirstOrDefault();
-            if (component != null && (path == name || path.EndsWith("/" + name) || (extra != null && extra(component, gameObject))))
+            if (component != null && (path == name || path.EndsWith("/" + name) || (extra != null && extra(component, gameObject))) && skip-- == 0)
             {
                 return component;
             }
@@ -165,13 +166,18 @@ public class Commands
 
     static void Press(string name)
     {
-        var button = Find<Button>(name, (b, g) => Label(g) == name);
+        // NAME#N presses the Nth (from 1) of the buttons that NAME fits, in the order that list shows them.
+        var hash = name.LastIndexOf('#');
+        var nth = hash > 0 && int.TryParse(name.Substring(hash + 1), out var n) ? n : 0;
+        name = nth > 0 ? name.Substring(0, hash) : name;
+        // A button or a toggle: what takes a touch.
+        var button = Find<Selectable>(name, (b, g) => b is UnityEngine.EventSystems.IPointerClickHandler && Label(g) == name, Math.Max(nth - 1, 0));
         if (!button.IsInteractable())
         {
             throw new InvalidOperationException(name + " is not interactable");
         }
         // A touch reaches the button as a pointer click, which the button's own class may refuse (GradientButton).
-        button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        ((UnityEngine.EventSystems.IPointerClickHandler)button).OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
         Console.WriteLine("pressed " + button.name);
     }
 

@@ -33,6 +33,21 @@ public static class Scenes
             // The dialog's second button, for a player who has an account: no field names it.
             Button(dialog.transform, "loginButton", "Log in").onClick.AddListener(dialog.OnLogin);
         });
+        // The reports list: its trash toggle, each row's view and delete buttons, and the report dialogs' share buttons.
+        BlankAssets.RegisterPrefab<CombatDialogController>(dialog => dialog.trashToggle.onValueChanged.AddListener(dialog.OnTrashButtonClicked));
+        BlankAssets.RegisterPrefab<CombatDialogItemController>(item =>
+        {
+            item.viewButton.onClick.AddListener(item.OnViewButtonClicked);
+            item.deleteButton.onClick.AddListener(item.OnDeleteButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<BattleReportDialogController>(dialog => Button(dialog.footer, "shareButton", "Share").onClick.AddListener(dialog.OnShareButtonClicked));
+        BlankAssets.RegisterPrefab<ScoutReportDialogController>(dialog => dialog.shareButton.onClick.AddListener(dialog.OnShareButtonClicked));
+        // A chat link is a button over the link's text, which reads "View" where Setup names no coordinate.
+        BlankAssets.RegisterPrefab<HotLinkMarkController>(mark =>
+        {
+            mark.text.text = "View";
+            (mark.GetComponent<UnityEngine.UI.Button>() ?? mark.gameObject.AddComponent<UnityEngine.UI.Button>()).onClick.AddListener(mark.OnLinkClicked);
+        });
     }
 
     /// <summary>A labelled button child of the prefab, found again in a copy of it.</summary>
@@ -96,6 +111,8 @@ public static class Scenes
             overlay.subscriptionConfig.title = "Connection Lost";
             overlay.subscriptionConfig.message = "Reconnecting to the server...";
         }
+        // The chat bar of the HUD, which opens the chat menu.
+        Spawn<ChatBarController>("chatBar").transform.SetParent(screen.transform, false);
         Spawn<TutorialController>("Tutorial");
         Spawn<PollController>("PollController");
         Spawn<SubscriptionController>("SubscriptionController");

@@ -115,13 +115,15 @@ namespace UnityEngine
 			{
 				if (f.DeclaringType.Assembly == s_EngineAssembly) continue;
 				if (!Cloner.IsSerialized(f)) continue;
+				// A field hidden from the inspector is set by the code at run time, never in the prefab file.
+				if (f.IsDefined(typeof(HideInInspector), true)) continue;
 				yield return f;
 			}
 		}
 
 		static List<Action> s_Pending = new List<Action>();
 
-		// A component the code asks a blank object for, added and filled as the prefab would hold it.
+		// A component the code asks a blank object for, added, filled and wired as the prefab would hold it.
 		internal static Component AddBlank(GameObject go, Type type)
 		{
 			Runtime.SuspendActivation();
@@ -132,6 +134,7 @@ namespace UnityEngine
 				s_Made = 0;
 				FillObject(c, go, 1);
 				s_Made = made;
+				Wire(c);
 				return c;
 			}
 			finally { Runtime.ResumeActivation(); }
