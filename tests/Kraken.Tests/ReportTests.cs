@@ -31,6 +31,8 @@ public class ReportTests
             "press Content/CombatMenuCell/deleteButton#6",
             "wait 2",
             "list",
+            "call CombatDialogController.OnCloseButtonClicked",
+            "show NoticeStore.Instance.lastViewedCombatTimestamp",
             "quit").Split('\n'));
         Assert.Contains("bannerText: \"Victory!\"", output);
         Assert.Contains("resourceLootLayout/tmpGoldCostText: \"300\"", output);
@@ -44,6 +46,8 @@ public class ReportTests
         var after = output.Substring(output.LastIndexOf("> list"));
         Assert.Contains("CombatMenuCell/title: \"Attack Won!\"", after);
         Assert.DoesNotContain("Defense Lost", after);
+        // Closing the list counts its newest report as seen.
+        Assert.Contains("lastViewedCombatTimestamp = 1760021600", output);
         var log = session.ServerLog;
         foreach (var path in new[] { "get_combat", "get_scout", "get_gathering", "view_combat_result", "view_scout_result", "view_gathering_result", "remove_result_notice" })
         {
