@@ -56,6 +56,7 @@ public partial class Game
         AddRoutes();
         AddSessionRoutes();
         AddQuestRoutes();
+        AddReportRoutes();
     }
 
     static long Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();

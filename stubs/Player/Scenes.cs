@@ -80,6 +80,21 @@ public static class Scenes
             }
             dialog.backButton.onClick.AddListener(dialog.OnBackButtonClicked);
         });
+        // The reports list: its trash toggle, each row's view and delete buttons, and the report dialogs' share buttons.
+        BlankAssets.RegisterPrefab<CombatDialogController>(dialog => dialog.trashToggle.onValueChanged.AddListener(dialog.OnTrashButtonClicked));
+        BlankAssets.RegisterPrefab<CombatDialogItemController>(item =>
+        {
+            item.viewButton.onClick.AddListener(item.OnViewButtonClicked);
+            item.deleteButton.onClick.AddListener(item.OnDeleteButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<BattleReportDialogController>(dialog => Button(dialog.footer, "shareButton", "Share").onClick.AddListener(dialog.OnShareButtonClicked));
+        BlankAssets.RegisterPrefab<ScoutReportDialogController>(dialog => dialog.shareButton.onClick.AddListener(dialog.OnShareButtonClicked));
+        // A chat link is a button over the link's text, which reads "View" where Setup names no coordinate.
+        BlankAssets.RegisterPrefab<HotLinkMarkController>(mark =>
+        {
+            mark.text.text = "View";
+            Tap(mark.gameObject).AddListener(mark.OnLinkClicked);
+        });
     }
 
     /// <summary>A quest HUD speaking through its speech bubble: a tap on it and the bubble's collect button.</summary>
@@ -174,6 +189,8 @@ public static class Scenes
         var competitions = eventHud.gameObject.AddComponent<EventQuestCompetitionDriverFactory>();
         competitions.beginningWarningTime = competitions.endingWarningTime = 3600; // a warning an hour ahead
         eventHud.transform.SetParent(screen.transform, false);
+        // The chat bar of the HUD, which opens the chat menu.
+        Spawn<ChatBarController>("chatBar").transform.SetParent(screen.transform, false);
         Spawn<TutorialController>("Tutorial");
         Spawn<PollController>("PollController");
         Spawn<SubscriptionController>("SubscriptionController");

@@ -113,7 +113,7 @@ public class QuestTests
         const string Row = "Screen/dialogContainer/LeaderboardDialogController/{0}/tableView/m_Content/leaderboardItemPrefab(Clone)/{1}";
         var shown = output.Substring(output.IndexOf("> list"));
         Assert.Contains(string.Format(Row, "userPowerTab", "subtitle: \"Might: 4,800\""), shown);
-        Assert.Contains(string.Format(Row, "groupPowerTab", "title: \"<color=#00000000>[IWF]</color> <color=#00000000>Iron Wolves</color>\""), shown);
+        Assert.Contains(string.Format(Row, "groupPowerTab", "title: \"<color=#00000000>[STR]</color> <color=#00000000>Storm Riders</color>\""), shown);
         Assert.Contains(string.Format(Row, "groupPowerTab", "subtitle: \"Might: 7,900\""), shown);
         Assert.Contains(string.Format(Row, "userTroopKillTab", "subtitle: \"Troop Kills: 990\""), shown);
         Assert.Contains(string.Format(Row, "userTroopKillTab", "rank: \"4.\""), shown);
