@@ -104,6 +104,7 @@ public class ReportTests
             "call ActionMenuController.OnReportsButtonClick",
             "until \"Scout Successful\" 10",
             "press m_Content/CombatMenuCell/viewButton",
+            "wait 1",
             "press shareButton",
             "list",
             "quit");
