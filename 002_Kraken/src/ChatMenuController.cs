@@ -7,8 +7,8 @@ using UnityEngine.UI;
 /// <summary>
 /// Chat menu with three boards: world chat (GLOBAL), clan chat (GROUP) and a clan's diplomacy
 /// board (DIPLOMACY, the group wall of the clan given at open). It lists the board's messages from
-/// the chat store, oldest first, sends what is typed to the board, and opens clan chests shown in
-/// clan chat. Args: an optional ChatMenuMode (else the last mode used), then the wall's group id
+/// the chat store, oldest first, sends what is typed to the board, shows the clan's topic over the
+/// clan chat (its button opens the topic modal), and opens clan chests shown in clan chat. Args: an optional ChatMenuMode (else the last mode used), then the wall's group id
 /// for DIPLOMACY.
 /// </summary>
 public class ChatMenuController : KrakenMenuController, ITableViewDataSource, IClanChestViewDelegate
@@ -18,6 +18,7 @@ public class ChatMenuController : KrakenMenuController, ITableViewDataSource, IC
     public TableView groupTableView;
     public Toggle globalTab;
     public Toggle groupTab;
+    public Toggle diplomacyTab;
     public GameObject noClanView;
 
     [Header("Messages")]
@@ -28,6 +29,10 @@ public class ChatMenuController : KrakenMenuController, ITableViewDataSource, IC
 
     [Header("Input")]
     public TMP_InputField messageInput;
+
+    [Header("Clan topic")]
+    public TMP_Text topicText;
+    public Button topicButton;
 
     public ChatMenuMode mode { get; private set; }
 
@@ -101,6 +106,22 @@ public class ChatMenuController : KrakenMenuController, ITableViewDataSource, IC
         }
     }
 
+    /// <summary>
+    /// The player's own clan's diplomacy board.
+    /// </summary>
+    public void OnDiplomacyTabClicked(bool isOn)
+    {
+        if (isOn && mode != ChatMenuMode.DIPLOMACY && Singleton<GroupStore>.Instance.isInGroup)
+        {
+            ChatService.DiplomacyBoardLink(Singleton<GroupStore>.Instance.groupId.Value);
+        }
+    }
+
+    public void OnTopicButtonClicked()
+    {
+        ChatService.ChatTopicLink();
+    }
+
     private void SetMode(ChatMenuMode newMode, int? groupId)
     {
         mode = newMode;
@@ -118,6 +139,10 @@ public class ChatMenuController : KrakenMenuController, ITableViewDataSource, IC
         if (groupTab != null)
         {
             groupTab.isOn = newMode == ChatMenuMode.GROUP;
+        }
+        if (diplomacyTab != null)
+        {
+            diplomacyTab.isOn = newMode == ChatMenuMode.DIPLOMACY;
         }
         if (globalTableView != null)
         {
@@ -150,6 +175,7 @@ public class ChatMenuController : KrakenMenuController, ITableViewDataSource, IC
         store.globalMessages.Observe(ReloadMessages);
         store.groupChats.Observe(ReloadMessages);
         store.groupComments.Observe(ReloadMessages);
+        store.groupTopic.Observe(ReloadMessages);
         observing = true;
     }
 
@@ -165,6 +191,7 @@ public class ChatMenuController : KrakenMenuController, ITableViewDataSource, IC
             store.globalMessages.RemoveObservation(ReloadMessages);
             store.groupChats.RemoveObservation(ReloadMessages);
             store.groupComments.RemoveObservation(ReloadMessages);
+            store.groupTopic.RemoveObservation(ReloadMessages);
         }
         observing = false;
     }
@@ -218,6 +245,16 @@ public class ChatMenuController : KrakenMenuController, ITableViewDataSource, IC
         {
             noClanView.SetActive(mode == ChatMenuMode.GROUP && !inClan);
         }
+        if (topicText != null)
+        {
+            GroupTopic topic = store.groupTopic.val;
+            topicText.gameObject.SetActive(mode == ChatMenuMode.GROUP && inClan);
+            topicText.text = topic != null && !string.IsNullOrEmpty(topic.topic) ? topic.topic : "No clan topic yet";
+        }
+        if (topicButton != null)
+        {
+            topicButton.gameObject.SetActive(mode == ChatMenuMode.GROUP);
+        }
         TableView tableView = ActiveTableView;
         if (tableView != null && tableView.gameObject.activeInHierarchy)
         {
@@ -255,7 +292,12 @@ public class ChatMenuController : KrakenMenuController, ITableViewDataSource, IC
                 }
                 break;
             case ChatMenuMode.DIPLOMACY:
-                if (commentGroupId.HasValue)
+                if (!Singleton<ResourceStore>.Instance.HasEnoughResourcesForPostingGroupComment())
+                {
+                    ActivityIndicatorController.StopActivityIndicator(requester);
+                    KrakenScreenController.Instance.ShowAlertModal("Not Enough Resources", "Posting on a diplomacy board costs resources.");
+                }
+                else if (commentGroupId.HasValue)
                 {
                     ChatService.PostGroupComment(commentGroupId.Value, text, delegate(GroupComment comment) { OnMessageSent(requester); }, KrakenUtility.GetDefaultFailureCallback(requester));
                 }

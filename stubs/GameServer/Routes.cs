@@ -10,8 +10,6 @@ public partial class Game
         routes["game/auth/ping"] = call => new JsonObject();
         // Polls and lookups answer with the state slices under the keys the client's response hooks read.
         routes["game/poll/notices"] = call => Slices(call, ("notices", "notices"));
-        routes["game/poll/mail"] = call => Slices(call, ("mails", "mails"));
-        routes["game/poll/chat"] = call => Slices(call, ("global_messages", "globalMessages"), ("group_chats", "groupChats"), ("group_comments", "groupComments"));
         routes["game/poll/quests"] = call => Slices(call, ("quests", "quests"));
         routes["game/poll/competitions"] = call => Slices(call, ("competition_instances", "competitionInstances"), ("competition_progresses", "competitionProgresses"));
         routes["game/world/get_user_city"] = call => Slices(call, ("user_city", "userCity"));

@@ -94,12 +94,12 @@ public partial class Game
         }
     }
 
-    /// <summary>Pushes a DATA message to every socket subscribed to the channel.</summary>
-    public int Push(string channel, JsonObject payload)
+    /// <summary>Pushes a DATA message to every socket subscribed to the channel (of the players that the filter lets through).</summary>
+    public int Push(string channel, JsonObject payload, Func<JsonObject, bool> toPlayer = null)
     {
         lock (gate)
         {
-            var to = subscribers.Where(s => s.channels.Contains(channel)).ToList();
+            var to = subscribers.Where(s => s.channels.Contains(channel) && (toPlayer == null || toPlayer(states[s.user["userId"].ToString()]))).ToList();
             foreach (var subscriber in to)
             {
                 _ = subscriber.Send(Subscriber.DATA, payload.DeepClone().AsObject());
@@ -127,12 +127,13 @@ public partial class Game
         var message = ChatMessage(call);
         message["type"] = 0;
         message["region"] = 0;
-        foreach (var state in states.Values)
+        var sender = call.user["userId"].GetValue<int>();
+        foreach (var state in states.Values.Where(s => !Blocked(s, sender)))
         {
             Append(state, "globalMessages", message);
         }
         var world = call.state["world"]?["worldId"]?.ToString() ?? "0";
-        Push($"global_message/{world}", new JsonObject { ["global_messages"] = new JsonArray(message.DeepClone()) });
+        Push($"global_message/{world}", new JsonObject { ["global_messages"] = new JsonArray(message.DeepClone()) }, s => !Blocked(s, sender));
         return message;
     }
 
@@ -140,11 +141,12 @@ public partial class Game
     {
         var group = call.Int("group_id");
         var message = ChatMessage(call);
-        foreach (var state in states.Values.Where(s => s["groupInfo"]?["groupId"]?.ToString() == group.ToString()))
+        var sender = call.user["userId"].GetValue<int>();
+        foreach (var state in GroupStates(group).Where(s => !Blocked(s, sender)))
         {
             Append(state, "groupChats", message);
         }
-        Push($"group_chat/{group}", new JsonObject { ["group_chats"] = new JsonArray(message.DeepClone()) });
+        Push($"group_chat/{group}", new JsonObject { ["group_chats"] = new JsonArray(message.DeepClone()) }, s => !Blocked(s, sender));
         return message;
     }
 

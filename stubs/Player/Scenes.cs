@@ -33,6 +33,72 @@ public static class Scenes
             // The dialog's second button, for a player who has an account: no field names it.
             Button(dialog.transform, "loginButton", "Log in").onClick.AddListener(dialog.OnLogin);
         });
+        // Chat: the bar's items come from its pool, a touch on the bar opens the menu; the menu's tabs, send and
+        // topic buttons; a message's sender name is a button.
+        BlankAssets.RegisterPrefab<ChatBarController>(bar =>
+        {
+            if (!(bar.itemPool.poolableObject is ChatBarItemController))
+            {
+                bar.itemPool.poolableObject = BlankAssets.Create<ChatBarItemController>("ChatBarItem");
+            }
+            // Its carousel pages sideways between the world and the clan chat.
+            bar.carousel.GetComponent<UnityEngine.UI.ScrollRect>().vertical = false;
+            bar.carousel.onPageUpdated.AddListener(bar.OnPageUpdated);
+            Button(bar.transform, "chatButton", "Chat").onClick.AddListener(bar.DisplayChatMenu);
+        });
+        BlankAssets.RegisterPrefab<ChatMenuController>(menu =>
+        {
+            menu.itemPrefab.gameObject.SetActive(false);
+            menu.globalTab.onValueChanged.AddListener(menu.OnGlobalTabClicked);
+            menu.groupTab.onValueChanged.AddListener(menu.OnGroupTabClicked);
+            menu.diplomacyTab.onValueChanged.AddListener(menu.OnDiplomacyTabClicked);
+            menu.topicButton.onClick.AddListener(menu.OnTopicButtonClicked);
+            Button(menu.transform, "sendButton", "Send").onClick.AddListener(menu.OnSendButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<ChatMenuItemController>(item =>
+        {
+            var user = item.usernameText.GetComponent<UnityEngine.UI.Button>();
+            (user != null ? user : item.usernameText.gameObject.AddComponent<UnityEngine.UI.Button>()).onClick.AddListener(item.OnUserClick);
+            item.deleteButton.onClick.AddListener(item.DeleteMessage);
+        });
+        BlankAssets.RegisterPrefab<ChatTopicModalController>(modal =>
+        {
+            modal.characterLimit = 60;
+            modal.topicInput.onValueChanged.AddListener(text => modal.OnTopicInputChanged());
+            Button(modal.transform, "saveButton", "Save").onClick.AddListener(modal.OnSaveButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<ChatPlayerOptionsDialogController>(dialog =>
+        {
+            dialog.blockButton.onClick.AddListener(dialog.OnBlockButtonClicked);
+            dialog.mailButton.onClick.AddListener(dialog.OnMailButtonClicked);
+            dialog.reportButton.onClick.AddListener(dialog.OnReportButtonClicked);
+        });
+        // Mail: the profile's inbox button, the inbox, its rows, a mail and the compose modal.
+        BlankAssets.RegisterPrefab<ProfileDialogController>(dialog => dialog.inboxButton.onClick.AddListener(dialog.OnInboxButtonClicked));
+        BlankAssets.RegisterPrefab<InboxDialogController>(dialog =>
+        {
+            dialog.itemController.gameObject.SetActive(false);
+            dialog.trashToggle.onValueChanged.AddListener(dialog.OnTrashButtonClicked);
+            Button(dialog.transform, "composeButton", "Compose").onClick.AddListener(dialog.OnComposeButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<InboxDialogItemController>(item =>
+        {
+            item.viewButton.onClick.AddListener(item.OnViewButtonClicked);
+            Button(item.deleteContainer.transform, "deleteButton", "Delete").onClick.AddListener(item.OnDeleteButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<InboxMailDialogController>(dialog =>
+        {
+            Button(dialog.transform, "replyButton", "Reply").onClick.AddListener(dialog.OnReplyButtonClicked);
+            Button(dialog.transform, "deleteButton", "Delete").onClick.AddListener(dialog.OnDeleteButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<InboxComposeModalController>(modal =>
+        {
+            foreach (var field in new[] { modal.recipientInput, modal.subjectInput, modal.messageInput })
+            {
+                field.onValueChanged.AddListener(modal.OnAnyInputChanged);
+            }
+            modal.sendButton.onClick.AddListener(modal.OnSendButtonClicked);
+        });
     }
 
     /// <summary>A labelled button child of the prefab, found again in a copy of it.</summary>
@@ -96,6 +162,11 @@ public static class Scenes
             overlay.subscriptionConfig.title = "Connection Lost";
             overlay.subscriptionConfig.message = "Reconnecting to the server...";
         }
+        // The chat bar sits on the bottom HUD.
+        Spawn<ChatBarController>("ChatBar").transform.SetParent(screen.bottomHud.transform, false);
+        // A tap on the conversation overlay goes to the next line.
+        var conversations = screen.conversationOverlayController;
+        Button(conversations.transform, "nextButton", "Next").onClick.AddListener(conversations.OnNextClicked);
         Spawn<TutorialController>("Tutorial");
         Spawn<PollController>("PollController");
         Spawn<SubscriptionController>("SubscriptionController");

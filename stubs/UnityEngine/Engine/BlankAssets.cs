@@ -230,6 +230,8 @@ namespace UnityEngine
 				if (ft == typeof(GameObject)) return child;
 				if (typeof(Transform).IsAssignableFrom(ft)) return child.GetComponent(ft);
 				Component c = child.AddComponent(ft);
+				// Unity's default controls are drawn by an Image on their own object, their target graphic.
+				if (c is UI.Selectable && child.GetComponent<UI.Graphic>() == null) ((UI.Selectable)c).targetGraphic = child.AddComponent<UI.Image>();
 				s_Pending.Add(() => FillObject(c, child, depth + 1));
 				return c;
 			}
