@@ -41,6 +41,8 @@ public static class Scenes
             {
                 bar.itemPool.poolableObject = BlankAssets.Create<ChatBarItemController>("ChatBarItem");
             }
+            bar.maxItems = 3;
+            bar.itemHeight = 30f;
             // Its carousel pages sideways between the world and the clan chat.
             bar.carousel.GetComponent<UnityEngine.UI.ScrollRect>().vertical = false;
             bar.carousel.onPageUpdated.AddListener(bar.OnPageUpdated);

@@ -139,11 +139,15 @@ public sealed class Session : IDisposable
     public string Play(params string[] commands) => PlayAs(null, commands);
 
     /// <summary>As Play, on a device that logged in before with this refresh token.</summary>
-    public string PlayAs(string refreshToken, params string[] commands)
+    public string PlayAs(string refreshToken, params string[] commands) => PlayOn(data, refreshToken, commands);
+
+    /// <summary>As PlayAs, on a device of its own (a run folder under the session's), so that two players can play at once.</summary>
+    public string PlayOn(string device, string refreshToken, params string[] commands)
     {
-        var script = Path.Combine(data, "script.txt");
+        var folder = Directory.CreateDirectory(Path.Combine(data, device)).FullName;
+        var script = Path.Combine(folder, "script.txt");
         File.WriteAllLines(script, commands);
-        var player = Process.Start(new ProcessStartInfo("dotnet", $"\"{Program("Player")}\" --server https://127.0.0.1:{Port} --data \"{data}\" --script \"{script}\"" + (refreshToken != null ? " --refresh-token " + refreshToken : ""))
+        var player = Process.Start(new ProcessStartInfo("dotnet", $"\"{Program("Player")}\" --server https://127.0.0.1:{Port} --data \"{folder}\" --script \"{script}\"" + (refreshToken != null ? " --refresh-token " + refreshToken : ""))
         {
             RedirectStandardOutput = true,
             RedirectStandardError = true,

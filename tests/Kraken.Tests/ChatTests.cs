@@ -1,0 +1,106 @@
+using Xunit;
+
+/// <summary>Job 22: world and clan chat between two players, the clan topic, blocking and a clan's diplomacy board.</summary>
+public class ChatTests
+{
+    [Fact]
+    public void TwoPlayersChatInTheWorldAndTheClanAndAPlayerWithoutAClanIsRefusedTheTopic()
+    {
+        using var session = new Session();
+        var brenna = Task.Run(() => session.PlayOn("brenna", "brenna-refresh-token",
+            "until \"CityBuilding_1_1\" 60",
+            "press chatButton",
+            "until \"Hello Brenna\" 40",
+            "type messageInput Anyone trading stone?",
+            "press Send",
+            "wait 1",
+            "press groupTab",
+            "until \"Muster at dawn\" 40",
+            "list",
+            "quit"));
+        var corvin = Task.Run(() => session.PlayOn("corvin", "corvin-refresh-token",
+            "until \"CityBuilding_1_1\" 60",
+            "press chatButton",
+            "press groupTab",
+            "press topicButton",
+            "type topicInput We rule the seas",
+            "press Save",
+            "until \"Whoops!\" 10",
+            "list",
+            "quit"));
+        var aldric = session.PlayOn("aldric", "aldric-refresh-token",
+            "until \"CityBuilding_1_3\" 60",
+            "press chatButton",
+            "type messageInput Hello Brenna",
+            "press Send",
+            "wait 1",
+            "press groupTab",
+            "type messageInput Hold the eastern gate",
+            "press Send",
+            "wait 1",
+            "press topicButton",
+            "type topicInput Muster at dawn",
+            "press Save",
+            "wait 1",
+            "press globalTab",
+            "until \"Anyone trading stone?\" 40",
+            "press Brenna",
+            "wait 1",
+            "press blockButton",
+            "until \"Player Blocked\" 10",
+            "press diplomacyTab",
+            "type messageInput Peace with the northern clans",
+            "press Send",
+            "wait 1",
+            "press deleteButton",
+            "wait 2",
+            "list",
+            "quit");
+        Assert.Contains("seen: Player Blocked", aldric);
+        Assert.Contains("messageText: \"Message was Removed\"", aldric);
+        Assert.Contains("seen: Muster at dawn", brenna.Result);
+        Assert.Contains("messageText: \"Hold the eastern gate\"", brenna.Result);
+        Assert.Contains("message: \"You are not part of a clan.\"", corvin.Result);
+        var log = session.ServerLog;
+        Assert.Single(log.Split('\n'), line => line.StartsWith("POST game/message/update_group_topic/ 200"));
+        Assert.Contains("POST game/message/set_blocked_user/ 200", log);
+        Assert.Contains("POST game/group_wall/post_comment/ 200", log);
+        Assert.Contains("POST game/group_wall/delete_comment/ 200", log);
+    }
+
+    [Fact]
+    public void ASharedReportOrARemovedMessageShowsItsOwnLineAndAnUnknownTypeIsNoObject()
+    {
+        var combat = new GroupChat { message = "view://CombatShallow#{}" };
+        Assert.True(combat.IsCombat);
+        Assert.StartsWith("Shared a Battle Report", combat.chatItemMessage);
+        Assert.Equal("Message was Removed", new GroupComment { message = "Trade routes reopen", active = false }.chatItemMessage);
+        var unknown = new GroupChat { message = "view://System.String#\"x\"" };
+        Assert.Equal(ChatMessage.Type.NONE, unknown.objectType);
+        Assert.Null(unknown.objectData);
+    }
+}
+
+/// <summary>Job 23: a conversation the server holds plays line by line, and each one ends with the server.</summary>
+public class ConversationTests
+{
+    [Fact]
+    public void TheServersConversationsPlayInTurnAndAreCompleted()
+    {
+        using var session = new Session();
+        var output = session.PlayAs("brenna-refresh-token",
+            "until \"Harbour Master\" 60",
+            "press Next",
+            "list",
+            "press Next",
+            "until \"Quartermaster\" 10",
+            "press Next",
+            "wait 2",
+            "list",
+            "quit");
+        Assert.Contains("messageText: \"Then we double the watch.\"", output);
+        Assert.Contains("seen: Quartermaster", output);
+        Assert.DoesNotContain("conversationOverlayController/messageText", output.Substring(output.LastIndexOf("> list")));
+        Assert.Equal(2, session.ServerLog.Split('\n').Count(line => line.StartsWith("POST game/conversation/complete_conversation/ 200")));
+    }
+}
