@@ -345,7 +345,8 @@ public class ChatMenuController : KrakenMenuController, ITableViewDataSource, IC
         // A run of messages from one sender shows the sender's header once.
         bool showHeader = row == 0 || messages[row - 1].userId != message.userId;
         bool showFooter = row == messages.Count - 1 || messages[row + 1].userId != message.userId;
-        bool showDelete = mode == ChatMenuMode.DIPLOMACY && UserStore.Instance != null && message.userId == UserStore.Instance.gameUser.userId;
+        // A player deletes their own comments; a removed one has nothing left to delete.
+        bool showDelete = mode == ChatMenuMode.DIPLOMACY && UserStore.Instance != null && message.userId == UserStore.Instance.gameUser.userId && !message.IsRemoved;
         cell.Setup(this, message, showHeader, showFooter, showDelete, row == messages.Count - 1);
         return cell;
     }

@@ -22,7 +22,7 @@ public partial class Game
         routes["game/message/set_blocked_user"] = SetBlockedUser;
         routes["game/message/is_blocked_user"] = call => new JsonObject
         {
-            ["blocked"] = Blocked(states[call.Int("receiver_user_id").ToString()], call.Int("blocked_user_id")),
+            ["blocked"] = Blocked(states[UserById(call.Int("receiver_user_id"))["userId"].ToString()], call.Int("blocked_user_id")),
         };
         routes["game/group_wall/post_comment"] = PostGroupComment;
         routes["game/group_wall/delete_comment"] = DeleteGroupComment;

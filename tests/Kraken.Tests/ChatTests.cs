@@ -79,6 +79,15 @@ public class ChatTests
         Assert.Equal(ChatMessage.Type.NONE, unknown.objectType);
         Assert.Null(unknown.objectData);
     }
+
+    [Fact]
+    public void TheLongerEmojiCodeWinsOverTheShorterOneInside()
+    {
+        var container = UnityEngine.ScriptableObject.CreateInstance<EmojiStringContainer>();
+        container.emojis.Add(new EmojiStringContainer.Emoji { code = ":)", replacement = "<smile>" });
+        container.emojis.Add(new EmojiStringContainer.Emoji { code = ":))", replacement = "<laugh>" });
+        Assert.Equal("ha <laugh> and <smile>", container.ReplaceEmoji("ha :)) and :)"));
+    }
 }
 
 /// <summary>Job 23: a conversation the server holds plays line by line, and each one ends with the server.</summary>
