@@ -57,6 +57,7 @@ public partial class Game
         AddSessionRoutes();
         AddQuestRoutes();
         AddReportRoutes();
+        AddChatRoutes();
     }
 
     static long Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();

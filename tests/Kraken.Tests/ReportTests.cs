@@ -74,7 +74,7 @@ public class ReportTests
             "call CombatDialogController.OnCloseButtonClicked",
             "call ChatBarController.DisplayChatMenu",
             "wait 1",
-            "call ChatMenuController.OnGroupTabClicked True",
+            "press groupTab",
             "wait 2",
             "press View#2",
             "wait 2",
