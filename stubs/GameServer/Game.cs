@@ -54,6 +54,8 @@ public partial class Game
             states[user["userId"].ToString()] = File.Exists(file) ? Load("game_state_" + user["userId"]) : newGameState.DeepClone().AsObject();
         }
         AddRoutes();
+        AddAllyRoutes();
+        AddClanRoutes(dataDir);
         AddSessionRoutes();
     }
 

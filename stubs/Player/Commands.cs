@@ -1,6 +1,6 @@
 // Part of the Player: the typed commands that stand for a player's touches.
 //   list                      what is on screen: active objects with their texts, buttons and input fields
-//   press NAME|TEXT           presses the active button whose object path ends with NAME or whose label is TEXT
+//   press NAME|TEXT           presses the active button (or toggle) whose object path ends with NAME or whose label is TEXT
 //   type NAME TEXT            types TEXT into the active input field whose path ends with NAME
 //   call TYPE.METHOD [ARG..]  calls a public method of an active component, as an editor-wired button would
 //   frames N | wait SECONDS   runs frames (each takes one frame time of real time)
@@ -144,17 +144,18 @@ public class Commands
                     case Text text when !string.IsNullOrEmpty(text.text): output.AppendLine($"{path}: \"{text.text}\""); break;
                     case GradientButton gradient when !gradient.Actionable: output.AppendLine($"{path} [button, not actionable]"); break;
                     case Button button: output.AppendLine($"{path} [button{(button.interactable ? "" : ", not interactable")}]"); break;
+                    case Toggle toggle: output.AppendLine($"{path} [toggle{(toggle.isOn ? ", on" : "")}]"); break;
                 }
             }
         }
         return output.ToString();
     }
 
-    static T Find<T>(string name, Func<T, GameObject, bool> extra = null) where T : Component
+    static T Find<T>(string name, Func<T, GameObject, bool> extra = null, Func<T, bool> kind = null) where T : Component
     {
         foreach (var (path, gameObject) in Active())
         {
-            var component = gameObject.GetComponents<T>().FirstOrDefault();
+            var component = gameObject.GetComponents<T>().FirstOrDefault(c => kind == null || kind(c));
             if (component != null && (path == name || path.EndsWith("/" + name) || (extra != null && extra(component, gameObject))))
             {
                 return component;
@@ -165,13 +166,13 @@ public class Commands
 
     static void Press(string name)
     {
-        var button = Find<Button>(name, (b, g) => Label(g) == name);
+        var button = Find<Selectable>(name, (b, g) => b is Button && Label(g) == name, b => b is Button || b is Toggle);
         if (!button.IsInteractable())
         {
             throw new InvalidOperationException(name + " is not interactable");
         }
-        // A touch reaches the button as a pointer click, which the button's own class may refuse (GradientButton).
-        button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+        // A touch reaches the button (or toggle) as a pointer click, which the button's own class may refuse (GradientButton).
+        ((UnityEngine.EventSystems.IPointerClickHandler)button).OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
         Console.WriteLine("pressed " + button.name);
     }
 

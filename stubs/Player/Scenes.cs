@@ -33,6 +33,86 @@ public static class Scenes
             // The dialog's second button, for a player who has an account: no field names it.
             Button(dialog.transform, "loginButton", "Log in").onClick.AddListener(dialog.OnLogin);
         });
+        // Allies and clan: tabs, search fields, rows that open a player or a clan, and the collection views' pools.
+        BlankAssets.RegisterPrefab<AllyDialogController>(dialog =>
+        {
+            Tabs(dialog.OnTabClicked, dialog.noticeTab, dialog.ownTab, dialog.searchTab);
+            dialog.maxCostInput.onEndEdit.AddListener(text => dialog.OnCostRangeEndEdit());
+            dialog.minCostInput.onEndEdit.AddListener(text => dialog.OnCostRangeEndEdit());
+            Button(dialog.transform, "searchModeButton", "Search Mode").onClick.AddListener(dialog.OnSearchToggleClicked);
+            var username = dialog.usernameContainer.transform.Find("usernameInput")?.GetComponent<TMPro.TMP_InputField>();
+            username ??= new GameObject("usernameInput", typeof(RectTransform)).AddComponent<TMPro.TMP_InputField>();
+            username.transform.SetParent(dialog.usernameContainer.transform, false);
+            username.onEndEdit.AddListener(dialog.OnUsernameInputEndEdit);
+            dialog.noticeFooter.profitButton.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(dialog.OnCollectClicked);
+        });
+        BlankAssets.RegisterPrefab<AllyDialogAllyItemController>(cell =>
+        {
+            cell.hireButton.onClick.AddListener(cell.OnHireButtonClicked);
+            cell.dropButton.onClick.AddListener(cell.OnDropButtonClicked);
+            Button(cell.transform, "viewButton", "View").onClick.AddListener(cell.OnViewButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<ClanHubDialogController>(hub => Tabs(hub.OnTabClicked, hub.infoTab, hub.clanChestTab));
+        BlankAssets.RegisterPrefab<ClanJoinDialogController>(dialog => Button(dialog.transform, "searchButton", "Search").onClick.AddListener(dialog.OnSearchButtonClicked));
+        BlankAssets.RegisterPrefab<ClanSummaryViewController>(cell =>
+        {
+            Clicks(cell.joinButton).AddListener(cell.RequestJoinGroup);
+            Clicks(cell.applyButton).AddListener(cell.RequestJoinGroup);
+            Clicks(cell.viewButton).AddListener(cell.ViewGroup);
+        });
+        BlankAssets.RegisterPrefab<ClanMemberViewController>(cell => Clicks(cell.memberName.gameObject).AddListener(cell.ViewGroupMember));
+        BlankAssets.RegisterPrefab<ClanGoToJoinRequestsViewController>(cell => Clicks(cell.pendingRequestsButton).AddListener(cell.GoToJoinRequests));
+        BlankAssets.RegisterPrefab<ClanMemberModalController>(modal =>
+        {
+            Pool<ClanRankModalItemController>(modal.rankCollectionView, "ClanRankModalItem");
+            Button(modal.transform, "saveButton", "Save").onClick.AddListener(modal.OnSaveButtonClicked);
+            Button(modal.transform, "infoButton", "Rank Info").onClick.AddListener(modal.OnInfoButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<ClanRankPermissionDialogController>(dialog =>
+        {
+            Pool<RankDisplayItem>(dialog.rankDisplay.collectionView, "Role");
+            Pool<RankDisplayItem>(dialog.rankDisplay.collectionView, "Permission");
+        });
+        BlankAssets.RegisterPrefab<ClanChestViewController>(cell => Clicks(cell.chestButton.gameObject).AddListener(cell.CollectClanChest));
+    }
+
+    /// <summary>Tabs of one toggle group; a tab's table is its view, and a click on a tab tells the dialog.</summary>
+    static void Tabs(UnityEngine.Events.UnityAction<bool> onClick, params TabController[] tabs)
+    {
+        var holder = tabs[0].transform.parent.gameObject;
+        var group = holder.GetComponent<UnityEngine.UI.ToggleGroup>() ?? holder.AddComponent<UnityEngine.UI.ToggleGroup>();
+        foreach (var tab in tabs)
+        {
+            tab.tab.group = group;
+            tab.tab.onValueChanged.AddListener(onClick);
+            if (tab is TableViewTabController table)
+            {
+                tab.AddTabView(table.tableView.gameObject);
+            }
+        }
+    }
+
+    /// <summary>The click event of the object's button, which the object gets if it has none.</summary>
+    static UnityEngine.Events.UnityEvent Clicks(GameObject target)
+    {
+        return (target.GetComponent<UnityEngine.UI.Button>() ?? target.AddComponent<UnityEngine.UI.Button>()).onClick;
+    }
+
+    /// <summary>A pool of blank items of T under the collection view, by the reuse name its data source asks for.</summary>
+    static void Pool<T>(JALMELIO.UI.CollectionView view, string reuseName) where T : Component
+    {
+        if (view.reuseSources.Exists(pool => pool != null && pool.reuseName == reuseName))
+        {
+            return;
+        }
+        var source = new GameObject(reuseName, typeof(RectTransform)).AddComponent<JALMELIO.UI.CollectionViewReusePool>();
+        source.transform.SetParent(view.transform, false);
+        source.reuseName = reuseName;
+        source.objectPool = source.gameObject.AddComponent<ObjectPool>();
+        var item = BlankAssets.Create<T>(reuseName);
+        item.gameObject.AddComponent<UnityEngine.UI.Button>();
+        source.objectPool.poolableObject = item.gameObject.AddComponent<PoolableObject>();
+        view.reuseSources.Add(source);
     }
 
     /// <summary>A labelled button child of the prefab, found again in a copy of it.</summary>
