@@ -6,8 +6,9 @@ using UnityEngine;
 
 /// <summary>
 /// Info tab of the clan hub for the player's own clan: name, description and the members by rank
-/// (from the group store, refreshed from the server when the tab is set up). Officers also get a
-/// join requests row; going to the requests answers them one by one (accept or reject).
+/// (from the group store, refreshed from the server when the tab is set up), highest rank first.
+/// Officers also get a join requests row, its badge counting the waiting players; going to the
+/// requests answers them one by one (accept or reject).
 /// </summary>
 public class ClanHubInfoDialogController : MonoBehaviour, ITableViewDataSource, IClanMemberViewDelegate, IClanGoToJoinRequestsViewDelegate
 {
@@ -92,6 +93,7 @@ public class ClanHubInfoDialogController : MonoBehaviour, ITableViewDataSource, 
         {
             groupStore.members.Observe(OnMembersUpdate);
             groupStore.groupInfo.Observe(OnMembersUpdate);
+            groupStore.joinRequests.Observe(OnMembersUpdate);
             observing = true;
         }
     }
@@ -102,6 +104,7 @@ public class ClanHubInfoDialogController : MonoBehaviour, ITableViewDataSource, 
         {
             groupStore.members.RemoveObservation(OnMembersUpdate);
             groupStore.groupInfo.RemoveObservation(OnMembersUpdate);
+            groupStore.joinRequests.RemoveObservation(OnMembersUpdate);
         }
         observing = false;
     }
@@ -132,7 +135,7 @@ public class ClanHubInfoDialogController : MonoBehaviour, ITableViewDataSource, 
         {
             members.Add(member);
         }
-        members.Sort((a, b) => a.role != b.role ? b.role.CompareTo(a.role) : (b.power ?? 0).CompareTo(a.power ?? 0));
+        members.Sort((a, b) => a.role != b.role ? a.role.CompareTo(b.role) : (b.power ?? 0).CompareTo(a.power ?? 0));
         if (tableView != null && tableView.gameObject.activeInHierarchy)
         {
             tableView.ReloadData();

@@ -94,7 +94,7 @@ public class ClanInfoDialogController : KrakenDialogController, ITableViewDataSo
                 members.AddRange(data.groupMembers);
             }
             // Highest rank first, then by power.
-            members.Sort((a, b) => a.role != b.role ? b.role.CompareTo(a.role) : (b.power ?? 0).CompareTo(a.power ?? 0));
+            members.Sort((a, b) => a.role != b.role ? a.role.CompareTo(b.role) : (b.power ?? 0).CompareTo(a.power ?? 0));
             if (tableView != null)
             {
                 tableView.ReloadData();

@@ -74,6 +74,14 @@ public static class Scenes
             Pool<RankDisplayItem>(dialog.rankDisplay.collectionView, "Permission");
         });
         BlankAssets.RegisterPrefab<ClanChestViewController>(cell => Clicks(cell.chestButton.gameObject).AddListener(cell.CollectClanChest));
+        // The chest list's rows take their heights from their layout elements, which the prefab file sets.
+        BlankAssets.RegisterPrefab<ClanChestDialogController>(dialog =>
+        {
+            foreach (var row in new Component[] { dialog.statsControllerPrefab, dialog.monsterSlayerHeaderPrefab, dialog.chestControllerPrefab })
+            {
+                (row.GetComponent<UnityEngine.UI.LayoutElement>() ?? row.gameObject.AddComponent<UnityEngine.UI.LayoutElement>()).preferredHeight = 100f;
+            }
+        });
     }
 
     /// <summary>Tabs of one toggle group; a tab's table is its view, and a click on a tab tells the dialog.</summary>
