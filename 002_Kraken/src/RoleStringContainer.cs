@@ -10,11 +10,25 @@ public class RoleStringContainer : ScriptableObject
 {
 	public List<RoleInfo> roles = new List<RoleInfo>
 	{
-		new RoleInfo { key = (int)Role.OWNER, name = "Leader", description = "Leads the clan." },
-		new RoleInfo { key = (int)Role.OFFICER, name = "Officer", description = "Helps lead the clan." },
-		new RoleInfo { key = (int)Role.MEMBER, name = "Member", description = "A member of the clan." },
+		new RoleInfo { key = (int)Role.OWNER, name = "Leader", description = "Leads the clan.", permissions = PermissionTexts() },
+		new RoleInfo { key = (int)Role.OFFICER, name = "Officer", description = "Helps lead the clan.", permissions = PermissionTexts() },
+		new RoleInfo { key = (int)Role.MEMBER, name = "Member", description = "A member of the clan.", permissions = PermissionTexts() },
 		new RoleInfo { key = (int)Role.PENDING, name = "Pending", description = "Asked to join the clan." },
 	};
+
+	/// <summary>
+	/// The text of each permission; which of them a rank holds is the tech tree's to say.
+	/// </summary>
+	static List<RoleInfo.PermissionInfo> PermissionTexts()
+	{
+		string[] texts = { "Change members' ranks", "Remove members", "Accept join requests", "Update the clan topic", "Update the clan description", "Hand over the clan" };
+		var permissions = new List<RoleInfo.PermissionInfo>();
+		for (int key = 0; key < texts.Length; key++)
+		{
+			permissions.Add(new RoleInfo.PermissionInfo { key = key, description = texts[key] });
+		}
+		return permissions;
+	}
 
 	/// <summary>
 	/// The info of the role; a role without an entry gets one named after the role.

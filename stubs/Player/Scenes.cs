@@ -71,7 +71,7 @@ public static class Scenes
         BlankAssets.RegisterPrefab<ClanRankPermissionDialogController>(dialog =>
         {
             Pool<RankDisplayItem>(dialog.rankDisplay.collectionView, "Role");
-            Pool<RankDisplayItem>(dialog.rankDisplay.collectionView, "Permission");
+            Pool<PermissionDisplayItem>(dialog.rankDisplay.collectionView, "Permission");
         });
         BlankAssets.RegisterPrefab<ClanChestViewController>(cell => Clicks(cell.chestButton.gameObject).AddListener(cell.CollectClanChest));
         // The chest list's rows take their heights from their layout elements, which the prefab file sets.

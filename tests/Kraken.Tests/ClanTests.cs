@@ -1,0 +1,206 @@
+using Newtonsoft.Json;
+using Xunit;
+
+/// <summary>Jobs 18 to 20: allies, the clan (membership, ranks and permissions) and clan chests.</summary>
+public class ClanTests
+{
+    const string Aldric = "aldric-refresh-token";
+
+    static int Count(string text, string part) => text.Split(part).Length - 1;
+
+    /// <summary>Job 18: an ally found by name is hired from its profile, a hired one dropped, and the profit collected.</summary>
+    [Fact]
+    public void AlliesAreHiredAndDroppedFromTheirProfilesAndTheProfitCollected()
+    {
+        using var session = new Session();
+        var output = session.PlayAs(Aldric,
+            "until \"CityBuilding_1_3\" 60",
+            "call ActionMenuController.OnAlliesButtonClick",
+            "press searchModeButton",
+            "type usernameInput Edda",
+            "wait 1",
+            "press Content/allyPrefab/viewButton",
+            "until \"allyValue\" 10",
+            "call ProfileDialogController.OnHireButtonClicked",
+            "call ConfirmationModalController.OnContinueButtonClicked",
+            "until \"allyOwnerUserName: \"Aldric\" 10",
+            "call ProfileDialogController.OnCloseButtonClicked",
+            "type usernameInput Jorun",
+            "wait 1",
+            "press Content/allyPrefab/viewButton",
+            "until \"allyValue: \"500\" 10",
+            "call ProfileDialogController.OnDropButtonClicked",
+            "until \"drop Jorun for 250\" 10",
+            "call ConfirmationModalController.OnContinueButtonClicked",
+            "until \"Not currently owned.\" 10",
+            "call ProfileDialogController.OnCloseButtonClicked",
+            "press noticeTab/tab",
+            "until \"profitText: \"250\" 10",
+            "press noticeFooter/profitButton",
+            "wait 1",
+            "show AllyStore.Instance.Stats.count",
+            "show AllyStore.Instance.Stats.totalCost",
+            "show AllyStore.Instance.unlootableResources",
+            "quit");
+        Assert.Contains("seen: allyOwnerUserName: \"Aldric", output);
+        Assert.Contains("seen: Not currently owned.", output);
+        Assert.Contains("Stats.count = 1", output);
+        Assert.Contains("Stats.totalCost = 400", output);
+        Assert.Contains("unlootableResources = {}", output);
+        var log = session.ServerLog;
+        Assert.Contains("POST game/ally/search_allies_by_username/ 200", log);
+        Assert.Contains("POST game/ally/buy_ally/ 200", log);
+        Assert.Contains("POST game/ally/drop_ally/ 200", log);
+        Assert.Contains("POST game/resource/collect_unlootable_resources/ 200", log);
+    }
+
+    /// <summary>
+    /// Job 19: the owner sees the join requests a notice tells of, accepts one and rejects one, makes a member an
+    /// officer, drops a member and hands the clan over.
+    /// </summary>
+    [Fact]
+    public void TheOwnerAnswersJoinRequestsSetsRanksDropsAMemberAndHandsOverTheClan()
+    {
+        using var session = new Session();
+        var push = Task.Run(() =>
+        {
+            session.WaitForServerLog("WS SUBSCRIBE game/subscribe/notices");
+            session.Admin("notice", "user=Aldric&type=14&message=Hakon+wants+to+join+your+clan!");
+        });
+        var output = session.PlayAs(Aldric,
+            "until \"CityBuilding_1_3\" 60",
+            "wait 3",
+            "show GroupStore.Instance.joinRequests.Count",
+            "call TopHudController.OnProfileClicked",
+            "call ProfileDialogController.OnClanButtonClicked",
+            "until \"Dagny\" 10",
+            "press pendingRequestsButton",
+            "until \"Gisela wants to join\" 10",
+            "call ConfirmationModalController.OnContinueButtonClicked",
+            "until \"Hakon wants to join\" 10",
+            "call ConfirmationModalController.OnCancelButtonClicked",
+            "wait 1",
+            "press Cedric",
+            "until \"allyValue\" 10",
+            "call ProfileDialogController.OnRankButtonClicked",
+            "press Officer",
+            "press saveButton",
+            "wait 1",
+            "call ProfileDialogController.OnCloseButtonClicked",
+            "press Dagny",
+            "until \"allyValue\" 10",
+            "call ProfileDialogController.OnKickMemberButtonClicked",
+            "call ConfirmationModalController.OnContinueButtonClicked",
+            "wait 1",
+            "call ProfileDialogController.OnCloseButtonClicked",
+            "press Brenna",
+            "until \"allyValue\" 10",
+            "call ProfileDialogController.OnRankButtonClicked",
+            "press Leader",
+            "press saveButton",
+            "until \"Transfer clan ownership?\" 10",
+            "call ConfirmationModalController.OnContinueButtonClicked",
+            "wait 1",
+            "show GroupStore.Instance.groupInfo.val.role",
+            "show GroupStore.Instance.members",
+            "quit");
+        push.Wait();
+        Assert.Contains("joinRequests.Count = 2", output);
+        var members = JsonConvert.DeserializeObject<Dictionary<int, GroupMember>>(output.Split("members = ")[1].Split('\n')[0]);
+        Assert.Equal(new[] { 1, 110, 111, 115 }, members.Keys.OrderBy(id => id));
+        Assert.Equal(Role.OWNER, members[110].role);
+        Assert.Equal(Role.OFFICER, members[111].role);
+        Assert.Equal(Role.MEMBER, members[115].role);
+        // Ranks show as their numbers: 2 is OFFICER, 3 MEMBER.
+        Assert.Contains("groupInfo.val.role = 2", output);
+        var log = session.ServerLog;
+        // The notice, not the clan dialog, fetched the requests first.
+        Assert.True(log.IndexOf("POST game/group/get_join_requests/") < log.IndexOf("POST game/group/get_group/"));
+        foreach (var path in new[] { "accept_join", "reject_join", "set_member_role", "drop_member", "change_group_owner" })
+        {
+            Assert.Contains($"POST game/group/{path}/ 200", log);
+        }
+    }
+
+    /// <summary>Job 19: a new player without a clan finds one by name and joins it.</summary>
+    [Fact]
+    public void APlayerWithoutAClanFindsOneAndJoinsIt()
+    {
+        using var session = new Session();
+        var output = session.Play(
+            "until \"usernameField\" 30",
+            "type usernameField Wanderer",
+            "press button",
+            "until \"CityBuilding_1_1\" 60",
+            "call TopHudController.OnProfileClicked",
+            "call ProfileDialogController.OnClanButtonClicked",
+            "until \"Kraken Watch\" 10",
+            "type searchInput iron",
+            "press searchButton",
+            "wait 1",
+            "press Content/summaryPrefab/joinButton",
+            "wait 1",
+            "show GroupStore.Instance.groupInfo.val.groupName",
+            "show GroupStore.Instance.groupInfo.val.role",
+            "quit");
+        Assert.Contains("groupName = Iron Wolves", output);
+        Assert.Contains("groupInfo.val.role = 3", output);
+        var log = session.ServerLog;
+        Assert.Contains("POST game/group/get_recommended_groups/ 200", log);
+        Assert.Contains("POST game/group/search_groups/ 200", log);
+        Assert.Contains("POST game/group/request_join/ 200", log);
+    }
+
+    /// <summary>Job 19's mistake: a member, whose rank may not change ranks or drop members, is offered neither.</summary>
+    [Fact]
+    public void AMemberIsOfferedNoRankChangeNorDrop()
+    {
+        using var session = new Session();
+        var output = session.PlayAs("cedric-refresh-token",
+            "until \"CityBuilding_1_1\" 60",
+            "call TopHudController.OnProfileClicked",
+            "call ProfileDialogController.OnClanButtonClicked",
+            "until \"Dagny\" 10",
+            "press Dagny",
+            "until \"allyValue\" 10",
+            "list",
+            "press rankButton",
+            "press kickMemberButton",
+            "quit");
+        Assert.Contains("rankName: \"Member\"", output);
+        Assert.Contains("nothing active named rankButton", output);
+        Assert.Contains("nothing active named kickMemberButton", output);
+        Assert.DoesNotContain("game/group/get_join_requests", session.ServerLog);
+    }
+
+    /// <summary>Job 20: the chests button lists the clan chests, and both are collected.</summary>
+    [Fact]
+    public void TheClanChestsAreListedAndCollected()
+    {
+        using var session = new Session();
+        const string chest = "press viewMount/clanChestControllerPrefab(Clone)/tableView/Content/chestControllerPrefab(Clone)/chestButton";
+        var output = session.PlayAs(Aldric,
+            "until \"CityBuilding_1_3\" 60",
+            "call ActionMenuController.OnChestsButtonClick",
+            "until \"Silver Clan Chest\" 10",
+            "list",
+            chest,
+            "wait 1",
+            chest,
+            "wait 1",
+            "show ClanRewardStore.Instance.chests",
+            "quit");
+        Assert.Contains("chestName: \"Wooden Clan Chest\"", output);
+        Assert.Contains("xpAmountText: \"XP: 350/600\"", output);
+        Assert.Contains("chests = {}", output);
+        Assert.Equal(2, Count(session.ServerLog, "POST game/clan_reward/collect_user_clan_chest/ 200"));
+    }
+
+    /// <summary>The ally list orders an ally's biome bonuses highest first.</summary>
+    [Fact]
+    public void BiomeBonusesAreOrderedHighestFirst()
+    {
+        var ordered = AllyService.GetOrderedMultipliers(200, 500, 300, 0, 100, 0, 0, 0);
+        Assert.Equal(new[] { 2, 3, 1, 5 }, ordered.Take(4).Select(t => t.First));
+    }
+}
