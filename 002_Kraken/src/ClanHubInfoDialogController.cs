@@ -78,6 +78,17 @@ public class ClanHubInfoDialogController : MonoBehaviour, ITableViewDataSource, 
         }
     }
 
+    /// <summary>
+    /// Changes made while another dialog covered this one (a rank set, a member dropped) show when it is back.
+    /// </summary>
+    private void OnEnable()
+    {
+        if (tableView != null && tableView.dataSource == (ITableViewDataSource)this)
+        {
+            tableView.ReloadData();
+        }
+    }
+
     private void OnDestroy()
     {
         StopObserving();
