@@ -39,15 +39,6 @@ public partial class Game
             return new JsonObject { ["mail_id"] = call.Int("mail_id") };
         };
         routes["game/conversation/complete_conversation"] = CompleteConversation;
-        // The chat's player options show the other player's card.
-        routes["game/user/get_other_user_packet"] = call =>
-        {
-            var user = PublicUser(UserById(call.Int("other_user_id")));
-            var group = states[user["userId"].ToString()]["groupInfo"];
-            user["groupId"] = group?["groupId"]?.DeepClone();
-            user["groupTag"] = group?["groupTag"]?.DeepClone();
-            return new JsonObject { ["otherUser"] = new JsonObject { ["user"] = user, ["groupInfo"] = group?.DeepClone() } };
-        };
     }
 
     /// <summary>The items of a state list whose key is at least from (the ones the client has not seen).</summary>
@@ -57,8 +48,7 @@ public partial class Game
     /// <summary>A number of the state, whichever way it was written (an int, a long or a fraction).</summary>
     static double Value(JsonNode number) => double.Parse(number?.ToJsonString() ?? "0", System.Globalization.CultureInfo.InvariantCulture);
 
-    JsonObject UserById(int userId) =>
-        users.FirstOrDefault(u => u["userId"].GetValue<int>() == userId)?.AsObject() ?? throw new GameError(404, $"No user {userId}");
+    JsonObject UserById(int userId) => UserById(userId.ToString());
 
     static bool Blocked(JsonObject state, int userId) =>
         (state["blockedUserIds"] as JsonArray ?? new JsonArray()).Any(id => id.GetValue<int>() == userId);

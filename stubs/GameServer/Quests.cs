@@ -236,8 +236,8 @@ public partial class Game
             ["userId"] = u["userId"].DeepClone(),
             ["username"] = u["username"]?.DeepClone(),
             ["score"] = u[score]?.GetValue<long>() ?? 0,
-            ["groupId"] = u["groupId"]?.DeepClone(),
-            ["groupTag"] = u["groupTag"]?.DeepClone(),
+            ["groupId"] = states[u["userId"].ToString()]["groupInfo"]?["groupId"]?.DeepClone(),
+            ["groupTag"] = states[u["userId"].ToString()]["groupInfo"]?["groupTag"]?.DeepClone(),
             ["rank"] = i + 1,
             ["avatarId"] = u["avatarId"]?.DeepClone(),
             ["avatarType"] = u["avatarType"]?.DeepClone(),
@@ -252,17 +252,17 @@ public partial class Game
     /// <summary>The clans ranked by the summed power of their members.</summary>
     JsonObject GroupLeaderboard(Call call)
     {
-        var ranked = users.Where(u => u["groupId"] != null).GroupBy(u => u["groupId"].GetValue<int>())
-            .OrderByDescending(g => g.Sum(u => u["power"]?.GetValue<long>() ?? 0))
+        var ranked = groups.Select(g => (group: g, power: Members(g["id"].GetValue<int>(), false).Sum(id => UserById(id)["power"]?.GetValue<long>() ?? 0)))
+            .OrderByDescending(g => g.power)
             .Select((g, i) => new JsonObject
             {
-                ["groupId"] = g.Key,
-                ["groupName"] = g.First()["groupName"]?.DeepClone(),
-                ["groupTag"] = g.First()["groupTag"]?.DeepClone(),
-                ["score"] = g.Sum(u => u["power"]?.GetValue<long>() ?? 0),
+                ["groupId"] = g.group["id"].DeepClone(),
+                ["groupName"] = g.group["name"].DeepClone(),
+                ["groupTag"] = g.group["tag"].DeepClone(),
+                ["score"] = g.power,
                 ["rank"] = i + 1,
             }).ToList();
-        var own = call.state["groupInfo"]?["groupId"]?.ToString() ?? call.user["groupId"]?.ToString();
+        var own = call.state["groupInfo"]?["groupId"]?.ToString();
         return new JsonObject
         {
             ["groupPowerLeaderboardLeaders"] = new JsonArray(ranked.Take(10).Select(e => (JsonNode)e.DeepClone()).ToArray()),
