@@ -185,6 +185,7 @@ public class TutorialHookConverter : JsonConverter
 		// Populate fills the chosen instance in place, which avoids calling this converter again
 		// on the same object.
 		serializer.Populate (jObject.CreateReader (),hook);
+		((TutorialHook)hook).hookType = (TutorialHook.HookType)hookId;
 		return hook;
 	}
 

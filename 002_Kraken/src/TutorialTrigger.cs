@@ -203,6 +203,7 @@ public class TutorialTriggerConverter : JsonConverter
 		var trigger = GetTriggerObject((TutorialTrigger.TriggerType)triggerType);
 
 		serializer.Populate(jObject.CreateReader(), trigger);
+		trigger.triggerType = (TutorialTrigger.TriggerType)triggerType;
 
 		return trigger;
 	}

@@ -46,7 +46,8 @@ app.MapGet("/{version}/assets/{platform}/{file}", (string file) =>
 // Loopback-only admin paths that stand for the server's own events: POST /admin/notice (user, message[, type]) makes a
 // notice for a player and pushes it to the player's notice channel; POST /admin/sockets (open=false|true) drops every
 // subscription socket and refuses new ones, or takes them again; POST /admin/push (channel, payload JSON) pushes a DATA
-// message to a channel's subscribers.
+// message to a channel's subscribers; POST /admin/startup_notice (text[, type]) sets the start-up notice of the next
+// login and resume answers (an empty text clears it).
 app.MapPost("/admin/{action}", async (HttpContext ctx, string action) =>
 {
     if (ctx.Connection.RemoteIpAddress == null || !System.Net.IPAddress.IsLoopback(ctx.Connection.RemoteIpAddress))
@@ -61,6 +62,7 @@ app.MapPost("/admin/{action}", async (HttpContext ctx, string action) =>
         {
             "notice" => game.AddNotice(Field("user"), Field("message"), int.TryParse(Field("type"), out var type) ? type : 0),
             "sockets" => game.SetSockets(Field("open") != "false"),
+            "startup_notice" => game.SetStartupNotice(Field("text"), int.TryParse(Field("type"), out var noticeType) ? noticeType : 0),
             "push" => new JsonObject { ["pushed"] = game.Push(Field("channel"), JsonNode.Parse(Field("payload")).AsObject()) },
             _ => throw new GameError(404, "Unknown admin path " + action),
         };

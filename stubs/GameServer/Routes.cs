@@ -9,7 +9,6 @@ public partial class Game
         openRoutes["game/auth/create_user"] = CreateUser;
         routes["game/auth/ping"] = call => new JsonObject();
         // Polls and lookups answer with the state slices under the keys the client's response hooks read.
-        routes["game/poll/notices"] = call => Slices(call, ("notices", "notices"));
         routes["game/poll/mail"] = call => Slices(call, ("mails", "mails"));
         routes["game/poll/chat"] = call => Slices(call, ("global_messages", "globalMessages"), ("group_chats", "groupChats"), ("group_comments", "groupComments"));
         routes["game/poll/quests"] = call => Slices(call, ("quests", "quests"));
@@ -17,8 +16,6 @@ public partial class Game
         routes["game/world/get_user_city"] = call => Slices(call, ("user_city", "userCity"));
         routes["game/duration_quests/get_city_quests"] = call => Slices(call, ("duration_quests", "durationQuests"));
         routes["game/duration_quests/get_clan_quests"] = call => Slices(call, ("duration_quests", "durationQuests"));
-        routes["game/metrics/send_client_metrics"] = call => new JsonObject();
-        routes["game/metrics/android/event"] = call => new JsonObject();
         routes["game/message/send_feedback"] = call => new JsonObject();
         routes["game/tutorial/set_first_download"] = call =>
         {
@@ -108,6 +105,7 @@ public partial class Game
             ["config"] = config["game"].DeepClone(),
             ["deviceConfig"] = config["device"].DeepClone(),
             ["gameState"] = state.DeepClone(),
+            ["startupNotice"] = startupNotice?.DeepClone(),
         };
         if (techTree["version"].GetValue<int>() != clientVersion)
         {

@@ -32,9 +32,7 @@ public partial class Game
     JsonObject Resume(Call call)
     {
         var packet = LoginPacket(call.user, call.Int("version", -1));
-        var lastId = call.Int("notices_last_id", 0);
-        var newer = (call.state["notices"] as JsonArray ?? new JsonArray()).Where(n => (n?["id"]?.GetValue<int>() ?? 0) > lastId);
-        packet["notices"] = new JsonArray(newer.Select(n => n.DeepClone()).ToArray());
+        packet["notices"] = NoticesAfter(call.state, call.Int("notices_last_id", 0));
         return packet;
     }
 

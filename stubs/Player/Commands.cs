@@ -143,7 +143,7 @@ public class Commands
                     case TMP_Text text when !string.IsNullOrEmpty(text.text): output.AppendLine($"{path}: \"{text.text}\""); break;
                     case Text text when !string.IsNullOrEmpty(text.text): output.AppendLine($"{path}: \"{text.text}\""); break;
                     case GradientButton gradient when !gradient.Actionable: output.AppendLine($"{path} [button, not actionable]"); break;
-                    case Button button: output.AppendLine($"{path} [button{(button.interactable ? "" : ", not interactable")}]"); break;
+                    case Button button: output.AppendLine($"{path} [button{(button.IsInteractable() ? "" : ", not interactable")}]"); break;
                 }
             }
         }

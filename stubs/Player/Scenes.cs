@@ -105,6 +105,11 @@ public static class Scenes
         var navigation = Spawn<NavigationController>("Navigation");
         navigation.loadingMessage.transform.SetParent(navigation.transitionOverlay.transform, false);
         navigation.progressBar.transform.SetParent(navigation.transitionOverlay.transform, false);
+        // The bottom HUD follows the tutorial's locks; the frame-time metrics watch the scene once it is there.
+        screen.GetComponentInChildren<BottomHudController>(true)?.gameObject.AddComponent<TutorialUIRoot>();
+        Spawn<Metrics.FPSMetricsController>("FPSMetrics");
+        // The camera that lights 3D previews in the UI (a building in an alert).
+        Spawn<UIProjectionCameraController>("UIProjectionCamera");
     }
 
     static void City(Scene scene)
