@@ -12,7 +12,7 @@ using UnityEngine;
 /// </summary>
 public class KrakenClientMetrics
 {
-	public const float FLUSH_PERIOD = 60f;
+	public const float FLUSH_PERIOD = 10f;
 	public const string METRIC_PREFIX = "kraken.client";
 
 	readonly List<ClientMetric> pending = new List<ClientMetric>();

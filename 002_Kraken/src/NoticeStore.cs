@@ -45,7 +45,21 @@ public class NoticeStore : KrakenBaseStore<NoticeStore> {
     }
 
     /// <summary>
-    /// New and changed notices replace the stored ones with the same id.
+    /// The toast that announces a new notice of each kind that has one; other kinds come without a toast.
+    /// </summary>
+    private static readonly Dictionary<NoticeType, ToastType> noticeToasts = new Dictionary<NoticeType, ToastType> {
+        { NoticeType.COMBAT, ToastType.BattleComplete },
+        { NoticeType.DEFENDED_CITY_UNDER_ATTACK, ToastType.CityAttacked },
+        { NoticeType.SCOUT, ToastType.ScoutingComplete },
+        { NoticeType.SCOUTED, ToastType.Scouted },
+        { NoticeType.GATHERING, ToastType.GatheringComplete },
+        { NoticeType.RESOURCES_RECEIVED, ToastType.GiftReceived },
+        { NoticeType.RESOURCES_RETURNED, ToastType.GiftReturned },
+    };
+
+    /// <summary>
+    /// New and changed notices replace the stored ones with the same id. Once the game is loaded, a notice not
+    /// seen before is announced by its kind's toast, which carries the notice and its sender.
     /// </summary>
     public void OnNoticesUpdate(List<Notice> newNotices) {
         if (newNotices == null) {
@@ -55,6 +69,13 @@ public class NoticeStore : KrakenBaseStore<NoticeStore> {
         foreach (var notice in newNotices) {
             if (notice == null) {
                 continue;
+            }
+            ToastType toastType;
+            if (gameLoaded && !notices.ContainsKey(notice.id) && noticeToasts.TryGetValue(notice.type, out toastType)) {
+                var toast = new ToastOverlayController<ToastType>.ToastNotification(toastType, OnToastClick);
+                toast.arguments = new object[] { notice.fromUsername ?? string.Empty };
+                toast.data = notice;
+                EnqueueToast(toast);
             }
             notices[notice.id] = notice;
             if (notice.id > lastId) {

@@ -140,8 +140,8 @@ public class Commands
                 {
                     case TMP_InputField field: output.AppendLine($"{path} [input] \"{field.text}\""); break;
                     case InputField field: output.AppendLine($"{path} [input] \"{field.text}\""); break;
-                    case TMP_Text text when !string.IsNullOrEmpty(text.text): output.AppendLine($"{path}: \"{text.text}\""); break;
-                    case Text text when !string.IsNullOrEmpty(text.text): output.AppendLine($"{path}: \"{text.text}\""); break;
+                    case TMP_Text text when text.enabled && !string.IsNullOrEmpty(text.text): output.AppendLine($"{path}: \"{text.text}\""); break;
+                    case Text text when text.enabled && !string.IsNullOrEmpty(text.text): output.AppendLine($"{path}: \"{text.text}\""); break;
                     case GradientButton gradient when !gradient.Actionable: output.AppendLine($"{path} [button, not actionable]"); break;
                     case Button button: output.AppendLine($"{path} [button{(button.IsInteractable() ? "" : ", not interactable")}]"); break;
                 }
@@ -253,7 +253,8 @@ public class Commands
         var typeName = parts[0].Substring(0, dot);
         var methodName = parts[0].Substring(dot + 1);
         var type = TypeNamed(typeName);
-        var target = Object.FindObjectsOfType(type).Cast<Component>().First(c => c.gameObject.activeInHierarchy);
+        // An editor-wired button calls its component whether or not that component is enabled.
+        var target = Active().SelectMany(a => a.gameObject.GetComponents(type)).First();
         var method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).First(m => m.Name == methodName && m.GetParameters().Length == parts.Length - 1);
         var values = method.GetParameters().Select((p, i) => Convert.ChangeType(parts[i + 1], p.ParameterType, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
         var result = method.Invoke(target, values);

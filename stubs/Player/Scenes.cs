@@ -33,6 +33,42 @@ public static class Scenes
             // The dialog's second button, for a player who has an account: no field names it.
             Button(dialog.transform, "loginButton", "Log in").onClick.AddListener(dialog.OnLogin);
         });
+        BlankAssets.RegisterPrefab<FancyConfirmationModalController>(modal =>
+        {
+            modal.cancelButton.onClick.AddListener(modal.OnCancelClicked);
+            modal.confirmButton.onClick.AddListener(modal.OnConfirmClicked);
+        });
+        // The sliding notification menu holds its two buttons (a label each, shown while the button is highlighted)
+        // and a slot for each.
+        BlankAssets.RegisterPrefab<SlidingNotificationMenuController>(menu =>
+        {
+            if (menu.buttons.Length > 0)
+            {
+                return;
+            }
+            menu.buttons = new SlidingNotificationButtonController[]
+            {
+                SlidingButton<SlidingNotificationNoInternetConnectionButtonController>(menu, "noInternetConnectionButton", "No Connection"),
+                SlidingButton<SlidingNotificationRecoveryResourcesButtonController>(menu, "recoveryResourcesButton", "Resource Chest"),
+            };
+            menu.buttonPositions = menu.buttons.Select(button =>
+            {
+                var slot = new GameObject(button.name + "Slot", typeof(RectTransform)).transform;
+                slot.SetParent(menu.buttonPositionContainer, false);
+                slot.localPosition = new Vector3(0, 120 * (System.Array.IndexOf(menu.buttons, button) + 1), 0);
+                return (RectTransform)slot;
+            }).ToArray();
+        });
+        // The notice modal's buttons each sit in a row of their own, which the modal shows or hides with its button.
+        BlankAssets.RegisterPrefab<NotificationModalController>(modal =>
+        {
+            foreach (var button in new[] { modal.okButton, modal.gotoButton }.Where(b => b.transform.parent == modal.transform))
+            {
+                var row = new GameObject(button.name + "Row", typeof(RectTransform));
+                row.transform.SetParent(modal.transform, false);
+                button.transform.SetParent(row.transform, false);
+            }
+        });
     }
 
     /// <summary>A labelled button child of the prefab, found again in a copy of it.</summary>
@@ -45,6 +81,17 @@ public static class Scenes
         }
         var button = new GameObject(name, typeof(RectTransform)).AddComponent<UnityEngine.UI.Button>();
         button.transform.SetParent(parent, false);
+        var text = new GameObject("label", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
+        text.transform.SetParent(button.transform, false);
+        text.text = label;
+        return button;
+    }
+
+    static T SlidingButton<T>(SlidingNotificationMenuController menu, string name, string label) where T : SlidingNotificationButtonController
+    {
+        var button = new GameObject(name, typeof(RectTransform)).AddComponent<T>();
+        button.transform.SetParent(menu.buttonContainer, false);
+        button.notificationMenuController = menu;
         var text = new GameObject("label", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
         text.transform.SetParent(button.transform, false);
         text.text = label;

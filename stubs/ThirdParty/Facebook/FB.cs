@@ -1,6 +1,8 @@
-// Stand-in for the Facebook SDK (Facebook.Unity.FB): initializes, logs app events nowhere, and answers every login "not logged in".
+// Stand-in for the Facebook SDK (Facebook.Unity.FB): initializes, writes the app events and purchases it is given to
+// the engine log, and answers every login "not logged in".
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace Facebook.Unity
@@ -59,10 +61,17 @@ namespace Facebook.Unity
 
 		public static void LogAppEvent(string logEvent, float? valueToSum = null, Dictionary<string, object> parameters = null)
 		{
+			Record("app event " + logEvent, parameters);
 		}
 
 		public static void LogPurchase(float logPurchase, string currency = null, Dictionary<string, object> parameters = null)
 		{
+			Record(string.Format("purchase {0} {1}", logPurchase, currency), parameters);
+		}
+
+		static void Record(string what, Dictionary<string, object> parameters)
+		{
+			Debug.Log("Facebook " + what + (parameters == null ? "" : " " + string.Join(", ", parameters.Select(p => p.Key + "=" + p.Value))));
 		}
 	}
 }
