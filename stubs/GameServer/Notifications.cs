@@ -10,11 +10,7 @@ public partial class Game
     void AddNotificationRoutes()
     {
         routes["game/tutorial/set_tutorial_stage"] = SetTutorialStage;
-        foreach (var service in new[] { "gcm", "apns" })
-        {
-            routes[$"game/push_notification/{service}/enable"] = call => SetPushRegistration(call, service, true);
-            routes[$"game/push_notification/{service}/disable"] = call => SetPushRegistration(call, service, false);
-        }
+        routes["game/push_notification/gcm/enable"] = EnablePush;
         routes["game/poll/notices"] = call => new JsonObject { ["notices"] = NoticesAfter(call.state, call.Int("notices_last_id", 0)) };
         routes["game/message/set_notices_last_viewed_id"] = SetNoticesLastViewedId;
         routes["game/metrics/send_client_metrics"] = SendClientMetrics;
@@ -49,27 +45,16 @@ public partial class Game
         return new JsonObject { ["user_tutorial_stages"] = stages.DeepClone() };
     }
 
-    /// <summary>The device's token for a push service, kept (enabled) or dropped (disabled) for the player.</summary>
-    JsonObject SetPushRegistration(Call call, string service, bool enabled)
+    /// <summary>The device's token for push notifications, kept for the player.</summary>
+    JsonObject EnablePush(Call call)
     {
         var token = call.Text("token");
         if (string.IsNullOrEmpty(token))
         {
             throw new GameError(400, "Missing token");
         }
-        if (call.state["pushRegistrations"] is not JsonObject registrations)
-        {
-            call.state["pushRegistrations"] = registrations = new JsonObject();
-        }
-        if (enabled)
-        {
-            registrations[service] = new JsonObject { ["token"] = token, ["bundleId"] = call.Text("bundle_id") };
-        }
-        else
-        {
-            registrations.Remove(service);
-        }
-        Console.WriteLine($"PUSH {service} {(enabled ? "enabled" : "disabled")} {token}");
+        call.state["pushRegistration"] = new JsonObject { ["token"] = token, ["bundleId"] = call.Text("bundle_id") };
+        Console.WriteLine($"PUSH gcm enabled {token}");
         return new JsonObject();
     }
 

@@ -19,7 +19,7 @@ public partial class Game
         routes["game/message/send_feedback"] = call => new JsonObject();
         routes["game/tutorial/set_first_download"] = call =>
         {
-            call.state["firstDownloadDone"] = call.Text("done") ?? call.Text("is_done") ?? "true";
+            call.state["firstDownloadDone"] = call.Text("finished") ?? "true";
             return new JsonObject();
         };
     }

@@ -254,7 +254,7 @@ public class Commands
         var methodName = parts[0].Substring(dot + 1);
         var type = TypeNamed(typeName);
         // An editor-wired button calls its component whether or not that component is enabled.
-        var target = Active().SelectMany(a => a.gameObject.GetComponents(type)).First();
+        var target = Object.FindObjectsOfType(type, true).Cast<Component>().First(c => c.gameObject.activeInHierarchy);
         var method = type.GetMethods(BindingFlags.Public | BindingFlags.Instance).First(m => m.Name == methodName && m.GetParameters().Length == parts.Length - 1);
         var values = method.GetParameters().Select((p, i) => Convert.ChangeType(parts[i + 1], p.ParameterType, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
         var result = method.Invoke(target, values);
