@@ -60,6 +60,7 @@ public partial class Game
         AddQuestRoutes();
         AddReportRoutes();
         AddChatRoutes();
+        AddNotificationRoutes();
     }
 
     static long Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();

@@ -211,6 +211,42 @@ public static class Scenes
                 (row.GetComponent<UnityEngine.UI.LayoutElement>() ?? row.gameObject.AddComponent<UnityEngine.UI.LayoutElement>()).preferredHeight = 100f;
             }
         });
+        BlankAssets.RegisterPrefab<FancyConfirmationModalController>(modal =>
+        {
+            modal.cancelButton.onClick.AddListener(modal.OnCancelClicked);
+            modal.confirmButton.onClick.AddListener(modal.OnConfirmClicked);
+        });
+        // The sliding notification menu holds its two buttons (a label each, shown while the button is highlighted)
+        // and a slot for each.
+        BlankAssets.RegisterPrefab<SlidingNotificationMenuController>(menu =>
+        {
+            if (menu.buttons.Length > 0)
+            {
+                return;
+            }
+            menu.buttons = new SlidingNotificationButtonController[]
+            {
+                SlidingButton<SlidingNotificationNoInternetConnectionButtonController>(menu, "noInternetConnectionButton", "No Connection"),
+                SlidingButton<SlidingNotificationRecoveryResourcesButtonController>(menu, "recoveryResourcesButton", "Resource Chest"),
+            };
+            menu.buttonPositions = menu.buttons.Select(button =>
+            {
+                var slot = new GameObject(button.name + "Slot", typeof(RectTransform)).transform;
+                slot.SetParent(menu.buttonPositionContainer, false);
+                slot.localPosition = new Vector3(0, 120 * (System.Array.IndexOf(menu.buttons, button) + 1), 0);
+                return (RectTransform)slot;
+            }).ToArray();
+        });
+        // The notice modal's buttons each sit in a row of their own, which the modal shows or hides with its button.
+        BlankAssets.RegisterPrefab<NotificationModalController>(modal =>
+        {
+            foreach (var button in new[] { modal.okButton, modal.gotoButton }.Where(b => b.transform.parent == modal.transform))
+            {
+                var row = new GameObject(button.name + "Row", typeof(RectTransform));
+                row.transform.SetParent(modal.transform, false);
+                button.transform.SetParent(row.transform, false);
+            }
+        });
     }
 
     /// <summary>A quest HUD speaking through its speech bubble: a tap on it and the bubble's collect button.</summary>
@@ -278,6 +314,17 @@ public static class Scenes
         }
         var button = new GameObject(name, typeof(RectTransform)).AddComponent<UnityEngine.UI.Button>();
         button.transform.SetParent(parent, false);
+        var text = new GameObject("label", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
+        text.transform.SetParent(button.transform, false);
+        text.text = label;
+        return button;
+    }
+
+    static T SlidingButton<T>(SlidingNotificationMenuController menu, string name, string label) where T : SlidingNotificationButtonController
+    {
+        var button = new GameObject(name, typeof(RectTransform)).AddComponent<T>();
+        button.transform.SetParent(menu.buttonContainer, false);
+        button.notificationMenuController = menu;
         var text = new GameObject("label", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
         text.transform.SetParent(button.transform, false);
         text.text = label;
@@ -352,6 +399,11 @@ public static class Scenes
         var navigation = Spawn<NavigationController>("Navigation");
         navigation.loadingMessage.transform.SetParent(navigation.transitionOverlay.transform, false);
         navigation.progressBar.transform.SetParent(navigation.transitionOverlay.transform, false);
+        // The bottom HUD follows the tutorial's locks; the frame-time metrics watch the scene once it is there.
+        screen.GetComponentInChildren<BottomHudController>(true)?.gameObject.AddComponent<TutorialUIRoot>();
+        Spawn<Metrics.FPSMetricsController>("FPSMetrics");
+        // The camera that lights 3D previews in the UI (a building in an alert).
+        Spawn<UIProjectionCameraController>("UIProjectionCamera");
     }
 
     static void City(Scene scene)

@@ -123,15 +123,12 @@ public class ClanTests
         }
     }
 
-    /// <summary>Job 19: a new player without a clan finds one by name and joins it.</summary>
+    /// <summary>Job 19: a player without a clan finds one by name and joins it.</summary>
     [Fact]
     public void APlayerWithoutAClanFindsOneAndJoinsIt()
     {
         using var session = new Session();
-        var output = session.Play(
-            "until \"usernameField\" 30",
-            "type usernameField Wanderer",
-            "press button",
+        var output = session.PlayAs("brenna-refresh-token",
             "until \"CityBuilding_1_1\" 60",
             "call TopHudController.OnProfileClicked",
             "call ProfileDialogController.OnClanButtonClicked",
