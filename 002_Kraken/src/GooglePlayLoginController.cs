@@ -94,8 +94,7 @@ public class GooglePlayLoginController : BaseSocialLoginController
     }
 
     /// <summary>
-    /// As written this always reports failure and never calls authSuccessCallback, so DoLogin and
-    /// DoLinkFlow cannot be reached from here.
+    /// Hands the server auth code to the login or link flow chosen before authenticating.
     /// </summary>
     private void OnAuthenticationSuccess()
     {
@@ -105,10 +104,7 @@ public class GooglePlayLoginController : BaseSocialLoginController
         Debug.LogError("Server Auth Code: " + (string.IsNullOrEmpty(authCode) ? "missing" : "received"));
         Debug.LogError("ID Token: " + (string.IsNullOrEmpty(PlayGamesPlatform.Instance.GetIdToken()) ? "missing" : "received"));
 
-        JALMELIO.Utility.Logging.LogError("Fail for testing");
-
-        this.OnLoginFailure();
-
+        this.authSuccessCallback(authCode);
     }
 
     private void DoLogin(string authCode)

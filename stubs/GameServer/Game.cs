@@ -55,6 +55,7 @@ public partial class Game
         }
         AddRoutes();
         AddSessionRoutes();
+        AddProfileRoutes(Load("users"));
     }
 
     static long Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();

@@ -55,6 +55,10 @@ public partial class Game
     /// </summary>
     JsonObject Login(Call call)
     {
+        if (call.Text("grant_type") is string grant && grant != "refresh_token")
+        {
+            return LinkedLogin(call, grant);
+        }
         var refreshToken = call.Text("refresh_token");
         var user = users.FirstOrDefault(u => u["refreshToken"]?.ToString() == refreshToken && refreshToken != null);
         if (user == null)
@@ -80,16 +84,21 @@ public partial class Game
         var userId = users.Max(u => u["userId"].GetValue<int>()) + 1;
         var user = new JsonObject { ["userId"] = userId, ["username"] = username, ["avatarType"] = 0, ["avatarId"] = 1, ["power"] = 0, ["refreshToken"] = refreshToken };
         users.Add(user);
+        states[userId.ToString()] = NewState(user);
+        return LoginPacket(user, call.Int("version", -1));
+    }
+
+    /// <summary>A new player's state, whose city on the world map is the player's own.</summary>
+    JsonObject NewState(JsonObject user)
+    {
         var state = newGameState.DeepClone().AsObject();
-        // The new player's city on the world map is the player's own.
         foreach (var site in (state["worldState"]?["sites"] as JsonObject) ?? new JsonObject())
         {
-            site.Value["ownerUserId"] = userId;
-            site.Value["ownerUsername"] = username;
-            site.Value["name"] = username;
+            site.Value["ownerUserId"] = user["userId"].DeepClone();
+            site.Value["ownerUsername"] = user["username"]?.DeepClone();
+            site.Value["name"] = user["username"]?.DeepClone();
         }
-        states[userId.ToString()] = state;
-        return LoginPacket(user, call.Int("version", -1));
+        return state;
     }
 
     /// <summary>

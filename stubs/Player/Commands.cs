@@ -1,6 +1,6 @@
 // Part of the Player: the typed commands that stand for a player's touches.
 //   list                      what is on screen: active objects with their texts, buttons and input fields
-//   press NAME|TEXT           presses the active button whose object path ends with NAME or whose label is TEXT
+//   press NAME|TEXT           presses the active button whose object path ends with NAME or whose label is TEXT (NAME#N: the Nth alike)
 //   type NAME TEXT            types TEXT into the active input field whose path ends with NAME
 //   call TYPE.METHOD [ARG..]  calls a public method of an active component, as an editor-wired button would
 //   frames N | wait SECONDS   runs frames (each takes one frame time of real time)
@@ -150,12 +150,20 @@ public class Commands
         return output.ToString();
     }
 
+    /// <summary>The active component whose path ends with NAME (or that the extra test takes); NAME#N is the Nth of several alike.</summary>
     static T Find<T>(string name, Func<T, GameObject, bool> extra = null) where T : Component
     {
+        var hash = name.LastIndexOf('#');
+        var skip = 0;
+        if (hash > 0 && int.TryParse(name.Substring(hash + 1), out var nth))
+        {
+            skip = nth - 1;
+            name = name.Substring(0, hash);
+        }
         foreach (var (path, gameObject) in Active())
         {
             var component = gameObject.GetComponents<T>().FirstOrDefault();
-            if (component != null && (path == name || path.EndsWith("/" + name) || (extra != null && extra(component, gameObject))))
+            if (component != null && (path == name || path.EndsWith("/" + name) || (extra != null && extra(component, gameObject))) && skip-- == 0)
             {
                 return component;
             }

@@ -2,6 +2,7 @@
 // paced to real time, and reads typed commands that stand for a player's touches (see Commands.cs), from standard
 // input or from --script FILE, one a line.
 //   dotnet run --project stubs/Player -- --server https://127.0.0.1:5443 [--data DIR] [--script FILE] [--refresh-token TOKEN]
+//     [--facebook TOKEN] [--google-play CODE] [--debug-buttons true]
 // The subscription socket is at the server's port + 1 unless --subscription ws://HOST:PORT names it.
 using UnityEngine;
 
@@ -28,6 +29,10 @@ if (options.TryGetValue("refresh-token", out var refreshToken))
     PlayerPrefs.Save();
 }
 
+// Stands for the sign-in accounts of the device (its Facebook app's access token, its Play Games account's auth code).
+Facebook.Unity.FB.DeviceAccessToken = options.GetValueOrDefault("facebook");
+GooglePlayGames.PlayGamesPlatform.DeviceAuthCode = options.GetValueOrDefault("google-play");
+
 var config = BlankAssets.Create<KrakenConfig>("KrakenConfig");
 if (options.TryGetValue("server", out var server))
 {
@@ -40,6 +45,8 @@ if (options.TryGetValue("server", out var server))
     // The server's plain HTTP port also serves the asset bundles.
     config.serverConfiguration.assetServerUrl = string.Format("http://{0}:{1}", uri.Host, uri.Port + 1);
 }
+// A development server's configuration shows the debug buttons (reset the user, clear the cache).
+config.serverConfiguration.enableDebugButtons |= options.GetValueOrDefault("debug-buttons") == "true";
 if (options.TryGetValue("subscription", out var subscription))
 {
     var uri = new Uri(subscription);

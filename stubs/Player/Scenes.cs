@@ -33,6 +33,157 @@ public static class Scenes
             // The dialog's second button, for a player who has an account: no field names it.
             Button(dialog.transform, "loginButton", "Log in").onClick.AddListener(dialog.OnLogin);
         });
+        BlankAssets.RegisterPrefab<TopHudController>(hud => hud.profileButton.onClick.AddListener(hud.OnProfileClicked));
+        // The pools of a stats list's rows: category headers and attribute rows.
+        BlankAssets.RegisterPrefab<StatsDisplay>(stats =>
+        {
+            Pool<ListTitleDisplayItem>(stats.collectionView, "category");
+            Pool<AttributeDisplayItem>(stats.collectionView, "attribute");
+        });
+        ProfileAndSettingsPrefabs();
+    }
+
+    /// <summary>
+    /// The profile, the avatar chooser, the settings with their account rows, and the account dialogs: their
+    /// buttons, and the parts that sit inside the containers the dialogs show or hide.
+    /// </summary>
+    static void ProfileAndSettingsPrefabs()
+    {
+        BlankAssets.RegisterPrefab<ProfileDialogController>(dialog =>
+        {
+            dialog.avatarButton.onClick.AddListener(dialog.OnAvatarClicked);
+            dialog.blockButton.onClick.AddListener(dialog.OnBlockButtonClicked);
+            dialog.allyOwnerButton.onClick.AddListener(dialog.OnAllyOwnerButtonClicked);
+            Button(dialog.forumButtonContainer.transform, "forumButton", "Forum").onClick.AddListener(dialog.OnForumButtonClicked);
+            dialog.blockButtonText.transform.SetParent(dialog.blockButton.transform, false);
+            Move(dialog.actionContainer, dialog.blockButton, dialog.kickMemberButton);
+            Move(dialog.allyButtonContainer, dialog.hireButton, dialog.dropButton);
+            Move(dialog.clanInfoContainer, dialog.rankButton, dialog.rankName);
+            Move(dialog.allyInfoContainer, dialog.hiredAlliesButton, dialog.numOfHiredAllies, dialog.allyValue, dialog.allyOwnerButton, dialog.allyOwnerUserName, dialog.allyOwnerClanTag);
+        });
+        BlankAssets.RegisterPrefab<ProfileAvatarChooseModalController>(modal =>
+        {
+            Pool<ProfileAvatarItemController>(modal.avatarCollectionView, "ProfileAvatarItem");
+            Button(modal.transform, "doneButton", "Done").onClick.AddListener(modal.OnDoneButtonClick);
+        });
+        // The confirmation's labels are its buttons' own.
+        BlankAssets.RegisterPrefab<ConfirmationModalController>(modal =>
+        {
+            modal.continueButtonLabel.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(modal.OnContinueButtonClicked);
+            modal.cancelButtonLabel.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(modal.OnCancelButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<ActionMenuController>(menu => Button(menu.transform, "settingsButton", "Settings").onClick.AddListener(menu.OnSettingsButtonClick));
+        BlankAssets.RegisterPrefab<SettingsDialogController>(dialog =>
+        {
+            dialog.masterVolumeSlider.onValueChanged.AddListener(dialog.OnMasterVolumeAmountChanged);
+            dialog.musicVolumeSlider.onValueChanged.AddListener(dialog.OnMusicVolumeAmountChanged);
+            dialog.screenTimeoutToggle.onValueChanged.AddListener(dialog.OnScreenTimeoutToggled);
+            dialog.notificationToggle.onValueChanged.AddListener(dialog.OnNotificationToggled);
+            dialog.forumButton.onClick.AddListener(dialog.OnForumButtonClicked);
+            Button(dialog.transform, "helpButton", "Help").onClick.AddListener(dialog.OnHelpButtonClicked);
+            Button(dialog.debugButtonsContainer.transform, "resetButton", "Reset User").onClick.AddListener(dialog.ResetUser);
+            Button(dialog.debugButtonsContainer.transform, "clearCacheButton", "Clear Cache").onClick.AddListener(dialog.ClearCache);
+            // The account section: a row a service, each with the controller that signs in to it.
+            var details = Part<SettingsAccountDetailsController>(dialog.transform, "accountDetails");
+            var facebook = Row<FacebookLoginController>(details, Channel.FACEBOOK, "Link Facebook");
+            facebook.loginButton.onClick.AddListener(facebook.AttemptLink);
+            var google = Row<GooglePlayLoginController>(details, Channel.GPGS, "Link Google Play");
+            google.loginButton.onClick.AddListener(google.AttemptLink);
+            var jalmelio = Row<JalmelioIdLoginController>(details, Channel.JALMELIO, "Link JALMELIO ID");
+            jalmelio.loginButton.onClick.AddListener(jalmelio.ShowLoginDialog);
+            Button(jalmelio.transform, "registerButton", "Create JALMELIO ID").onClick.AddListener(() => jalmelio.ShowRegistrationDialog(false));
+        });
+        // The services a player without a game user on this device can log in with.
+        BlankAssets.RegisterPrefab<LinkServiceSelectionDialogController>(dialog =>
+        {
+            var facebook = Part<FacebookLoginController>(dialog.transform, "facebook");
+            Label(facebook.loginButton, "Facebook").onClick.AddListener(facebook.Login);
+            var google = Part<GooglePlayLoginController>(dialog.transform, "googlePlay");
+            Label(google.loginButton, "Google Play").onClick.AddListener(google.Login);
+            Button(dialog.transform, "jalmelioIdButton", "JALMELIO ID").onClick.AddListener(dialog.OnJalmelioIdLoginClicked);
+        });
+        BlankAssets.RegisterPrefab<JalmelioIdLoginDialogController>(dialog =>
+        {
+            foreach (var field in new[] { dialog.email, dialog.password })
+            {
+                field.onValueChanged.AddListener(text => dialog.OnTextValueChanged());
+                field.onEndEdit.AddListener(text => dialog.OnTextEditEnded());
+            }
+            dialog.submit.onClick.AddListener(dialog.OnLogin);
+        });
+        BlankAssets.RegisterPrefab<JalmelioIdRegisterDialogController>(dialog =>
+        {
+            foreach (var field in new[] { dialog.email, dialog.password, dialog.passwordConfirm })
+            {
+                field.onValueChanged.AddListener(text => dialog.OnTextValueChanged());
+                field.onEndEdit.AddListener(text => dialog.OnTextEditEnded());
+            }
+            dialog.submit.onClick.AddListener(dialog.OnRegister);
+        });
+    }
+
+    /// <summary>A part of the prefab that no field names, found again in a copy of it.</summary>
+    static T Part<T>(Transform parent, string name) where T : Component
+    {
+        var existing = parent.Find(name);
+        return existing != null ? existing.GetComponent<T>() : BlankAssets.AddPart<T>(parent, name);
+    }
+
+    /// <summary>Puts the parts inside the container that shows or hides them.</summary>
+    static void Move(GameObject container, params Component[] parts)
+    {
+        foreach (var part in parts)
+        {
+            part.transform.SetParent(container.transform, false);
+        }
+    }
+
+    /// <summary>A button with its label.</summary>
+    static UnityEngine.UI.Button Label(UnityEngine.UI.Button button, string label)
+    {
+        Part<TMPro.TextMeshProUGUI>(button.transform, "label").text = label;
+        return button;
+    }
+
+    /// <summary>
+    /// An account row of the settings: the service's sign-in controller, whose button shows the linked account's
+    /// name or the text that asks to link it.
+    /// </summary>
+    static T Row<T>(SettingsAccountDetailsController details, Channel channel, string signInText) where T : BaseSocialLoginController
+    {
+        var row = Part<T>(details.transform, channel.ToString().ToLowerInvariant());
+        if (!details.services.Any(service => service.channel == channel))
+        {
+            details.services = details.services.Append(new SettingsAccountDetailsController.Service
+            {
+                channel = channel,
+                container = row.gameObject,
+                iconButton = row.loginButton,
+                textButton = row.loginButton,
+                text = Part<TMPro.TextMeshProUGUI>(row.loginButton.transform, "label"),
+                disclosureIcon = Part<UnityEngine.UI.Image>(row.transform, "disclosureIcon").gameObject,
+                checkmarkIcon = Part<UnityEngine.UI.Image>(row.transform, "checkmarkIcon").gameObject,
+                signInText = signInText,
+            }).ToArray();
+        }
+        return row;
+    }
+
+    /// <summary>A collection view's pool of items for a reuse name, found again in a copy of the prefab.</summary>
+    static void Pool<T>(JALMELIO.UI.CollectionView view, string reuseName) where T : Component
+    {
+        if (view.reuseSources.Exists(source => source != null && source.reuseName == reuseName))
+        {
+            return;
+        }
+        var pool = new GameObject(reuseName + "Pool", typeof(RectTransform)).AddComponent<ObjectPool>();
+        pool.transform.SetParent(view.transform, false);
+        var item = BlankAssets.Create<T>(reuseName).gameObject;
+        pool.poolableObject = item.AddComponent<BasePoolableObject>();
+        var reuse = pool.gameObject.AddComponent<JALMELIO.UI.CollectionViewReusePool>();
+        reuse.reuseName = reuseName;
+        reuse.objectPool = pool;
+        view.reuseSources.Add(reuse);
     }
 
     /// <summary>A labelled button child of the prefab, found again in a copy of it.</summary>

@@ -1,4 +1,5 @@
-// Stand-in for the Facebook SDK (Facebook.Unity.FB): initializes, logs app events nowhere, and answers every login "not logged in".
+// Stand-in for the Facebook SDK (Facebook.Unity.FB): initializes, logs app events nowhere, and logs in to the Facebook
+// account the device is signed in to (its access token, which the start sets), or answers "not available" without one.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -22,6 +23,11 @@ namespace Facebook.Unity
 
 	public class AccessToken
 	{
+		public AccessToken(string tokenString)
+		{
+			TokenString = tokenString;
+		}
+
 		public string TokenString { get; private set; }
 	}
 
@@ -36,8 +42,11 @@ namespace Facebook.Unity
 
 		public static bool IsInitialized { get; private set; }
 
-		/// <summary>Never true: there is no Facebook account to sign in to.</summary>
-		public static bool IsLoggedIn { get { return false; } }
+		/// <summary>The access token of the Facebook account this device is signed in to; null when there is none.</summary>
+		public static string DeviceAccessToken { get; set; }
+
+		/// <summary>True once a login to the device's account succeeded.</summary>
+		public static bool IsLoggedIn { get; private set; }
 
 		public static void Init(InitDelegate onInitComplete = null, HideUnityDelegate onHideUnity = null, string authResponse = null)
 		{
@@ -49,11 +58,12 @@ namespace Facebook.Unity
 		{
 		}
 
-		/// <summary>Answers on the next frame with an error: Facebook login is not available here.</summary>
+		/// <summary>Answers on the next frame with the device account's token, or with an error when it has none.</summary>
 		public static void LogInWithReadPermissions(IEnumerable<string> permissions = null, FacebookDelegate<ILoginResult> callback = null)
 		{
+			IsLoggedIn = DeviceAccessToken != null;
 			if (callback == null) return;
-			var result = new LoginResult { Error = "Facebook login is not available.", Cancelled = false, AccessToken = null };
+			var result = IsLoggedIn ? new LoginResult { AccessToken = new AccessToken(DeviceAccessToken) } : new LoginResult { Error = "Facebook login is not available.", Cancelled = false, AccessToken = null };
 			EngineLoop.Post(() => callback(result));
 		}
 

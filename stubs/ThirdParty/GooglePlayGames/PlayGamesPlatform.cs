@@ -1,4 +1,5 @@
-// Stand-in for Google Play Games (GooglePlayGames.PlayGamesPlatform): keeps the configuration and answers every sign-in "not signed in".
+// Stand-in for Google Play Games (GooglePlayGames.PlayGamesPlatform): keeps the configuration and signs in to the Play
+// Games account the device is signed in to (its server auth code, which the start sets), or fails without one.
 using System;
 using GooglePlayGames.BasicApi;
 using UnityEngine;
@@ -28,19 +29,26 @@ namespace GooglePlayGames
 
 		public PlayGamesClientConfiguration Configuration { get; private set; }
 
-		/// <summary>Answers on the next frame that sign-in failed: Play Games is not available here.</summary>
+		/// <summary>The server auth code of the Play Games account this device is signed in to; null when there is none.</summary>
+		public static string DeviceAuthCode { get; set; }
+
+		private bool authenticated;
+
+		/// <summary>Answers on the next frame whether the device's account signed in.</summary>
 		public void Authenticate(Action<bool> callback)
 		{
-			if (callback != null) EngineLoop.Post(() => callback(false));
+			authenticated = DeviceAuthCode != null;
+			if (callback != null) EngineLoop.Post(() => callback(authenticated));
 		}
 
 		public void Authenticate(Action<bool, string> callback, bool silent)
 		{
-			if (callback != null) EngineLoop.Post(() => callback(false, "Google Play Games is not available."));
+			authenticated = DeviceAuthCode != null;
+			if (callback != null) EngineLoop.Post(() => callback(authenticated, authenticated ? null : "Google Play Games is not available."));
 		}
 
-		public bool IsAuthenticated() { return false; }
-		public string GetServerAuthCode() { return null; }
+		public bool IsAuthenticated() { return authenticated; }
+		public string GetServerAuthCode() { return authenticated && Configuration.IsRequestingAuthCode ? DeviceAuthCode : null; }
 		public string GetIdToken() { return null; }
 		public string GetUserId() { return "0"; }
 	}

@@ -76,11 +76,26 @@ namespace UnityEngine
 		static readonly Dictionary<Type, Action<Component>> s_Wiring = new Dictionary<Type, Action<Component>>();
 
 		// What a prefab file holds beyond its references: the editor-wired events (a button's onClick calling its
-		// dialog's method). The start registers it per component type; each blank prefab of that type and each copy
-		// of one gets it.
+		// dialog's method). The start registers it per component type (several registrations of a type all run);
+		// each blank prefab of that type and each copy of one gets it.
 		public static void RegisterPrefab<T>(Action<T> wiring) where T : Component
 		{
-			lock (s_Wiring) s_Wiring[typeof(T)] = c => wiring((T)c);
+			lock (s_Wiring)
+			{
+				Action<Component> earlier;
+				s_Wiring.TryGetValue(typeof(T), out earlier);
+				s_Wiring[typeof(T)] = c => { if (earlier != null) earlier(c); wiring((T)c); };
+			}
+		}
+
+		// A part of a prefab that no field names (a button of its own, a section with its controller): a blank child
+		// holding the component, its references filled as the prefab's file would hold them.
+		public static T AddPart<T>(Transform parent, string name) where T : Component
+		{
+			GameObject child = new GameObject(name, typeof(RectTransform));
+			child.m_Blank = true;
+			child.transform.SetParent(parent, false);
+			return (T)AddBlank(child, typeof(T));
 		}
 
 		// Runs the registered wiring of the component's type on a prefab or on its copy (Instantiate), so that the
