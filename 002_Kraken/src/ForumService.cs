@@ -10,11 +10,11 @@ public class ForumService
 	public static void ForumLink()
 	{
 		RemoteClientConfiguration configuration = KrakenConfig.Instance != null ? KrakenConfig.Instance.serverConfiguration : null;
-		if (!Singleton<ConfigStore>.Instance.forumEnabled || configuration == null || string.IsNullOrEmpty(configuration.appServerUrl))
+		if (!Singleton<ConfigStore>.Instance.forumEnabled || configuration == null || string.IsNullOrEmpty(configuration.AppServerUrl))
 		{
 			KrakenScreenController.Instance.ShowAlertModal("Not Available", "The forum is not available at this time. Please check back later!");
 			return;
 		}
-		Application.OpenURL(configuration.appServerUrl.TrimEnd('/') + FORUM_PATH);
+		Application.OpenURL(string.Format("https://{0}:{1}{2}", configuration.AppServerUrl, configuration.appServerSecurePort, FORUM_PATH));
 	}
 }

@@ -99,6 +99,7 @@ public partial class Game
         {
             blocked.Remove(present);
         }
-        return new JsonObject { ["blocked_user_ids"] = blocked.DeepClone() };
+        // The client keeps its own list of blocked players in step with the request.
+        return new JsonObject();
     }
 }

@@ -26,6 +26,8 @@ public sealed class Session : IDisposable
         }
     }
     public int Port { get; private set; }
+    /// <summary>More options of the Player's command line (e.g. the device's sign-in accounts).</summary>
+    public string PlayerOptions { get; set; } = "";
     public string Data => data;
 
     static string FindRoot()
@@ -143,7 +145,7 @@ public sealed class Session : IDisposable
     {
         var script = Path.Combine(data, "script.txt");
         File.WriteAllLines(script, commands);
-        var player = Process.Start(new ProcessStartInfo("dotnet", $"\"{Program("Player")}\" --server https://127.0.0.1:{Port} --data \"{data}\" --script \"{script}\"" + (refreshToken != null ? " --refresh-token " + refreshToken : ""))
+        var player = Process.Start(new ProcessStartInfo("dotnet", $"\"{Program("Player")}\" --server https://127.0.0.1:{Port} --data \"{data}\" --script \"{script}\" {PlayerOptions}" + (refreshToken != null ? " --refresh-token " + refreshToken : ""))
         {
             RedirectStandardOutput = true,
             RedirectStandardError = true,

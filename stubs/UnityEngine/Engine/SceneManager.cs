@@ -210,7 +210,10 @@ namespace UnityEngine.SceneManagement
 
 		static void DoUnload(SceneData d)
 		{
-			foreach (GameObject go in new Scene(d.Handle).GetRootGameObjects()) Object.DestroyImmediate(go);
+			// As Unity unloads a scene: every object of it is disabled before any is destroyed.
+			GameObject[] roots = new Scene(d.Handle).GetRootGameObjects();
+			foreach (GameObject go in roots) Runtime.Deactivate(go);
+			foreach (GameObject go in roots) Object.DestroyImmediate(go);
 			d.Loaded = false;
 			if (s_Active == d.Handle) s_Active = 0;
 		}
