@@ -16,6 +16,7 @@ public static class Scenes
         SceneManager.RegisterScene("Main", 1, MainScene);
         SceneManager.RegisterScene("City", 2, City);
         SceneManager.RegisterScene("Realm", 3, Realm);
+        // The restart holds nothing the code looks up: it stays loaded while the others unload and Splash loads again.
         SceneManager.RegisterScene("Restart", 4, scene => { });
         Prefabs();
     }

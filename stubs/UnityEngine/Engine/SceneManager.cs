@@ -215,7 +215,8 @@ namespace UnityEngine.SceneManagement
 			foreach (GameObject go in roots) Runtime.Deactivate(go);
 			foreach (GameObject go in roots) Object.DestroyImmediate(go);
 			d.Loaded = false;
-			if (s_Active == d.Handle) s_Active = 0;
+			// Another loaded scene becomes the active one, as in Unity.
+			if (s_Active == d.Handle) s_Active = s_Scenes.Where(s => s.Loaded && s.Handle != s_DontDestroyHandle).Select(s => s.Handle).FirstOrDefault();
 		}
 
 		public static bool UnloadScene(string sceneName) { return UnloadNow(GetSceneByName(sceneName)); }
