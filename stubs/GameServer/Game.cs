@@ -55,6 +55,9 @@ public partial class Game
         }
         AddRoutes();
         AddSessionRoutes();
+        AddQuestRoutes();
+        AddReportRoutes();
+        AddChatRoutes();
         AddProfileRoutes(Load("users"));
     }
 

@@ -1,6 +1,6 @@
 // Part of the game server stand-in: players' profiles. Another player's profile and the player's own ally record (the
-// user, clan, ally record and ally totals, from users.json), the chosen avatar (a free or owned avatar item of the
-// tech tree) and the players a player blocks (kept in the player's state as "blockedUserIds").
+// user, clan, ally record and ally totals, from users.json and the player's state) and the chosen avatar (a free or
+// owned avatar item of the tech tree).
 using System.Text.Json.Nodes;
 
 public partial class Game
@@ -14,15 +14,7 @@ public partial class Game
         routes["game/user/select_avatar"] = SelectAvatar;
         // The player's own ally record, which the own profile shows (with the player who hired them).
         routes["game/ally/get_status"] = call => new JsonObject { ["ally"] = AllyRecord(call.user) };
-        routes["game/message/set_blocked_user"] = SetBlockedUser;
-        routes["game/message/is_blocked_user"] = call =>
-        {
-            var blocked = (states.GetValueOrDefault(call.Int("receiver_user_id").ToString())?["blockedUserIds"] as JsonArray)?.Any(id => id?.ToString() == call.Int("blocked_user_id").ToString());
-            return new JsonObject { ["blocked"] = blocked == true };
-        };
     }
-
-    JsonObject UserById(int userId) => users.FirstOrDefault(u => u["userId"].GetValue<int>() == userId)?.AsObject() ?? throw new GameError(404, $"No user {userId}");
 
     /// <summary>The players who hired this one as an ally: those whose hiredAllyIds name it.</summary>
     IEnumerable<JsonObject> Hirers(JsonObject user) => users.Select(u => u.AsObject()).Where(u => (u["hiredAllyIds"] as JsonArray)?.Any(id => id?.ToString() == user["userId"].ToString()) == true);
@@ -48,17 +40,22 @@ public partial class Game
     {
         var user = UserById(call.Int("other_user_id"));
         var hired = (user["hiredAllyIds"] as JsonArray ?? new JsonArray()).Select(id => UserById(id.GetValue<int>())).ToList();
-        var otherUser = new JsonObject
+        // The clan of the player's state, else the one users.json names (as a member).
+        var group = states[user["userId"].ToString()]["groupInfo"]?.DeepClone() ?? (user["groupId"] == null ? null
+            : new JsonObject { ["groupId"] = user["groupId"].DeepClone(), ["groupName"] = user["groupName"]?.DeepClone(), ["groupTag"] = user["groupTag"]?.DeepClone(), ["role"] = 3 });
+        var shown = PublicUser(user);
+        shown["groupId"] = group?["groupId"]?.DeepClone();
+        shown["groupTag"] = group?["groupTag"]?.DeepClone();
+        return new JsonObject
         {
-            ["user"] = PublicUser(user),
-            ["ally"] = AllyRecord(user),
-            ["allyStatsInfo"] = new JsonObject { ["count"] = hired.Count, ["totalCost"] = hired.Sum(u => u["allyCost"]?.GetValue<long>() ?? 0) },
+            ["otherUser"] = new JsonObject
+            {
+                ["user"] = shown,
+                ["groupInfo"] = group,
+                ["ally"] = AllyRecord(user),
+                ["allyStatsInfo"] = new JsonObject { ["count"] = hired.Count, ["totalCost"] = hired.Sum(u => u["allyCost"]?.GetValue<long>() ?? 0) },
+            },
         };
-        if (user["groupId"] != null)
-        {
-            otherUser["groupInfo"] = new JsonObject { ["groupId"] = user["groupId"].DeepClone(), ["groupName"] = user["groupName"]?.DeepClone(), ["groupTag"] = user["groupTag"]?.DeepClone(), ["role"] = user["groupRole"]?.DeepClone() ?? 3 };
-        }
-        return new JsonObject { ["otherUser"] = otherUser };
     }
 
     /// <summary>An avatar item of the tech tree that is free or that the player owns becomes the player's picture.</summary>
@@ -77,29 +74,5 @@ public partial class Game
         call.user["avatarType"] = call.Int("avatar_type");
         call.user["avatarId"] = avatarId;
         return new JsonObject { ["user"] = PublicUser(call.user) };
-    }
-
-    /// <summary>blocked=true adds from_user_id to the caller's blocked players, false takes it out.</summary>
-    JsonObject SetBlockedUser(Call call)
-    {
-        var other = UserById(call.Int("from_user_id"))["userId"].GetValue<int>();
-        if (call.state["blockedUserIds"] is not JsonArray blocked)
-        {
-            call.state["blockedUserIds"] = blocked = new JsonArray();
-        }
-        var present = blocked.FirstOrDefault(id => id.GetValue<int>() == other);
-        if (bool.TryParse(call.Text("blocked"), out var block) && block)
-        {
-            if (present == null)
-            {
-                blocked.Add(other);
-            }
-        }
-        else if (present != null)
-        {
-            blocked.Remove(present);
-        }
-        // The client keeps its own list of blocked players in step with the request.
-        return new JsonObject();
     }
 }

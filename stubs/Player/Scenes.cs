@@ -42,6 +42,157 @@ public static class Scenes
             Pool<AttributeDisplayItem>(stats.collectionView, "attribute");
         });
         ProfileAndSettingsPrefabs();
+        // The quest HUDs: a tap on the HUD, the speech bubble's and the goal's collect buttons, the goal's go-to button.
+        QuestHud<StoryQuestHudController>();
+        BlankAssets.RegisterPrefab<CityGoalHUDController>(hud =>
+        {
+            Tap(hud.content).AddListener(hud.OnDisplayClicked);
+            hud.collectButton.onClick.AddListener(hud.OnCollectButton);
+            hud.goalButton.onClick.AddListener(hud.OnCityGoalButtonClick);
+        });
+        QuestHud<EventQuestHudController>();
+        BlankAssets.RegisterPrefab<TaskListItemController>(card =>
+        {
+            Tap(card.gameObject).AddListener(card.OnViewDetails);
+            card.collectButton.onClick.AddListener(card.OnCollect);
+            card.joinClanButton.onClick.AddListener(card.OnFindClan);
+        });
+        Back<TaskDetailsDialogController>();
+        Back<CityGoalDialogController>();
+        Back<TaskListDialogController>();
+        Back<CompetitionDetailDialogController>();
+        BlankAssets.RegisterPrefab<TaskInfoCityBriefViewController>(cell =>
+        {
+            cell.viewDetailsButton.onClick.AddListener(cell.OnViewDetails);
+            cell.startButton.onClick.AddListener(cell.OnStartQuest);
+            cell.cancelButton.onClick.AddListener(cell.OnCancelQuest);
+            cell.collectButton.onClick.AddListener(cell.OnCollectQuest);
+        });
+        BlankAssets.RegisterPrefab<TimerQuestViewController>(card =>
+        {
+            card.startButton.onClick.AddListener(card.OnStartClicked);
+            card.collectButton.onClick.AddListener(card.OnCollectClicked);
+        });
+        BlankAssets.RegisterPrefab<TimerQuestDialogController>(dialog =>
+        {
+            dialog.cityTimerQuestToggle.onValueChanged.AddListener(on => { if (on) dialog.ShowCityTimerQuests(); });
+            dialog.clanTimerQuestToggle.onValueChanged.AddListener(on => { if (on) dialog.ShowClanTimerQuests(); });
+            Tap(dialog.dialogBackButton).AddListener(dialog.OnBackButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<LeaderboardDialogController>(dialog =>
+        {
+            foreach (var tab in new[] { dialog.userPowerTab, dialog.groupPowerTab, dialog.userTroopKillTab })
+            {
+                tab.tab.onValueChanged.AddListener(dialog.OnTabClicked);
+                tab.tab.group = dialog.userPowerTab.tab.group ?? dialog.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
+                tab.AddTabView(tab.tableView.gameObject);
+            }
+            dialog.backButton.onClick.AddListener(dialog.OnBackButtonClicked);
+        });
+        // The reports list: its trash toggle, each row's view and delete buttons, and the report dialogs' share buttons.
+        BlankAssets.RegisterPrefab<CombatDialogController>(dialog => dialog.trashToggle.onValueChanged.AddListener(dialog.OnTrashButtonClicked));
+        BlankAssets.RegisterPrefab<CombatDialogItemController>(item =>
+        {
+            item.viewButton.onClick.AddListener(item.OnViewButtonClicked);
+            item.deleteButton.onClick.AddListener(item.OnDeleteButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<BattleReportDialogController>(dialog => Button(dialog.footer, "shareButton", "Share").onClick.AddListener(dialog.OnShareButtonClicked));
+        BlankAssets.RegisterPrefab<ScoutReportDialogController>(dialog => dialog.shareButton.onClick.AddListener(dialog.OnShareButtonClicked));
+        // A chat link is a button over the link's text, which reads "View" where Setup names no coordinate.
+        BlankAssets.RegisterPrefab<HotLinkMarkController>(mark =>
+        {
+            mark.text.text = "View";
+            Tap(mark.gameObject).AddListener(mark.OnLinkClicked);
+        });
+        // Chat: the bar's items come from its pool, a touch on the bar opens the menu; the menu's tabs, send and
+        // topic buttons; a message's sender name is a button.
+        BlankAssets.RegisterPrefab<ChatBarController>(bar =>
+        {
+            if (!(bar.itemPool.poolableObject is ChatBarItemController))
+            {
+                bar.itemPool.poolableObject = BlankAssets.Create<ChatBarItemController>("ChatBarItem");
+            }
+            bar.maxItems = 3;
+            bar.itemHeight = 30f;
+            // Its carousel pages sideways between the world and the clan chat.
+            bar.carousel.GetComponent<UnityEngine.UI.ScrollRect>().vertical = false;
+            bar.carousel.onPageUpdated.AddListener(bar.OnPageUpdated);
+            Button(bar.transform, "chatButton", "Chat").onClick.AddListener(bar.DisplayChatMenu);
+        });
+        BlankAssets.RegisterPrefab<ChatMenuController>(menu =>
+        {
+            menu.itemPrefab.gameObject.SetActive(false);
+            menu.globalTab.onValueChanged.AddListener(menu.OnGlobalTabClicked);
+            menu.groupTab.onValueChanged.AddListener(menu.OnGroupTabClicked);
+            menu.diplomacyTab.onValueChanged.AddListener(menu.OnDiplomacyTabClicked);
+            menu.topicButton.onClick.AddListener(menu.OnTopicButtonClicked);
+            Button(menu.transform, "sendButton", "Send").onClick.AddListener(menu.OnSendButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<ChatMenuItemController>(item =>
+        {
+            Tap(item.usernameText.gameObject).AddListener(item.OnUserClick);
+            item.deleteButton.onClick.AddListener(item.DeleteMessage);
+        });
+        BlankAssets.RegisterPrefab<ChatTopicModalController>(modal =>
+        {
+            modal.characterLimit = 60;
+            modal.topicInput.onValueChanged.AddListener(text => modal.OnTopicInputChanged());
+            Button(modal.transform, "saveButton", "Save").onClick.AddListener(modal.OnSaveButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<ChatPlayerOptionsDialogController>(dialog =>
+        {
+            dialog.blockButton.onClick.AddListener(dialog.OnBlockButtonClicked);
+            dialog.mailButton.onClick.AddListener(dialog.OnMailButtonClicked);
+            dialog.reportButton.onClick.AddListener(dialog.OnReportButtonClicked);
+        });
+        // Mail: the profile's inbox button, the inbox, its rows, a mail and the compose modal.
+        BlankAssets.RegisterPrefab<ProfileDialogController>(dialog => dialog.inboxButton.onClick.AddListener(dialog.OnInboxButtonClicked));
+        BlankAssets.RegisterPrefab<InboxDialogController>(dialog =>
+        {
+            dialog.itemController.gameObject.SetActive(false);
+            dialog.trashToggle.onValueChanged.AddListener(dialog.OnTrashButtonClicked);
+            Button(dialog.transform, "composeButton", "Compose").onClick.AddListener(dialog.OnComposeButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<InboxDialogItemController>(item =>
+        {
+            item.viewButton.onClick.AddListener(item.OnViewButtonClicked);
+            Button(item.deleteContainer.transform, "deleteButton", "Delete").onClick.AddListener(item.OnDeleteButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<InboxMailDialogController>(dialog =>
+        {
+            Button(dialog.transform, "replyButton", "Reply").onClick.AddListener(dialog.OnReplyButtonClicked);
+            Button(dialog.transform, "deleteButton", "Delete").onClick.AddListener(dialog.OnDeleteButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<InboxComposeModalController>(modal =>
+        {
+            foreach (var field in new[] { modal.recipientInput, modal.subjectInput, modal.messageInput })
+            {
+                field.onValueChanged.AddListener(modal.OnAnyInputChanged);
+            }
+            modal.sendButton.onClick.AddListener(modal.OnSendButtonClicked);
+        });
+    }
+
+    /// <summary>A quest HUD speaking through its speech bubble: a tap on it and the bubble's collect button.</summary>
+    static void QuestHud<T>() where T : BaseQuestHudController
+    {
+        BlankAssets.RegisterPrefab<T>(hud =>
+        {
+            Tap(hud.content).AddListener(hud.OnDisplayClicked);
+            hud.speechBubbleController.collectButton.onClick.AddListener(hud.OnCollectClicked);
+        });
+    }
+
+    /// <summary>The dialog's back button.</summary>
+    static void Back<T>() where T : KrakenDialogController
+    {
+        BlankAssets.RegisterPrefab<T>(dialog => Tap(dialog.dialogBackButton).AddListener(dialog.OnBackButtonClicked));
+    }
+
+    /// <summary>The click event of a part that the player taps as a whole (a button on it).</summary>
+    static UnityEngine.Events.UnityEvent Tap(GameObject part)
+    {
+        return (part.GetComponent<UnityEngine.UI.Button>() ?? part.AddComponent<UnityEngine.UI.Button>()).onClick;
     }
 
     /// <summary>
@@ -70,8 +221,8 @@ public static class Scenes
         // The confirmation's labels are its buttons' own.
         BlankAssets.RegisterPrefab<ConfirmationModalController>(modal =>
         {
-            modal.continueButtonLabel.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(modal.OnContinueButtonClicked);
-            modal.cancelButtonLabel.GetComponent<UnityEngine.UI.Button>().onClick.AddListener(modal.OnCancelButtonClicked);
+            Tap(modal.continueButtonLabel.gameObject).AddListener(modal.OnContinueButtonClicked);
+            Tap(modal.cancelButtonLabel.gameObject).AddListener(modal.OnCancelButtonClicked);
         });
         BlankAssets.RegisterPrefab<ActionMenuController>(menu => Button(menu.transform, "settingsButton", "Settings").onClick.AddListener(menu.OnSettingsButtonClick));
         BlankAssets.RegisterPrefab<SettingsDialogController>(dialog =>
@@ -248,6 +399,20 @@ public static class Scenes
             overlay.subscriptionConfig.title = "Connection Lost";
             overlay.subscriptionConfig.message = "Reconnecting to the server...";
         }
+        // The quest HUDs on the screen: the story quests' (with the factory of its drivers), the city goal's and the competitions'.
+        var storyHud = Spawn<StoryQuestHudController>("StoryQuestHud");
+        storyHud.gameObject.AddComponent<StoryQuestDriverFactory>();
+        storyHud.transform.SetParent(screen.transform, false);
+        Spawn<CityGoalHUDController>("CityGoalHud").transform.SetParent(screen.transform, false);
+        var eventHud = Spawn<EventQuestHudController>("EventQuestHud");
+        var competitions = eventHud.gameObject.AddComponent<EventQuestCompetitionDriverFactory>();
+        competitions.beginningWarningTime = competitions.endingWarningTime = 3600; // a warning an hour ahead
+        eventHud.transform.SetParent(screen.transform, false);
+        // The chat bar sits on the bottom HUD.
+        Spawn<ChatBarController>("ChatBar").transform.SetParent(screen.bottomHud.transform, false);
+        // A tap on the conversation overlay goes to the next line.
+        var conversations = screen.conversationOverlayController;
+        Button(conversations.transform, "nextButton", "Next").onClick.AddListener(conversations.OnNextClicked);
         Spawn<TutorialController>("Tutorial");
         Spawn<PollController>("PollController");
         Spawn<SubscriptionController>("SubscriptionController");

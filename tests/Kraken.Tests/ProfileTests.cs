@@ -64,18 +64,18 @@ public class ProfileTests
             "wait 1",
             "list",
             "quit");
-        var sigrun = output.Split("> list")[1];
-        Assert.Contains("ProfileDialogController/username: \"Sigrun\"", sigrun);
-        Assert.Contains("ProfileDialogController/power: \"5,200\"", sigrun);
-        Assert.Contains("tmpRightValue: \"340\"", sigrun);
-        Assert.Contains("blockButtonText: \"Unblock\"", sigrun);
+        var halla = output.Split("> list")[1];
+        Assert.Contains("ProfileDialogController/username: \"Halla\"", halla);
+        Assert.Contains("ProfileDialogController/power: \"2,200\"", halla);
+        Assert.Contains("allyInfoContainer/allyValue: \"800\"", halla);
+        Assert.Contains("blockButtonText: \"Unblock\"", halla);
         Assert.Contains("blockedUserIdList = [150]", output);
         Assert.Contains("blockedUserIdList = []", output);
-        var thorvald = output.Split("> list")[2];
-        Assert.Contains("ProfileDialogController/username: \"Thorvald\"", thorvald);
-        Assert.Contains("ProfileDialogController/clanTag: \"[SRV]\"", thorvald);
-        Assert.Contains("blockButtonText: \"Block\"", thorvald);
-        Assert.DoesNotContain("avatarButton [button]", thorvald);
+        var eskil = output.Split("> list")[2];
+        Assert.Contains("ProfileDialogController/username: \"Eskil\"", eskil);
+        Assert.Contains("ProfileDialogController/clanTag: \"[SRV]\"", eskil);
+        Assert.Contains("blockButtonText: \"Block\"", eskil);
+        Assert.DoesNotContain("avatarButton [button]", eskil);
         var log = session.ServerLog;
         Assert.Equal(2, log.Split('\n').Count(line => line.StartsWith("POST game/user/get_other_user_packet/ 200")));
         Assert.Equal(2, log.Split('\n').Count(line => line.StartsWith("POST game/message/set_blocked_user/ 200")));

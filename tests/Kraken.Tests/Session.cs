@@ -51,6 +51,9 @@ public sealed class Session : IDisposable
         }
     }
 
+    // The ports handed out to the sessions of this run, whose servers may not listen yet.
+    static readonly HashSet<int> Taken = new HashSet<int>();
+
     static int FreePorts()
     {
         while (true)
@@ -60,6 +63,15 @@ public sealed class Session : IDisposable
             var port = ((IPEndPoint)first.LocalEndpoint).Port;
             try
             {
+                lock (Taken)
+                {
+                    if (Taken.Contains(port) || Taken.Contains(port + 1))
+                    {
+                        continue;
+                    }
+                    Taken.Add(port);
+                    Taken.Add(port + 1);
+                }
                 var second = new TcpListener(IPAddress.Loopback, port + 1);
                 second.Start();
                 second.Stop();
@@ -141,11 +153,15 @@ public sealed class Session : IDisposable
     public string Play(params string[] commands) => PlayAs(null, commands);
 
     /// <summary>As Play, on a device that logged in before with this refresh token.</summary>
-    public string PlayAs(string refreshToken, params string[] commands)
+    public string PlayAs(string refreshToken, params string[] commands) => PlayOn(data, refreshToken, commands);
+
+    /// <summary>As PlayAs, on a device of its own (a run folder under the session's), so that two players can play at once.</summary>
+    public string PlayOn(string device, string refreshToken, params string[] commands)
     {
-        var script = Path.Combine(data, "script.txt");
+        var folder = Directory.CreateDirectory(Path.Combine(data, device)).FullName;
+        var script = Path.Combine(folder, "script.txt");
         File.WriteAllLines(script, commands);
-        var player = Process.Start(new ProcessStartInfo("dotnet", $"\"{Program("Player")}\" --server https://127.0.0.1:{Port} --data \"{data}\" --script \"{script}\" {PlayerOptions}" + (refreshToken != null ? " --refresh-token " + refreshToken : ""))
+        var player = Process.Start(new ProcessStartInfo("dotnet", $"\"{Program("Player")}\" --server https://127.0.0.1:{Port} --data \"{folder}\" --script \"{script}\" {PlayerOptions}" + (refreshToken != null ? " --refresh-token " + refreshToken : ""))
         {
             RedirectStandardOutput = true,
             RedirectStandardError = true,

@@ -79,7 +79,7 @@ public class SettingsTests
     public void LinkingAnAccountRestartsIntoTheUserItIsLinkedTo()
     {
         using var session = new Session();
-        session.PlayerOptions = "--facebook facebook-token-sigrun --google-play gpgs-code-aldric";
+        session.PlayerOptions = "--facebook facebook-token-halla --google-play gpgs-code-aldric";
         var output = session.PlayAs(Aldric,
             "until \"CityBuilding_1_3\" 60",
             "press Settings",
@@ -116,9 +116,9 @@ public class SettingsTests
         Assert.Contains("JalmelioIdRegisterDialogController/errorMessage: \"Password must be greater than 5 characters\"", lists[1]);
         Assert.Contains("accountDetails/gpgs/loginButton/label: \"aldric.plays\"", lists[2]);
         Assert.Contains("accountDetails/jalmelio/loginButton/label: \"aldric@example.com\"", lists[2]);
-        Assert.Contains("This Facebook account is already associated with Sigrun.  Swap to Sigrun?", lists[2]);
-        Assert.Contains("gameUser.username = Sigrun", output);
-        Assert.Contains("accountDetails/facebook/loginButton/label: \"Sigrun Halvorsen\"", lists[3]);
+        Assert.Contains("This Facebook account is already associated with Halla.  Swap to Halla?", lists[2]);
+        Assert.Contains("gameUser.username = Halla", output);
+        Assert.Contains("accountDetails/facebook/loginButton/label: \"Halla Brenner\"", lists[3]);
         var log = session.ServerLog;
         Assert.Single(log.Split('\n'), line => line.StartsWith("POST game/link/jalmelio_create_account/ 200"));
         Assert.Contains("POST /game/link/gpgs_link_users/ 200", log);
@@ -161,7 +161,7 @@ public class SettingsTests
             "list",
             "press Log in",
             "press JALMELIO ID",
-            "type email thorvald@example.com",
+            "type email eskil@example.com",
             "type password saltravens",
             "press submit",
             "until \"CityBuilding_1_1\" 60",
@@ -169,6 +169,6 @@ public class SettingsTests
             "quit");
         // The device's Facebook account is linked to no user yet: the player stays at the new user screen.
         Assert.Contains("No existing users were found linked to this Facebook account.", output);
-        Assert.Contains("gameUser.username = Thorvald", output);
+        Assert.Contains("gameUser.username = Eskil", output);
     }
 }

@@ -128,15 +128,19 @@ namespace UnityEngine
 		{
 			foreach (FieldInfo f in Cloner.Fields(type))
 			{
-				if (f.DeclaringType.Assembly == s_EngineAssembly) continue;
+				// The engine's own serialized parts are left as its components make them, but for a scroll view's content
+				// and an image's sprite.
+				if (f.DeclaringType.Assembly == s_EngineAssembly && f.FieldType != typeof(RectTransform) && f.FieldType != typeof(Sprite)) continue;
 				if (!Cloner.IsSerialized(f)) continue;
+				// A field hidden from the inspector is set by the code at run time, never in the prefab file.
+				if (f.IsDefined(typeof(HideInInspector), true)) continue;
 				yield return f;
 			}
 		}
 
 		static List<Action> s_Pending = new List<Action>();
 
-		// A component the code asks a blank object for, added and filled as the prefab would hold it.
+		// A component the code asks a blank object for, added, filled and wired as the prefab would hold it.
 		internal static Component AddBlank(GameObject go, Type type)
 		{
 			Runtime.SuspendActivation();
@@ -147,6 +151,7 @@ namespace UnityEngine
 				s_Made = 0;
 				FillObject(c, go, 1);
 				s_Made = made;
+				Wire(c);
 				return c;
 			}
 			finally { Runtime.ResumeActivation(); }
@@ -236,6 +241,14 @@ namespace UnityEngine
 			{
 				if ((object)owner == null) return null;
 				if (depth > MaxDepth || s_Made >= MaxObjects) return null;
+				// A reference back to a component of the prefab's own objects above (a view naming its controller) points
+				// there, as in a prefab file, instead of holding a new copy of that component.
+				if (ft.Assembly != s_EngineAssembly)
+					for (Transform up = owner.transform; (object)up != null; up = up.parent)
+					{
+						Component above = up.gameObject.m_Blank ? up.gameObject.FindComponent(ft) : null;
+						if ((object)above != null) return above;
+					}
 				if (ft.IsAbstract) ft = ConcreteEngineType(ft);
 				if (ft == null || ft.IsAbstract || ft.IsInterface) return null;
 				s_Made++;
@@ -245,6 +258,8 @@ namespace UnityEngine
 				if (ft == typeof(GameObject)) return child;
 				if (typeof(Transform).IsAssignableFrom(ft)) return child.GetComponent(ft);
 				Component c = child.AddComponent(ft);
+				// Unity's default controls are drawn by an Image on their own object, their target graphic.
+				if (c is UI.Selectable && child.GetComponent<UI.Graphic>() == null) ((UI.Selectable)c).targetGraphic = child.AddComponent<UI.Image>();
 				s_Pending.Add(() => FillObject(c, child, depth + 1));
 				return c;
 			}
