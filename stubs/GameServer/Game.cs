@@ -61,6 +61,7 @@ public partial class Game
         AddReportRoutes();
         AddChatRoutes();
         AddNotificationRoutes();
+        AddProfileRoutes(Load("users"));
     }
 
     static long Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
