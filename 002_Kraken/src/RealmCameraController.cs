@@ -255,6 +255,7 @@ public class RealmCameraController : MonoBehaviour
 
 	private void OnEnable()
 	{
+		SingletonBehaviour<NavigationController>.Instance.realmCameraController = this;
 		if (positioned)
 		{
 			return;
@@ -340,7 +341,7 @@ public class RealmCameraController : MonoBehaviour
 		}
 	}
 
-	private static RealmCoordinate PositionToCoordinate(Vector2 position)
+	public static RealmCoordinate PositionToCoordinate(Vector2 position)
 	{
 		return new RealmCoordinate(Mathf.FloorToInt(position.x / RealmLayoutTileController.TILE_SIZE),
 			Mathf.FloorToInt(position.y / RealmLayoutTileController.TILE_SIZE));

@@ -1,6 +1,7 @@
 // Part of the Player: the typed commands that stand for a player's touches.
 //   list                      what is on screen: active objects with their texts, buttons and input fields
 //   press NAME|TEXT           presses the active button whose object path ends with NAME or whose label is TEXT
+//   tap [X Y]                 touches the screen at pixel X, Y (default: its centre) and lets go, as a finger's tap
 //   type NAME TEXT            types TEXT into the active input field whose path ends with NAME
 //   call TYPE.METHOD [ARG..]  calls a public method of an active component, as an editor-wired button would
 //   frames N | wait SECONDS   runs frames (each takes one frame time of real time)
@@ -35,6 +36,7 @@ public class Commands
                 case "list": Console.Write(Screen()); break;
                 case "press": Press(rest); break;
                 case "type": Type(rest); break;
+                case "tap": Tap(rest); break;
                 case "call": Call(rest); break;
                 case "frames": Frames(int.Parse(rest)); break;
                 case "wait": Frames((int)(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture) / EngineLoop.FrameTime)); break;
@@ -173,6 +175,17 @@ public class Commands
         // A touch reaches the button as a pointer click, which the button's own class may refuse (GradientButton).
         button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
         Console.WriteLine("pressed " + button.name);
+    }
+
+    void Tap(string rest)
+    {
+        var point = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        Input.mousePosition = point.Length == 2 ? new Vector3(point[0], point[1], 0f) : new Vector3(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f, 0f);
+        Input.SetMouseButton(0, true);
+        Frames(1);
+        Input.SetMouseButton(0, false);
+        Frames(1);
+        Console.WriteLine($"tapped {Input.mousePosition.x} {Input.mousePosition.y}");
     }
 
     static void Type(string rest)

@@ -33,6 +33,18 @@ public static class Scenes
             // The dialog's second button, for a player who has an account: no field names it.
             Button(dialog.transform, "loginButton", "Log in").onClick.AddListener(dialog.OnLogin);
         });
+        BlankAssets.RegisterPrefab<PinBarController>(bar =>
+        {
+            bar.pinsButton.onClick.AddListener(bar.OnPinsButtonClicked);
+            bar.locateButton.onClick.AddListener(bar.OnSearchButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<CoordinateDialogController>(dialog => Button(dialog.transform, "searchButton", "Search").onClick.AddListener(dialog.OnSearchButtonClicked));
+        BlankAssets.RegisterPrefab<CreatePinDialogController>(dialog => Button(dialog.transform, "pinButton", "Pin").onClick.AddListener(dialog.OnPinClicked));
+        BlankAssets.RegisterPrefab<RealmPinSiteButtonController>(pin =>
+        {
+            pin.addPinButton.onClick.AddListener(pin.OnAddPinClicked);
+            pin.removePinButton.onClick.AddListener(pin.OnRemovePinClicked);
+        });
     }
 
     /// <summary>A labelled button child of the prefab, found again in a copy of it.</summary>
@@ -96,6 +108,8 @@ public static class Scenes
             overlay.subscriptionConfig.title = "Connection Lost";
             overlay.subscriptionConfig.message = "Reconnecting to the server...";
         }
+        // The realm's pin bar (the centre's coordinate, the pins and the coordinate search) is a part of the screen.
+        Spawn<PinBarController>("PinBar").transform.SetParent(screen.transform, false);
         Spawn<TutorialController>("Tutorial");
         Spawn<PollController>("PollController");
         Spawn<SubscriptionController>("SubscriptionController");
@@ -112,12 +126,28 @@ public static class Scenes
         var loading = Spawn<CityLoadingController>("CityLoading");
         loading.gameObject.tag = "SceneLoadingController";
         Spawn<PolyNav2D>("PolyNav");
-        Spawn<CityLayoutController>("CityLayout");
+        // The layout is the one the loading controller shows and hides with the city.
+        Object.DestroyImmediate(loading.cityLayout);
+        loading.cityLayout = Spawn<CityLayoutController>("CityLayout").gameObject;
         Spawn<VillageController>("Village");
     }
 
     static void Realm(Scene scene)
     {
-        Spawn<RealmController>("Realm");
+        // The scene's realm objects share one camera and one range; the layout is the scene's loading controller, a
+        // root object. The camera waits inactive until the realm is entered.
+        var realm = Spawn<RealmController>("Realm");
+        var layout = realm.layoutController;
+        var props = realm.propLayoutController;
+        foreach (var copy in new Component[] { layout.cameraController, layout.rangeController, props.cameraController, props.rangeController, realm.rangeController.cameraController })
+        {
+            Object.DestroyImmediate(copy.gameObject);
+        }
+        layout.cameraController = props.cameraController = realm.rangeController.cameraController = realm.cameraController;
+        layout.rangeController = props.rangeController = realm.rangeController;
+        layout.transform.SetParent(null, false);
+        layout.gameObject.tag = "SceneLoadingController";
+        realm.cameraController.gameObject.SetActive(false);
+        realm.gameObject.AddComponent<RealmInputController>().realmCamera = realm.cameraController;
     }
 }

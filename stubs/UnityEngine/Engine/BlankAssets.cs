@@ -115,11 +115,22 @@ namespace UnityEngine
 			{
 				if (f.DeclaringType.Assembly == s_EngineAssembly) continue;
 				if (!Cloner.IsSerialized(f)) continue;
+				// The inspector cannot set a hidden field: the code sets it (a back reference), a prefab file holds it empty.
+				if (f.IsDefined(typeof(HideInInspector), false)) continue;
 				yield return f;
 			}
 		}
 
 		static List<Action> s_Pending = new List<Action>();
+
+		// A blank child of the component's object holding a T: a part that the editor's own kind of component holds.
+		internal static T Part<T>(Component owner, string name) where T : Component
+		{
+			GameObject child = new GameObject(name, typeof(RectTransform));
+			child.m_Blank = true;
+			child.transform.SetParent(owner.transform, false);
+			return child.AddComponent<T>();
+		}
 
 		// A component the code asks a blank object for, added and filled as the prefab would hold it.
 		internal static Component AddBlank(GameObject go, Type type)
@@ -144,6 +155,7 @@ namespace UnityEngine
 			List<Action> outer = s_Pending;
 			s_Pending = new List<Action>();
 			FillFields(target, owner, depth);
+			if (target is Component) ((Component)target).FillBlankParts();
 			List<Action> pending = s_Pending;
 			s_Pending = outer;
 			foreach (Action fill in pending) fill();

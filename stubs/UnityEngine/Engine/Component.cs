@@ -9,6 +9,8 @@ namespace UnityEngine
 		[NonSerialized] internal GameObject m_GameObject;
 
 		public GameObject gameObject { get { return m_GameObject; } }
+		// Fills the parts that the editor's own kind of this component holds, on a blank prefab's component.
+		internal virtual void FillBlankParts() { }
 		public Transform transform { get { return (object)m_GameObject == null ? null : m_GameObject.transform; } }
 		public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
 		public override string name

@@ -14,6 +14,12 @@ namespace UnityEngine.UI
 
 		[SerializeField] protected Text m_TextComponent;
 
+		// The editor's input field holds a placeholder text.
+		internal override void FillBlankParts()
+		{
+			if (m_Placeholder == null) m_Placeholder = BlankAssets.Part<Text>(this, "Placeholder");
+		}
+
 		protected override void SetLabelText(string value)
 		{
 			if (m_TextComponent != null) m_TextComponent.text = value;
