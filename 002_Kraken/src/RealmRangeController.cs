@@ -3,7 +3,7 @@ using UnityEngine;
 
 /// <summary>
 /// Follows the realm camera and tells when the range of tiles it covers changes
-/// (OnRealmRangeChanged) and when the set of tiles actually in view changes
+/// (OnRealmRangeChanged, also when the camera comes to rest) and when the set of tiles actually in view changes
 /// (OnRealmFrustumChanged, culled against the camera over the ground plane).
 /// </summary>
 public class RealmRangeController : MonoBehaviour
@@ -17,6 +17,7 @@ public class RealmRangeController : MonoBehaviour
 	public readonly RealmFrustumRange frustumRange = new RealmFrustumRange();
 
 	private RealmRange lastRange = RealmRange.Invalid;
+	private bool wasMoving;
 
 	private void OnEnable()
 	{
@@ -47,7 +48,10 @@ public class RealmRangeController : MonoBehaviour
 			return;
 		}
 		RealmRange range = cameraController.currentRange;
-		if (!range.Equals(lastRange))
+		// A camera that comes to rest reports its range again: the views skip the changes made while it moved.
+		bool stopped = wasMoving && !cameraController.IsTranslationAnimating;
+		wasMoving = cameraController.IsTranslationAnimating;
+		if (!range.Equals(lastRange) || stopped)
 		{
 			lastRange = range;
 			if (OnRealmRangeChanged != null)

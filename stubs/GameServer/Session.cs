@@ -21,8 +21,6 @@ public partial class Game
         routes["game/message/send_global_message"] = SendGlobalMessage;
         routes["game/message/send_group_chat"] = SendGroupChat;
         routes["game/world/poll_world_state_by_segments"] = PollWorldState;
-        // No clan rallies in the data files: the answer has none.
-        routes["game/world/poll_clan_rally_state"] = call => new JsonObject();
     }
 
     /// <summary>
@@ -157,7 +155,10 @@ public partial class Game
         list.Add(item.DeepClone());
     }
 
-    /// <summary>The world state of the asked segments: the data file's sites that lie in them, and each segment named.</summary>
+    /// <summary>
+    /// The world state of the asked segments: the data file's sites and activities that lie in them, each segment named,
+    /// and the marches (Realm.cs).
+    /// </summary>
     JsonObject PollWorldState(Call call)
     {
         var world = call.state["world"];
@@ -165,24 +166,33 @@ public partial class Game
         var asked = (call.query["segment_ids"] is JsonArray list ? list.Select(n => n?.ToString()) : (call.Text("segment_ids") ?? "").Split(',', ' ', '[', ']'))
             .Where(id => !string.IsNullOrEmpty(id)).ToHashSet();
         var sites = new JsonObject();
+        var activities = new JsonObject();
         var segments = new JsonObject();
         foreach (var id in asked)
         {
             segments[id] = new JsonObject();
         }
-        if (world != null && worldState?["sites"] is JsonObject all)
+        foreach (var (all, found) in new[] { ("sites", sites), ("activities", activities) })
         {
-            int size = world["segmentSize"].GetValue<int>(), columns = world["width"].GetValue<int>() / size;
-            foreach (var site in all)
+            if (world == null || worldState?[all] is not JsonObject objects)
             {
-                var segment = (site.Value["y"].GetValue<int>() / size) * columns + site.Value["x"].GetValue<int>() / size;
+                continue;
+            }
+            int size = world["segmentSize"].GetValue<int>(), columns = world["width"].GetValue<int>() / size;
+            foreach (var item in objects)
+            {
+                var segment = (item.Value["y"].GetValue<int>() / size) * columns + item.Value["x"].GetValue<int>() / size;
                 if (asked.Contains(segment.ToString()))
                 {
-                    sites[site.Key] = site.Value.DeepClone();
+                    found[item.Key] = item.Value.DeepClone();
                 }
             }
         }
-        return new JsonObject { ["world_state"] = new JsonObject { ["sites"] = sites, ["segments"] = segments } };
+        var answer = WorldAnswer(call, Marches(call.state));
+        answer["world_state"]["sites"] = sites;
+        answer["world_state"]["activities"] = activities;
+        answer["world_state"]["segments"] = segments;
+        return answer;
     }
 
     /// <summary>

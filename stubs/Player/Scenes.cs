@@ -40,6 +40,30 @@ public static class Scenes
         });
         BlankAssets.RegisterPrefab<CoordinateDialogController>(dialog => Button(dialog.transform, "searchButton", "Search").onClick.AddListener(dialog.OnSearchButtonClicked));
         BlankAssets.RegisterPrefab<CreatePinDialogController>(dialog => Button(dialog.transform, "pinButton", "Pin").onClick.AddListener(dialog.OnPinClicked));
+        BlankAssets.RegisterPrefab<PinDialogItemController>(item =>
+        {
+            item.viewButton.onClick.AddListener(item.OnViewButtonClicked);
+            item.deleteButton.onClick.AddListener(item.OnDeleteButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<PinDialogController>(dialog => dialog.trashToggle.onValueChanged.AddListener(dialog.OnTrashButtonClicked));
+        BlankAssets.RegisterPrefab<RealmShareSiteButtonController>(share => share.shareButton.onClick.AddListener(share.OnShareButtonClicked));
+        BlankAssets.RegisterPrefab<RealmContextControlCoordinateItemController>(item => item.shareButton.onClick.AddListener(item.OnShareButtonClicked));
+        BlankAssets.RegisterPrefab<RealmContextControlMarchButtonItemController>(item =>
+        {
+            item.recallButton.onClick.AddListener(item.OnRecallButtonClicked);
+            item.speedupButton.onClick.AddListener(item.OnSpeedupButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<RealmContextControlSiteButtonItemController>(item =>
+        {
+            item.teleportButton.onClick.AddListener(item.OnTeleportButtonClicked);
+            item.shieldButton.onClick.AddListener(item.OnShieldButtonClicked);
+            item.enterButton.onClick.AddListener(item.OnEnterButtonClicked);
+            item.giftingButton.onClick.AddListener(item.OnGiftingButtonClicked);
+            item.defendButton.onClick.AddListener(item.OnDefendButtonClicked);
+            item.scoutButton.onClick.AddListener(item.OnScoutButtonClicked);
+            item.rallyButton.onClick.AddListener(item.OnRallyButtonClicked);
+            item.attackButton.onClick.AddListener(item.OnAttackButtonClicked);
+        });
         BlankAssets.RegisterPrefab<RealmPinSiteButtonController>(pin =>
         {
             pin.addPinButton.onClick.AddListener(pin.OnAddPinClicked);
@@ -61,6 +85,13 @@ public static class Scenes
         text.transform.SetParent(button.transform, false);
         text.text = label;
         return button;
+    }
+
+    static T Part<T>(Transform parent, string name) where T : Component
+    {
+        var part = Spawn<T>(name);
+        part.transform.SetParent(parent, false);
+        return part;
     }
 
     static T Spawn<T>(string name) where T : Component
@@ -108,8 +139,21 @@ public static class Scenes
             overlay.subscriptionConfig.title = "Connection Lost";
             overlay.subscriptionConfig.message = "Reconnecting to the server...";
         }
+        // The realm menu's rows, as its prefab holds them.
+        var menu = screen.realmContextControl;
+        menu.contextMenuItems = new RealmContextControlItemController[]
+        {
+            Part<RealmContextControlHeaderController>(menu.contextMenuHeader, "header"),
+            Part<RealmContextControlCoordinateItemController>(menu.contextMenuBody, "coordinate"),
+            Part<RealmContextControlMarchDetailItemController>(menu.contextMenuBody, "marchDetail"),
+            Part<RealmContextControlSiteButtonItemController>(menu.contextMenuBody, "siteButtons"),
+            Part<RealmContextControlMarchButtonItemController>(menu.contextMenuBody, "marchButtons"),
+        };
+        // The realm discovery's icon for a pin (placeholder art).
+        screen.realmDiscovery.otherIcons = new[] { BlankAssets.Create<Sprite>("pinIcon") };
         // The realm's pin bar (the centre's coordinate, the pins and the coordinate search) is a part of the screen.
         Spawn<PinBarController>("PinBar").transform.SetParent(screen.transform, false);
+        Spawn<BackgroundAudioStateController>("BackgroundAudioState");
         Spawn<TutorialController>("Tutorial");
         Spawn<PollController>("PollController");
         Spawn<SubscriptionController>("SubscriptionController");

@@ -200,7 +200,7 @@ namespace UnityEngine
 
 		// An abstract engine component field (TMP_Text, Graphic, Selectable) holds one of its engine subclasses in a
 		// prefab: the nearest one, by name when two are as near.
-		static Type ConcreteEngineType(Type abstractType)
+		internal static Type ConcreteEngineType(Type abstractType)
 		{
 			if (abstractType.Assembly != s_EngineAssembly) return null;
 			lock (s_Concrete)

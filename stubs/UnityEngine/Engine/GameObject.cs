@@ -96,7 +96,13 @@ namespace UnityEngine
 			if (componentType.IsAbstract || componentType.IsInterface) throw new ArgumentException("Cannot add an abstract component " + componentType.Name);
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (t != null && !t.IsAbstract && FindComponent(t) == null) { if (m_Blank) BlankAssets.AddBlank(this, t); else AddComponent(t); }
+					if (t != null && FindComponent(t) == null)
+					{
+						// A blank prefab holds one of the engine's kinds of a required abstract component (a TMP_Text).
+						Type kind = t.IsAbstract && m_Blank ? BlankAssets.ConcreteEngineType(t) : t;
+						if (kind == null || kind.IsAbstract) continue;
+						if (m_Blank) BlankAssets.AddBlank(this, kind); else AddComponent(kind);
+					}
 			Component c = Runtime.CreateComponent(componentType);
 			c.m_GameObject = this;
 			c.name = name;
