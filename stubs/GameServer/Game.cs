@@ -62,6 +62,7 @@ public partial class Game
         AddChatRoutes();
         AddNotificationRoutes();
         AddProfileRoutes(Load("users"));
+        AddRealmRoutes();
     }
 
     static long Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();

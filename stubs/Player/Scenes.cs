@@ -96,6 +96,42 @@ public static class Scenes
             item.viewButton.onClick.AddListener(item.OnViewButtonClicked);
             item.deleteButton.onClick.AddListener(item.OnDeleteButtonClicked);
         });
+        BlankAssets.RegisterPrefab<PinBarController>(bar =>
+        {
+            bar.pinsButton.onClick.AddListener(bar.OnPinsButtonClicked);
+            bar.locateButton.onClick.AddListener(bar.OnSearchButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<CoordinateDialogController>(dialog => Button(dialog.transform, "searchButton", "Search").onClick.AddListener(dialog.OnSearchButtonClicked));
+        BlankAssets.RegisterPrefab<CreatePinDialogController>(dialog => Button(dialog.transform, "pinButton", "Pin").onClick.AddListener(dialog.OnPinClicked));
+        BlankAssets.RegisterPrefab<PinDialogItemController>(item =>
+        {
+            item.viewButton.onClick.AddListener(item.OnViewButtonClicked);
+            item.deleteButton.onClick.AddListener(item.OnDeleteButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<PinDialogController>(dialog => dialog.trashToggle.onValueChanged.AddListener(dialog.OnTrashButtonClicked));
+        BlankAssets.RegisterPrefab<RealmShareSiteButtonController>(share => share.shareButton.onClick.AddListener(share.OnShareButtonClicked));
+        BlankAssets.RegisterPrefab<RealmContextControlCoordinateItemController>(item => item.shareButton.onClick.AddListener(item.OnShareButtonClicked));
+        BlankAssets.RegisterPrefab<RealmContextControlMarchButtonItemController>(item =>
+        {
+            item.recallButton.onClick.AddListener(item.OnRecallButtonClicked);
+            item.speedupButton.onClick.AddListener(item.OnSpeedupButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<RealmContextControlSiteButtonItemController>(item =>
+        {
+            item.teleportButton.onClick.AddListener(item.OnTeleportButtonClicked);
+            item.shieldButton.onClick.AddListener(item.OnShieldButtonClicked);
+            item.enterButton.onClick.AddListener(item.OnEnterButtonClicked);
+            item.giftingButton.onClick.AddListener(item.OnGiftingButtonClicked);
+            item.defendButton.onClick.AddListener(item.OnDefendButtonClicked);
+            item.scoutButton.onClick.AddListener(item.OnScoutButtonClicked);
+            item.rallyButton.onClick.AddListener(item.OnRallyButtonClicked);
+            item.attackButton.onClick.AddListener(item.OnAttackButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<RealmPinSiteButtonController>(pin =>
+        {
+            pin.addPinButton.onClick.AddListener(pin.OnAddPinClicked);
+            pin.removePinButton.onClick.AddListener(pin.OnRemovePinClicked);
+        });
         BlankAssets.RegisterPrefab<BattleReportDialogController>(dialog => Button(dialog.footer, "shareButton", "Share").onClick.AddListener(dialog.OnShareButtonClicked));
         BlankAssets.RegisterPrefab<ScoutReportDialogController>(dialog => dialog.shareButton.onClick.AddListener(dialog.OnShareButtonClicked));
         // A chat link is a button over the link's text, which reads "View" where Setup names no coordinate.
@@ -525,6 +561,29 @@ public static class Scenes
         // A tap on the conversation overlay goes to the next line.
         var conversations = screen.conversationOverlayController;
         Button(conversations.transform, "nextButton", "Next").onClick.AddListener(conversations.OnNextClicked);
+        // The realm menu's rows, as its prefab holds them.
+        var menu = screen.realmContextControl;
+        T Row<T>(Transform parent, string name) where T : Component
+        {
+            var row = Spawn<T>(name);
+            row.transform.SetParent(parent, false);
+            return row;
+        }
+        menu.contextMenuItems = new RealmContextControlItemController[]
+        {
+            Row<RealmContextControlHeaderController>(menu.contextMenuHeader, "header"),
+            Row<RealmContextControlCoordinateItemController>(menu.contextMenuBody, "coordinate"),
+            Row<RealmContextControlMarchDetailItemController>(menu.contextMenuBody, "marchDetail"),
+            Row<RealmContextControlSiteButtonItemController>(menu.contextMenuBody, "siteButtons"),
+            Row<RealmContextControlMarchButtonItemController>(menu.contextMenuBody, "marchButtons"),
+        };
+        // The menu is saved hidden: the screen shows it for a tapped place.
+        menu.gameObject.SetActive(false);
+        // The realm discovery's icon for a pin (placeholder art).
+        screen.realmDiscovery.otherIcons = new[] { BlankAssets.Create<Sprite>("pinIcon") };
+        // The realm's pin bar (the centre's coordinate, the pins and the coordinate search) is a part of the screen.
+        Spawn<PinBarController>("PinBar").transform.SetParent(screen.transform, false);
+        Spawn<BackgroundAudioStateController>("BackgroundAudioState");
         Spawn<TutorialController>("Tutorial");
         Spawn<PollController>("PollController");
         Spawn<SubscriptionController>("SubscriptionController");
@@ -546,12 +605,28 @@ public static class Scenes
         var loading = Spawn<CityLoadingController>("CityLoading");
         loading.gameObject.tag = "SceneLoadingController";
         Spawn<PolyNav2D>("PolyNav");
-        Spawn<CityLayoutController>("CityLayout");
+        // The layout is the one the loading controller shows and hides with the city.
+        Object.DestroyImmediate(loading.cityLayout);
+        loading.cityLayout = Spawn<CityLayoutController>("CityLayout").gameObject;
         Spawn<VillageController>("Village");
     }
 
     static void Realm(Scene scene)
     {
-        Spawn<RealmController>("Realm");
+        // The scene's realm objects share one camera and one range; the layout is the scene's loading controller, a
+        // root object. The camera waits inactive until the realm is entered.
+        var realm = Spawn<RealmController>("Realm");
+        var layout = realm.layoutController;
+        var props = realm.propLayoutController;
+        foreach (var copy in new Component[] { layout.cameraController, layout.rangeController, props.cameraController, props.rangeController, realm.rangeController.cameraController })
+        {
+            Object.DestroyImmediate(copy.gameObject);
+        }
+        layout.cameraController = props.cameraController = realm.rangeController.cameraController = realm.cameraController;
+        layout.rangeController = props.rangeController = realm.rangeController;
+        layout.transform.SetParent(null, false);
+        layout.gameObject.tag = "SceneLoadingController";
+        realm.cameraController.gameObject.SetActive(false);
+        realm.gameObject.AddComponent<RealmInputController>().realmCamera = realm.cameraController;
     }
 }

@@ -108,7 +108,7 @@ public class ClanTests
         push.Wait();
         Assert.Contains("joinRequests.Count = 2", output);
         var members = JsonConvert.DeserializeObject<Dictionary<int, GroupMember>>(output.Split("members = ")[1].Split('\n')[0]);
-        Assert.Equal(new[] { 1, 110, 111, 115, 120 }, members.Keys.OrderBy(id => id));
+        Assert.Equal(new[] { 1, 80, 110, 111, 115, 120 }, members.Keys.OrderBy(id => id));
         Assert.Equal(Role.OWNER, members[110].role);
         Assert.Equal(Role.OFFICER, members[111].role);
         Assert.Equal(Role.MEMBER, members[115].role);

@@ -164,6 +164,7 @@ namespace UnityEngine
 			List<Action> outer = s_Pending;
 			s_Pending = new List<Action>();
 			FillFields(target, owner, depth);
+			if (target is Component) ((Component)target).FillBlankParts();
 			List<Action> pending = s_Pending;
 			s_Pending = outer;
 			foreach (Action fill in pending) fill();
@@ -208,7 +209,7 @@ namespace UnityEngine
 
 		// An abstract engine component field (TMP_Text, Graphic, Selectable) holds one of its engine subclasses in a
 		// prefab: the nearest one, by name when two are as near.
-		static Type ConcreteEngineType(Type abstractType)
+		internal static Type ConcreteEngineType(Type abstractType)
 		{
 			if (abstractType.Assembly != s_EngineAssembly) return null;
 			lock (s_Concrete)
