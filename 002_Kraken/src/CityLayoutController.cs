@@ -6,8 +6,8 @@ using UnityEngine;
 /// The city's layout: keeps one CityLayoutLandController per land of the player (lands the layout
 /// prefab does not hold are created on a grid, LAND_SIZE apart), starts each land once it has
 /// registered, adds lands as the LandStore learns of them, and handles land taps: the tapped land
-/// is selected (the camera focuses on it and its city menu opens), -1 clears the selection, and
-/// the selection observers are told either way. Also holds the shared city assets the lands use.
+/// is selected and acts on the tap (the camera focuses on it where it asks), -1 clears the selection
+/// and closes the city menu, and the selection observers are told either way. Also holds the shared city assets the lands use.
 /// </summary>
 public class CityLayoutController : SingletonBehaviour<CityLayoutController>
 {
@@ -220,12 +220,12 @@ public class CityLayoutController : SingletonBehaviour<CityLayoutController>
 	}
 
 	/// <summary>
-	/// Grid place of a land: rows of LANDS_PER_ROW lands, land 1 at the origin.
+	/// Grid place of a land: rows of LANDS_PER_ROW lands centred on the camera's start, land 1 at the first row's left.
 	/// </summary>
 	public static Vector3 GetLandPosition(int landId)
 	{
 		int index = Mathf.Max(0, landId - 1);
-		return new Vector3((index % LANDS_PER_ROW) * LAND_SIZE, -(index / LANDS_PER_ROW) * LAND_SIZE, 0f);
+		return new Vector3((index % LANDS_PER_ROW - LANDS_PER_ROW / 2) * LAND_SIZE, -(index / LANDS_PER_ROW) * LAND_SIZE, 0f);
 	}
 
 	public void RegisterLandController(int landId, CityLayoutLandController controller)
@@ -256,7 +256,7 @@ public class CityLayoutController : SingletonBehaviour<CityLayoutController>
 
 	/// <summary>
 	/// Selects the land (-1: none). With focus the camera moves to it; otherwise the camera
-	/// follows only when it is not yet focused on the land.
+	/// follows when the land asks for it.
 	/// </summary>
 	public void OnLandClicked(int landId, bool focus = false)
 	{
@@ -272,10 +272,13 @@ public class CityLayoutController : SingletonBehaviour<CityLayoutController>
 		}
 		bool changed = selectedLandId != landId;
 		selectedLandId = landId;
+		// The land acts on the tap (its menu, the list to build from, a camp's preview, its drops collected) before
+		// it learns of its selection, and tells whether the camera should focus on it.
+		bool focusLand = landController != null && landController.PerformTouchAction();
 
 		if (cityCamera != null)
 		{
-			if (landController != null && (focus || changed))
+			if (landController != null && (focus || focusLand))
 			{
 				Vector3 target = landController.buildingLocation != null ? landController.buildingLocation.position : landController.transform.position;
 				cityCamera.SetCameraTarget(target, true, true);
@@ -288,11 +291,7 @@ public class CityLayoutController : SingletonBehaviour<CityLayoutController>
 
 		NotifyLandSelection(landId);
 
-		if (landController != null)
-		{
-			landController.ShowContextMenu();
-		}
-		else if (KrakenScreenController.Instance != null)
+		if (landController == null && KrakenScreenController.Instance != null)
 		{
 			KrakenScreenController.Instance.UpdateCityMenu(-1, null);
 		}

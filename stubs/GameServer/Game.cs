@@ -55,6 +55,7 @@ public partial class Game
         }
         AddRoutes();
         AddSessionRoutes();
+        AddCityRoutes();
     }
 
     static long Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();

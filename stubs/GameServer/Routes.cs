@@ -99,6 +99,7 @@ public partial class Game
     JsonObject LoginPacket(JsonObject user, int clientVersion)
     {
         var state = states[user["userId"].ToString()];
+        SettleCity(state);
         var publicUser = PublicUser(user);
         var packet = new JsonObject
         {

@@ -1,6 +1,7 @@
 // Part of the Player: the typed commands that stand for a player's touches.
 //   list                      what is on screen: active objects with their texts, buttons and input fields
 //   press NAME|TEXT           presses the active button whose object path ends with NAME or whose label is TEXT
+//   tap NAME                  touches the world object NAME (a collider) where a camera shows it: pointer down, then up
 //   type NAME TEXT            types TEXT into the active input field whose path ends with NAME
 //   call TYPE.METHOD [ARG..]  calls a public method of an active component, as an editor-wired button would
 //   frames N | wait SECONDS   runs frames (each takes one frame time of real time)
@@ -34,6 +35,7 @@ public class Commands
             {
                 case "list": Console.Write(Screen()); break;
                 case "press": Press(rest); break;
+                case "tap": Tap(rest); break;
                 case "type": Type(rest); break;
                 case "call": Call(rest); break;
                 case "frames": Frames(int.Parse(rest)); break;
@@ -118,15 +120,11 @@ public class Commands
         }
     }
 
+    /// <summary>The first text shown in the object or under it.</summary>
     static string Label(GameObject gameObject)
     {
-        var tmp = gameObject.GetComponentsInChildren<TMP_Text>().FirstOrDefault();
-        if (tmp != null && !string.IsNullOrEmpty(tmp.text))
-        {
-            return tmp.text;
-        }
-        var text = gameObject.GetComponentsInChildren<Text>().FirstOrDefault();
-        return text != null ? text.text : null;
+        var tmp = gameObject.GetComponentsInChildren<TMP_Text>().FirstOrDefault(t => !string.IsNullOrEmpty(t.text));
+        return tmp != null ? tmp.text : gameObject.GetComponentsInChildren<Text>().FirstOrDefault(t => !string.IsNullOrEmpty(t.text))?.text;
     }
 
     public static string Screen()
@@ -173,6 +171,44 @@ public class Commands
         // A touch reaches the button as a pointer click, which the button's own class may refuse (GradientButton).
         button.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
         Console.WriteLine("pressed " + button.name);
+    }
+
+    /// <summary>
+    /// A touch on a world object: the pointer goes down at the screen point where an active camera (the main one
+    /// first) shows the object's collider in front of the others, held for a frame, and is released, as a finger's tap.
+    /// </summary>
+    void Tap(string name)
+    {
+        var collider = Find<Collider2D>(name);
+        foreach (var camera in Object.FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).OrderBy(c => c != Camera.main))
+        {
+            var point = camera.WorldToScreenPoint(collider.bounds.center);
+            var onScreen = point.z > 0 && point.x >= 0 && point.x <= UnityEngine.Screen.width && point.y >= 0 && point.y <= UnityEngine.Screen.height;
+            var hit = Physics2D.GetRayIntersection(camera.ScreenPointToRay(point));
+            if (onScreen && hit.collider != null && Within(hit.collider.transform, collider.transform))
+            {
+                Input.mousePosition = point;
+                Input.SetMouseButton(0, true);
+                Frames(1);
+                Input.SetMouseButton(0, false);
+                Frames(1);
+                Console.WriteLine("tapped " + collider.name);
+                return;
+            }
+        }
+        throw new InvalidOperationException("no camera shows " + name);
+    }
+
+    static bool Within(Transform transform, Transform ancestor)
+    {
+        for (; transform != null; transform = transform.parent)
+        {
+            if (transform == ancestor)
+            {
+                return true;
+            }
+        }
+        return false;
     }
 
     static void Type(string rest)

@@ -33,6 +33,35 @@ public static class Scenes
             // The dialog's second button, for a player who has an account: no field names it.
             Button(dialog.transform, "loginButton", "Log in").onClick.AddListener(dialog.OnLogin);
         });
+        BlankAssets.RegisterPrefab<BuildingListDialogItemController>(item =>
+        {
+            item.buildButton.onClick.AddListener(item.Build);
+            item.infoButton.onClick.AddListener(item.Info);
+        });
+        BlankAssets.RegisterPrefab<BuildingActionDialogController>(dialog => dialog.upgradeButton.onClick.AddListener(dialog.OnUpgradeConfirmed));
+        BlankAssets.RegisterPrefab<CityContextControlButton>(button =>
+        {
+            button.buttonTextView.transform.SetParent(button.buttonStyleController.transform, false);
+            button.buttonStyleController.onClick.AddListener(button.OnClick);
+        });
+        BlankAssets.RegisterPrefab<ButtonStyleTimerDriver>(driver => driver.GetComponent<ButtonStyleController>().onClick.AddListener(driver.OnClick));
+        BlankAssets.RegisterPrefab<CityContextControlController>(menu => menu.exploreStartButtonStyle.onClick.AddListener(menu.OnExplorePressed));
+        // The modals' buttons: their labels (the action and its price, the alert's word) are texts the modals set.
+        BlankAssets.RegisterPrefab<JewelConfirmationModalController>(modal =>
+        {
+            var action = Button(modal.transform, "actionButton", "");
+            modal.buttonTitle.transform.SetParent(action.transform, false);
+            modal.buttonCost.transform.SetParent(action.transform, false);
+            action.onClick.AddListener(modal.OnActionButtonClicked);
+            Button(modal.transform, "closeButton", "Close").onClick.AddListener(modal.OnCloseButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<SpeedupModalController>(modal => Button(modal.transform, "closeButton", "Close").onClick.AddListener(modal.OnCloseButtonClicked));
+        BlankAssets.RegisterPrefab<AlertModalController>(modal =>
+        {
+            var button = Button(modal.transform, "continueButton", "");
+            modal.buttonLabel.transform.SetParent(button.transform, false);
+            button.onClick.AddListener(modal.OnContinueButtonClicked);
+        });
     }
 
     /// <summary>A labelled button child of the prefab, found again in a copy of it.</summary>
@@ -87,6 +116,10 @@ public static class Scenes
             topHud.goldMeter.resourceType = ResourceType.GOLD;
             topHud.stoneMeter.resourceType = ResourceType.STONE;
         }
+        // The city's context menu is saved hidden: it opens over a tapped land, a world-space canvas in the city's
+        // units (a hundredth of its pixels).
+        screen.cityMenu.gameObject.SetActive(false);
+        screen.cityMenu.transform.localScale = Vector3.one * 0.01f;
         // The no-connection overlay's texts, as its prefab sets them.
         var overlay = screen.noInternetConnectionOverlayController;
         if (overlay != null)
@@ -101,6 +134,9 @@ public static class Scenes
         Spawn<SubscriptionController>("SubscriptionController");
         Spawn<TimerTrackingController>("TimerTracking");
         Spawn<ResourceUpdateController>("ResourceUpdate");
+        // The camera that renders 3D previews (a building in a list) onto the UI.
+        Spawn<UIProjectionCameraController>("UIProjectionCamera");
+        Spawn<SharedUIPoolSingleton>("SharedUIPools");
         // The loading text and bar are parts of the transition overlay, shown while it is.
         var navigation = Spawn<NavigationController>("Navigation");
         navigation.loadingMessage.transform.SetParent(navigation.transitionOverlay.transform, false);
@@ -112,8 +148,26 @@ public static class Scenes
         var loading = Spawn<CityLoadingController>("CityLoading");
         loading.gameObject.tag = "SceneLoadingController";
         Spawn<PolyNav2D>("PolyNav");
-        Spawn<CityLayoutController>("CityLayout");
+        var layout = Spawn<CityLayoutController>("CityLayout");
         Spawn<VillageController>("Village");
+        // The land prefab as its file holds it: a box to tap, the land's controller, the spot its building stands on.
+        var land = new GameObject("landPrefab");
+        land.SetActive(false);
+        land.AddComponent<BoxCollider2D>().size = new Vector2(CityLayoutController.LAND_SIZE, CityLayoutController.LAND_SIZE);
+        Object.Destroy(layout.landPrefab.gameObject);
+        layout.landPrefab = land.AddComponent<CityLayoutLandController>();
+        layout.landPrefab.buildingLocation = new GameObject("buildingLocation").transform;
+        layout.landPrefab.buildingLocation.SetParent(land.transform, false);
+        // The input controller turns touches into taps on what the scene's one city camera (a perspective camera)
+        // shows; the camera's pan bounds take no taps.
+        var input = Spawn<CityInputController>("CityInput");
+        var camera = Spawn<CityCameraController>("CityCamera");
+        camera.cityCamera.orthographic = false;
+        camera.cityCamera.tag = "MainCamera";
+        Object.Destroy(layout.cityCamera.gameObject);
+        Object.Destroy(input.cityCamera.gameObject);
+        layout.cityCamera = input.cityCamera = camera;
+        layout.cameraConstraints.panConstraints.gameObject.layer = 2;
     }
 
     static void Realm(Scene scene)

@@ -92,7 +92,7 @@ namespace UnityEngine
 			if (wiring != null) wiring(c);
 		}
 
-		static Component MakePrefab(string name, Type componentType)
+		static Component MakePrefab(string name, Type componentType, int depth = 1)
 		{
 			Runtime.s_AssetMode++;
 			try
@@ -102,7 +102,7 @@ namespace UnityEngine
 				if (componentType == null) return go.transform;
 				Component c = go.AddComponent(componentType);
 				s_Made = 0;
-				FillObject(c, go, 1);
+				FillObject(c, go, depth);
 				Wire(c);
 				return c;
 			}
@@ -121,7 +121,7 @@ namespace UnityEngine
 
 		static List<Action> s_Pending = new List<Action>();
 
-		// A component the code asks a blank object for, added and filled as the prefab would hold it.
+		// A component the code asks a blank object for, added, filled and wired as the prefab would hold it.
 		internal static Component AddBlank(GameObject go, Type type)
 		{
 			Runtime.SuspendActivation();
@@ -132,6 +132,7 @@ namespace UnityEngine
 				s_Made = 0;
 				FillObject(c, go, 1);
 				s_Made = made;
+				Wire(c);
 				return c;
 			}
 			finally { Runtime.ResumeActivation(); }
@@ -188,7 +189,7 @@ namespace UnityEngine
 
 		// An abstract engine component field (TMP_Text, Graphic, Selectable) holds one of its engine subclasses in a
 		// prefab: the nearest one, by name when two are as near.
-		static Type ConcreteEngineType(Type abstractType)
+		internal static Type ConcreteEngineType(Type abstractType)
 		{
 			if (abstractType.Assembly != s_EngineAssembly) return null;
 			lock (s_Concrete)
@@ -221,6 +222,14 @@ namespace UnityEngine
 			{
 				if ((object)owner == null) return null;
 				if (depth > MaxDepth || s_Made >= MaxObjects) return null;
+				if (fieldName.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase) && !ft.IsAbstract && !typeof(Transform).IsAssignableFrom(ft))
+				{
+					// A field that holds a prefab refers to a prefab asset of its own, not to a part of the object.
+					int made = s_Made;
+					Component prefab = MakePrefab(fieldName, ft == typeof(GameObject) ? null : ft, depth + 1);
+					s_Made = made + 1;
+					return ft == typeof(GameObject) ? (object)prefab.gameObject : prefab;
+				}
 				if (ft.IsAbstract) ft = ConcreteEngineType(ft);
 				if (ft == null || ft.IsAbstract || ft.IsInterface) return null;
 				s_Made++;

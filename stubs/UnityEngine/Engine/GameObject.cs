@@ -96,7 +96,11 @@ namespace UnityEngine
 			if (componentType.IsAbstract || componentType.IsInterface) throw new ArgumentException("Cannot add an abstract component " + componentType.Name);
 			foreach (RequireComponent req in componentType.GetCustomAttributes(typeof(RequireComponent), true))
 				foreach (Type t in new[] { req.m_Type0, req.m_Type1, req.m_Type2 })
-					if (t != null && !t.IsAbstract && FindComponent(t) == null) { if (m_Blank) BlankAssets.AddBlank(this, t); else AddComponent(t); }
+				{
+					// A prefab holds a concrete one of a required abstract engine type (a Collider2D is a box, say).
+					Type required = t != null && t.IsAbstract && m_Blank ? BlankAssets.ConcreteEngineType(t) : t;
+					if (required != null && !required.IsAbstract && FindComponent(t) == null) { if (m_Blank) BlankAssets.AddBlank(this, required); else AddComponent(required); }
+				}
 			Component c = Runtime.CreateComponent(componentType);
 			c.m_GameObject = this;
 			c.name = name;

@@ -25,6 +25,12 @@ namespace UnityEngine
 		public static bool GetMouseButton(int button) { return s_Buttons.Contains(button); }
 		public static bool GetMouseButtonDown(int button) { return s_Down.Contains(button); }
 		public static bool GetKey(KeyCode key) { return s_Keys.Contains(key); }
+		// The Player's touch: the button goes down (held from this frame on) or up.
+		public static void SetMouseButton(int button, bool down)
+		{
+			if (down && s_Buttons.Add(button)) s_Down.Add(button);
+			if (!down && s_Buttons.Remove(button)) s_Up.Add(button);
+		}
 		internal static void EndFrame() { s_Down.Clear(); s_Up.Clear(); }
 	}
 

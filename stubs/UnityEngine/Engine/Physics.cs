@@ -85,7 +85,8 @@ namespace UnityEngine
 		public static implicit operator bool(RaycastHit2D hit) { return (object)hit.collider != null; }
 	}
 
-	public class Collider2D : Behaviour
+	// Abstract, as Unity adds only its shapes.
+	public abstract class Collider2D : Behaviour
 	{
 		public bool isTrigger { get; set; }
 		public Vector2 offset { get; set; }
