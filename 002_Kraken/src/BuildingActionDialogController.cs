@@ -653,6 +653,14 @@ public class BuildingActionDialogController : KrakenDialogController
 			}, null, null);
 	}
 
+	/// <summary>
+	/// The destroy button: the teardown dialog of the building on this land.
+	/// </summary>
+	public void OnDestroyClicked()
+	{
+		KrakenScreenController.Instance.ShowDialog<DestroyDetailDialogController>(landId);
+	}
+
 	public void OnUpgradeConfirmed()
 	{
 		// Prerequisites are checked before cost. Only when both pass does the build or upgrade

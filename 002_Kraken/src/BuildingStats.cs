@@ -30,5 +30,5 @@ public class BuildingStats
 	public int countRequirementId;
 	public int levelRequirementId;
 
-	public Dictionary<string, float> attributes;
+	public Dictionary<string, float> attributes = new Dictionary<string, float>();
 }

@@ -2,6 +2,7 @@
 //   list                      what is on screen: active objects with their texts, buttons and input fields
 //   press NAME|TEXT           presses the active button whose object path ends with NAME or whose label is TEXT
 //   tap NAME                  touches the world object NAME (a collider) where a camera shows it: pointer down, then up
+//   back                      the device's back key (Android's back button, Escape): down for a frame, then up
 //   type NAME TEXT            types TEXT into the active input field whose path ends with NAME
 //   call TYPE.METHOD [ARG..]  calls a public method of an active component, as an editor-wired button would
 //   frames N | wait SECONDS   runs frames (each takes one frame time of real time)
@@ -36,6 +37,7 @@ public class Commands
                 case "list": Console.Write(Screen()); break;
                 case "press": Press(rest); break;
                 case "tap": Tap(rest); break;
+                case "back": Input.SetKey(KeyCode.Escape, true); Frames(1); Input.SetKey(KeyCode.Escape, false); Frames(1); Console.WriteLine("back"); break;
                 case "type": Type(rest); break;
                 case "call": Call(rest); break;
                 case "frames": Frames(int.Parse(rest)); break;

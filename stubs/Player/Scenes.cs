@@ -38,7 +38,16 @@ public static class Scenes
             item.buildButton.onClick.AddListener(item.Build);
             item.infoButton.onClick.AddListener(item.Info);
         });
-        BlankAssets.RegisterPrefab<BuildingActionDialogController>(dialog => dialog.upgradeButton.onClick.AddListener(dialog.OnUpgradeConfirmed));
+        BlankAssets.RegisterPrefab<BuildingActionDialogController>(dialog =>
+        {
+            dialog.upgradeButton.onClick.AddListener(dialog.OnUpgradeConfirmed);
+            Button(dialog.transform, "destroyButton", "Destroy").onClick.AddListener(dialog.OnDestroyClicked);
+        });
+        BlankAssets.RegisterPrefab<DestroyDetailDialogController>(dialog =>
+        {
+            dialog.destroyButtonText.transform.SetParent(dialog.destroyButton.transform, false);
+            dialog.destroyButton.onClick.AddListener(dialog.OnDestroyPressed);
+        });
         BlankAssets.RegisterPrefab<CityContextControlButton>(button =>
         {
             button.buttonTextView.transform.SetParent(button.buttonStyleController.transform, false);

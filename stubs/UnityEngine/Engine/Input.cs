@@ -25,6 +25,11 @@ namespace UnityEngine
 		public static bool GetMouseButton(int button) { return s_Buttons.Contains(button); }
 		public static bool GetMouseButtonDown(int button) { return s_Down.Contains(button); }
 		public static bool GetKey(KeyCode key) { return s_Keys.Contains(key); }
+		// The Player's key: held down from this frame on, or let go.
+		public static void SetKey(KeyCode key, bool down)
+		{
+			if (down) s_Keys.Add(key); else s_Keys.Remove(key);
+		}
 		// The Player's touch: the button goes down (held from this frame on) or up.
 		public static void SetMouseButton(int button, bool down)
 		{

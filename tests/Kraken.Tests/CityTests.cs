@@ -1,0 +1,55 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+/// <summary>Jobs 5 to 8: the city's lands, through the Player's taps and presses against the server stand-in.</summary>
+public class CityTests
+{
+    const string Aldric = "aldric-refresh-token";
+
+    static int Count(string log, string text) => Regex.Matches(log, Regex.Escape(text)).Count;
+
+    [Fact]
+    public void BuildsUpgradesWithASpeedupAndRefusesALockedBuilding()
+    {
+        using var session = new Session();
+        var output = session.PlayAs(Aldric,
+            "until \"CityBuilding_1_3\" 60",
+            "wait 1",
+            // The Barracks goes to level 2 (ten minutes); a build while it runs offers the speedup.
+            "tap Land 3",
+            "press Upgrade",
+            "until \"Upgrade To Level 2?\" 5",
+            "press upgradeButton",
+            "wait 1",
+            "tap Land 4",
+            "until \"Upgrading Barracks - level 2\" 5",
+            "press SpeedupInventory(Clone)/speedupButton",
+            "until \"for 10 jewels\" 5",
+            "press actionButton",
+            // A second Watchtower needs Town Hall level 4: refused on the client.
+            "until \"Watchtower\" 5",
+            "press infoButton",
+            "until \"Rebuild Watchtower?\" 5",
+            "press upgradeButton",
+            "until \"Can't Construct\" 5",
+            "press continueButton",
+            "back",
+            // Then a second Farm on the free land, finished by the land poll.
+            "until \"Grows food.\" 5",
+            "press buildButton",
+            "until \"Rebuild Farm?\" 5",
+            "press upgradeButton",
+            "wait 6",
+            "show LandStore.Instance.lands",
+            "show BankStore.Instance.bankAccountAmounts",
+            "quit");
+        var log = session.ServerLog;
+        Assert.Contains("seen: Can't Construct", output);
+        Assert.Contains("\"3\":{\"userBuilding\":{\"levelRegenUnitId\":3,\"level\":2},\"construction\":null", output);
+        Assert.Contains("\"4\":{\"userBuilding\":{\"levelRegenUnitId\":2,\"level\":1},\"construction\":null", output);
+        Assert.Contains("bankAccountAmounts = {\"2\":140}", output);
+        Assert.Equal(2, Count(log, "POST game/city/start_building_construction/ 200"));
+        Assert.Equal(1, Count(log, "POST game/city/speedup_building_construction/ 200"));
+        Assert.Contains("POST game/city/poll_land/ 200", log);
+    }
+}
