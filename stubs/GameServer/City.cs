@@ -243,7 +243,7 @@ public partial class Game
     JsonObject Speedup(Call call, string timer, bool tokens)
     {
         var landId = call.Int("land_id");
-        SettleCity(call.state);
+        // A timer whose time is up is still finished by its speedup (free): it is looked for before it completes.
         var running = Land(call.state, landId.ToString())[timer] as JsonObject ?? throw new GameError(400, $"No {timer} on land {landId}");
         var now = Now();
         var left = Long(running["completionDate"]) - now;

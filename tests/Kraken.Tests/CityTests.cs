@@ -52,4 +52,53 @@ public class CityTests
         Assert.Equal(1, Count(log, "POST game/city/speedup_building_construction/ 200"));
         Assert.Contains("POST game/city/poll_land/ 200", log);
     }
+
+    [Fact]
+    public void ClearsTwoLandsOneWithASpeedupAndCollectsTheirDrops()
+    {
+        using var session = new Session();
+        var output = session.PlayAs(Aldric,
+            "until \"CityBuilding_1_3\" 60",
+            "wait 1",
+            "tap Land 5",
+            "until \"CLEAR CORPSES\" 5",
+            "press exploreStartButtonStyle",
+            "until \"CLEARING CORPSES\" 5",
+            "back",
+            // One clearing at a time: the second is refused with the running one's speedup.
+            "tap Land 6",
+            "until \"CLEAR CORPSES\" 5",
+            "press exploreStartButtonStyle",
+            "until \"Finish #5 Land now?\" 5",
+            "press closeButton",
+            "back",
+            "wait 7",
+            "tap Land 5",
+            "wait 1",
+            // The second clearing (ten minutes) finished with jewels.
+            "tap Land 6",
+            "until \"CLEAR CORPSES\" 5",
+            "press exploreStartButtonStyle",
+            "until \"CLEARING CORPSES\" 5",
+            "press exploreSpeedupButton",
+            "until \"Clearing corpses\" 5",
+            "press SpeedupInventory(Clone)/speedupButton",
+            "until \"for 10 jewels\" 5",
+            "press actionButton",
+            "wait 2",
+            "back",
+            "tap Land 6",
+            "wait 2",
+            "show LandStore.Instance.userLandStates",
+            "show BankStore.Instance.bankAccountAmounts",
+            "quit");
+        var log = session.ServerLog;
+        Assert.Contains("seen: Finish #5 Land now?", output);
+        Assert.Contains("\"5\":{\"landId\":5,\"state\":4", output);
+        Assert.Contains("\"6\":{\"landId\":6,\"state\":4", output);
+        Assert.Contains("bankAccountAmounts = {\"2\":140}", output);
+        Assert.Equal(2, Count(log, "POST game/city/start_land_exploration/ 200"));
+        Assert.Equal(1, Count(log, "POST game/city/speedup_land_exploration/ 200"));
+        Assert.Equal(2, Count(log, "POST game/city/collect_land_drops/ 200"));
+    }
 }
