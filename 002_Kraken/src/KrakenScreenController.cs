@@ -40,7 +40,7 @@ public class KrakenScreenController : BaseKrakenScreenController
 
     [Header("Context Menus")]
     public CityContextControlController cityMenu;
-    public CitySelectionMenuController creationMenu;
+    public CityCreationControlController creationMenu;
     public RealmContextControlController realmContextControl;
 
     [Header("Realm")]

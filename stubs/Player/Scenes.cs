@@ -55,6 +55,13 @@ public static class Scenes
         });
         BlankAssets.RegisterPrefab<ButtonStyleTimerDriver>(driver => driver.GetComponent<ButtonStyleController>().onClick.AddListener(driver.OnClick));
         BlankAssets.RegisterPrefab<CityContextControlController>(menu => menu.exploreStartButtonStyle.onClick.AddListener(menu.OnExplorePressed));
+        BlankAssets.RegisterPrefab<SlidingNotificationRecoveryResourcesButtonController>(button => Button(button.transform, "button", "Resource Chest").onClick.AddListener(button.OnClick));
+        BlankAssets.RegisterPrefab<CityCreationControlController>(menu =>
+        {
+            var collect = Button(menu.transform, "collectButton", "");
+            menu.actionText.transform.SetParent(collect.transform, false);
+            collect.onClick.AddListener(menu.OnClick);
+        });
         // The modals' buttons: their labels (the action and its price, the alert's word) are texts the modals set.
         BlankAssets.RegisterPrefab<JewelConfirmationModalController>(modal =>
         {
@@ -125,10 +132,19 @@ public static class Scenes
             topHud.goldMeter.resourceType = ResourceType.GOLD;
             topHud.stoneMeter.resourceType = ResourceType.STONE;
         }
-        // The city's context menu is saved hidden: it opens over a tapped land, a world-space canvas in the city's
-        // units (a hundredth of its pixels).
+        // The city's context menu and a building's collect menu are saved hidden; the context menu opens over a
+        // tapped land, a world-space canvas in the city's units (a hundredth of its pixels).
         screen.cityMenu.gameObject.SetActive(false);
         screen.cityMenu.transform.localScale = Vector3.one * 0.01f;
+        screen.creationMenu.gameObject.SetActive(false);
+        // The bottom bar's sliding notifications: the recovery resources' button and the slot it slides out to.
+        var notifications = screen.bottomHud.notificationMenuController;
+        var recovery = Spawn<SlidingNotificationRecoveryResourcesButtonController>("recoveryResourcesButton");
+        recovery.transform.SetParent(notifications.buttonContainer, false);
+        recovery.notificationMenuController = notifications;
+        notifications.buttons = new SlidingNotificationButtonController[] { recovery };
+        notifications.buttonPositions = new[] { new GameObject("slot", typeof(RectTransform)).GetComponent<RectTransform>() };
+        notifications.buttonPositions[0].SetParent(notifications.transform, false);
         // The no-connection overlay's texts, as its prefab sets them.
         var overlay = screen.noInternetConnectionOverlayController;
         if (overlay != null)

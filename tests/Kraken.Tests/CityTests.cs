@@ -101,4 +101,48 @@ public class CityTests
         Assert.Equal(1, Count(log, "POST game/city/speedup_land_exploration/ 200"));
         Assert.Equal(2, Count(log, "POST game/city/collect_land_drops/ 200"));
     }
+
+    static double[] Amounts(string output, int nth) =>
+        Regex.Matches(output, "displayedResources = (.*)")[nth].Groups[1].Value.Split("\"amount\":").Skip(1).Select(a => double.Parse(a.Split(',')[0], System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+
+    [Fact]
+    public void TapsCreateFoodTheRecoveryChestGivesGoldBackAndBothReachTheServer()
+    {
+        using var session = new Session();
+        var output = session.PlayAs(Aldric,
+            "until \"CityBuilding_1_3\" 60",
+            "wait 1",
+            "show ResourceStore.Instance.displayedResources",
+            // Three taps on the Farm's collect menu, synced when the app goes to the background.
+            "tap Land 2",
+            "until \"Get Food\" 5",
+            "press Get Food",
+            "until \"+5 Food\" 5",
+            "press collectButton",
+            "press collectButton",
+            "press collectButton",
+            "pause",
+            "resume",
+            "wait 1",
+            // The sliding notification's chest gives back what an attack took.
+            "press Resource Chest",
+            "until \"Here's 200 Gold, 150 Food\" 5",
+            "press continueButton",
+            "wait 2",
+            "show ResourceStore.Instance.displayedResources",
+            "show ResourceStore.Instance.modifiedResourceAmounts",
+            "show ResourceStore.Instance.recoveryResources.val",
+            "list",
+            "quit");
+        var log = session.ServerLog;
+        double[] before = Amounts(output, 0), after = Amounts(output, 1);
+        // Gold: its production of 12 a second and the chest's 200; food: 20 a second, the chest's 150 and the taps' 15.
+        Assert.InRange(after[0] - before[0], 200 + 12 * 2, 200 + 12 * 30);
+        Assert.InRange(after[1] - before[1], 150 + 15 + 20 * 2, 150 + 15 + 20 * 30);
+        Assert.Contains("modifiedResourceAmounts = {\"2\":0.0}", output);
+        Assert.Contains("recoveryResources.val = {\"res1\":0.0,\"res2\":0.0", output);
+        Assert.Matches("goldMeter/amountText: \"1\\.[7-9]K\"", output);
+        Assert.Contains("POST game/resource/create_resources/ 200", log);
+        Assert.Contains("POST game/resource/claim_recovery_resources/ 200", log);
+    }
 }
