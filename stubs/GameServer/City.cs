@@ -23,7 +23,8 @@ public partial class Game
         routes["game/city/speedup_land_exploration"] = call => Speedup(call, "exploration", false);
         routes["game/city/speedup_land_exploration_token"] = call => Speedup(call, "exploration", true);
         routes["game/city/collect_land_drops"] = CollectLandDrops;
-        //ATTACK
+        routes["game/city/attack_land_pve"] = AttackLandPve;
+        routes["game/city/assign_defence"] = AssignDefence;
         routes["game/city/poll_land"] = call => CityAnswer(call, call.Int("land_id"));
     }
 
@@ -71,7 +72,10 @@ public partial class Game
                 land["drops"] = TechTreeNode("landDetails", id)?["drops"]?.DeepClone() ?? new JsonArray();
                 LandState(state, id)["state"] = COLLECTABLE;
             }
-            //COMBAT
+            if (land?["landCombat"] is JsonObject combat && Long(combat["completionDate"]) <= now)
+            {
+                CompleteLandCombat(state, id, land, combat);
+            }
         }
     }
 
@@ -131,6 +135,9 @@ public partial class Game
             ["user_land_states"] = landStates,
             ["resources"] = call.state["resources"].DeepClone(),
             ["bank_accounts"] = Child(call.state, "bankAccounts").DeepClone(),
+            ["user_troops"] = Child(call.state, "userTroops").DeepClone(),
+            ["combats"] = Child(call.state, "combats").DeepClone(),
+            ["user_heroes"] = call.state["userHeroes"]?.DeepClone(),
         };
     }
 
@@ -317,5 +324,165 @@ public partial class Game
         }
         call.state["recoveryResources"] = new JsonObject { ["res1"] = 0, ["res2"] = 0, ["res3"] = 0, ["res4"] = 0 };
         return new JsonObject { ["resources"] = call.state["resources"].DeepClone(), ["recovery_resources"] = call.state["recoveryResources"].DeepClone() };
+    }
+
+    // The troop pools of the client's TroopStore: the city's (type 0, id 1) and a land PvE march's (type 2, the land).
+    const string CITY_POOL = "0", PVE_MARCH_POOL = "2";
+    // Where a dragon is while it leads a land PvE march: the client's MarchType.ATTACK_LAND_PVE.
+    const int ATTACK_LAND_PVE = 309;
+
+    static JsonObject Troops(JsonObject state, string poolType, string poolId)
+    {
+        var pool = Child(Child(Child(state, "userTroops"), poolType), poolId);
+        Child(pool, "injuredAmount");
+        return Child(pool, "amount");
+    }
+
+    /// <summary>A change of the troop pools: every pool gets the next version, which the client's store goes by.</summary>
+    static void NextTroopsVersion(JsonObject state)
+    {
+        foreach (var pool in Child(state, "userTroops").SelectMany(type => type.Value.AsObject()).Select(p => p.Value.AsObject()))
+        {
+            pool["version"] = Long(pool["version"]) + 1;
+        }
+    }
+
+    /// <summary>
+    /// The troops asked for leave the city for the land's PvE camp, led by the dragons asked for (the player's, at
+    /// home, and away with the march until it ends); the fight runs for the camp's combat time.
+    /// </summary>
+    JsonObject AttackLandPve(Call call)
+    {
+        var landId = call.Int("land_id");
+        var id = landId.ToString();
+        SettleCity(call.state);
+        var land = Land(call.state, id);
+        var pve = land["landPve"] == null ? null : (techTree["landPves"] as JsonObject)?.Select(p => p.Value)
+            .FirstOrDefault(p => Int(p["landId"]) == landId && Int(p["landPveIndex"]) == Int(land["landPve"]["landPveIndex"]));
+        if (pve == null || land["landCombat"] != null)
+        {
+            throw new GameError(400, $"Nothing to attack on land {landId}");
+        }
+        var heroes = JsonNode.Parse(call.Text("heroes") ?? "[]").AsArray().Select(h => Int(h)).ToList();
+        var leading = Heroes(call.state).Where(h => heroes.Contains(Int(h["heroType"])) && h["locationType"] == null).ToList();
+        if (heroes.Count == 0 || leading.Count != heroes.Count)
+        {
+            throw new GameError(400, "A dragon of the player's at home must lead the march");
+        }
+        var sent = JsonNode.Parse(call.Text("troops") ?? "{}").AsObject();
+        var city = Troops(call.state, CITY_POOL, "1");
+        if (!sent.Any(t => Num(t.Value) > 0) || sent.Any(t => Num(t.Value) < 0 || Num(t.Value) > Num(city[t.Key])))
+        {
+            throw new GameError(400, "Not enough troops");
+        }
+        var march = Troops(call.state, PVE_MARCH_POOL, id);
+        foreach (var (troop, amount) in sent)
+        {
+            city[troop] = Long(city[troop]) - Long(amount);
+            march[troop] = Long(amount);
+        }
+        NextTroopsVersion(call.state);
+        foreach (var hero in leading)
+        {
+            hero["locationType"] = ATTACK_LAND_PVE;
+            hero["locationId"] = landId;
+        }
+        var now = Now();
+        land["landCombat"] = new JsonObject
+        {
+            ["landId"] = landId,
+            ["combatInstanceId"] = NextCombatId(call.state),
+            ["startDate"] = now,
+            ["completionDate"] = now + Long(pve["combatTime"]),
+            ["heroes"] = new JsonArray(heroes.Select(h => (JsonNode)h).ToArray()),
+        };
+        return CityAnswer(call, landId);
+    }
+
+    static List<JsonObject> Heroes(JsonObject state) => (state["userHeroes"] as JsonArray ?? new JsonArray()).Select(h => h.AsObject()).ToList();
+
+    static int NextCombatId(JsonObject state) => Child(state, "combats").Select(c => int.Parse(c.Key)).DefaultIfEmpty(0).Max() + 1;
+
+    /// <summary>
+    /// The fight's end: the march wins when its troops' attack reaches the camp's. A won camp is gone and its land
+    /// left with corpses to clear; a lost march is killed. Survivors go home, and the fight is kept as a combat
+    /// report under "combats" in the shape of the client's Combat.
+    /// </summary>
+    void CompleteLandCombat(JsonObject state, string landId, JsonObject land, JsonObject combat)
+    {
+        var pve = techTree["landPves"].AsObject().Select(p => p.Value).First(p => Int(p["landId"]) == int.Parse(landId) && Int(p["landPveIndex"]) == Int(land["landPve"]["landPveIndex"]));
+        var march = Troops(state, PVE_MARCH_POOL, landId);
+        var attack = march.Sum(t => Num(techTree["troops"][t.Key]?["stats"]?["1"]?["attack"]) * Num(t.Value));
+        var won = attack >= Num(pve["attack"]);
+        var city = Troops(state, CITY_POOL, "1");
+        var troops = new JsonObject();
+        foreach (var (troop, amount) in march)
+        {
+            long sent = Long(amount), survived = won ? sent : 0;
+            city[troop] = Long(city[troop]) + survived;
+            troops[troop] = new JsonObject { ["level"] = 1, ["amount"] = sent, ["survivedAmount"] = survived, ["injuredAmount"] = 0, ["killedAmount"] = sent - survived };
+        }
+        Child(Child(state, "userTroops"), PVE_MARCH_POOL).Remove(landId);
+        foreach (var hero in Heroes(state).Where(h => Int(h["locationId"]) == int.Parse(landId) && Int(h["locationType"]) == ATTACK_LAND_PVE))
+        {
+            hero.Remove("locationType");
+            hero.Remove("locationId");
+        }
+        NextTroopsVersion(state);
+        var user = users.First(u => states[u["userId"].ToString()] == state);
+        long sentCount = march.Sum(t => Long(t.Value)), killed = won ? 0 : sentCount;
+        var heroes = new JsonArray((combat["heroes"] as JsonArray ?? new JsonArray()).Select(h => (JsonNode)new JsonObject { ["heroType"] = Int(h), ["heroRank"] = 1, ["heroTier"] = 1, ["level"] = 1 }).ToArray());
+        Child(state, "combats")[combat["combatInstanceId"].ToString()] = new JsonObject
+        {
+            ["combatInstanceId"] = combat["combatInstanceId"].DeepClone(),
+            ["attackerType"] = 100,
+            ["attackerId"] = user["userId"].DeepClone(),
+            ["attackerName"] = user["username"]?.DeepClone(),
+            ["defenderType"] = 101,
+            ["defenderId"] = pve["id"].DeepClone(),
+            ["defenderName"] = pve["name"].DeepClone(),
+            ["landId"] = int.Parse(landId),
+            ["startTime"] = combat["startDate"].DeepClone(),
+            ["endTime"] = combat["completionDate"].DeepClone(),
+            ["completed"] = true,
+            ["attackerSuccess"] = won,
+            ["result"] = won ? 1 : 0,
+            ["targetSurvival"] = !won,
+            ["participants"] = new JsonArray(
+                new JsonObject
+                {
+                    ["ownerType"] = 100, ["ownerId"] = user["userId"].DeepClone(), ["ownerName"] = user["username"]?.DeepClone(),
+                    ["side"] = 1, ["action"] = 0, ["troops"] = troops, ["heroes"] = heroes,
+                    ["troopSurvivedCount"] = sentCount - killed, ["troopKilledCount"] = killed, ["attackBase"] = (long)attack, ["attackTotal"] = (long)attack,
+                },
+                new JsonObject
+                {
+                    ["ownerType"] = 101, ["ownerId"] = pve["id"].DeepClone(), ["ownerName"] = pve["name"].DeepClone(),
+                    ["side"] = 2, ["action"] = 0, ["attackBase"] = pve["attack"].DeepClone(), ["attackTotal"] = pve["attack"].DeepClone(),
+                }),
+            ["loots"] = new JsonObject { [user["userId"].ToString()] = new JsonArray() },
+        };
+        land.Remove("landCombat");
+        if (won)
+        {
+            Child(state, "lands").Remove(landId);
+            LandState(state, landId)["state"] = UNEXPLORED;
+            LandState(state, landId).Remove("landPveIndex");
+        }
+    }
+
+    /// <summary>The player's dragons asked for defend the city; the others no longer do.</summary>
+    JsonObject AssignDefence(Call call)
+    {
+        var heroes = JsonNode.Parse(call.Text("heroes") ?? "[]").AsArray().Select(h => Int(h)).ToList();
+        if (heroes.Except(Heroes(call.state).Select(h => Int(h["heroType"]))).Any())
+        {
+            throw new GameError(400, "Only the player's dragons can defend the city");
+        }
+        foreach (var hero in Heroes(call.state))
+        {
+            hero["defending"] = heroes.Contains(Int(hero["heroType"]));
+        }
+        return new JsonObject { ["user_heroes"] = call.state["userHeroes"].DeepClone() };
     }
 }

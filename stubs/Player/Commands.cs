@@ -1,6 +1,6 @@
 // Part of the Player: the typed commands that stand for a player's touches.
 //   list                      what is on screen: active objects with their texts, buttons and input fields
-//   press NAME|TEXT           presses the active button whose object path ends with NAME or whose label is TEXT
+//   press NAME|TEXT           presses the active button (or flips the toggle) whose object path ends with NAME or whose label is TEXT
 //   tap NAME                  touches the world object NAME (a collider) where a camera shows it: pointer down, then up
 //   back                      the device's back key (Android's back button, Escape): down for a frame, then up
 //   type NAME TEXT            types TEXT into the active input field whose path ends with NAME
@@ -165,7 +165,15 @@ public class Commands
 
     static void Press(string name)
     {
-        var button = Find<Button>(name, (b, g) => Label(g) == name);
+        var selectable = Find<Selectable>(name, (b, g) => (b is Button || b is Toggle) && Label(g) == name);
+        if (selectable is Toggle toggle)
+        {
+            // A touch on a toggle flips it.
+            toggle.OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+            Console.WriteLine("toggled " + toggle.name + (toggle.isOn ? " on" : " off"));
+            return;
+        }
+        var button = selectable as Button ?? Find<Button>(name, (b, g) => Label(g) == name);
         if (!button.IsInteractable())
         {
             throw new InvalidOperationException(name + " is not interactable");

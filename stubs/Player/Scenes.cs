@@ -55,6 +55,18 @@ public static class Scenes
         });
         BlankAssets.RegisterPrefab<ButtonStyleTimerDriver>(driver => driver.GetComponent<ButtonStyleController>().onClick.AddListener(driver.OnClick));
         BlankAssets.RegisterPrefab<CityContextControlController>(menu => menu.exploreStartButtonStyle.onClick.AddListener(menu.OnExplorePressed));
+        BlankAssets.RegisterPrefab<PvePreviewDialogController>(dialog => dialog.attackButton.onClick.AddListener(dialog.OnAttackButtonClicked));
+        BlankAssets.RegisterPrefab<SetupMarchDialogController>(dialog =>
+        {
+            // The strength bar's image holds its sliced sprite; the march has a slot for its dragon.
+            dialog.progress.progressBar.sprite = BlankAssets.Create<Sprite>("progressBar");
+            if (dialog.heroSlots.Length == 0)
+            {
+                dialog.heroSlots = new[] { Object.Instantiate(BlankAssets.Create<UIDragonItemController>("heroSlot"), dialog.transform, false) };
+            }
+            dialog.attackButton.onClick.AddListener(dialog.OnAttackPressed);
+        });
+        BlankAssets.RegisterPrefab<CityDefenceDialogController>(dialog => Button(dialog.transform, "confirmButton", "Confirm").onClick.AddListener(dialog.OnConfirmButtonClicked));
         BlankAssets.RegisterPrefab<SlidingNotificationRecoveryResourcesButtonController>(button => Button(button.transform, "button", "Resource Chest").onClick.AddListener(button.OnClick));
         BlankAssets.RegisterPrefab<CityCreationControlController>(menu =>
         {

@@ -145,4 +145,61 @@ public class CityTests
         Assert.Contains("POST game/resource/create_resources/ 200", log);
         Assert.Contains("POST game/resource/claim_recovery_resources/ 200", log);
     }
+
+    [Fact]
+    public void BeatsTwoLandCampsOneDragonAtATimeAndSetsTheCitysDefence()
+    {
+        using var session = new Session();
+        var output = session.PlayAs(Aldric,
+            "until \"CityBuilding_1_3\" 60",
+            "wait 1",
+            "tap Land 7",
+            "until \"Ghoul Camp\" 5",
+            "press attackButton",
+            "until \"20/200\" 5",
+            // The march dialog also asks for the allies' bonus, which this server does not give.
+            "press continueButton",
+            "press SetupMarchDialogController/attackButton",
+            "wait 1",
+            // The only dragon leads that march: a second one is refused on the client.
+            "back",
+            "tap Land 8",
+            "until \"Troll Den\" 5",
+            "press attackButton",
+            "until \"No Dragon\" 5",
+            "press continueButton",
+            "wait 6",
+            "back",
+            "tap Land 8",
+            "until \"Troll Den\" 5",
+            "press attackButton",
+            "until \"/200\" 5",
+            "press continueButton",
+            "press SetupMarchDialogController/attackButton",
+            "wait 6",
+            "show LandStore.Instance.userLandStates",
+            "show CombatStore.Instance.combatResults",
+            "show TroopStore.Instance.cityTroops",
+            // The Watchtower's Defence button: the dragon defends the city.
+            "back",
+            "tap Land 9",
+            "until \"Defence\" 5",
+            "press Defence",
+            "until \"0 of 1 dragons defending\" 5",
+            "press Hero_1",
+            "press confirmButton",
+            "wait 1",
+            "show HeroStore.Instance.userHeroes",
+            "quit");
+        var log = session.ServerLog;
+        Assert.Contains("seen: No Dragon", output);
+        Assert.Contains("\"7\":{\"landId\":7,\"state\":1", output);
+        Assert.Contains("\"8\":{\"landId\":8,\"state\":1", output);
+        Assert.Matches("\"1\":\\{\"combatInstanceId\":1,.*\"defenderName\":\"Ghoul Camp\".*\"landId\":7,.*\"attackerSuccess\":true,\"result\":1", output);
+        Assert.Contains("\"defenderName\":\"Troll Den\"", output);
+        Assert.Contains("cityTroops = {\"1\":100}", output);
+        Assert.Contains("\"defending\":true", output);
+        Assert.Equal(2, Count(log, "POST game/city/attack_land_pve 200"));
+        Assert.Contains("POST game/city/assign_defence 200", log);
+    }
 }

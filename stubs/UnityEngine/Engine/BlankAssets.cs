@@ -169,6 +169,9 @@ namespace UnityEngine
 				if (value != null && !(value is Object))
 				{
 					if (IsPlainSerializable(ft) && depth < MaxDepth) FillObject(value, owner, depth + 1);
+					// A settings asset's list entries hold assets too (a style's sprite).
+					else if ((object)owner == null && value is IList entries && depth < MaxDepth)
+						foreach (object entry in entries) if (entry != null && IsPlainSerializable(entry.GetType())) FillObject(entry, null, depth + 1);
 					continue;
 				}
 				if (ft == typeof(string)) filled = "";
