@@ -1,4 +1,5 @@
 using System.Text.RegularExpressions;
+using UnityEngine;
 using Xunit;
 
 /// <summary>Jobs 5 to 8: the city's lands, through the Player's taps and presses against the server stand-in.</summary>
@@ -201,5 +202,97 @@ public class CityTests
         Assert.Contains("\"defending\":true", output);
         Assert.Equal(2, Count(log, "POST game/city/attack_land_pve 200"));
         Assert.Contains("POST game/city/assign_defence 200", log);
+    }
+}
+
+/// <summary>
+/// The rules a building's construction and teardown rest on (BuildingConstructability, BuildingDestructability), on
+/// stores holding a small tech tree and city: a Town Hall that must stand on land 1, Farms limited by a count
+/// requirement whose second copy needs Town Hall level 4 (requirement 201), a Farm level 2 gated the same way.
+/// </summary>
+public class BuildingRulesTests
+{
+    const int TOWN_HALL = 1, FARM = 2;
+
+    static RequirementLevel Needs(int requirementId, int level) => new RequirementLevel
+    {
+        prerequisites = new PrerequisiteSet { requirements = new JALMELIO.Prerequisite.BasicPrerequisite { prerequisiteId = requirementId, operand = level } },
+    };
+
+    static Requirement Counts(int id, params RequirementLevel[] levels) => new Requirement
+    {
+        id = id, type = RequirementType.BUILDING, name = "Requirement " + id,
+        levels = levels.Select((level, i) => (level, i)).ToDictionary(l => l.i + 1, l => l.level),
+    };
+
+    /// <summary>The stores as the game holds them, with these lands (land id, building id, level) and the Town Hall's level.</summary>
+    static void City(int townHallLevel, params (int land, int building, int level)[] lands)
+    {
+        var application = new GameObject("KrakenApplication");
+        application.SetActive(false);
+        var kraken = application.AddComponent<KrakenApplication>();
+        SingletonBehaviour<BaseApplication>.Instance = kraken;
+        typeof(BaseApplication).GetProperty("remoteClient").SetValue(kraken, new BestHttpRemoteClient(new RemoteClientConfiguration(), false));
+        var tree = new TechTree();
+        tree.buildings[TOWN_HALL] = new Building { id = TOWN_HALL, name = "Town Hall", type = Building.Type.TOWN_HALL, stats = new Dictionary<int, BuildingStats> { [1] = new BuildingStats { countRequirementId = 101 } } };
+        tree.buildings[FARM] = new Building { id = FARM, name = "Farm", type = Building.Type.FARM, stats = new Dictionary<int, BuildingStats>
+        {
+            [1] = new BuildingStats { countRequirementId = 102 },
+            [2] = new BuildingStats { countRequirementId = 102, levelRequirementId = 103 },
+        } };
+        tree.requirements[101] = Counts(101, new RequirementLevel { requiredLandId = 1 });
+        tree.requirements[102] = Counts(102, new RequirementLevel(), Needs(201, 4));
+        tree.requirements[103] = Counts(103, new RequirementLevel(), Needs(201, 4));
+        tree.requirements[201] = Counts(201);
+        Singleton<TechTreeStore>.Instance = new TechTreeStore();
+        Singleton<TechTreeStore>.Instance.UpdateTechTree(tree);
+        Singleton<RequirementStore>.Instance = new RequirementStore();
+        Singleton<RequirementStore>.Instance.userRequirements[201] = new UserRequirement { requirementId = 201, level = townHallLevel };
+        Singleton<LandStore>.Instance = new LandStore();
+        Singleton<LandStore>.Instance.OnLandsUpdate(lands.ToDictionary(l => l.land, l => new Land { userBuilding = new UserBuilding { levelRegenUnitId = l.building, level = l.level } }));
+    }
+
+    [Fact]
+    public void ACopyIsBuiltWhileItsCountRequirementAllowsIt()
+    {
+        City(3, (1, TOWN_HALL, 3));
+        var first = BuildingConstructability.Get(4, FARM, 1, false);
+        Assert.True(first.available);
+        Assert.Equal((0, 1), (first.currentBuiltCount, first.maxBuiltCount));
+
+        City(3, (1, TOWN_HALL, 3), (2, FARM, 1));
+        var second = BuildingConstructability.Get(4, FARM, 1, false);
+        Assert.False(second.available);
+        Assert.True(second.visible);
+        Assert.Equal("Requirement 201 lvl 4", second.countFailureMessage);
+
+        City(4, (1, TOWN_HALL, 4), (2, FARM, 1));
+        Assert.True(BuildingConstructability.Get(4, FARM, 1, false).available);
+        City(4, (1, TOWN_HALL, 4), (2, FARM, 1), (3, FARM, 1));
+        var third = BuildingConstructability.Get(4, FARM, 1, false);
+        Assert.False(third.available || third.visible);
+    }
+
+    [Fact]
+    public void ALevelIsGatedByItsLevelRequirementAndTheTownHallByItsLand()
+    {
+        City(3, (2, FARM, 1));
+        Assert.False(BuildingConstructability.Get(2, FARM, 2, false).available);
+        Assert.True(BuildingConstructability.Get(2, FARM, 3, false).atMaxLevel);
+        City(4, (2, FARM, 1));
+        Assert.True(BuildingConstructability.Get(2, FARM, 2, false).available);
+
+        Assert.False(BuildingConstructability.Get(4, TOWN_HALL, 1, false).available);
+        Assert.True(BuildingConstructability.Get(1, TOWN_HALL, 1, false).available);
+    }
+
+    [Fact]
+    public void OnlyAStandingBuildingOtherThanTheTownHallCanBeKnockedDown()
+    {
+        City(3, (1, TOWN_HALL, 1), (2, FARM, 2), (3, FARM, 0));
+        Assert.True(BuildingDestructability.Get(2).available);
+        Assert.False(BuildingDestructability.Get(1).available);
+        Assert.False(BuildingDestructability.Get(3).available);
+        Assert.False(BuildingDestructability.Get(4).available);
     }
 }
