@@ -97,7 +97,7 @@ public partial class Game
     static void PayGold(JsonObject state, long amount)
     {
         var gold = Record(Record(state, "resources"), "1");
-        var left = (gold["amount"]?.GetValue<long>() ?? 0) - amount;
+        var left = (long)Num(gold["amount"]) - amount;
         if (left < 0)
         {
             throw new GameError(400, "Not enough gold");
@@ -151,7 +151,7 @@ public partial class Game
         foreach (var resource in Record(call.state, "unlootableResources").ToList())
         {
             var held = Record(Record(call.state, "resources"), resource.Key);
-            held["amount"] = (held["amount"]?.GetValue<long>() ?? 0) + resource.Value.GetValue<long>();
+            held["amount"] = Num(held["amount"]) + Num(resource.Value);
         }
         call.state["unlootableResources"] = new JsonObject();
         return new JsonObject { ["resources"] = call.state["resources"].DeepClone(), ["unlootable_resources"] = new JsonObject() };

@@ -43,10 +43,8 @@ public partial class Game
 
     /// <summary>The items of a state list whose key is at least from (the ones the client has not seen).</summary>
     static JsonArray Since(Call call, string field, string key, int from) =>
-        new JsonArray((call.state[field] as JsonArray ?? new JsonArray()).Where(item => Value(item?[key]) >= from).Select(item => item.DeepClone()).ToArray());
+        new JsonArray((call.state[field] as JsonArray ?? new JsonArray()).Where(item => Num(item?[key]) >= from).Select(item => item.DeepClone()).ToArray());
 
-    /// <summary>A number of the state, whichever way it was written (an int, a long or a fraction).</summary>
-    static double Value(JsonNode number) => double.Parse(number?.ToJsonString() ?? "0", System.Globalization.CultureInfo.InvariantCulture);
 
     JsonObject UserById(int userId) => UserById(userId.ToString());
 
@@ -102,7 +100,7 @@ public partial class Game
         for (var i = 0; i < price.Count; i++)
         {
             var amount = call.state["resources"]?[(i + 1).ToString()]?["amount"];
-            if (Value(amount) < Value(price[i]))
+            if (Num(amount) < Num(price[i]))
             {
                 throw new GameError(400, "Not enough resources");
             }
@@ -110,7 +108,7 @@ public partial class Game
         for (var i = 0; i < price.Count; i++)
         {
             var resource = call.state["resources"][(i + 1).ToString()];
-            resource["amount"] = Value(resource["amount"]) - Value(price[i]);
+            resource["amount"] = Num(resource["amount"]) - Num(price[i]);
         }
         var comment = ChatMessage(call);
         comment["id"] = nextCommentId++;

@@ -148,7 +148,7 @@ public partial class Game
             if (reward["rewardType"].GetValue<int>() == 2)
             {
                 var held = Record(Record(call.state, "resources"), reward["rewardId"].ToString());
-                held["amount"] = (held["amount"]?.GetValue<long>() ?? 0) + reward["amount"].GetValue<long>();
+                held["amount"] = Num(held["amount"]) + Num(reward["amount"]);
             }
         }
         return new JsonObject { ["collectedRewards"] = chest["rewards"]?.DeepClone(), ["resources"] = call.state["resources"].DeepClone(), ["user_clan_chests"] = new JsonArray(chest.DeepClone()) };

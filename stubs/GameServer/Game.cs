@@ -63,6 +63,7 @@ public partial class Game
         AddNotificationRoutes();
         AddProfileRoutes(Load("users"));
         AddRealmRoutes();
+        AddCityRoutes();
     }
 
     static long Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();

@@ -158,7 +158,7 @@ public partial class Game
                     break;
                 case 2:
                     var resource = call.state["resources"][id];
-                    resource["amount"] = resource["amount"].GetValue<double>() + amount;
+                    resource["amount"] = Num(resource["amount"]) + amount;
                     break;
             }
         }

@@ -121,7 +121,7 @@ public partial class Game
             var resource = call.state["resources"]?[i.ToString()];
             if (amount > 0 && resource != null)
             {
-                resource["amount"] = Math.Max(0, resource["amount"].GetValue<double>() - amount);
+                resource["amount"] = Math.Max(0, Num(resource["amount"]) - amount);
                 load[i.ToString()] = amount;
             }
         }
@@ -336,7 +336,7 @@ public partial class Game
             var resource = call.state["resources"]?[node?["rewardId"]?.ToString() ?? ""];
             if (resource != null)
             {
-                resource["amount"] = resource["amount"].GetValue<double>() + (node["amount"]?.GetValue<double>() ?? 0);
+                resource["amount"] = Num(resource["amount"]) + Num(node["amount"]);
             }
         }
     }

@@ -1,7 +1,9 @@
 // Part of the Player: the typed commands that stand for a player's touches.
 //   list                      what is on screen: active objects with their texts, buttons and input fields
 //   press NAME|TEXT[#N]       presses the active button or toggle whose object path ends with NAME or whose label is TEXT (the Nth)
-//   tap [X Y]                 touches the screen at pixel X, Y (default: its centre) and lets go, as a finger's tap
+//   tap NAME | tap [X Y]      touches the world object NAME (a collider) where a camera shows it, or the screen at pixel
+//                             X, Y (default: its centre): pointer down for a frame, then up, as a finger's tap
+//   back                      the device's back key (Android's back button, Escape): down for a frame, then up
 //   type NAME TEXT            types TEXT into the active input field whose path ends with NAME
 //   call TYPE.METHOD [ARG..]  calls a public method of an active component, as an editor-wired button would
 //   frames N | wait SECONDS   runs frames (each takes one frame time of real time)
@@ -35,8 +37,9 @@ public class Commands
             {
                 case "list": Console.Write(Screen()); break;
                 case "press": Press(rest); break;
-                case "type": Type(rest); break;
                 case "tap": Tap(rest); break;
+                case "back": Input.SetKey(KeyCode.Escape, true); Frames(1); Input.SetKey(KeyCode.Escape, false); Frames(1); Console.WriteLine("back"); break;
+                case "type": Type(rest); break;
                 case "call": Call(rest); break;
                 case "frames": Frames(int.Parse(rest)); break;
                 case "wait": Frames((int)(float.Parse(rest, System.Globalization.CultureInfo.InvariantCulture) / EngineLoop.FrameTime)); break;
@@ -120,15 +123,11 @@ public class Commands
         }
     }
 
+    /// <summary>The first text shown in the object or under it.</summary>
     static string Label(GameObject gameObject)
     {
-        var tmp = gameObject.GetComponentsInChildren<TMP_Text>().FirstOrDefault();
-        if (tmp != null && !string.IsNullOrEmpty(tmp.text))
-        {
-            return tmp.text;
-        }
-        var text = gameObject.GetComponentsInChildren<Text>().FirstOrDefault();
-        return text != null ? text.text : null;
+        var tmp = gameObject.GetComponentsInChildren<TMP_Text>().FirstOrDefault(t => !string.IsNullOrEmpty(t.text));
+        return tmp != null ? tmp.text : gameObject.GetComponentsInChildren<Text>().FirstOrDefault(t => !string.IsNullOrEmpty(t.text))?.text;
     }
 
     public static string Screen()
@@ -183,15 +182,54 @@ public class Commands
         Console.WriteLine("pressed " + button.name);
     }
 
+    /// <summary>
+    /// A touch on a world object, at the screen point where an active camera (the main one first) shows the object's
+    /// collider in front of the others, or on a point of the screen: the pointer goes down, is held for a frame, and
+    /// is released, as a finger's tap.
+    /// </summary>
     void Tap(string rest)
     {
-        var point = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.Parse(v, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
-        Input.mousePosition = point.Length == 2 ? new Vector3(point[0], point[1], 0f) : new Vector3(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f, 0f);
+        var point = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries).Select(v => float.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var f) ? f : float.NaN).ToArray();
+        if ((point.Length == 2 && !point.Any(float.IsNaN)) || rest.Length == 0)
+        {
+            Touch(point.Length == 2 ? new Vector3(point[0], point[1], 0f) : new Vector3(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f, 0f), "");
+            return;
+        }
+        var collider = Find<Collider2D>(rest);
+        foreach (var camera in Object.FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).OrderBy(c => c != Camera.main))
+        {
+            var screenPoint = camera.WorldToScreenPoint(collider.bounds.center);
+            var onScreen = screenPoint.z > 0 && screenPoint.x >= 0 && screenPoint.x <= UnityEngine.Screen.width && screenPoint.y >= 0 && screenPoint.y <= UnityEngine.Screen.height;
+            var hit = Physics2D.GetRayIntersection(camera.ScreenPointToRay(screenPoint));
+            if (onScreen && hit.collider != null && Within(hit.collider.transform, collider.transform))
+            {
+                Touch(screenPoint, collider.name);
+                return;
+            }
+        }
+        throw new InvalidOperationException("no camera shows " + rest);
+    }
+
+    void Touch(Vector3 point, string name)
+    {
+        Input.mousePosition = point;
         Input.SetMouseButton(0, true);
         Frames(1);
         Input.SetMouseButton(0, false);
         Frames(1);
-        Console.WriteLine($"tapped {Input.mousePosition.x} {Input.mousePosition.y}");
+        Console.WriteLine(name.Length > 0 ? "tapped " + name : $"tapped {point.x} {point.y}");
+    }
+
+    static bool Within(Transform transform, Transform ancestor)
+    {
+        for (; transform != null; transform = transform.parent)
+        {
+            if (transform == ancestor)
+            {
+                return true;
+            }
+        }
+        return false;
     }
 
     static void Type(string rest)

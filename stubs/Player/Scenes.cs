@@ -292,6 +292,63 @@ public static class Scenes
                 button.transform.SetParent(row.transform, false);
             }
         });
+        BlankAssets.RegisterPrefab<BuildingListDialogItemController>(item =>
+        {
+            item.buildButton.onClick.AddListener(item.Build);
+            item.infoButton.onClick.AddListener(item.Info);
+        });
+        BlankAssets.RegisterPrefab<BuildingActionDialogController>(dialog =>
+        {
+            dialog.upgradeButton.onClick.AddListener(dialog.OnUpgradeConfirmed);
+            Button(dialog.transform, "destroyButton", "Destroy").onClick.AddListener(dialog.OnDestroyClicked);
+        });
+        BlankAssets.RegisterPrefab<DestroyDetailDialogController>(dialog =>
+        {
+            dialog.destroyButtonText.transform.SetParent(dialog.destroyButton.transform, false);
+            dialog.destroyButton.onClick.AddListener(dialog.OnDestroyPressed);
+        });
+        BlankAssets.RegisterPrefab<CityContextControlButton>(button =>
+        {
+            button.buttonTextView.transform.SetParent(button.buttonStyleController.transform, false);
+            button.buttonStyleController.onClick.AddListener(button.OnClick);
+        });
+        BlankAssets.RegisterPrefab<ButtonStyleTimerDriver>(driver => driver.GetComponent<ButtonStyleController>().onClick.AddListener(driver.OnClick));
+        BlankAssets.RegisterPrefab<CityContextControlController>(menu => menu.exploreStartButtonStyle.onClick.AddListener(menu.OnExplorePressed));
+        BlankAssets.RegisterPrefab<PvePreviewDialogController>(dialog => dialog.attackButton.onClick.AddListener(dialog.OnAttackButtonClicked));
+        BlankAssets.RegisterPrefab<SetupMarchDialogController>(dialog =>
+        {
+            // The strength bar's image holds its sliced sprite; the march has a slot for its dragon.
+            dialog.progress.progressBar.sprite = BlankAssets.Create<Sprite>("progressBar");
+            if (dialog.heroSlots.Length == 0)
+            {
+                dialog.heroSlots = new[] { Object.Instantiate(BlankAssets.Create<UIDragonItemController>("heroSlot"), dialog.transform, false) };
+            }
+            dialog.attackButton.onClick.AddListener(dialog.OnAttackPressed);
+        });
+        BlankAssets.RegisterPrefab<CityDefenceDialogController>(dialog => Button(dialog.transform, "confirmButton", "Confirm").onClick.AddListener(dialog.OnConfirmButtonClicked));
+        BlankAssets.RegisterPrefab<SlidingNotificationRecoveryResourcesButtonController>(button => Button(button.transform, "button", "Resource Chest").onClick.AddListener(button.OnClick));
+        BlankAssets.RegisterPrefab<CityCreationControlController>(menu =>
+        {
+            var collect = Button(menu.transform, "collectButton", "");
+            menu.actionText.transform.SetParent(collect.transform, false);
+            collect.onClick.AddListener(menu.OnClick);
+        });
+        // The modals' buttons: their labels (the action and its price, the alert's word) are texts the modals set.
+        BlankAssets.RegisterPrefab<JewelConfirmationModalController>(modal =>
+        {
+            var action = Button(modal.transform, "actionButton", "");
+            modal.buttonTitle.transform.SetParent(action.transform, false);
+            modal.buttonCost.transform.SetParent(action.transform, false);
+            action.onClick.AddListener(modal.OnActionButtonClicked);
+            Button(modal.transform, "closeButton", "Close").onClick.AddListener(modal.OnCloseButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<SpeedupModalController>(modal => Button(modal.transform, "closeButton", "Close").onClick.AddListener(modal.OnCloseButtonClicked));
+        BlankAssets.RegisterPrefab<AlertModalController>(modal =>
+        {
+            var button = Button(modal.transform, "continueButton", "");
+            modal.buttonLabel.transform.SetParent(button.transform, false);
+            button.onClick.AddListener(modal.OnContinueButtonClicked);
+        });
     }
 
     /// <summary>A quest HUD speaking through its speech bubble: a tap on it and the bubble's collect button.</summary>
@@ -538,6 +595,19 @@ public static class Scenes
             topHud.goldMeter.resourceType = ResourceType.GOLD;
             topHud.stoneMeter.resourceType = ResourceType.STONE;
         }
+        // The city's context menu and a building's collect menu are saved hidden; the context menu opens over a
+        // tapped land, a world-space canvas in the city's units (a hundredth of its pixels).
+        screen.cityMenu.gameObject.SetActive(false);
+        screen.cityMenu.transform.localScale = Vector3.one * 0.01f;
+        screen.creationMenu.gameObject.SetActive(false);
+        // The bottom bar's sliding notifications: the recovery resources' button and the slot it slides out to.
+        var notifications = screen.bottomHud.notificationMenuController;
+        var recovery = Spawn<SlidingNotificationRecoveryResourcesButtonController>("recoveryResourcesButton");
+        recovery.transform.SetParent(notifications.buttonContainer, false);
+        recovery.notificationMenuController = notifications;
+        notifications.buttons = new SlidingNotificationButtonController[] { recovery };
+        notifications.buttonPositions = new[] { new GameObject("slot", typeof(RectTransform)).GetComponent<RectTransform>() };
+        notifications.buttonPositions[0].SetParent(notifications.transform, false);
         // The no-connection overlay's texts, as its prefab sets them.
         var overlay = screen.noInternetConnectionOverlayController;
         if (overlay != null)
@@ -589,6 +659,9 @@ public static class Scenes
         Spawn<SubscriptionController>("SubscriptionController");
         Spawn<TimerTrackingController>("TimerTracking");
         Spawn<ResourceUpdateController>("ResourceUpdate");
+        // The camera that renders 3D previews (a building in a list or an alert) onto the UI.
+        Spawn<UIProjectionCameraController>("UIProjectionCamera");
+        Spawn<SharedUIPoolSingleton>("SharedUIPools");
         // The loading text and bar are parts of the transition overlay, shown while it is.
         var navigation = Spawn<NavigationController>("Navigation");
         navigation.loadingMessage.transform.SetParent(navigation.transitionOverlay.transform, false);
@@ -596,8 +669,6 @@ public static class Scenes
         // The bottom HUD follows the tutorial's locks; the frame-time metrics watch the scene once it is there.
         screen.GetComponentInChildren<BottomHudController>(true)?.gameObject.AddComponent<TutorialUIRoot>();
         Spawn<Metrics.FPSMetricsController>("FPSMetrics");
-        // The camera that lights 3D previews in the UI (a building in an alert).
-        Spawn<UIProjectionCameraController>("UIProjectionCamera");
     }
 
     static void City(Scene scene)
@@ -607,8 +678,27 @@ public static class Scenes
         Spawn<PolyNav2D>("PolyNav");
         // The layout is the one the loading controller shows and hides with the city.
         Object.DestroyImmediate(loading.cityLayout);
-        loading.cityLayout = Spawn<CityLayoutController>("CityLayout").gameObject;
+        var layout = Spawn<CityLayoutController>("CityLayout");
+        loading.cityLayout = layout.gameObject;
         Spawn<VillageController>("Village");
+        // The land prefab as its file holds it: a box to tap, the land's controller, the spot its building stands on.
+        var land = new GameObject("landPrefab");
+        land.SetActive(false);
+        land.AddComponent<BoxCollider2D>().size = new Vector2(CityLayoutController.LAND_SIZE, CityLayoutController.LAND_SIZE);
+        Object.Destroy(layout.landPrefab.gameObject);
+        layout.landPrefab = land.AddComponent<CityLayoutLandController>();
+        layout.landPrefab.buildingLocation = new GameObject("buildingLocation").transform;
+        layout.landPrefab.buildingLocation.SetParent(land.transform, false);
+        // The input controller turns touches into taps on what the scene's one city camera (a perspective camera)
+        // shows; the camera's pan bounds take no taps.
+        var input = Spawn<CityInputController>("CityInput");
+        var camera = Spawn<CityCameraController>("CityCamera");
+        camera.cityCamera.orthographic = false;
+        camera.cityCamera.tag = "MainCamera";
+        Object.Destroy(layout.cityCamera.gameObject);
+        Object.Destroy(input.cityCamera.gameObject);
+        layout.cityCamera = input.cityCamera = camera;
+        layout.cameraConstraints.panConstraints.gameObject.layer = 2;
     }
 
     static void Realm(Scene scene)

@@ -107,7 +107,7 @@ namespace UnityEngine
 			if (wiring != null) wiring(c);
 		}
 
-		static Component MakePrefab(string name, Type componentType)
+		static Component MakePrefab(string name, Type componentType, int depth = 1)
 		{
 			Runtime.s_AssetMode++;
 			try
@@ -117,7 +117,7 @@ namespace UnityEngine
 				if (componentType == null) return go.transform;
 				Component c = go.AddComponent(componentType);
 				s_Made = 0;
-				FillObject(c, go, 1);
+				FillObject(c, go, depth);
 				Wire(c);
 				return c;
 			}
@@ -189,6 +189,9 @@ namespace UnityEngine
 				if (value != null && !(value is Object))
 				{
 					if (IsPlainSerializable(ft) && depth < MaxDepth) FillObject(value, owner, depth + 1);
+					// A settings asset's list entries hold assets too (a style's sprite).
+					else if ((object)owner == null && value is IList entries && depth < MaxDepth)
+						foreach (object entry in entries) if (entry != null && IsPlainSerializable(entry.GetType())) FillObject(entry, null, depth + 1);
 					continue;
 				}
 				if (ft == typeof(string)) filled = "";
@@ -250,6 +253,14 @@ namespace UnityEngine
 						Component above = up.gameObject.m_Blank ? up.gameObject.FindComponent(ft) : null;
 						if ((object)above != null) return above;
 					}
+				if (fieldName.EndsWith("Prefab", StringComparison.OrdinalIgnoreCase) && !ft.IsAbstract && !typeof(Transform).IsAssignableFrom(ft))
+				{
+					// A field that holds a prefab refers to a prefab asset of its own, not to a part of the object.
+					int made = s_Made;
+					Component prefab = MakePrefab(fieldName, ft == typeof(GameObject) ? null : ft, depth + 1);
+					s_Made = made + 1;
+					return ft == typeof(GameObject) ? (object)prefab.gameObject : prefab;
+				}
 				if (ft.IsAbstract) ft = ConcreteEngineType(ft);
 				if (ft == null || ft.IsAbstract || ft.IsInterface) return null;
 				s_Made++;

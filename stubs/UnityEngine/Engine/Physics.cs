@@ -85,7 +85,8 @@ namespace UnityEngine
 		public static implicit operator bool(RaycastHit2D hit) { return (object)hit.collider != null; }
 	}
 
-	public class Collider2D : Behaviour
+	// Abstract, as Unity adds only its shapes.
+	public abstract class Collider2D : Behaviour
 	{
 		public bool isTrigger { get; set; }
 		public Vector2 offset { get; set; }
@@ -213,6 +214,8 @@ namespace UnityEngine
 			List<RaycastHit2D> hits = new List<RaycastHit2D>();
 			foreach (Collider2D c in Live(layerMask))
 			{
+				// The UI under a canvas is laid out in screen pixels, away from the world that a camera's ray crosses.
+				if (OnCanvas(c.transform)) continue;
 				float z = c.transform.position.z;
 				if (z < minDepth || z > maxDepth) continue;
 				Vector2 n;
@@ -231,12 +234,19 @@ namespace UnityEngine
 			RaycastHit2D[] all = GetRayIntersectionAll(ray, distance, layerMask);
 			return all.Length > 0 ? all[0] : new RaycastHit2D();
 		}
+		static bool OnCanvas(Transform t)
+		{
+			for (; (object)t != null; t = t.parent) if ((object)t.gameObject.FindComponent(typeof(Canvas)) != null) return true;
+			return false;
+		}
 		// Each collider lies in the plane z = its transform's z; the ray hits it where it crosses that plane inside the shape.
 		public static RaycastHit2D[] GetRayIntersectionAll(Ray ray, float distance, int layerMask)
 		{
 			List<RaycastHit2D> hits = new List<RaycastHit2D>();
 			foreach (Collider2D c in Live(layerMask))
 			{
+				// The UI under a canvas is laid out in screen pixels, away from the world that a camera's ray crosses.
+				if (OnCanvas(c.transform)) continue;
 				float z = c.transform.position.z;
 				float t;
 				if (Math.Abs(ray.direction.z) < 1e-8f) { if (Math.Abs(ray.origin.z - z) > 1e-4f) continue; t = 0f; }
