@@ -326,7 +326,6 @@ public static class Scenes
             dialog.attackButton.onClick.AddListener(dialog.OnAttackPressed);
         });
         BlankAssets.RegisterPrefab<CityDefenceDialogController>(dialog => Button(dialog.transform, "confirmButton", "Confirm").onClick.AddListener(dialog.OnConfirmButtonClicked));
-        BlankAssets.RegisterPrefab<SlidingNotificationRecoveryResourcesButtonController>(button => Button(button.transform, "button", "Resource Chest").onClick.AddListener(button.OnClick));
         BlankAssets.RegisterPrefab<CityCreationControlController>(menu =>
         {
             var collect = Button(menu.transform, "collectButton", "");
@@ -556,6 +555,10 @@ public static class Scenes
         var text = new GameObject("label", typeof(RectTransform)).AddComponent<TMPro.TextMeshProUGUI>();
         text.transform.SetParent(button.transform, false);
         text.text = label;
+        if (button is SlidingNotificationRecoveryResourcesButtonController recovery)
+        {
+            Tap(button.gameObject).AddListener(recovery.OnClick);
+        }
         return button;
     }
 
@@ -600,14 +603,6 @@ public static class Scenes
         screen.cityMenu.gameObject.SetActive(false);
         screen.cityMenu.transform.localScale = Vector3.one * 0.01f;
         screen.creationMenu.gameObject.SetActive(false);
-        // The bottom bar's sliding notifications: the recovery resources' button and the slot it slides out to.
-        var notifications = screen.bottomHud.notificationMenuController;
-        var recovery = Spawn<SlidingNotificationRecoveryResourcesButtonController>("recoveryResourcesButton");
-        recovery.transform.SetParent(notifications.buttonContainer, false);
-        recovery.notificationMenuController = notifications;
-        notifications.buttons = new SlidingNotificationButtonController[] { recovery };
-        notifications.buttonPositions = new[] { new GameObject("slot", typeof(RectTransform)).GetComponent<RectTransform>() };
-        notifications.buttonPositions[0].SetParent(notifications.transform, false);
         // The no-connection overlay's texts, as its prefab sets them.
         var overlay = screen.noInternetConnectionOverlayController;
         if (overlay != null)

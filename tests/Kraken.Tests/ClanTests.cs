@@ -72,7 +72,7 @@ public class ClanTests
             "until \"CityBuilding_1_3\" 60",
             "wait 3",
             "show GroupStore.Instance.joinRequests.Count",
-            "call TopHudController.OnProfileClicked",
+            "press topHud/profileButton",
             "call ProfileDialogController.OnClanButtonClicked",
             "until \"Thora\" 10",
             "press pendingRequestsButton",
@@ -130,7 +130,7 @@ public class ClanTests
         using var session = new Session();
         var output = session.PlayAs("brenna-refresh-token",
             "until \"CityBuilding_1_1\" 60",
-            "call TopHudController.OnProfileClicked",
+            "press topHud/profileButton",
             "call ProfileDialogController.OnClanButtonClicked",
             "until \"Kraken Watch\" 10",
             "type searchInput iron",
@@ -156,7 +156,7 @@ public class ClanTests
         using var session = new Session();
         var output = session.PlayAs("cedric-refresh-token",
             "until \"CityBuilding_1_1\" 60",
-            "call TopHudController.OnProfileClicked",
+            "press topHud/profileButton",
             "call ProfileDialogController.OnClanButtonClicked",
             "until \"Thora\" 10",
             "press Thora",

@@ -9,13 +9,13 @@ public class MailTests
         using var session = new Session();
         var maren = Task.Run(() => session.PlayOn("maren", "maren-refresh-token",
             "until \"CityBuilding_1_1\" 60",
-            "call TopHudController.OnProfileClicked",
+            "press topHud/profileButton",
             "press inboxButton",
             "until \"Twenty wagons leave at noon.\" 60",
             "quit"));
         var aldric = session.PlayOn("aldric", "aldric-refresh-token",
             "until \"CityBuilding_1_3\" 60",
-            "call TopHudController.OnProfileClicked",
+            "press topHud/profileButton",
             "press inboxButton",
             "press viewButton",
             "until \"I saw riders\" 10",

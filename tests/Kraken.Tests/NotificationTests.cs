@@ -38,7 +38,7 @@ public class NotificationTests
             "until \"CityBuilding_1_1\" 60",
             "wait 1",
             "list",
-            "call SlidingNotificationRecoveryResourcesButtonController.OnClick",
+            "press Resource Chest",
             "wait 1",
             "list",
             "quit");

@@ -98,7 +98,7 @@ public class QuestTests
         using var session = new Session();
         var output = session.PlayAs(Aldric,
             "until \"CityBuilding_1_3\" 60",
-            "call TopHudController.OnProfileClicked",
+            "press topHud/profileButton",
             "wait 1",
             "call ProfileDialogController.OnLeaderboardButtonClicked",
             "wait 1",
