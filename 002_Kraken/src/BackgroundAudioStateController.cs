@@ -14,8 +14,10 @@ public class BackgroundAudioStateController : SingletonBehaviour<BackgroundAudio
         BATTLE,
     }
 
-    public string ambienceEventName = "ambience.background";
-    public string musicEventName = "music.background";
+    /// <summary>
+    /// The events of the scene's background sequence, which take the parameters.
+    /// </summary>
+    private static BackgroundAudioSequenceController sequence { get { return SingletonBehaviour<BackgroundAudioSequenceController>.Instance; } }
 
     public RealmState realmState { get; private set; }
 
@@ -49,17 +51,17 @@ public class BackgroundAudioStateController : SingletonBehaviour<BackgroundAudio
             return;
         }
         realmState = state;
-        if (AudioController.Instance != null && AudioController.isAppActive)
+        if (AudioController.Instance != null && AudioController.isAppActive && sequence != null && sequence.playing)
         {
-            AudioController.Instance.SetParameter(musicEventName, "intensity", (float)state);
+            AudioController.Instance.SetParameter(sequence.musicEventName, "intensity", (float)state);
         }
     }
 
     private void SetAmbience(string parameterName, float value)
     {
-        if (AudioController.Instance != null && AudioController.isAppActive)
+        if (AudioController.Instance != null && AudioController.isAppActive && sequence != null && sequence.playing)
         {
-            AudioController.Instance.SetParameter(ambienceEventName, parameterName, value);
+            AudioController.Instance.SetParameter(sequence.ambienceEventName, parameterName, value);
         }
     }
 }

@@ -130,6 +130,11 @@ public class CityLayoutController : SingletonBehaviour<CityLayoutController>
 		started = true;
 		InitializeCamera();
 		SyncLands();
+		// The village's characters stand on the laid-out lands: it spawns them now.
+		if (SingletonBehaviour<VillageController>.Instance != null)
+		{
+			SingletonBehaviour<VillageController>.Instance.Link();
+		}
 	}
 
 	private void OnEnable()

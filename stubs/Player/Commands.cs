@@ -10,6 +10,9 @@
 //   until TEXT [SECONDS]      runs frames until TEXT is on screen (default 30 s); prints "timeout" otherwise
 //   objects TYPE              the active objects holding a component of TYPE
 //   show TYPE.MEMBER[.MEMBER] a value of the game's state, as an inspector shows it (e.g. UserStore.Instance.gameUser)
+//   record [NAME]             what would be seen and heard, where it holds NAME: the state machines' states and the
+//                             animators' states (in order), set bools and triggers of the active objects, and the audio
+//                             events started, stopped and cued
 //   pause | resume            the app goes to the background and comes back (OnApplicationPause, as the OS makes Unity send)
 //   quit
 using System.Reflection;
@@ -46,6 +49,7 @@ public class Commands
                 case "until": Until(rest); break;
                 case "objects": Objects(rest); break;
                 case "show": Show(rest); break;
+                case "record": Record(rest); break;
                 case "pause": EngineLoop.Pause(true); Console.WriteLine("paused"); break;
                 case "resume": EngineLoop.Pause(false); Console.WriteLine("resumed"); break;
                 case "quit": return false;
@@ -301,6 +305,26 @@ public class Commands
         }
         var settings = new Newtonsoft.Json.JsonSerializerSettings { ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Ignore, MaxDepth = 4, Error = (sender, args) => args.ErrorContext.Handled = true };
         Console.WriteLine(expression + " = " + (value == null ? "null" : value is string || value.GetType().IsPrimitive ? value.ToString() : Newtonsoft.Json.JsonConvert.SerializeObject(value, settings)));
+    }
+
+    static void Record(string name)
+    {
+        foreach (var (path, gameObject) in Active().Where(a => a.path.Contains(name)))
+        {
+            foreach (var fsm in gameObject.GetComponents<PlayMakerFSM>())
+            {
+                Console.WriteLine($"{path} [fsm {fsm.ActiveStateName}]");
+            }
+            foreach (var animator in gameObject.GetComponents<Animator>())
+            {
+                var on = animator.parameters.Where(p => p.type == AnimatorControllerParameterType.Bool && animator.GetBool(p.name)).Select(p => p.name);
+                Console.WriteLine($"{path} [animator {string.Join(" > ", animator.StateHistory)}; on: {string.Join(", ", on)}; triggers: {string.Join(", ", animator.TriggerHistory)}]");
+            }
+        }
+        foreach (var entry in FMODUnity.RuntimeManager.EventLog.Where(e => e.Contains(name)))
+        {
+            Console.WriteLine("audio: " + entry);
+        }
     }
 
     static void Call(string rest)

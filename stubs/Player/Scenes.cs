@@ -42,6 +42,7 @@ public static class Scenes
             Pool<AttributeDisplayItem>(stats.collectionView, "attribute");
         });
         ProfileAndSettingsPrefabs();
+        CharacterPrefabs();
         // The quest HUDs: a tap on the HUD, the speech bubble's and the goal's collect buttons, the goal's go-to button.
         QuestHud<StoryQuestHudController>();
         BlankAssets.RegisterPrefab<CityGoalHUDController>(hud =>
@@ -485,6 +486,90 @@ public static class Scenes
         });
     }
 
+    /// <summary>
+    /// The city's characters as their prefabs hold them: the state machine that calls the controller (on the
+    /// controller's own object, where its actions look for it), the animator controller whose states follow the
+    /// parameters the code sets (the walking ones tagged "moving"), and the speeds.
+    /// </summary>
+    static void CharacterPrefabs()
+    {
+        BlankAssets.NamePrefab<VillagerController>("CityCharacter_Villager_Male");
+        BlankAssets.NamePrefab<VillagerController>("CityCharacter_Villager_Female");
+        BlankAssets.NamePrefab<BuilderController>("CityCharacter_Builder");
+        var walking = new RuntimeAnimatorController()
+            .AddState("run", "moving", animator => animator.GetBool("moving") && animator.GetBool("assigned"))
+            .AddState("walk", "moving", animator => animator.GetBool("moving"))
+            .AddState("work", "", animator => animator.GetBool("assigned"))
+            .AddState("idle", "", animator => true);
+        void Character(BaseCharacterController character)
+        {
+            if (character.fsm.gameObject == character.gameObject)
+            {
+                return;
+            }
+            Object.DestroyImmediate(character.fsm.gameObject);
+            Object.DestroyImmediate(character.agent.gameObject);
+            character.agent = character.gameObject.AddComponent<PolyNavAgent>();
+            character.fsm = character.gameObject.AddComponent<PlayMakerFSM>();
+            var fsm = character.fsm.Fsm;
+            fsm.AddState("Idle", new CityCharacter.PlayIdleAction());
+            fsm.AddState("Move", new CityCharacter.PlayMoveAction());
+            fsm.AddState("Work", new CityCharacter.PlayWorkAction());
+            fsm.AddState("ReturnFromWork", new CityCharacter.PlayReturnFromWorkAction());
+            fsm.AddState("Flee", new CityCharacter.PlayFleeAction()).AddTransition("setAttackOver", "Idle");
+            fsm.AddState("Disabled", new CityCharacter.PlayDisableAction()).AddTransition("setAttackOver", "Idle");
+            foreach (var (name, state) in new[] { ("setIdle", "Idle"), ("endMove", "Idle"), ("startMove", "Move"), ("startWork", "Work"), ("endWork", "ReturnFromWork"), ("setUnderAttack", "Flee"), ("disable", "Disabled") })
+            {
+                fsm.AddGlobalTransition(name, state);
+            }
+            character.animator.runtimeAnimatorController = walking;
+            character.moveSpeed = 1.5f;
+        }
+        BlankAssets.RegisterPrefab<VillagerController>(villager =>
+        {
+            Character(villager);
+            villager.runMultiplier = 2f;
+        });
+        BlankAssets.RegisterPrefab<BuilderController>(builder =>
+        {
+            Character(builder);
+            builder.runMultiplier = 2f;
+            builder.minWorkTime = 2f;
+            builder.maxWorkTime = 4f;
+        });
+        // A dragon enters from the screen's edge and loops over the city; sent to a land's battle it flies there and
+        // attacks until it is called home or away.
+        var flying = new RuntimeAnimatorController()
+            .AddState("attack", "", animator => animator.GetBool("attacking"))
+            .AddState("glide", "", animator => animator.GetBool("gliding"))
+            .AddState("fly", "", animator => true);
+        CityDragonAnimatorStateBehaviour Attacking(bool value) => new CityDragonAnimatorStateBehaviour { StateName = "attacking", StateValue = value };
+        BlankAssets.RegisterPrefab<CityDragonController>(dragon =>
+        {
+            if (dragon.behaviour.gameObject == dragon.gameObject)
+            {
+                return;
+            }
+            Object.DestroyImmediate(dragon.behaviour.gameObject);
+            dragon.behaviour = dragon.gameObject.AddComponent<PlayMakerFSM>();
+            var fsm = dragon.behaviour.Fsm;
+            fsm.AddState("Spawn", new CityDragonSpawnBehaviour { despawn = new HutongGames.PlayMaker.FsmBool { IsNone = true } }).AddTransition("FINISHED", "Wander");
+            fsm.AddState("Wander", new CityDragonWanderBehaviour()).AddTransition("FINISHED", "Spawn");
+            fsm.AddState("GoToTarget", new CityDragonGoToTargetBehaviour
+            {
+                spawnOffscreen = true, travelSpeed = 3f, startingAngle = 30f, angleIncrement = 20f, distanceToTarget = 1.5f, distanceToTargetVariance = 0.25f,
+            }).AddTransition("FINISHED", "Attack");
+            fsm.AddState("Attack", new CityDragonStandbyBehaviour(), Attacking(true));
+            fsm.AddState("Return", Attacking(false)).AddTransition("FINISHED", "Wander");
+            fsm.AddState("Leave", Attacking(false), new CityDragonSpawnBehaviour { despawn = true });
+            foreach (var (name, state) in new[] { ("attack", "GoToTarget"), ("wander", "Return"), ("leave", "Leave") })
+            {
+                fsm.AddGlobalTransition(name, state);
+            }
+            dragon.animator.runtimeAnimatorController = flying;
+        });
+    }
+
     /// <summary>A part of the prefab that no field names, found again in a copy of it.</summary>
     static T Part<T>(Transform parent, string name) where T : Component
     {
@@ -654,6 +739,7 @@ public static class Scenes
         // The realm's pin bar (the centre's coordinate, the pins and the coordinate search) is a part of the screen.
         Spawn<PinBarController>("PinBar").transform.SetParent(screen.transform, false);
         Spawn<BackgroundAudioStateController>("BackgroundAudioState");
+        Spawn<BackgroundAudioSequenceController>("BackgroundAudioSequence");
         Spawn<TutorialController>("Tutorial");
         Spawn<PollController>("PollController");
         Spawn<SubscriptionController>("SubscriptionController");
@@ -680,7 +766,25 @@ public static class Scenes
         Object.DestroyImmediate(loading.cityLayout);
         var layout = Spawn<CityLayoutController>("CityLayout");
         loading.cityLayout = layout.gameObject;
-        Spawn<VillageController>("Village");
+        // The village's characters come from the city characters' bundle; the villagers start south of the town
+        // hall, the builder between the first two rows of lands.
+        var village = Spawn<VillageController>("Village");
+        village.villagerPrefabName = "Villager";
+        village.builderPrefabName = "Builder";
+        var villagers = new GameObject("villagerSpawnPoint").transform;
+        villagers.SetParent(village.transform, false);
+        villagers.position = new Vector3(0f, -2f, 0f);
+        village.spawnPoints = new[] { new VillageController.VillagerSpawnPoint { point = villagers } };
+        village.builderSpawnPoint.position = new Vector3(-6f, -2f, 0f);
+        // The player's dragons fly between waypoints over the city.
+        var dragons = Spawn<CityDragonsController>("CityDragons");
+        dragons.wanderWaypoints = new[] { new Vector3(-6f, 2f, 0f), new Vector3(6f, 2f, 0f), new Vector3(0f, -6f, 0f) }.Select(point =>
+        {
+            var waypoint = new GameObject("waypoint").transform;
+            waypoint.SetParent(dragons.transform, false);
+            waypoint.localPosition = point;
+            return waypoint;
+        }).ToArray();
         // The land prefab as its file holds it: a box to tap, the land's controller, the spot its building stands on.
         var land = new GameObject("landPrefab");
         land.SetActive(false);

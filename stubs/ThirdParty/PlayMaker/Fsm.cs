@@ -73,6 +73,12 @@ namespace HutongGames.PlayMaker
 			return state;
 		}
 
+		/// <summary>Goes to toState when eventName is sent, whatever the active state (a global transition).</summary>
+		public void AddGlobalTransition(string eventName, string toState)
+		{
+			globalTransitions[eventName] = toState;
+		}
+
 		public FsmState GetState(string name)
 		{
 			FsmState state;

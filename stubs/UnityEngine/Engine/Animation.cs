@@ -34,8 +34,17 @@ namespace UnityEngine
 		public bool loop { get { return m_Loop; } }
 	}
 
+	// The controller asset's graph as the editor saves it, reduced to what is seen: the base layer's states in order,
+	// the first whose condition holds on an animator's parameters being the one it plays, with its tag and behaviours.
 	public class RuntimeAnimatorController : Object
 	{
+		internal readonly List<(string name, string tag, Func<Animator, bool> when, StateMachineBehaviour[] behaviours)> m_States = new List<(string, string, Func<Animator, bool>, StateMachineBehaviour[])>();
+
+		public RuntimeAnimatorController AddState(string name, string tag, Func<Animator, bool> when, params StateMachineBehaviour[] behaviours)
+		{
+			m_States.Add((name, tag, when, behaviours));
+			return this;
+		}
 	}
 
 	public abstract class StateMachineBehaviour : ScriptableObject
@@ -47,9 +56,10 @@ namespace UnityEngine
 		public virtual void OnStateMachineExit(Animator animator, int stateMachinePathHash) { }
 	}
 
-	// No controller asset: the animator keeps the parameters and states it is given, records triggers
-	// (TriggerHistory) and played states (StateHistory), and reports the last state played as current,
-	// its normalized time running with Time at one second a loop.
+	// The animator keeps the parameters and states it is given, records triggers (TriggerHistory) and played states
+	// (StateHistory), and reports the last state played as current, its normalized time running with Time at one
+	// second a loop. With a controller, a change of its parameters moves it to the controller's state that fits them
+	// (its behaviours told of the exit and the entry), the triggers being used up by the move.
 	public class Animator : Behaviour
 	{
 		sealed class Param
@@ -60,6 +70,7 @@ namespace UnityEngine
 		sealed class LayerState
 		{
 			public string Name = "";
+			public string Tag = "";
 			public float StartTime;
 		}
 
@@ -110,17 +121,36 @@ namespace UnityEngine
 			}
 		}
 
-		public void SetBool(string name, bool value) { Param p = Get(name, AnimatorControllerParameterType.Bool); p.Value = value ? 1f : 0f; }
+		public void SetBool(string name, bool value) { Param p = Get(name, AnimatorControllerParameterType.Bool); p.Value = value ? 1f : 0f; Follow(); }
 		public bool GetBool(string name) { return Value(name) != 0f; }
-		public void SetFloat(string name, float value) { Get(name, AnimatorControllerParameterType.Float).Value = value; }
+		public void SetFloat(string name, float value) { Get(name, AnimatorControllerParameterType.Float).Value = value; Follow(); }
 		public void SetFloat(string name, float value, float dampTime, float deltaTime) { SetFloat(name, value); }
-		public void SetInteger(string name, int value) { Get(name, AnimatorControllerParameterType.Int).Value = value; }
+		public void SetInteger(string name, int value) { Get(name, AnimatorControllerParameterType.Int).Value = value; Follow(); }
 		public void SetTrigger(string name)
 		{
 			Get(name, AnimatorControllerParameterType.Trigger).Value = 1f;
 			m_TriggerHistory.Add(name);
+			Follow();
 		}
 		public void ResetTrigger(string name) { Param p; if (m_Params.TryGetValue(name, out p)) p.Value = 0f; }
+
+		// Moves to the controller's first state that fits the parameters, when that is another one.
+		void Follow()
+		{
+			if ((object)runtimeAnimatorController == null) return;
+			foreach (var state in runtimeAnimatorController.m_States)
+			{
+				if (!state.when(this)) continue;
+				LayerState s = Layer(0);
+				if (state.name == s.Name) return;
+				foreach (var left in runtimeAnimatorController.m_States)
+					if (left.name == s.Name) foreach (StateMachineBehaviour b in left.behaviours) b.OnStateExit(this, GetCurrentAnimatorStateInfo(0), 0);
+				Play(state.name, 0);
+				foreach (Param p in m_Params.Values) if (p.Type == AnimatorControllerParameterType.Trigger) p.Value = 0f;
+				foreach (StateMachineBehaviour b in state.behaviours) b.OnStateEnter(this, GetCurrentAnimatorStateInfo(0), 0);
+				return;
+			}
+		}
 
 		LayerState Layer(int layer)
 		{
@@ -138,6 +168,9 @@ namespace UnityEngine
 			string n = stateName ?? "";
 			int dot = n.LastIndexOf('.');
 			s.Name = dot >= 0 ? n.Substring(dot + 1) : n;
+			s.Tag = "";
+			if ((object)runtimeAnimatorController != null)
+				foreach (var state in runtimeAnimatorController.m_States) if (state.name == s.Name) s.Tag = state.tag;
 			s.StartTime = Time.time - (float.IsInfinity(normalizedTime) ? 0f : normalizedTime);
 			m_StateHistory.Add(s.Name);
 		}
@@ -153,6 +186,7 @@ namespace UnityEngine
 			i.m_Name = s.Name.StartsWith("#") ? ParseHash(s.Name) : StringToHash(s.Name);
 			i.m_FullPath = s.Name.StartsWith("#") ? i.m_Name : StringToHash(layerName + "." + s.Name);
 			i.m_Path = i.m_FullPath;
+			i.m_Tag = StringToHash(s.Tag);
 			i.m_Length = 1f;
 			i.m_Speed = speed;
 			i.m_NormalizedTime = Math.Max(0f, (Time.time - s.StartTime) * speed);

@@ -73,6 +73,12 @@ namespace UnityEngine
 			}
 		}
 
+		// The component that the prefab file of this name holds, where the name does not say it (a character's prefab).
+		public static void NamePrefab<T>(string name) where T : Component
+		{
+			lock (s_ComponentByName) s_ComponentByName[name] = typeof(T);
+		}
+
 		static readonly Dictionary<Type, Action<Component>> s_Wiring = new Dictionary<Type, Action<Component>>();
 
 		// What a prefab file holds beyond its references: the editor-wired events (a button's onClick calling its

@@ -45,6 +45,9 @@ namespace UnityEngine
 	{
 		[NonSerialized] internal bool m_Enabled = true;
 		[NonSerialized] internal bool m_Awoken;
+		// True while its Awake runs: a part that Awake asks a blank object for activates the object again, which
+		// leaves this component's OnEnable to the end of its Awake.
+		[NonSerialized] internal bool m_Awaking;
 		[NonSerialized] internal bool m_OnEnableCalled;
 		[NonSerialized] internal bool m_Started;
 		[NonSerialized] internal bool m_StartQueued;

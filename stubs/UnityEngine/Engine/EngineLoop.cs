@@ -203,11 +203,13 @@ namespace UnityEngine
 
 		static void AwakeAndEnable(Behaviour b)
 		{
-			if (b.m_Destroyed || !b.m_GameObject.activeInHierarchy) return;
+			if (b.m_Destroyed || b.m_Awaking || !b.m_GameObject.activeInHierarchy) return;
 			if (!b.m_Awoken)
 			{
 				b.m_Awoken = true;
-				if (b is MonoBehaviour) SendOptional(b, "Awake");
+				b.m_Awaking = true;
+				try { if (b is MonoBehaviour) SendOptional(b, "Awake"); }
+				finally { b.m_Awaking = false; }
 			}
 			if (b.m_Enabled && !b.m_OnEnableCalled && !b.m_Destroyed && b.m_GameObject.activeInHierarchy)
 			{
