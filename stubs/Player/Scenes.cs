@@ -557,7 +557,7 @@ public static class Scenes
             fsm.AddState("Wander", new CityDragonWanderBehaviour()).AddTransition("FINISHED", "Spawn");
             fsm.AddState("GoToTarget", new CityDragonGoToTargetBehaviour
             {
-                spawnOffscreen = true, travelSpeed = 3f, startingAngle = 30f, angleIncrement = 20f, distanceToTarget = 1.5f, distanceToTargetVariance = 0.25f,
+                spawnOffscreen = true, travelSpeed = 5f, startingAngle = 30f, angleIncrement = 20f, distanceToTarget = 1.5f, distanceToTargetVariance = 0.25f,
             }).AddTransition("FINISHED", "Attack");
             fsm.AddState("Attack", new CityDragonStandbyBehaviour(), Attacking(true));
             fsm.AddState("Return", Attacking(false)).AddTransition("FINISHED", "Wander");
@@ -767,7 +767,7 @@ public static class Scenes
         var layout = Spawn<CityLayoutController>("CityLayout");
         loading.cityLayout = layout.gameObject;
         // The village's characters come from the city characters' bundle; the villagers start south of the town
-        // hall, the builder between the first two rows of lands.
+        // hall, the builder beside them.
         var village = Spawn<VillageController>("Village");
         village.villagerPrefabName = "Villager";
         village.builderPrefabName = "Builder";
@@ -775,7 +775,7 @@ public static class Scenes
         villagers.SetParent(village.transform, false);
         villagers.position = new Vector3(0f, -2f, 0f);
         village.spawnPoints = new[] { new VillageController.VillagerSpawnPoint { point = villagers } };
-        village.builderSpawnPoint.position = new Vector3(-6f, -2f, 0f);
+        village.builderSpawnPoint.position = new Vector3(2f, -2f, 0f);
         // The player's dragons fly between waypoints over the city.
         var dragons = Spawn<CityDragonsController>("CityDragons");
         dragons.wanderWaypoints = new[] { new Vector3(-6f, 2f, 0f), new Vector3(6f, 2f, 0f), new Vector3(0f, -6f, 0f) }.Select(point =>
