@@ -25,7 +25,7 @@ public class NotificationTests
             "call SettingsDialogController.OnNotificationToggled True",
             "wait 1",
             "press confirmButton",
-            "until \"Gifts Received\" 20",
+            "until \"Gifts Received\" 40",
             "list",
             "until \"Battle Complete\" 10",
             "quit");

@@ -14,8 +14,7 @@ public class QuestTests
         var output = session.PlayAs(Aldric,
             "until \"The Lost Crown Part 1 has completed!\" 60",
             "press StoryQuestHud/speechBubbleController/collectButton",
-            "frames 3",
-            "list",
+            "until \"jewelAmountTextPool/container/poolableObject(Clone): \"25\"\" 10",
             "press CityGoalHud/content",
             "wait 1",
             "press collectButton",
@@ -27,7 +26,7 @@ public class QuestTests
             "show BankStore.Instance.bankAccountAmounts",
             "quit");
         // The story quest's 25 jewels burst into the HUD and reach the bank.
-        Assert.Contains("jewelAmountTextPool/container/poolableObject(Clone): \"25\"", output);
+        Assert.Contains("seen: jewelAmountTextPool/container/poolableObject(Clone): \"25\"", output);
         Assert.Contains("bankAccountAmounts = {\"2\":175}", output);
         var log = session.ServerLog;
         Assert.Contains("POST game/quests/collect_story_quest_rewards/ 200", log);
@@ -74,8 +73,7 @@ public class QuestTests
             "wait 1",
             "list",
             "press collectButton",
-            "frames 3",
-            "list",
+            "until \"goldAmountTextPool/container/poolableObject(Clone): \"300\"\" 10",
             "wait 2",
             "show CompetitionStore.Instance.competitionProgresses",
             "press Monster Hunt",
@@ -84,7 +82,7 @@ public class QuestTests
             "quit");
         Assert.Contains("taskCardPrefab(Clone)/messageText: \"Bronze Complete!\"", output);
         Assert.Contains("taskCardPrefab(Clone)/lowerRightMessage: \"5th Place\"", output);
-        Assert.Contains("goldAmountTextPool/container/poolableObject(Clone): \"300\"", output);
+        Assert.Contains("seen: goldAmountTextPool/container/poolableObject(Clone): \"300\"", output);
         Assert.Contains("\"501\":{\"gameId\":19,\"userId\":1,\"competitionInstanceId\":501,\"classId\":1,\"divisionId\":1,\"participantId\":9001,\"state\":0,\"levelsCollected\":[1],\"uncollectedLevels\":[]", output);
         var details = After(output, "list");
         Assert.Contains("overviewPrefab/title: \"Monster Hunt\"", details);
