@@ -50,8 +50,8 @@ public class AbstractPointsService
 
 	/// <summary>
 	/// Continues at once when the displayed resources cover the costs (res1..res4 as
-	/// ResourceType 1..4). Otherwise the resource store offers the missing amounts: buying them
-	/// continues, giving up runs cancelCallback.
+	/// ResourceType 1..4). Otherwise the resource store is given the amounts needed and offers what
+	/// is missing of them: buying them continues, giving up runs cancelCallback.
 	/// </summary>
 	public static void ConfirmResources(GameObject requestingController, float cost1, float cost2, float cost3, float cost4, OperationContinueCallback continueCallback, OperationContinueCallback cancelCallback = null)
 	{
@@ -66,7 +66,7 @@ public class AbstractPointsService
 			return;
 		}
 
-		StoreService.ResourceStoreLink(missing1, missing2, missing3, missing4, false,
+		StoreService.ResourceStoreLink(Mathf.CeilToInt(cost1), Mathf.CeilToInt(cost2), Mathf.CeilToInt(cost3), Mathf.CeilToInt(cost4), false,
 			() => Continue(continueCallback),
 			() => Continue(cancelCallback));
 	}

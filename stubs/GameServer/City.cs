@@ -45,7 +45,7 @@ public partial class Game
 
     /// <summary>
     /// Brings the state up to now: each resource grows by its rate up to its cap since it was last brought up to
-    /// date, and every land timer whose time is up completes.
+    /// date, and every timer whose time is up (a land's, the research's, the troops' training and healing) completes.
     /// </summary>
     void SettleCity(JsonObject state)
     {
@@ -60,6 +60,8 @@ public partial class Game
             }
         }
         state["resourcesUpdated"] = now;
+        SettleResearch(state);
+        SettleTroops(state, now);
         foreach (var (id, land) in Child(state, "lands").Select(l => (l.Key, l.Value as JsonObject)).ToList())
         {
             if (land?["construction"] is JsonObject construction && Long(construction["completionDate"]) <= now)
@@ -244,14 +246,25 @@ public partial class Game
     }
 
     /// <summary>
-    /// Finishes the land's running timer (construction or exploration) early: with jewels, one a started minute
-    /// left, it ends now; with tokens, each token's value in seconds comes off its completion date.
+    /// Finishes the land's running timer (construction or exploration) early, with jewels or tokens.
     /// </summary>
     JsonObject Speedup(Call call, string timer, bool tokens)
     {
         var landId = call.Int("land_id");
         // A timer whose time is up is still finished by its speedup (free): it is looked for before it completes.
         var running = Land(call.state, landId.ToString())[timer] as JsonObject ?? throw new GameError(400, $"No {timer} on land {landId}");
+        SpeedUp(call, running, tokens);
+        var answer = CityAnswer(call, landId);
+        answer["user_items"] = Child(call.state, "userItems").DeepClone();
+        return answer;
+    }
+
+    /// <summary>
+    /// Brings a running timer's completion date forward: with jewels, one a started minute left, to now; with the
+    /// request's tokens (speedup_token_id, amount), by each token's value in seconds.
+    /// </summary>
+    void SpeedUp(Call call, JsonObject running, bool tokens)
+    {
         var now = Now();
         var left = Long(running["completionDate"]) - now;
         if (tokens)
@@ -272,9 +285,6 @@ public partial class Game
             TakeJewels(call.state, left > 0 ? (left + 59) / 60 : 0);
             running["completionDate"] = now;
         }
-        var answer = CityAnswer(call, landId);
-        answer["user_items"] = Child(call.state, "userItems").DeepClone();
-        return answer;
     }
 
     /// <summary>The drops of a cleared land go to the player's resources; the land is then free to build on.</summary>

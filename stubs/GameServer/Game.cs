@@ -64,6 +64,8 @@ public partial class Game
         AddProfileRoutes(Load("users"));
         AddRealmRoutes();
         AddCityRoutes();
+        AddResearchRoutes();
+        AddTroopRoutes();
     }
 
     static long Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();

@@ -259,8 +259,16 @@ public class Commands
                 Console.WriteLine("typed into " + path);
                 return;
             }
+            // A slider is dragged to the value.
+            var slider = gameObject.GetComponents<Slider>().FirstOrDefault();
+            if (slider != null && slider.IsInteractable())
+            {
+                slider.value = float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+                Console.WriteLine("slid " + path + " to " + slider.value);
+                return;
+            }
         }
-        throw new InvalidOperationException("no active input field named " + name);
+        throw new InvalidOperationException("no active input field or slider named " + name);
     }
 
     static System.Type TypeNamed(string name)

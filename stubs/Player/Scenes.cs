@@ -343,6 +343,48 @@ public static class Scenes
             Button(modal.transform, "closeButton", "Close").onClick.AddListener(modal.OnCloseButtonClicked);
         });
         BlankAssets.RegisterPrefab<SpeedupModalController>(modal => Button(modal.transform, "closeButton", "Close").onClick.AddListener(modal.OnCloseButtonClicked));
+        // Research: the menu's rows are a prefab of their own; a row opens its category's tree, whose nodes select a
+        // research for the research or speedup button.
+        BlankAssets.RegisterPrefab<ResearchMenuController>(menu =>
+        {
+            if (menu.researchCategoryItemController.transform.parent == menu.transform)
+            {
+                Object.DestroyImmediate(menu.researchCategoryItemController.gameObject);
+                menu.researchCategoryItemController = BlankAssets.Create<ResearchMenuItemController>("ResearchMenuItem");
+            }
+        });
+        BlankAssets.RegisterPrefab<ResearchMenuItemController>(item => item.viewButton.onClick.AddListener(item.DisplayResearchTreeMenuOrSpeedUp));
+        BlankAssets.RegisterPrefab<ResearchTreeDialogController>(tree =>
+        {
+            Tap(tree.nodePrefab.gameObject);
+            tree.researchButton.onClick.AddListener(tree.OnResearchButtonClicked);
+            tree.speedupButton.onClick.AddListener(tree.OnSpeedupButtonClicked);
+        });
+        // Troops: the barracks' and the hospital's carousels page sideways; the amount slider's buttons, and the train,
+        // heal and research buttons.
+        BlankAssets.RegisterPrefab<JALMELIO.UI.CustomSliderView>(slider =>
+        {
+            slider.decreaseButton.onClick.AddListener(slider.OnDecreaseClicked);
+            slider.increaseButton.onClick.AddListener(slider.OnIncreaseClicked);
+        });
+        BlankAssets.RegisterPrefab<TroopTrainingDialogController>(dialog =>
+        {
+            dialog.scrollView.GetComponent<UnityEngine.UI.ScrollRect>().vertical = false;
+            dialog.trainButton.onClick.AddListener(dialog.OnTrainClicked);
+            dialog.researchButton.onClick.AddListener(dialog.OnResearchClicked);
+        });
+        BlankAssets.RegisterPrefab<TroopHospitalDialogController>(dialog =>
+        {
+            dialog.scrollView.GetComponent<UnityEngine.UI.ScrollRect>().vertical = false;
+            dialog.healButton.onClick.AddListener(dialog.OnHealClicked);
+            dialog.freeHealButton.onClick.AddListener(dialog.OnHealClicked);
+        });
+        // The store modal's two faces, as its prefab holds them: jewels, then resources.
+        BlankAssets.RegisterPrefab<StoreModalController>(modal => modal.items = new[]
+        {
+            new StoreModalController.StoreModalItem { titleText = "Not Enough Jewels", messageText = "Get more jewels in the store?", titleColor = Color.white },
+            new StoreModalController.StoreModalItem { titleText = "Not Enough Resources", messageText = "Buy the resources you are missing?", titleColor = Color.white },
+        });
         BlankAssets.RegisterPrefab<AlertModalController>(modal =>
         {
             var button = Button(modal.transform, "continueButton", "");

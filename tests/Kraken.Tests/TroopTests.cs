@@ -1,0 +1,145 @@
+using System.Text.RegularExpressions;
+using Xunit;
+
+/// <summary>Jobs 9 to 11: research, troop training and troop healing, through the Player against the server stand-in.</summary>
+public class TroopTests
+{
+    const string Aldric = "aldric-refresh-token";
+
+    static int Count(string log, string text) => Regex.Matches(log, Regex.Escape(text)).Count;
+
+    [Fact]
+    public void ResearchesTwoLevelsTheSecondOfferingToFinishTheFirst()
+    {
+        using var session = new Session();
+        var output = session.PlayAs(Aldric,
+            "until \"CityBuilding_1_3\" 60",
+            "wait 1",
+            "call ActionMenuController.OnResearchButtonClick",
+            "until \"Military\" 5",
+            "press viewButton",
+            "until \"Spearmen strike harder.\" 5",
+            "press researchButton",
+            "wait 2",
+            // While Spearmen level 2 (ten minutes) runs, Masonry offers to finish it first, for 10 jewels.
+            "back",
+            "press viewButton#3",
+            "until \"Masonry\" 5",
+            "press researchButton",
+            "until \"Finish Spearmen 2 now?\" 5",
+            "press timerButton",
+            "until \"Researching Spearmen Lv. 2\" 5",
+            "press SpeedupInventory(Clone)/speedupButton",
+            "until \"for 10 jewels\" 5",
+            "press actionButton",
+            "wait 2",
+            "press researchButton",
+            "wait 7",
+            "show RequirementStore.Instance.userRequirements",
+            "show BankStore.Instance.bankAccountAmounts",
+            "list",
+            "quit");
+        var log = session.ServerLog;
+        Assert.Contains("\"301\":{\"requirementId\":301,\"level\":2", output);
+        Assert.Contains("\"302\":{\"requirementId\":302,\"level\":1", output);
+        Assert.Contains("bankAccountAmounts = {\"2\":140}", output);
+        Assert.Contains("ResearchTreeDialogController/levelText: \"Level 1/1\"", output);
+        Assert.Equal(2, Count(log, "POST game/purchase/buy_research/ 200"));
+        Assert.Equal(1, Count(log, "POST game/points/buy_research_speedup/ 200"));
+        Assert.Contains("POST game/poll/research/ 200", log);
+    }
+
+    [Fact]
+    public void TrainsOneTroopThenTenFinishedWithJewels()
+    {
+        using var session = new Session();
+        var output = session.PlayAs(Aldric,
+            "until \"CityBuilding_1_3\" 60",
+            "wait 1",
+            "tap Land 3",
+            "press Train",
+            "until \"Train Spearman: \" 5",
+            "type sliderMenu/slider 1",
+            "press trainButton",
+            "wait 7",
+            "show TroopStore.Instance.cityTroops",
+            "type sliderMenu/slider 10",
+            "press trainButton",
+            "wait 2",
+            "press speedupButton",
+            "until \"Training 10 tier 1 Spearman\" 5",
+            "press SpeedupInventory(Clone)/speedupButton",
+            "until \"Finish training 10 Troops\" 5",
+            "press actionButton",
+            "wait 2",
+            "show TroopStore.Instance.cityTroops",
+            "show BankStore.Instance.bankAccountAmounts",
+            "quit");
+        var log = session.ServerLog;
+        Assert.Contains("cityTroops = {\"1\":101}", output);
+        Assert.Contains("cityTroops = {\"1\":111}", output);
+        Assert.Contains("bankAccountAmounts = {\"2\":149}", output);
+        Assert.Equal(2, Count(log, "POST game/purchase/buy_troops/ 200"));
+        Assert.Contains("POST game/poll/troop_training/ 200", log);
+        Assert.Equal(1, Count(log, "POST game/points/buy_troop_training_speedup/ 200"));
+    }
+
+    [Fact]
+    public void HealsFiveInjuredWithEnergyThenThreeWithResources()
+    {
+        using var session = new Session();
+        var output = session.PlayAs(Aldric,
+            "until \"CityBuilding_1_3\" 60",
+            "wait 1",
+            "tap Land 10",
+            "press Heal",
+            "until \"40 injured\" 5",
+            // The healing energy (10, a Spearman's attack of 2 a troop) heals five at once.
+            "press freeHealButton",
+            "until \"35 injured\" 5",
+            "type sliderMenu/slider 3",
+            "press healButton",
+            "until \"Healing Spearman: \" 5",
+            "wait 7",
+            "show TroopStore.Instance.cityTroops",
+            "show TroopStore.Instance.cityInjuredTroops",
+            "show ResourceStore.Instance.userEnergy",
+            "quit");
+        var log = session.ServerLog;
+        Assert.Contains("cityTroops = {\"1\":108}", output);
+        Assert.Contains("cityInjuredTroops = {\"1\":32}", output);
+        Assert.Contains("userEnergy = {\"2\":{\"energyType\":2,\"amount\":0.0", output);
+        Assert.Equal(2, Count(log, "POST game/purchase/heal_troops/ 200"));
+        Assert.Contains("POST game/poll/troop_healing/ 200", log);
+    }
+
+    /// <summary>
+    /// Ulfhild's university stands, but her requirements do not unfold research; her 60 gold can't pay for ten
+    /// Spearmen, so the resource store is offered instead.
+    /// </summary>
+    [Fact]
+    public void ResearchWithoutTheUnfoldingAndATrainingNotPaidForAreTurnedAway()
+    {
+        using var session = new Session();
+        var output = session.PlayAs("ulfhild-refresh-token",
+            "until \"CityBuilding_1_1\" 60",
+            "wait 1",
+            "tap Land 2",
+            "press Research",
+            "until \"Cannot Research!\" 5",
+            "press continueButton",
+            "back",
+            "tap Land 3",
+            "press Train",
+            "until \"Train Spearman: \" 5",
+            "type sliderMenu/slider 10",
+            "press trainButton",
+            "until \"Not Enough Resources\" 5",
+            "list",
+            "quit");
+        Assert.Contains("seen: Cannot Research!", output);
+        Assert.DoesNotContain("ResearchMenuController", output);
+        Assert.Contains("StoreModalController/purchaseButton [button]", output);
+        Assert.DoesNotContain("game/purchase/buy_troops", session.ServerLog);
+    }
+}
