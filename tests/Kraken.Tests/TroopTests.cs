@@ -143,3 +143,58 @@ public class TroopTests
         Assert.DoesNotContain("game/purchase/buy_troops", session.ServerLog);
     }
 }
+
+/// <summary>
+/// The rules training and healing rest on: the troop store's pools (a stale version of them dropped; injured troops,
+/// marches and a healing counted in the total) and the healing energy's refill.
+/// </summary>
+public class TroopRulesTests
+{
+    static void Application()
+    {
+        var application = new UnityEngine.GameObject("KrakenApplication");
+        application.SetActive(false);
+        var kraken = application.AddComponent<KrakenApplication>();
+        SingletonBehaviour<BaseApplication>.Instance = kraken;
+        typeof(BaseApplication).GetProperty("remoteClient").SetValue(kraken, new BestHttpRemoteClient(new RemoteClientConfiguration(), false));
+    }
+
+    static Dictionary<int, Dictionary<int, UserTroops>> Pools(ulong version, ulong home, ulong injured, ulong marching) => new()
+    {
+        [0] = new() { [1] = new UserTroops { amount = new() { [1] = home }, injuredAmount = new() { [1] = injured }, version = version } },
+        [1] = new() { [7] = new UserTroops { amount = new() { [1] = marching }, injuredAmount = new(), version = version } },
+    };
+
+    [Fact]
+    public void TheTroopPoolsTakeNoStaleVersionAndCountInjuredMarchingAndHealingTroops()
+    {
+        Application();
+        var store = new TroopStore();
+        store.OnUserTroopsUpdate(Pools(2, 100, 40, 20));
+        store.OnUserTroopsUpdate(Pools(1, 5, 0, 0));
+        store.OnTroopHealingUpdate(new TroopHealing { troopId = 1, amount = 5 });
+        Assert.Equal(100UL, store.GetCityTroopCount(1));
+        Assert.Equal(40UL, store.GetCityInjuredTroopCount());
+        Assert.Equal(100UL + 20, store.GetTroopCount(false));
+        Assert.Equal(100UL + 40 + 20 + 5, store.GetTroopCount());
+        Assert.Equal(100UL + 40 + 20 + 5, store.GetTroopCountForType(1));
+        store.OnUserTroopsUpdate(Pools(2, 110, 30, 0));
+        Assert.Equal(110UL, store.GetCityTroopCount(1));
+    }
+
+    [Fact]
+    public void EnergyRefillsByItsRateUpToItsCapOnly()
+    {
+        Application();
+        Singleton<TimeSyncStore>.Instance = new TimeSyncStore();
+        var now = (int)TimeSyncStore.Instance.CurrentServerTimestamp;
+        var refilling = new Energy { energyType = 2, amount = 4, cap = 10, rate = 0.5f, lastUpdated = now - 6 };
+        Assert.Equal(7, refilling.DisplayedAmount);
+        Assert.InRange(refilling.TimeToFull, 5f, 6f);
+        Assert.InRange(refilling.TimeToRefresh, 1f, 2f);
+        var full = new Energy { energyType = 2, amount = 12, cap = 10, rate = 0.5f, lastUpdated = now - 60 };
+        Assert.Equal(12, full.DisplayedAmount);
+        Assert.Equal(-1f, full.TimeToRefresh);
+        Assert.Equal(3f, new Energy { amount = 3, cap = 10, rate = 0, lastUpdated = now - 60 }.CurrentAmount);
+    }
+}
