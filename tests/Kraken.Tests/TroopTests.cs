@@ -61,7 +61,7 @@ public class TroopTests
             "until \"Train Spearman: \" 5",
             "type sliderMenu/slider 1",
             "press trainButton",
-            "wait 7",
+            "until \"Spearman: 1 trained\" 9",
             "show TroopStore.Instance.cityTroops",
             "type sliderMenu/slider 10",
             "press trainButton",
@@ -76,6 +76,7 @@ public class TroopTests
             "show BankStore.Instance.bankAccountAmounts",
             "quit");
         var log = session.ServerLog;
+        Assert.Contains("seen: Spearman: 1 trained", output);
         Assert.Contains("cityTroops = {\"1\":101}", output);
         Assert.Contains("cityTroops = {\"1\":111}", output);
         Assert.Contains("bankAccountAmounts = {\"2\":149}", output);
@@ -100,12 +101,13 @@ public class TroopTests
             "type sliderMenu/slider 3",
             "press healButton",
             "until \"Healing Spearman: \" 5",
-            "wait 7",
+            "until \"3 troops are healed\" 9",
             "show TroopStore.Instance.cityTroops",
             "show TroopStore.Instance.cityInjuredTroops",
             "show ResourceStore.Instance.userEnergy",
             "quit");
         var log = session.ServerLog;
+        Assert.Contains("seen: 3 troops are healed", output);
         Assert.Contains("cityTroops = {\"1\":108}", output);
         Assert.Contains("cityInjuredTroops = {\"1\":32}", output);
         Assert.Contains("userEnergy = {\"2\":{\"energyType\":2,\"amount\":0.0", output);
