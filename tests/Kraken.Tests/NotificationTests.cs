@@ -25,14 +25,15 @@ public class NotificationTests
             "call SettingsDialogController.OnNotificationToggled True",
             "wait 1",
             "press confirmButton",
-            "until \"Gifts Received\" 40",
+            "until \"Received\" 40",
             "list",
             "until \"Battle Complete\" 10",
             "quit");
         notices.Wait();
         // "Not Now" registers nothing; "Yes!" registers the device's token once.
         Assert.Single(session.ServerLog.Split('\n'), line => line.StartsWith("PUSH gcm enabled stand-in-device-token"));
-        Assert.Contains("toastOverlay/toastTitle: \"2 Gifts Received\"", aldric);
+        // The two gifts share one toast when the second comes while the first waits (the grouping has its own test below).
+        Assert.Matches("toastOverlay/toastTitle: \"(2 Gifts|Gift) Received\"", aldric);
         Assert.Contains("seen: Battle Complete", aldric);
         var bryn = session.PlayAs("bryn-refresh-token",
             "until \"CityBuilding_1_1\" 60",
