@@ -60,6 +60,7 @@ public partial class Game
             }
         }
         state["resourcesUpdated"] = now;
+        SettleHeroes(state);
         foreach (var (id, land) in Child(state, "lands").Select(l => (l.Key, l.Value as JsonObject)).ToList())
         {
             if (land?["construction"] is JsonObject construction && Long(construction["completionDate"]) <= now)
@@ -256,16 +257,7 @@ public partial class Game
         var left = Long(running["completionDate"]) - now;
         if (tokens)
         {
-            int tokenId = call.Int("speedup_token_id"), amount = call.Int("amount");
-            var item = Child(call.state, "userItems")[tokenId.ToString()] as JsonObject;
-            var count = Int(item?["count"]);
-            if (amount <= 0 || amount > count || Int(techTree["items"]?[tokenId.ToString()]?["type"]) != 1)
-            {
-                throw new GameError(400, $"Not {amount} speedup tokens {tokenId}: {count} owned");
-            }
-            item["count"] = count - amount;
-            item["lastModified"] = now;
-            running["completionDate"] = Long(running["completionDate"]) - Long(techTree["items"][tokenId.ToString()]["value"]) * amount;
+            running["completionDate"] = Long(running["completionDate"]) - UseSpeedupTokens(call);
         }
         else
         {
@@ -275,6 +267,21 @@ public partial class Game
         var answer = CityAnswer(call, landId);
         answer["user_items"] = Child(call.state, "userItems").DeepClone();
         return answer;
+    }
+
+    /// <summary>The speedup tokens asked for (speedup_token_id, amount) are used up: answers the seconds they take off.</summary>
+    long UseSpeedupTokens(Call call)
+    {
+        int tokenId = call.Int("speedup_token_id"), amount = call.Int("amount");
+        var item = Child(call.state, "userItems")[tokenId.ToString()] as JsonObject;
+        var count = Int(item?["count"]);
+        if (amount <= 0 || amount > count || Int(techTree["items"]?[tokenId.ToString()]?["type"]) != 1)
+        {
+            throw new GameError(400, $"Not {amount} speedup tokens {tokenId}: {count} owned");
+        }
+        item["count"] = count - amount;
+        item["lastModified"] = Now();
+        return Long(techTree["items"][tokenId.ToString()]["value"]) * amount;
     }
 
     /// <summary>The drops of a cleared land go to the player's resources; the land is then free to build on.</summary>

@@ -342,6 +342,7 @@ public static class Scenes
             action.onClick.AddListener(modal.OnActionButtonClicked);
             Button(modal.transform, "closeButton", "Close").onClick.AddListener(modal.OnCloseButtonClicked);
         });
+        DragonPrefabs();
         BlankAssets.RegisterPrefab<SpeedupModalController>(modal => Button(modal.transform, "closeButton", "Close").onClick.AddListener(modal.OnCloseButtonClicked));
         BlankAssets.RegisterPrefab<AlertModalController>(modal =>
         {
@@ -352,6 +353,59 @@ public static class Scenes
     }
 
     /// <summary>A quest HUD speaking through its speech bubble: a tap on it and the bubble's collect button.</summary>
+    /// <summary>
+    /// The dragon spire: its tabs, carousel, hatch, evolve, power-up and feed buttons with the tray's confirmations,
+    /// the relic slots that open the relic modal, and the modal's equip, craft and break buttons.
+    /// </summary>
+    static void DragonPrefabs()
+    {
+        BlankAssets.RegisterPrefab<DragonSpireDialogController>(dialog =>
+        {
+            foreach (var toggle in new[] { dialog.statsToggle, dialog.relicToggle, dialog.feedingToggle })
+            {
+                toggle.group = dialog.statsToggle.group ?? dialog.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
+                toggle.onValueChanged.AddListener(dialog.OnTabClicked);
+            }
+            Move(dialog.statsPanel, dialog.rankButton, dialog.rankSpeedupButton, dialog.rankUpTimerDriver, dialog.rankProgressText, dialog.abilityLayout);
+            Move(dialog.relicPanel, dialog.evolveButton, dialog.evolveSpeedupButton, dialog.evolveProgressBar, dialog.relicLayout, dialog.maxTierText);
+            Move(dialog.feedingPanel, dialog.feedButton, dialog.foodList, dialog.totalFoodXpText, dialog.noMoreFoodText);
+            dialog.carousel.onPageUpdated.AddListener(dialog.OnDragonPageUpdated);
+            // The carousel pages with the dialog's own arrows.
+            if (dialog.carousel.nextButton != dialog.nextButton)
+            {
+                Object.DestroyImmediate(dialog.carousel.previousButton.gameObject);
+                Object.DestroyImmediate(dialog.carousel.nextButton.gameObject);
+                dialog.carousel.previousButton = dialog.previousButton;
+                dialog.carousel.nextButton = dialog.nextButton;
+            }
+            dialog.hatchButton.onClick.AddListener(dialog.OnDragonHatchButtonClicked);
+            dialog.evolveButton.onClick.AddListener(dialog.OnTierUpClicked);
+            dialog.rankButton.onClick.AddListener(dialog.OnRankUpClicked);
+            dialog.feedButton.onClick.AddListener(dialog.OnFeedButtonClicked);
+            Tap(dialog.contextTray.tierUpConfirmButton).AddListener(dialog.OnTierUpConfirmed);
+            Tap(dialog.contextTray.rankUpConfirmButton).AddListener(dialog.OnRankUpConfirmed);
+            dialog.contextTray.tierUpConfirmButton.SetActive(false);
+            dialog.contextTray.rankUpConfirmButton.SetActive(false);
+            (dialog.trayController.GetComponent<TrayClipEvents>() ?? dialog.trayController.gameObject.AddComponent<TrayClipEvents>()).tray = dialog.trayController;
+        });
+        Back<DragonSpireDialogController>();
+        // A relic slot shows what its relic's state offers.
+        BlankAssets.RegisterPrefab<DragonSpireDialogRelicItemController>(item =>
+        {
+            Tap(item.gameObject).AddListener(item.OnClick);
+            item.relicActionProperties = new[] { DragonRelic.State.CRAFTABLE, DragonRelic.State.CRAFTABLE_REQ_NOT_MET, DragonRelic.State.OWNED, DragonRelic.State.UNEQUIPABLE }
+                .Select(state => new DragonRelicActionUIProperties { state = state, actionText = state < DragonRelic.State.OWNED ? "CRAFT" : "EQUIP" }).ToArray();
+        });
+        BlankAssets.RegisterPrefab<DragonSpireDialogFoodItemController>(item =>
+        {
+            item.sliderMenu.increaseButton.onClick.AddListener(item.sliderMenu.OnIncreaseClicked);
+            item.sliderMenu.decreaseButton.onClick.AddListener(item.sliderMenu.OnDecreaseClicked);
+        });
+        BlankAssets.RegisterPrefab<DragonRelicModalEquippableItem>(item => item.button.onClick.AddListener(item.OnButtonClicked));
+        BlankAssets.RegisterPrefab<DragonRelicModalCraftableItem>(item => item.craftButton.onClick.AddListener(item.OnCraftButtonClicked));
+        BlankAssets.RegisterPrefab<DragonRelicModalBreakableItem>(item => item.breakButton.onClick.AddListener(item.OnBreakButtonClicked));
+    }
+
     static void QuestHud<T>() where T : BaseQuestHudController
     {
         BlankAssets.RegisterPrefab<T>(hud =>
@@ -436,6 +490,7 @@ public static class Scenes
             Tap(modal.cancelButtonLabel.gameObject).AddListener(modal.OnCancelButtonClicked);
         });
         BlankAssets.RegisterPrefab<ActionMenuController>(menu => Button(menu.transform, "settingsButton", "Settings").onClick.AddListener(menu.OnSettingsButtonClick));
+        BlankAssets.RegisterPrefab<ActionMenuController>(menu => Button(menu.transform, "dragonButton", "Dragons").onClick.AddListener(menu.OnDragonButtonClick));
         BlankAssets.RegisterPrefab<SettingsDialogController>(dialog =>
         {
             dialog.masterVolumeSlider.onValueChanged.AddListener(dialog.OnMasterVolumeAmountChanged);
@@ -718,5 +773,28 @@ public static class Scenes
         layout.gameObject.tag = "SceneLoadingController";
         realm.cameraController.gameObject.SetActive(false);
         realm.gameObject.AddComponent<RealmInputController>().realmCamera = realm.cameraController;
+    }
+}
+
+/// <summary>
+/// The tray's show, hide and redraw clips end with an animation event that completes its transition. No clip plays
+/// here: a change of the panel animator's visibility, or a redraw, ends its clip at the next frame.
+/// </summary>
+public class TrayClipEvents : MonoBehaviour
+{
+    public DialogTrayStateController tray;
+    bool visible;
+    int redraws;
+
+    void Update()
+    {
+        var animator = tray.contextPanelAnimator;
+        var redrawn = animator.TriggerHistory.Count(trigger => trigger == "Redraw");
+        if (animator.GetBool("Visible") != visible || redrawn != redraws)
+        {
+            visible = animator.GetBool("Visible");
+            redraws = redrawn;
+            tray.ExecuteTransition();
+        }
     }
 }
