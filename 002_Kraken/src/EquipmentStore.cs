@@ -4,7 +4,7 @@ using Kraken.Timer;
 
 /// <summary>
 /// Holds the player's equipment (by id and by experience unit id, from "user_equipment"), the
-/// equipped pieces per slot, and the running craftings (by equipment id, from "craftings"), from
+/// equipped pieces per slot (those with a location), and the running craftings (by equipment id, from "craftings"), from
 /// responses and game-state snapshots.
 /// </summary>
 public class EquipmentStore : KrakenBaseStore<EquipmentStore> {
@@ -31,22 +31,26 @@ public class EquipmentStore : KrakenBaseStore<EquipmentStore> {
     }
 
     /// <summary>
-    /// The list is the player's whole equipment.
+    /// The list is the player's whole equipment; a piece with a location is equipped in its slot.
     /// </summary>
     public void OnUserEquipmentUpdate(List<UserExperienceUnit> equipment) {
         if (equipment == null) {
             return;
         }
-        var trx = new AggregatedTransactional(userEquipment, unitMappedUserEquipment);
+        var trx = new AggregatedTransactional(userEquipment, unitMappedUserEquipment, equippedEquipment);
         var hasTrx = trx.BeginTransaction();
         userEquipment.Clear();
         unitMappedUserEquipment.Clear();
+        equippedEquipment.Clear();
         foreach (var unit in equipment) {
             if (unit == null) {
                 continue;
             }
             userEquipment[unit.id] = unit;
             unitMappedUserEquipment[unit.experienceUnitId] = unit;
+            if (unit.location != null) {
+                equippedEquipment[unit.location.slot] = unit;
+            }
         }
         if (hasTrx) {
             trx.CommitTransaction();

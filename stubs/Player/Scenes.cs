@@ -736,6 +736,8 @@ public static class Scenes
         var layout = Spawn<CityLayoutController>("CityLayout");
         loading.cityLayout = layout.gameObject;
         Spawn<VillageController>("Village");
+        // The player's hatched dragons fly over the city.
+        Spawn<CityDragonsController>("CityDragons");
         // The land prefab as its file holds it: a box to tap, the land's controller, the spot its building stands on.
         var land = new GameObject("landPrefab");
         land.SetActive(false);
