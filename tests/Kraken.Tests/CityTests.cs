@@ -7,7 +7,7 @@ public class CityTests
 {
     const string Aldric = "aldric-refresh-token";
 
-    static int Count(string log, string text) => Regex.Matches(log, Regex.Escape(text)).Count;
+    internal static int Count(string log, string text) => Regex.Matches(log, Regex.Escape(text)).Count;
 
     [Fact]
     public void BuildsUpgradesWithASpeedupAndRefusesALockedBuilding()
@@ -210,6 +210,7 @@ public class CityTests
 /// stores holding a small tech tree and city: a Town Hall that must stand on land 1, Farms limited by a count
 /// requirement whose second copy needs Town Hall level 4 (requirement 201), a Farm level 2 gated the same way.
 /// </summary>
+[Collection("Game stores")]
 public class BuildingRulesTests
 {
     const int TOWN_HALL = 1, FARM = 2;
