@@ -3,7 +3,6 @@
 // tiered up (evolved) and ranked up (powered up) for the tech tree's costs on timers, one at a time, sped up with
 // jewels or speedup tokens, and completed when the state is next read. A relic goes into a slot of its dragon's tier;
 // one is crafted from a recipe of the relic (its inputs taken) on a crafting timer that gives the relic when it ends.
-using System.Text.Json;
 using System.Text.Json.Nodes;
 
 public partial class Game

@@ -352,7 +352,6 @@ public static class Scenes
         });
     }
 
-    /// <summary>A quest HUD speaking through its speech bubble: a tap on it and the bubble's collect button.</summary>
     /// <summary>
     /// The dragon spire: its tabs, carousel, hatch, evolve, power-up and feed buttons with the tray's confirmations,
     /// the relic slots that open the relic modal, and the modal's equip, craft and break buttons.
@@ -370,7 +369,8 @@ public static class Scenes
             Move(dialog.relicPanel, dialog.evolveButton, dialog.evolveSpeedupButton, dialog.evolveProgressBar, dialog.relicLayout, dialog.maxTierText);
             Move(dialog.feedingPanel, dialog.feedButton, dialog.foodList, dialog.totalFoodXpText, dialog.noMoreFoodText);
             dialog.carousel.onPageUpdated.AddListener(dialog.OnDragonPageUpdated);
-            // The carousel pages with the dialog's own arrows.
+            // The carousel pages sideways, with the dialog's own arrows.
+            dialog.carousel.GetComponent<UnityEngine.UI.ScrollRect>().vertical = false;
             if (dialog.carousel.nextButton != dialog.nextButton)
             {
                 Object.DestroyImmediate(dialog.carousel.previousButton.gameObject);
@@ -406,6 +406,7 @@ public static class Scenes
         BlankAssets.RegisterPrefab<DragonRelicModalBreakableItem>(item => item.breakButton.onClick.AddListener(item.OnBreakButtonClicked));
     }
 
+    /// <summary>A quest HUD speaking through its speech bubble: a tap on it and the bubble's collect button.</summary>
     static void QuestHud<T>() where T : BaseQuestHudController
     {
         BlankAssets.RegisterPrefab<T>(hud =>
