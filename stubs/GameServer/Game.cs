@@ -66,6 +66,7 @@ public partial class Game
         AddCityRoutes();
         AddResearchRoutes();
         AddTroopRoutes();
+        AddDragonRoutes();
     }
 
     static long Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
