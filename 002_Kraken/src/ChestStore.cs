@@ -3,8 +3,9 @@ using JALMELIO.Observation;
 
 /// <summary>
 /// Holds the player's reward containers (chests) by instance id from "user_reward_containers", the
-/// locked ones among them, and the running unlockings from "unlockings" (keyed by the chest's
-/// instance id), refreshed from responses and game-state snapshots.
+/// locked ones among them (waiting or unlocking: all but the collectable ones), and the running
+/// unlockings from "unlockings" (keyed by the chest's instance id), refreshed from responses and
+/// game-state snapshots.
 /// </summary>
 public class ChestStore : KrakenBaseStore<ChestStore> {
 
@@ -43,7 +44,7 @@ public class ChestStore : KrakenBaseStore<ChestStore> {
                 continue;
             }
             chests[container.instanceId] = container;
-            if (container.state == UserRewardContainer.State.LOCKED) {
+            if (container.state != UserRewardContainer.State.COLLECTABLE) {
                 lockedChests[container.instanceId] = container;
             }
         }

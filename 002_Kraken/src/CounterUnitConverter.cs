@@ -57,6 +57,7 @@ public class CounterUnitConverter : JsonConverter
 			case CounterUnitType.PointsToken:
 			case CounterUnitType.PveEnergy:
 			case CounterUnitType.Shield:
+			case CounterUnitType.Teleport:
 				return new InventoryCounterUnit();
 		}
 		return new CounterUnit();

@@ -12,4 +12,5 @@ public enum CounterUnitType
 	DragonFood = 6,
 	Relic = 7,
 	Avatar = 8,
+	Teleport = 9,
 }

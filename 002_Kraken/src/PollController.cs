@@ -959,9 +959,9 @@ public class PollController : SingletonBehaviour<PollController> {
 		PollManager.PollUnlocking (delegate (JObject data) {
 			var unlockingValue = expected as Unlocking;
 			var unlockingComplete = false;
-			// The unlocking is done when neither a chest nor an unlocking with that instance id is
-			// left.
-			if(!Singleton<ChestStore>.Instance.chests.ContainsKey(unlockingValue.rewardContainerInstanceId) &&
+			// The unlocking is done when neither a locked chest nor an unlocking with that instance id
+			// is left.
+			if(!Singleton<ChestStore>.Instance.lockedChests.ContainsKey(unlockingValue.rewardContainerInstanceId) &&
 				!Singleton<ChestStore>.Instance.unlockings.ContainsKey(unlockingValue.rewardContainerInstanceId))
 				unlockingComplete = true;
 

@@ -812,6 +812,15 @@ public class TimerTrackingController : SingletonBehaviour<TimerTrackingControlle
             },
             (model) => ChestUnlockingTimerExtension.GetID(model),
             (trackerId, model) => ChestUnlockingTimerExtension.CreateTracker(model, trackerId));
+        // A chest's tracker runs once its unlocking is attached.
+        foreach (Unlocking unlocking in Singleton<ChestStore>.Instance.unlockings.Values)
+        {
+            ChestUnlockingTimerTracker tracker = timers[TimerType.CHEST_UNLOCKING].GetValueOrNull(unlocking.rewardContainerInstanceId) as ChestUnlockingTimerTracker;
+            if (tracker != null)
+            {
+                tracker.UpdateUnlocking(unlocking);
+            }
+        }
     }
     #endregion
 

@@ -64,6 +64,7 @@ public partial class Game
         AddProfileRoutes(Load("users"));
         AddRealmRoutes();
         AddCityRoutes();
+        AddStoreRoutes();
     }
 
     static long Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();

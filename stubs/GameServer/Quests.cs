@@ -141,8 +141,8 @@ public partial class Game
     }
 
     /// <summary>
-    /// Adds the rewards to the player's resources (RESOURCE) and jewels (JEWEL) and answers what was collected with
-    /// the changed slices.
+    /// Adds the rewards to the player's resources (RESOURCE), jewels (JEWEL) and items (ITEM) and answers what was
+    /// collected with the changed slices.
     /// </summary>
     static JsonObject GiveRewards(Call call, JsonArray rewards)
     {
@@ -160,9 +160,12 @@ public partial class Game
                     var resource = call.state["resources"][id];
                     resource["amount"] = Num(resource["amount"]) + amount;
                     break;
+                case 3:
+                    AddItems(call.state, id, amount);
+                    break;
             }
         }
-        var answer = Slices(call, ("resources", "resources"), ("bank_accounts", "bankAccounts"));
+        var answer = Slices(call, ("resources", "resources"), ("bank_accounts", "bankAccounts"), ("user_items", "userItems"));
         answer["collectedRewards"] = rewards.DeepClone();
         return answer;
     }

@@ -42,6 +42,7 @@ public static class Scenes
             Pool<AttributeDisplayItem>(stats.collectionView, "attribute");
         });
         ProfileAndSettingsPrefabs();
+        StoreAndInventoryPrefabs();
         // The quest HUDs: a tap on the HUD, the speech bubble's and the goal's collect buttons, the goal's go-to button.
         QuestHud<StoryQuestHudController>();
         BlankAssets.RegisterPrefab<CityGoalHUDController>(hud =>
@@ -253,7 +254,7 @@ public static class Scenes
         {
             foreach (var row in new Component[] { dialog.statsControllerPrefab, dialog.monsterSlayerHeaderPrefab, dialog.chestControllerPrefab })
             {
-                (row.GetComponent<UnityEngine.UI.LayoutElement>() ?? row.gameObject.AddComponent<UnityEngine.UI.LayoutElement>()).preferredHeight = 100f;
+                Height(row, 100f);
             }
         });
         BlankAssets.RegisterPrefab<FancyConfirmationModalController>(modal =>
@@ -351,6 +352,115 @@ public static class Scenes
         });
     }
 
+    /// <summary>
+    /// The store menu (its tabs: chests and gifts as grids of chest tiles, jewel packs as a grid of packs, bundles as
+    /// rows), a product's contents and the chest reveal; the inventory dialog's rows and modals.
+    /// </summary>
+    static void StoreAndInventoryPrefabs()
+    {
+        // The action menu's shop and shield buttons; the top HUD's meters open the resource tokens, its jewels the store.
+        BlankAssets.RegisterPrefab<ActionMenuController>(menu =>
+        {
+            Button(menu.transform, "shopButton", "Shop").onClick.AddListener(menu.OnShopButtonClick);
+            Button(menu.transform, "shieldButton", "Shield").onClick.AddListener(menu.OnShieldButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<TopHudController>(hud =>
+        {
+            Tap(hud.goldMeter.gameObject).AddListener(hud.OnGoldClicked);
+            Tap(hud.foodMeter.gameObject).AddListener(hud.OnFoodClicked);
+            Tap(hud.stoneMeter.gameObject).AddListener(hud.OnStoneClicked);
+            Tap(hud.jewelMeter.gameObject).AddListener(hud.OnGemsClicked);
+        });
+        BlankAssets.RegisterPrefab<StoreMenuController>(menu =>
+        {
+            if (menu.categoryTypeStyles.Count == 0)
+            {
+                menu.categoryTypeStyles.Add(new StoreMenuController.CategoryTypeStyle { categoryType = StoreSortingCategory.CategoryType.BASIC });
+            }
+            Tabs(menu.OnTabClicked, menu.chestTab, menu.giftTab, menu.jewelTab, menu.bundleTab);
+            StoreGrid<StoreMenuDailyChestItemController>(menu.chestTab, "StoreMenuDailyChestItem");
+            StoreGrid<StoreMenuDailyChestItemController>(menu.giftTab, "StoreMenuDailyChestItem");
+            StoreGrid<StoreMenuJewelPackItemController>(menu.jewelTab, "StoreMenuJewelPackItem");
+            menu.bundleTab.rowPrefab = BlankAssets.Create<StoreMenuSpecialBundleItemController>("StoreMenuSpecialBundleItem");
+            menu.bundleTab.AddTabView(menu.bundleTab.tableView.gameObject);
+            Button(menu.transform, "backButton", "Back").onClick.AddListener(menu.OnBackButtonClick);
+        });
+        BlankAssets.RegisterPrefab<StoreMenuGridRowController>(row =>
+        {
+            row.gridLayout.constraintCount = 3;
+            row.gridLayout.cellSize = new Vector2(200, 260);
+        });
+        BlankAssets.RegisterPrefab<StoreMenuDailyChestItemController>(tile => Tap(tile.gameObject).AddListener(tile.OnViewDetails));
+        BlankAssets.RegisterPrefab<StoreMenuJewelPackItemController>(tile => Tap(tile.gameObject).AddListener(tile.OnPurchaseClicked));
+        BlankAssets.RegisterPrefab<StoreItemContentsDialogController>(dialog =>
+        {
+            dialog.pointsBuyButton.onClick.AddListener(dialog.OnBuyClicked);
+            dialog.iapBuyButton.onClick.AddListener(dialog.OnBuyClicked);
+        });
+        // The jewel and resource shortfalls' modal: its two looks, its store, purchase and close buttons.
+        BlankAssets.RegisterPrefab<StoreModalController>(modal =>
+        {
+            modal.items = new[]
+            {
+                new StoreModalController.StoreModalItem { titleText = "Not Enough Jewels", messageText = "Visit the store for more jewels." },
+                new StoreModalController.StoreModalItem { titleText = "Not Enough Resources", messageText = "Buy the missing resources with jewels?" },
+            };
+            modal.storeButton.onClick.AddListener(modal.OnStoreButtonClicked);
+            modal.purchaseText.transform.SetParent(modal.purchaseButton.transform, false);
+            modal.purchaseButton.onClick.AddListener(modal.OnPurchaseButtonClicked);
+            Button(modal.transform, "closeButton", "Close").onClick.AddListener(modal.OnCloseButtonClicked);
+        });
+        // The reveal is tapped through, its rewards flying in and out in the prefab's times; its pool holds their icons.
+        InventoryPrefabs();
+        BlankAssets.RegisterPrefab<ChestRevealModalController>(modal =>
+        {
+            (modal.revealDuration, modal.nameRevealTime, modal.hideDuration, modal.nameHideTime) = (0.6f, 0.3f, 0.4f, 0.2f);
+            modal.rewardAnimationPool.poolableObject = BlankAssets.Create<ChestRevealRewardController>("ChestRevealReward");
+            Tap(modal.gameObject).AddListener(modal.RevealChestReward);
+        });
+    }
+
+    /// <summary>The inventory's rows (use, buy and use, none owned) and its modals (how many to use, how many to buy).</summary>
+    static void InventoryPrefabs()
+    {
+        Back<InventoryDialogController>();
+        // The shield and teleport tabs' headers (the shield's expiry, the teleport's way) take the height their layout sets.
+        BlankAssets.RegisterPrefab<ShieldInventoryController>(tab => Height(tab.headerPrefab, 120f));
+        BlankAssets.RegisterPrefab<TeleportInventoryController>(tab => Height(tab.headerPrefab, 120f));
+        BlankAssets.RegisterPrefab<InventoryItemController>(row =>
+        {
+            foreach (var (button, label, action) in new (GameObject, string, UnityEngine.Events.UnityAction)[] { (row.useButton, "Use", row.Use), (row.buyAndUseButton, "Buy", row.Buy), (row.disabledUseButton, "None", row.NoneOwned) })
+            {
+                Tap(button).AddListener(action);
+                Part<TMPro.TextMeshProUGUI>(button.transform, "label").text = label;
+            }
+        });
+        BlankAssets.RegisterPrefab<InventoryStackModalController>(modal =>
+        {
+            modal.sliderMenu.decreaseButton.onClick.AddListener(modal.sliderMenu.OnDecreaseClicked);
+            modal.sliderMenu.increaseButton.onClick.AddListener(modal.sliderMenu.OnIncreaseClicked);
+            Button(modal.transform, "useButton", "Use").onClick.AddListener(modal.Use);
+        });
+        BlankAssets.RegisterPrefab<InventoryPointsPurchaseModalController>(modal =>
+        {
+            modal.decreaseSliderButton.onClick.AddListener(modal.OnDecrementClicked);
+            modal.increaseSliderButton.onClick.AddListener(modal.OnIncrementClicked);
+            Button(modal.transform, "buyButton", "Buy").onClick.AddListener(modal.Buy);
+        });
+    }
+
+    /// <summary>A store tab that shows each section as one grid row of the tiles its pool holds.</summary>
+    static void StoreGrid<T>(StoreMenuTabController tab, string reuseName) where T : Component
+    {
+        tab.useGrid = true;
+        tab.rowPrefab = BlankAssets.Create<StoreMenuGridRowController>("StoreMenuGridRow");
+        tab.AddTabView(tab.tableView.gameObject);
+        if (tab.collectionReuseSources.Length == 0)
+        {
+            tab.collectionReuseSources = new[] { ReusePool<T>(tab.transform, reuseName) };
+        }
+    }
+
     /// <summary>A quest HUD speaking through its speech bubble: a tap on it and the bubble's collect button.</summary>
     static void QuestHud<T>() where T : BaseQuestHudController
     {
@@ -392,18 +502,23 @@ public static class Scenes
     /// <summary>A pool of blank items of T under the collection view, by the reuse name its data source asks for.</summary>
     static void Pool<T>(JALMELIO.UI.CollectionView view, string reuseName) where T : Component
     {
-        if (view.reuseSources.Exists(pool => pool != null && pool.reuseName == reuseName))
+        if (!view.reuseSources.Exists(pool => pool != null && pool.reuseName == reuseName))
         {
-            return;
+            view.reuseSources.Add(ReusePool<T>(view.transform, reuseName));
         }
+    }
+
+    /// <summary>A reuse pool of blank items of T (a button each) under the parent, by its reuse name.</summary>
+    static JALMELIO.UI.CollectionViewReusePool ReusePool<T>(Transform parent, string reuseName) where T : Component
+    {
         var source = new GameObject(reuseName, typeof(RectTransform)).AddComponent<JALMELIO.UI.CollectionViewReusePool>();
-        source.transform.SetParent(view.transform, false);
+        source.transform.SetParent(parent, false);
         source.reuseName = reuseName;
         source.objectPool = source.gameObject.AddComponent<ObjectPool>();
         var item = BlankAssets.Create<T>(reuseName);
-        item.gameObject.AddComponent<UnityEngine.UI.Button>();
+        Tap(item.gameObject);
         source.objectPool.poolableObject = item.gameObject.AddComponent<PoolableObject>();
-        view.reuseSources.Add(source);
+        return source;
     }
 
     /// <summary>
@@ -483,6 +598,12 @@ public static class Scenes
             }
             dialog.submit.onClick.AddListener(dialog.OnRegister);
         });
+    }
+
+    /// <summary>The height a row's layout element gives it.</summary>
+    static void Height(Component row, float height)
+    {
+        (row.GetComponent<UnityEngine.UI.LayoutElement>() ?? row.gameObject.AddComponent<UnityEngine.UI.LayoutElement>()).preferredHeight = height;
     }
 
     /// <summary>A part of the prefab that no field names, found again in a copy of it.</summary>
@@ -574,6 +695,8 @@ public static class Scenes
         application.SetActive(false);
         application.AddComponent<CoroutineRunner>();
         application.AddComponent<KrakenApplication>().config = config;
+        // The app-store purchases go through the billing plug-in's controller, app-wide as the application.
+        application.AddComponent<JALMELIO.IAP.BaseIAPController>();
         Spawn<StringContainerController>("StringContainer").transform.SetParent(application.transform);
         Spawn<AssetContainerController>("AssetContainer").transform.SetParent(application.transform);
         Spawn<AudioController>("AudioController").transform.SetParent(application.transform);
@@ -654,6 +777,7 @@ public static class Scenes
         // The realm's pin bar (the centre's coordinate, the pins and the coordinate search) is a part of the screen.
         Spawn<PinBarController>("PinBar").transform.SetParent(screen.transform, false);
         Spawn<BackgroundAudioStateController>("BackgroundAudioState");
+        Spawn<BackgroundAudioSequenceController>("BackgroundAudioSequence");
         Spawn<TutorialController>("Tutorial");
         Spawn<PollController>("PollController");
         Spawn<SubscriptionController>("SubscriptionController");

@@ -1,6 +1,9 @@
-// Stand-in for Prime31's in-app billing (Prime31.IAP): no store products and every purchase unpaid, unless a test sets its own answers.
+// Stand-in for Prime31's in-app billing (Prime31.IAP): the store's listings are those of store_listings.json (beside
+// this assembly, as the store's console lists the app's products), and every purchase is unpaid.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using Newtonsoft.Json;
 using UnityEngine;
 
 namespace Prime31
@@ -15,7 +18,8 @@ namespace Prime31
 
 	public static class IAP
 	{
-		private static List<IAPProduct> testProducts = new List<IAPProduct>();
+		private static readonly List<IAPProduct> listings = JsonConvert.DeserializeObject<List<IAPProduct>>(
+			File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(IAP).Assembly.Location), "store_listings.json")));
 		private static bool testPurchasesSucceed;
 
 		public static void init(string androidPublicKey)
@@ -28,14 +32,14 @@ namespace Prime31
 			var asked = new HashSet<string>();
 			if (iosProductIdentifiers != null) asked.UnionWith(iosProductIdentifiers);
 			if (androidSkus != null) asked.UnionWith(androidSkus);
-			List<IAPProduct> found = testProducts.FindAll(p => asked.Contains(p.productId));
+			List<IAPProduct> found = listings.FindAll(p => asked.Contains(p.productId));
 			if (completionHandler != null) EngineLoop.Post(() => completionHandler(found));
 		}
 
-		/// <summary>Answers on the next frame: not paid (false with an error) unless a test said otherwise.</summary>
+		/// <summary>Answers on the next frame: not paid (false with an error).</summary>
 		public static void purchaseConsumableProduct(string productId, Action<bool, string> completionHandler)
 		{
-			bool listed = testProducts.Exists(p => p.productId == productId);
+			bool listed = listings.Exists(p => p.productId == productId);
 			bool paid = listed && testPurchasesSucceed;
 			string error = paid ? null : "Purchase not completed: billing is not available.";
 			if (completionHandler != null) EngineLoop.Post(() => completionHandler(paid, error));
