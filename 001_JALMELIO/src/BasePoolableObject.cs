@@ -3,7 +3,9 @@ using UnityEngine;
 /// <summary>
 /// An object a pool hands out. The pool calls Init once when it creates the object, Setup each time
 /// it hands it out and ReturnToPool when it takes it back; lifecycle listeners on the object hear
-/// about each step. Destroy gives the object back to its pool, or destroys it when it has none.
+/// about each step. Destroy gives the object back to its pool; an object that no pool made is a
+/// part of what holds it (a cell's icon), which releases it with Destroy and shows it again later,
+/// so it stays.
 /// </summary>
 public class BasePoolableObject : MonoBehaviour
 {
@@ -15,17 +17,19 @@ public class BasePoolableObject : MonoBehaviour
 	public bool isInPool { get; private set; }
 
 	/// <summary>
-	/// Returns the object to its pool and answers true; an object without a pool is destroyed and
-	/// false is answered.
+	/// Returns the object to its pool (the pool of the object's own poolable part that a pool made)
+	/// and answers true; an object without a pool stays and false is answered.
 	/// </summary>
 	public virtual bool Destroy()
 	{
-		if (pool != null)
+		foreach (BasePoolableObject part in GetComponents<BasePoolableObject>())
 		{
-			pool.ReturnObject(this);
-			return true;
+			if (part.pool != null)
+			{
+				part.pool.ReturnObject(part);
+				return true;
+			}
 		}
-		Object.Destroy(gameObject);
 		return false;
 	}
 

@@ -200,11 +200,13 @@ public class StoreModalController : KrakenModalController
 
 	public void OnStoreButtonClicked()
 	{
-		// All modals and dialogs close before the store opens.
+		// All modals and dialogs close before the store opens; hiding this modal forgets its type,
+		// so the type is read first.
+		StoreType shownType = storeType;
 		KrakenScreenController.Instance.HideModals();
 		KrakenScreenController.Instance.HideDialogs();
 
-		if (storeType == StoreType.JEWEL)
+		if (shownType == StoreType.JEWEL)
 		{
 			StoreService.StoreLink(StoreMenuController.Tab.Jewel);
 		}

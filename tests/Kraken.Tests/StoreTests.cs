@@ -1,0 +1,102 @@
+using System.Text.RegularExpressions;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Jobs 25 and 21: the store and the personal chests, through the Player against the server stand-in.</summary>
+public class StoreTests
+{
+    const string Aldric = "aldric-refresh-token";
+
+    static int Count(string log, string text) => Regex.Matches(log, Regex.Escape(text)).Count;
+
+    /// <summary>A chest bought from its tile: its contents, the price paid and its rewards revealed one by one, the last one listed.</summary>
+    static string[] Buy(string tile, string title, int rewards)
+    {
+        var commands = new List<string> { "press " + tile, $"until \"{title}\" 5", "press pointsBuyButton", "until \"itemsRemainingText\" 5", "wait 1" };
+        for (int i = 0; i < rewards; i++)
+        {
+            // The chest's animation calls back for each reward it emits.
+            commands.AddRange(new[] { "press ChestRevealModalController", "call ChestRevealAnimationHooks.EmitReward", "wait 1" });
+        }
+        commands.AddRange(new[] { "list", "press ChestRevealModalController", "wait 1" });
+        return commands.ToArray();
+    }
+
+    [Fact]
+    public void BuysTwoChestsRefusesOneItCannotPayAndTheUnpaidJewelPack()
+    {
+        using var session = new Session();
+        var commands = new List<string> { "until \"CityBuilding_1_3\" 60", "wait 1", "press Shop", "wait 1", "press chestTab/tab" };
+        commands.AddRange(Buy("Wooden", "Wooden Chest", 2));
+        commands.AddRange(Buy("Iron", "Iron Chest", 2));
+        commands.AddRange(new[]
+        {
+            // The jewels are spent: the Kraken Chest is refused on the client, which offers the jewel packs.
+            "press Kraken", "until \"Kraken Chest\" 5", "press pointsBuyButton", "until \"Not enough Jewels!\" 5", "press Continue",
+            "until \"Pouch of Jewels\" 5", "press Pouch of Jewels", "wait 1", "press backButton",
+            // A jewel speedup with no jewels left opens the jewel store's modal, and it the store's jewel tab.
+            "tap Land 3", "press Upgrade", "until \"Upgrade To Level 2?\" 5", "press upgradeButton", "wait 1", "tap Land 3",
+            "press upgradeSpeedupButton", "until \"Upgrading Barracks\" 5", "press SpeedupInventory(Clone)/speedupButton",
+            "until \"for 10 jewels\" 5", "press actionButton", "until \"Not Enough Jewels\" 5", "press storeButton", "wait 1", "list",
+            "show BankStore.Instance.bankAccountAmounts", "show ItemStore.Instance.userItems", "quit",
+        });
+        var output = session.PlayAs(Aldric, commands.ToArray());
+        var log = session.ServerLog;
+        Assert.Contains("rewardDetailsReveal/countText: \"+200\"", output);
+        Assert.Contains("rewardDetailsReveal/titleText: \"Shield Charge 8hr\"", output);
+        Assert.Contains("seen: Not enough Jewels!", output);
+        Assert.Contains("store did not complete jewels_pouch", output);
+        Assert.Contains("seen: Not Enough Jewels", output);
+        Assert.Contains("jewelTab/tab [toggle on]", output);
+        Assert.Contains("bankAccountAmounts = {\"2\":0}", output);
+        Assert.Contains("\"302\":{\"count\":3,", output);
+        Assert.Contains("\"2871\":{\"count\":2,", output);
+        Assert.Equal(2, Count(log, "POST game/purchase/buy_local_store_product/ 200"));
+        Assert.DoesNotContain("purchase_product", log);
+        Assert.DoesNotContain("speedup_building_construction/", log);
+    }
+
+    [Fact]
+    public void AChestUnlocksUntilItsTimeIsUpAndTheLockedOneWaits()
+    {
+        using var session = new Session();
+        // The data's unlocking ends 15 seconds after the server's start.
+        var output = session.PlayAs(Aldric,
+            "until \"CityBuilding_1_3\" 60",
+            "show ChestStore.Instance.unlockings",
+            "show TimerTrackingController.Instance.timers",
+            "wait 14",
+            "show ChestStore.Instance.unlockings",
+            "show ChestStore.Instance.chests",
+            "show TimerTrackingController.Instance.timers",
+            "quit");
+        Assert.Matches("unlockings = \\{\"11\":\\{\"rewardContainerInstanceId\":11", output);
+        Assert.Contains("\"Unlocking\":{\"rewardContainerInstanceId\":11", output);
+        Assert.Contains("unlockings = {}", output);
+        Assert.Contains("chests = {\"11\":{\"instanceId\":11,\"rewardContainerId\":1,\"state\":2", output);
+        Assert.Equal(1, Count(session.ServerLog, "POST game/poll/unlocking/ 200"));
+    }
+
+    [Fact]
+    public void OnlyAChestThatIsNoLongerCollectableCountsAsLockedAndOneUnlocksAtATime()
+    {
+        var holder = new GameObject("KrakenApplication");
+        holder.SetActive(false);
+        var application = holder.AddComponent<KrakenApplication>();
+        SingletonBehaviour<BaseApplication>.Instance = application;
+        typeof(BaseApplication).GetProperty("remoteClient").SetValue(application, new BestHttpRemoteClient(new RemoteClientConfiguration(), false));
+        var store = Singleton<ChestStore>.Instance = new ChestStore();
+        UserRewardContainer Chest(int id, UserRewardContainer.State? state, int count = 1) => new UserRewardContainer { instanceId = id, rewardContainerId = 1, state = state, count = count };
+
+        store.OnRewardContainersUpdate(new List<UserRewardContainer> { Chest(1, null), Chest(2, UserRewardContainer.State.LOCKED), Chest(3, UserRewardContainer.State.COLLECTABLE), Chest(4, UserRewardContainer.State.LOCKED, 0) });
+        store.OnUnlockingsUpdate(new List<Unlocking> { new Unlocking { rewardContainerInstanceId = 1 } });
+        Assert.Equal(new[] { 1, 2, 3 }, store.chests.Keys.OrderBy(k => k));
+        Assert.Equal(new[] { 1, 2 }, store.lockedChests.Keys.OrderBy(k => k));
+        Assert.False(ChestService.UnlockingAvailable());
+
+        store.OnUnlockingsUpdate(new List<Unlocking>());
+        Assert.True(ChestService.UnlockingAvailable());
+        store.OnRewardContainersUpdate(new List<UserRewardContainer> { Chest(1, UserRewardContainer.State.COLLECTABLE) });
+        Assert.False(ChestService.UnlockingAvailable());
+    }
+}
