@@ -179,6 +179,16 @@ public class InventoryDialogController : KrakenDialogController
 
 	private void ClearOldTabs()
 	{
+		// The old tab buttons go at the end of the frame: they leave the toggle group now, so the
+		// new tab turning on does not switch them off into listeners of indexes that are gone.
+		foreach (TableViewTabController tabController in tabControllers)
+		{
+			if (tabController != null)
+			{
+				tabController.tab.group = null;
+			}
+		}
+
 		int childCount = tabMount.childCount;
 		// Children are removed from last to first so the indexes still to be visited stay valid
 		// while removing.

@@ -77,14 +77,20 @@ public class StoreTests
         Assert.Equal(1, Count(session.ServerLog, "POST game/poll/unlocking/ 200"));
     }
 
-    [Fact]
-    public void OnlyAChestThatIsNoLongerCollectableCountsAsLockedAndOneUnlocksAtATime()
+    /// <summary>The application object with the remote client whose response hooks the stores join.</summary>
+    internal static void Application()
     {
         var holder = new GameObject("KrakenApplication");
         holder.SetActive(false);
         var application = holder.AddComponent<KrakenApplication>();
         SingletonBehaviour<BaseApplication>.Instance = application;
         typeof(BaseApplication).GetProperty("remoteClient").SetValue(application, new BestHttpRemoteClient(new RemoteClientConfiguration(), false));
+    }
+
+    [Fact]
+    public void OnlyAChestThatIsNotCollectableCountsAsLockedAndOneUnlocksAtATime()
+    {
+        Application();
         var store = Singleton<ChestStore>.Instance = new ChestStore();
         UserRewardContainer Chest(int id, UserRewardContainer.State? state, int count = 1) => new UserRewardContainer { instanceId = id, rewardContainerId = 1, state = state, count = count };
 
