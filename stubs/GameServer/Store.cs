@@ -1,15 +1,14 @@
 // Part of the game server stand-in: the store, the personal chests and the inventory. The store's catalogue (its
 // sections, the products sold for points and the app-store packs) is config.json's "store"; a product bought takes
-// its costs and gives its rewards, as often as its promotion allows. A chest that unlocks is collectable once its
-// unlocking's time is up. Items are used from the player's own (resource tokens, energy, a shield on the city, a
-// teleport of the city) or bought with jewels.
+// its price in jewels and gives its rewards, as often as its promotion allows. A chest that unlocks is collectable
+// once its unlocking's time is up. Items are used from the player's own (resource tokens, energy, a shield on the
+// city, a teleport of the city) or bought with jewels.
 using System.Text.Json.Nodes;
 
 public partial class Game
 {
     // The client's CounterUnitType of the items used here, and the state a chest has once it is unlocked.
     const int RESOURCE_TOKEN = 2, PVE_ENERGY = 4, SHIELD = 5, TELEPORT = 9, COLLECTABLE_CHEST = 2;
-    const int CITY_SITE = 100;
 
     void AddStoreRoutes()
     {
@@ -158,21 +157,14 @@ public partial class Game
         return Slices(call, ("bank_accounts", "bankAccounts"), ("user_items", "userItems"));
     }
 
-    JsonObject CitySiteAt(Call call, int x, int y)
-    {
-        var site = Slice(Slice(call.state, "worldState"), "sites")[Key(CITY_SITE, call.user["userId"].GetValue<int>())] as JsonObject
-            ?? throw new GameError(400, "Your city is not on the realm.");
-        if (x >= 0 && (Int(site["x"]) != x || Int(site["y"]) != y))
-        {
-            throw new GameError(400, "A shield is cast on your own city.");
-        }
-        return site;
-    }
-
     /// <summary>A shield item cast on the player's city: the shield lasts the item's value longer (from now when none is up).</summary>
     JsonObject ApplyShield(Call call)
     {
-        var site = CitySiteAt(call, call.Int("target_x"), call.Int("target_y"));
+        var site = CitySite(call);
+        if (Int(site["x"]) != call.Int("target_x") || Int(site["y"]) != call.Int("target_y"))
+        {
+            throw new GameError(400, "A shield is cast on your own city.");
+        }
         var shield = TakeItems(call.state, call.Int("spell_id"), 1, SHIELD);
         var city = Child(call.state, "userCity");
         var expiry = Math.Max(Now(), Long(city["shieldExpiryTime"])) + Long(shield["value"]);
@@ -186,7 +178,7 @@ public partial class Game
     static JsonObject SiteAnswer(Call call, JsonObject site)
     {
         var answer = Slices(call, ("user_city", "userCity"), ("user_items", "userItems"));
-        answer["world_state"] = new JsonObject { ["sites"] = new JsonObject { [Key(CITY_SITE, Int(site["objectId"]))] = site.DeepClone() }, ["marches"] = new JsonObject() };
+        answer["world_state"] = new JsonObject { ["sites"] = new JsonObject { [Key(PLAYER_SITE, Int(site["objectId"]))] = site.DeepClone() }, ["marches"] = new JsonObject() };
         return answer;
     }
 
@@ -194,7 +186,7 @@ public partial class Game
     JsonObject Teleport(Call call)
     {
         int x = call.Int("target_x"), y = call.Int("target_y");
-        var site = CitySiteAt(call, -1, -1);
+        var site = CitySite(call);
         if (Slice(Slice(call.state, "worldState"), "sites").Any(s => Int(s.Value["x"]) == x && Int(s.Value["y"]) == y))
         {
             throw new GameError(400, "The place is taken.");
