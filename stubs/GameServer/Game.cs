@@ -67,6 +67,7 @@ public partial class Game
         AddResearchRoutes();
         AddTroopRoutes();
         AddDragonRoutes();
+        AddStoreRoutes();
     }
 
     static long Now() => DateTimeOffset.UtcNow.ToUnixTimeSeconds();
