@@ -57,6 +57,13 @@ public static class Scenes
             Tap(card.gameObject).AddListener(card.OnViewDetails);
             card.collectButton.onClick.AddListener(card.OnCollect);
             card.joinClanButton.onClick.AddListener(card.OnFindClan);
+            // Each state's parts sit in the view that the card shows or hides for that state.
+            Move(card.timerView, card.timerPrefix, card.timerTime);
+            Move(card.expiryTimerView, card.expiryTimerPrefix, card.expiryTimerTime);
+            Move(card.messageView, card.messageText);
+            Move(card.lowerRightView, card.lowerRightTitle, card.lowerRightMessage);
+            Move(card.joinClanView, card.joinClanMessage, card.joinClanButton);
+            Move(card.collectView, card.collectButton, card.collectCallout);
         });
         Back<TaskDetailsDialogController>();
         Back<CityGoalDialogController>();
@@ -80,6 +87,7 @@ public static class Scenes
             dialog.clanTimerQuestToggle.onValueChanged.AddListener(on => { if (on) dialog.ShowClanTimerQuests(); });
             Tap(dialog.dialogBackButton).AddListener(dialog.OnBackButtonClicked);
         });
+        BlankAssets.RegisterPrefab<ProfileDialogController>(dialog => Button(dialog.leaderboardButtonContainer.transform, "leaderboardButton", "Leaderboard").onClick.AddListener(dialog.OnLeaderboardButtonClicked));
         BlankAssets.RegisterPrefab<LeaderboardDialogController>(dialog =>
         {
             foreach (var tab in new[] { dialog.userPowerTab, dialog.groupPowerTab, dialog.userTroopKillTab })
@@ -90,6 +98,7 @@ public static class Scenes
             }
             dialog.backButton.onClick.AddListener(dialog.OnBackButtonClicked);
         });
+        BlankAssets.RegisterPrefab<BaseLeaderboardItemController>(row => row.detailButton.onClick.AddListener(row.OnDetailButtonClicked));
         // The reports list: its trash toggle, each row's view and delete buttons, and the report dialogs' share buttons.
         BlankAssets.RegisterPrefab<CombatDialogController>(dialog => dialog.trashToggle.onValueChanged.AddListener(dialog.OnTrashButtonClicked));
         BlankAssets.RegisterPrefab<CombatDialogItemController>(item =>

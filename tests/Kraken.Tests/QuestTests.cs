@@ -24,6 +24,9 @@ public class QuestTests
             "wait 1",
             "list",
             "show BankStore.Instance.bankAccountAmounts",
+            "wait 1",
+            "show QuestStore.Instance.cityTimerQuests",
+            "show TimerTrackingController.Instance.timers",
             "quit");
         // The story quest's 25 jewels burst into the HUD and reach the bank.
         Assert.Contains("seen: jewelAmountTextPool/container/poolableObject(Clone): \"25\"", output);
@@ -34,6 +37,9 @@ public class QuestTests
         // The goal's button stays after its level is collected: pressed again, the goal is not finished.
         Assert.Contains("POST game/quests/collect_city_quest_rewards/ 400", log);
         Assert.Contains("message: \"Raise a Farm is not finished\"", After(output, "list"));
+        // The city timer quest started before the session: its tracker ran out and the quest is done, its rewards waiting.
+        Assert.Contains("\"started\":true,\"expired\":false,\"completed\":true,\"rewardsPending\":true", output);
+        Assert.Contains("\"QUESTING_CITY_TIMER_QUEST_ACTIVE\":{\"301\":{\"ID\":301,\"State\":" + (int)TimerState.STATE_FINISHED, output);
     }
 
     [Fact]
@@ -80,8 +86,8 @@ public class QuestTests
             "wait 1",
             "list",
             "quit");
-        Assert.Contains("taskCardPrefab(Clone)/messageText: \"Bronze Complete!\"", output);
-        Assert.Contains("taskCardPrefab(Clone)/lowerRightMessage: \"5th Place\"", output);
+        Assert.Contains("taskCardPrefab(Clone)/messageView/messageText: \"Bronze Complete!\"", output);
+        Assert.Contains("taskCardPrefab(Clone)/lowerRightView/lowerRightMessage: \"5th Place\"", output);
         Assert.Contains("seen: goldAmountTextPool/container/poolableObject(Clone): \"300\"", output);
         Assert.Contains("\"501\":{\"gameId\":19,\"userId\":1,\"competitionInstanceId\":501,\"classId\":1,\"divisionId\":1,\"participantId\":9001,\"state\":0,\"levelsCollected\":[1],\"uncollectedLevels\":[]", output);
         var details = After(output, "list");
@@ -98,12 +104,16 @@ public class QuestTests
             "until \"CityBuilding_1_3\" 60",
             "press topHud/profileButton",
             "wait 1",
-            "call ProfileDialogController.OnLeaderboardButtonClicked",
+            "press leaderboardButton",
             "wait 1",
             "list",
             "press groupPowerTab/tab",
             "wait 1",
             "list",
+            "press detailButton#1",
+            "wait 1",
+            "list",
+            "back",
             "press userTroopKillTab/tab",
             "wait 1",
             "list",
@@ -113,12 +123,15 @@ public class QuestTests
         Assert.Contains(string.Format(Row, "userPowerTab", "subtitle: \"Might: 4,800\""), shown);
         Assert.Contains(string.Format(Row, "groupPowerTab", "title: \"<color=#00000000>[STR]</color> <color=#00000000>Storm Riders</color>\""), shown);
         Assert.Contains(string.Format(Row, "groupPowerTab", "subtitle: \"Might: 7,900\""), shown);
+        // The first clan's row opens its clan.
+        Assert.Contains("Screen/dialogContainer/ClanInfoDialogController/nameText: \"[KW] Kraken Watch\"", shown);
         Assert.Contains(string.Format(Row, "userTroopKillTab", "subtitle: \"Troop Kills: 990\""), shown);
         Assert.Contains(string.Format(Row, "userTroopKillTab", "rank: \"4.\""), shown);
         var log = session.ServerLog;
         Assert.Contains("POST game/leaderboard/get_user_power_leaderboard/ 200", log);
         Assert.Contains("POST game/leaderboard/get_group_power_leaderboard/ 200", log);
         Assert.Contains("POST game/leaderboard/get_user_troopkill_leaderboard/ 200", log);
+        Assert.Contains("POST game/group/get_group/ 200", log);
     }
 }
 
