@@ -59,6 +59,14 @@ public static class Scenes
             card.joinClanButton.onClick.AddListener(card.OnFindClan);
         });
         Back<TaskDetailsDialogController>();
+        Close<CombatDialogController>();
+        Close<BattleReportDialogController>();
+        Close<ScoutReportDialogController>();
+        Close<GatheringReportDialogController>();
+        Close<ScoutedReportDialogController>();
+        Close<ReinforcementReportDialogController>();
+        Close<ResourceReportDialogController>();
+        Close<ProfileDialogController>();
         Back<CityGoalDialogController>();
         Back<TaskListDialogController>();
         Back<CompetitionDetailDialogController>();
@@ -175,6 +183,7 @@ public static class Scenes
             modal.characterLimit = 60;
             modal.topicInput.onValueChanged.AddListener(text => modal.OnTopicInputChanged());
             Button(modal.transform, "saveButton", "Save").onClick.AddListener(modal.OnSaveButtonClicked);
+            Button(modal.transform, "closeButton", "Close").onClick.AddListener(modal.OnCloseButtonClicked);
         });
         BlankAssets.RegisterPrefab<ChatPlayerOptionsDialogController>(dialog =>
         {
@@ -207,6 +216,15 @@ public static class Scenes
                 field.onValueChanged.AddListener(modal.OnAnyInputChanged);
             }
             modal.sendButton.onClick.AddListener(modal.OnSendButtonClicked);
+            Button(modal.transform, "closeButton", "Close").onClick.AddListener(modal.OnCloseButtonClicked);
+        });
+        // The confirm popup's labels are its buttons' own.
+        BlankAssets.RegisterPrefab<ConfirmPopupController>(popup =>
+        {
+            Move(popup.cancelButton.gameObject, popup.cancelText);
+            Move(popup.confirmButton.gameObject, popup.confirmText);
+            popup.cancelButton.onClick.AddListener(popup.OnCancelClicked);
+            popup.confirmButton.onClick.AddListener(popup.OnConfirmClicked);
         });
         // Allies and clan: tabs, search fields, rows that open a player or a clan, and the collection views' pools.
         BlankAssets.RegisterPrefab<AllyDialogController>(dialog =>
@@ -249,6 +267,8 @@ public static class Scenes
             Pool<PermissionDisplayItem>(dialog.rankDisplay.collectionView, "Permission");
         });
         BlankAssets.RegisterPrefab<ClanChestViewController>(cell => Tap(cell.chestButton.gameObject).AddListener(cell.CollectClanChest));
+        BlankAssets.RegisterPrefab<ClanChestStatsViewController>(cell => Button(cell.transform, "infoButton", "Info").onClick.AddListener(cell.ShowInfo));
+        BlankAssets.RegisterPrefab<ClanChestInfoModalController>(modal => Button(modal.transform, "continueButton", "Continue").onClick.AddListener(modal.OnContinueButtonClicked));
         // The chest list's rows take their heights from their layout elements, which the prefab file sets.
         BlankAssets.RegisterPrefab<ClanChestDialogController>(dialog =>
         {
@@ -367,6 +387,12 @@ public static class Scenes
         BlankAssets.RegisterPrefab<T>(dialog => Tap(dialog.dialogBackButton).AddListener(dialog.OnBackButtonClicked));
     }
 
+    /// <summary>The dialog's close button.</summary>
+    static void Close<T>() where T : KrakenDialogController
+    {
+        BlankAssets.RegisterPrefab<T>(dialog => Button(dialog.transform, "closeButton", "Close").onClick.AddListener(dialog.OnCloseButtonClicked));
+    }
+
     /// <summary>The click event of a part that the player taps as a whole (a button on it).</summary>
     static UnityEngine.Events.UnityEvent Tap(GameObject part)
     {
@@ -417,6 +443,12 @@ public static class Scenes
             dialog.avatarButton.onClick.AddListener(dialog.OnAvatarClicked);
             dialog.blockButton.onClick.AddListener(dialog.OnBlockButtonClicked);
             dialog.allyOwnerButton.onClick.AddListener(dialog.OnAllyOwnerButtonClicked);
+            Button(dialog.clanButtonContainer.transform, "clanButton", "Clan").onClick.AddListener(dialog.OnClanButtonClicked);
+            dialog.hireButton.onClick.AddListener(dialog.OnHireButtonClicked);
+            dialog.dropButton.onClick.AddListener(dialog.OnDropButtonClicked);
+            dialog.rankButton.onClick.AddListener(dialog.OnRankButtonClicked);
+            dialog.kickMemberButton.onClick.AddListener(dialog.OnKickMemberButtonClicked);
+            dialog.hiredAlliesButton.onClick.AddListener(dialog.OnHiredAlliesButtonClicked);
             Button(dialog.forumButtonContainer.transform, "forumButton", "Forum").onClick.AddListener(dialog.OnForumButtonClicked);
             dialog.blockButtonText.transform.SetParent(dialog.blockButton.transform, false);
             Move(dialog.actionContainer, dialog.blockButton, dialog.kickMemberButton);
@@ -435,7 +467,14 @@ public static class Scenes
             Tap(modal.continueButtonLabel.gameObject).AddListener(modal.OnContinueButtonClicked);
             Tap(modal.cancelButtonLabel.gameObject).AddListener(modal.OnCancelButtonClicked);
         });
-        BlankAssets.RegisterPrefab<ActionMenuController>(menu => Button(menu.transform, "settingsButton", "Settings").onClick.AddListener(menu.OnSettingsButtonClick));
+        BlankAssets.RegisterPrefab<ActionMenuController>(menu =>
+        {
+            Button(menu.transform, "settingsButton", "Settings").onClick.AddListener(menu.OnSettingsButtonClick);
+            Button(menu.transform, "reportsButton", "Reports").onClick.AddListener(menu.OnReportsButtonClick);
+            Button(menu.transform, "alliesButton", "Allies").onClick.AddListener(menu.OnAlliesButtonClick);
+            Button(menu.transform, "chestsButton", "Clan Chests").onClick.AddListener(menu.OnChestsButtonClick);
+            Button(menu.transform, "timerQuestButton", "Timer Quests").onClick.AddListener(menu.OnTimerQuestButtonClick);
+        });
         BlankAssets.RegisterPrefab<SettingsDialogController>(dialog =>
         {
             dialog.masterVolumeSlider.onValueChanged.AddListener(dialog.OnMasterVolumeAmountChanged);

@@ -1,6 +1,6 @@
 using Xunit;
 
-/// <summary>Job 24: the inbox: mails read and removed, a reply that reaches the other player, an empty mail refused.</summary>
+/// <summary>Job 24: the inbox: mails read and removed, a reply that reaches the other player, an empty mail refused, and a mail discarded.</summary>
 public class MailTests
 {
     [Fact]
@@ -19,6 +19,8 @@ public class MailTests
             "press inboxButton",
             "press viewButton",
             "until \"I saw riders\" 10",
+            // Opening the mail marks it read; it is deleted once the server has done so.
+            "wait 1",
             "press Delete",
             "wait 2",
             "press viewButton",
@@ -30,8 +32,19 @@ public class MailTests
             "press composeButton",
             "press sendButton",
             "until \"Cannot Send!\" 10",
+            "press OK",
+            "type messageInput Never mind",
+            "press InboxComposeModalController/closeButton",
+            "until \"Discard Message?\" 10",
+            "press Discard",
+            "wait 1",
+            "list",
             "quit");
         Assert.Contains("seen: Cannot Send!", aldric);
+        // The popups' buttons close them, and discarding the mail closes the compose modal.
+        var last = aldric.Substring(aldric.LastIndexOf("> list"));
+        Assert.DoesNotContain("ConfirmPopupController", last);
+        Assert.DoesNotContain("InboxComposeModalController", last);
         Assert.Contains("seen: Twenty wagons leave at noon.", maren.Result);
         var log = session.ServerLog.Split('\n');
         Assert.Equal(2, log.Count(line => line.StartsWith("POST game/message/mark_mail_read/ 200")));

@@ -17,7 +17,7 @@ public class NotificationTests
         });
         var aldric = session.PlayAs("aldric-refresh-token",
             "until \"CityBuilding_1_3\" 60",
-            "call ActionMenuController.OnSettingsButtonClick",
+            "press settingsButton",
             "call SettingsDialogController.OnNotificationToggled True",
             "wait 1",
             "press cancelButton",

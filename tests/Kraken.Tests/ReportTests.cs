@@ -10,7 +10,7 @@ public class ReportTests
 {
     const string Aldric = "aldric-refresh-token";
 
-    static string Open(int row, string dialog) => $"press m_Content/CombatMenuCell/viewButton#{row}\nwait 1\nlist\ncall {dialog}.OnCloseButtonClicked";
+    static string Open(int row, string dialog) => $"press m_Content/CombatMenuCell/viewButton#{row}\nwait 1\nlist\npress {dialog}/closeButton";
 
     [Fact]
     public void TheReportsListOpensEachKindOfReportAndDeletesOne()
@@ -18,7 +18,7 @@ public class ReportTests
         using var session = new Session();
         var output = session.PlayAs(Aldric, string.Join("\n",
             "until \"CityBuilding_1_3\" 60",
-            "call ActionMenuController.OnReportsButtonClick",
+            "press reportsButton",
             "until \"Attack Won!\" 10",
             Open(7, "BattleReportDialogController"),
             Open(6, "BattleReportDialogController"),
@@ -31,7 +31,7 @@ public class ReportTests
             "press m_Content/CombatMenuCell/deleteButton#6",
             "wait 2",
             "list",
-            "call CombatDialogController.OnCloseButtonClicked",
+            "press CombatDialogController/closeButton",
             "show NoticeStore.Instance.lastViewedCombatTimestamp",
             "quit").Split('\n'));
         Assert.Contains("bannerText: \"Victory!\"", output);
@@ -61,25 +61,25 @@ public class ReportTests
         using var session = new Session();
         var output = session.PlayAs(Aldric,
             "until \"CityBuilding_1_3\" 60",
-            "call ActionMenuController.OnReportsButtonClick",
+            "press reportsButton",
             "until \"Attack Won!\" 10",
             "until \"Scout Successful\" 10",
             "press m_Content/CombatMenuCell/viewButton#7",
             "press Share",
-            "call BattleReportDialogController.OnCloseButtonClicked",
+            "press BattleReportDialogController/closeButton",
             "press m_Content/CombatMenuCell/viewButton#5",
             "press shareButton",
             "wait 1",
-            "call ScoutReportDialogController.OnCloseButtonClicked",
-            "call CombatDialogController.OnCloseButtonClicked",
-            "call ChatBarController.DisplayChatMenu",
+            "press ScoutReportDialogController/closeButton",
+            "press CombatDialogController/closeButton",
+            "press chatButton",
             "wait 1",
             "press groupTab",
             "wait 2",
             "press View#2",
             "wait 2",
             "list",
-            "call ScoutReportDialogController.OnCloseButtonClicked",
+            "press ScoutReportDialogController/closeButton",
             "press View#1",
             "wait 2",
             "list",
@@ -88,11 +88,22 @@ public class ReportTests
         Assert.Contains("messageText: \"Shared a Scout Report on\nDagny", output);
         Assert.Contains("ScoutReportDialogController/usernameText: \"Dagny\"", output);
         Assert.Contains("BattleReportDialogController/descText: \"<color=#00000000>You</color> attacked <color=#00000000>Brenna</color> and won!\"", output);
+        // Another member of the clan opens the battle report from the clan chat, where it names Aldric.
+        var rowena = session.PlayOn("rowena", "rowena-refresh-token",
+            "until \"CityBuilding_1_1\" 60",
+            "press chatButton",
+            "press groupTab",
+            "until \"hotLinkMarkContainer\" 10",
+            "press View#1",
+            "wait 2",
+            "list",
+            "quit");
+        Assert.Contains("BattleReportDialogController/descText: \"<color=#00000000>[KW] Aldric</color> attacked <color=#00000000>Brenna</color> and won!\"", rowena);
         var log = session.ServerLog;
         Assert.Contains("POST game/message/send_group_combat_result/ 200", log);
         Assert.Contains("POST game/message/send_group_scout_result/ 200", log);
         Assert.Contains("POST game/combat/get_shared_scout_result 200", log);
-        Assert.Contains("POST game/combat/get_shared_combat 200", log);
+        Assert.Equal(2, log.Split('\n').Count(line => line.StartsWith("POST game/combat/get_shared_combat 200")));
     }
 
     [Fact]
@@ -101,7 +112,7 @@ public class ReportTests
         using var session = new Session();
         var output = session.PlayAs("brenna-refresh-token",
             "until \"CityBuilding_1_1\" 60",
-            "call ActionMenuController.OnReportsButtonClick",
+            "press reportsButton",
             "until \"Scout Successful\" 10",
             "press m_Content/CombatMenuCell/viewButton",
             "wait 1",

@@ -41,7 +41,7 @@ public class TutorialTests
             "until \"CityBuilding_1_1\" 60",
             "wait 1",
             "show UnfoldingStore.Instance.userUnfoldings",
-            "call ActionMenuController.OnTimerQuestButtonClick",
+            "press timerQuestButton",
             "wait 1",
             "call TimerQuestDialogController.OnJoinClanClicked",
             "wait 1",
