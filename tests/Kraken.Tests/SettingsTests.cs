@@ -1,13 +1,13 @@
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 32: the settings (volumes, notifications, screen timeout, forum, clear cache, reset) and account links.</summary>
+/// <summary>Job 32: the settings (volumes, notifications, screen timeout, forum, help, clear cache, reset) and account links.</summary>
 public class SettingsTests
 {
     const string Aldric = "aldric-refresh-token";
 
     [Fact]
-    public void TheSettingsKeepTheirValuesInThePreferencesAndOpenTheForum()
+    public void TheSettingsKeepTheirValuesInThePreferencesAndOpenTheForumAndHelp()
     {
         using var session = new Session();
         var output = session.PlayAs(Aldric,
@@ -20,6 +20,11 @@ public class SettingsTests
             "call SettingsDialogController.OnScreenTimeoutToggled false",
             "call SettingsDialogController.OnNotificationToggled true",
             "press forumButton",
+            // Help writes to the studio.
+            "press Help",
+            "type messageInput The harbour lamp is out.",
+            "press sendButton",
+            "until \"MailSent\" 10",
             "show PreferenceStore.Instance.masterVolumeAmount",
             "show PreferenceStore.Instance.musicVolumeAmount",
             "show PreferenceStore.Instance.notificationEnabled",
@@ -35,6 +40,8 @@ public class SettingsTests
         Assert.Contains("sleepTimeout = -1", output);
         Assert.Contains($"OpenedUrls = [\"https://127.0.0.1:{session.Port}/forum/\"]", output);
         Assert.Contains("SettingsDialogController/screenTimeoutToggle/label: \"Off\"", output);
+        Assert.Contains("seen: MailSent", output);
+        Assert.Contains("POST game/message/send_mail/ 200", session.ServerLog);
         // Without the development server's debug buttons there is no reset.
         Assert.DoesNotContain("Reset User", output);
     }
