@@ -48,7 +48,7 @@ public class QuestTests
         using var session = new Session();
         var output = session.PlayAs(Aldric,
             "until \"CityBuilding_1_3\" 60",
-            "call ActionMenuController.OnTimerQuestButtonClick",
+            "press timerQuestButton",
             "until \"Escort the Merchant\" 10",
             "press startButton",
             "until \"timerQuestViewPrefab(Clone)/collectButton\" 10",
