@@ -204,13 +204,14 @@ public class Activity : RealmObject
 	}
 
 	/// <summary>
-	/// Other marches may join while the activity waits for its start and still has room.
+	/// Other marches may join a rally (its combat, or the rally its members gather in) while it
+	/// waits for its start and still has room.
 	/// </summary>
 	public bool AllowJoin
 	{
 		get
 		{
-			return activityType == ActivityType.COMBAT && capacity.HasValue && IsScheduled && AvailableSize > 0;
+			return (activityType == ActivityType.COMBAT || activityType == ActivityType.OFFENSIVE_REINFORCE) && capacity.HasValue && IsScheduled && AvailableSize > 0;
 		}
 	}
 

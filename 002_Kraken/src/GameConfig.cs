@@ -42,8 +42,10 @@ public class GameConfig
 	public int realmUnlockTownhallLevel = 1;
 	public float marchSpeedBase = 1f;
 	public int maxBookmarkSlots = 10;
-	/// <summary>Rally wait times offered, in seconds.</summary>
-	public List<int> rallyDurations = new List<int> { 300, 900, 1800, 3600 };
+	/// <summary>Marches a player may have out at once.</summary>
+	public int marchSlots = 3;
+	/// <summary>Rally wait times offered, in seconds (the server's list: a list set here would be added to).</summary>
+	public List<int> rallyDurations;
 	public int keysForClanChest = 10;
 
 	public PricingConfig pricing = new PricingConfig();

@@ -162,6 +162,17 @@ public class KrakenScreenController : BaseKrakenScreenController
                 navigation.realmCameraController.CenterAt(site, RealmHelper.OBJECT_ONSCREEN_OFFSET, true, null, null);
             }
         }
+        // A monster and a reward node show their previews, which hold their marches; the menu's site buttons are a city's.
+        if (site != null && site.siteType == SiteType.WORLD_PVE)
+        {
+            ShowDialog<PvePreviewDialogController>(PvePreviewDialogController.Mode.SITE, site);
+            return;
+        }
+        if (site != null && site.siteType == SiteType.RESOURCE_NODE)
+        {
+            ShowDialog<RewardNodePreviewDialogController>(site);
+            return;
+        }
         OpenRealmMenu(site, null, null);
     }
 

@@ -707,28 +707,21 @@ public static class KrakenUtility
 	// MARCH CHECKS
 
 	/// <summary>
-	/// A march needs the player's city on the realm and troops at home. Otherwise the player is
-	/// told why and false is returned.
+	/// A march needs the player's city on the realm and a free march slot: fewer of the player's
+	/// marches out (on their way, stationed or coming home) than the config's slots. Otherwise the
+	/// player is told why and false is returned.
 	/// </summary>
 	public static bool PreMarchCheck()
 	{
-		if (Singleton<RealmStore>.Instance == null || Singleton<RealmStore>.Instance.UserCitySite == null)
+		var realmStore = Singleton<RealmStore>.Instance;
+		if (realmStore == null || realmStore.UserCitySite == null)
 		{
 			ShowAlert("Cannot March", "Your city is not on the realm yet.");
 			return false;
 		}
-		var troopStore = Singleton<TroopStore>.Instance;
-		ulong troopsAtHome = 0;
-		if (troopStore != null && troopStore.cityTroops != null)
+		if (realmStore.userMarches.Count >= Singleton<ConfigStore>.Instance.GameConfig.marchSlots)
 		{
-			foreach (var troops in troopStore.cityTroops.Values)
-			{
-				troopsAtHome += troops;
-			}
-		}
-		if (troopsAtHome == 0)
-		{
-			ShowAlert("No Troops", "You need troops in your city to send a march. Train some at the barracks!");
+			ShowAlert("No March Slots", "All your march slots are in use. Wait for a march to come home.");
 			return false;
 		}
 		return true;

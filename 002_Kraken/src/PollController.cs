@@ -115,6 +115,7 @@ public class PollController : SingletonBehaviour<PollController> {
 				PerformMailPoll();
 				PerformUserCityPoll();
 				PerformWorldPoll (false, true, true);
+				PerformClanRallyPoll (Singleton<RealmStore>.Instance, false);
 
                 if (Singleton<ConfigStore>.Instance.DeviceConfig.ShouldPollQuests) {
 					StartCoroutine (QuestsPollCoroutine ());

@@ -204,7 +204,8 @@ public class RealmCameraController : MonoBehaviour
 			{
 				animating = false;
 			}
-			SetCenter(next);
+			// The last step reports the camera at rest even where it moves no further.
+			SetCenter(next, !animating);
 			if (!animating)
 			{
 				var complete = animationComplete;
@@ -274,9 +275,9 @@ public class RealmCameraController : MonoBehaviour
 		}
 	}
 
-	private void SetCenter(Vector2 position)
+	private void SetCenter(Vector2 position, bool stopped = false)
 	{
-		bool moved = !positioned || (position - centerPosition).sqrMagnitude > 0f;
+		bool moved = stopped || !positioned || (position - centerPosition).sqrMagnitude > 0f;
 		centerPosition = position;
 		positioned = true;
 

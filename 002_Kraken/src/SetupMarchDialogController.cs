@@ -1299,7 +1299,8 @@ public class SetupMarchDialogController : DragonDioramaDialogController, ITableV
     }
 
     protected override bool CanSelectDragon(UserHero userHero) {
-        return selectedHeros.Count < Singleton<AttributeStore>.Instance.GetValueForAttributeKey(AttributeKey.MARCH_HERO_SLOTS_ADDITION);
+        // Reinforcements and rally members carry no dragons (their dragon tab is hidden), so auto-fill picks none.
+        return marchType != MarchType.USER_RALLY_JOIN && marchType != MarchType.USER_DEFENSIVE && selectedHeros.Count < Singleton<AttributeStore>.Instance.GetValueForAttributeKey(AttributeKey.MARCH_HERO_SLOTS_ADDITION);
     }
 
     public override void OnItemSelected(int index) {

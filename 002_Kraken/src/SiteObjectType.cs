@@ -7,5 +7,5 @@ public enum SiteObjectType
 	PLAYER = 100,
 	WORLD_PVE = 101,
 	RESOURCE_NODE = 102,
-	RALLY_POINT = 103
+	RALLY_POINT = (int)SiteType.RALLY_POINT
 }

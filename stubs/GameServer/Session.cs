@@ -156,39 +156,39 @@ public partial class Game
     }
 
     /// <summary>
-    /// The world state of the asked segments: the data file's sites and activities that lie in them, each segment named,
-    /// and the marches (Realm.cs).
+    /// The world state of the asked segments: the realm's sites and activities that lie in them and the marches headed
+    /// there (Realm.cs), each segment named, and the player's own marches.
     /// </summary>
     JsonObject PollWorldState(Call call)
     {
         var world = call.state["world"];
-        var worldState = call.state["worldState"] as JsonObject;
         var asked = (call.query["segment_ids"] is JsonArray list ? list.Select(n => n?.ToString()) : (call.Text("segment_ids") ?? "").Split(',', ' ', '[', ']'))
             .Where(id => !string.IsNullOrEmpty(id)).ToHashSet();
         var sites = new JsonObject();
         var activities = new JsonObject();
+        var marches = new JsonObject();
         var segments = new JsonObject();
         foreach (var id in asked)
         {
             segments[id] = new JsonObject();
         }
-        foreach (var (all, found) in new[] { ("sites", sites), ("activities", activities) })
+        foreach (var (all, found) in new[] { ("sites", sites), ("activities", activities), ("marches", marches) })
         {
-            if (world == null || worldState?[all] is not JsonObject objects)
+            if (world == null)
             {
                 continue;
             }
             int size = world["segmentSize"].GetValue<int>(), columns = world["width"].GetValue<int>() / size;
-            foreach (var item in objects)
+            foreach (var item in World(all))
             {
-                var segment = (item.Value["y"].GetValue<int>() / size) * columns + item.Value["x"].GetValue<int>() / size;
+                var segment = (Int(item.Value["y"] ?? item.Value["destinationY"]) / size) * columns + Int(item.Value["x"] ?? item.Value["destinationX"]) / size;
                 if (asked.Contains(segment.ToString()))
                 {
                     found[item.Key] = item.Value.DeepClone();
                 }
             }
         }
-        var answer = WorldAnswer(call, Marches(call.state));
+        var answer = WorldAnswer(call, marches);
         answer["world_state"]["sites"] = sites;
         answer["world_state"]["activities"] = activities;
         answer["world_state"]["segments"] = segments;
@@ -208,15 +208,22 @@ public partial class Game
             {
                 throw new GameError(404, $"No user {username}");
             }
-            var state = states[user["userId"].ToString()];
-            var notices = state["notices"] as JsonArray;
-            var id = Math.Max(nextNoticeId, (notices?.Select(n => n?["id"]?.GetValue<int>() ?? 0).DefaultIfEmpty(0).Max() ?? 0) + 1);
-            nextNoticeId = id + 1;
-            var notice = new JsonObject { ["id"] = id, ["type"] = type, ["timestamp"] = Now(), ["data"] = new JsonObject { ["message"] = text } };
-            Append(state, "notices", notice);
-            var pushed = Push($"notices/{user["userId"]}", new JsonObject { ["notices"] = new JsonArray(notice.DeepClone()) });
+            var notice = new JsonObject { ["id"] = 0, ["type"] = type, ["timestamp"] = 0, ["data"] = new JsonObject { ["message"] = text } };
+            var pushed = AddNotice(states[user["userId"].ToString()], user["userId"].ToString(), notice);
             return new JsonObject { ["notice"] = notice.DeepClone(), ["pushed"] = pushed };
         }
+    }
+
+    /// <summary>A notice (its id and time given here) kept in the player's state and pushed to the player's notice channel: how many sockets got it.</summary>
+    int AddNotice(JsonObject state, string userId, JsonObject notice)
+    {
+        var notices = state["notices"] as JsonArray;
+        var id = Math.Max(nextNoticeId, (notices?.Select(n => n?["id"]?.GetValue<int>() ?? 0).DefaultIfEmpty(0).Max() ?? 0) + 1);
+        nextNoticeId = id + 1;
+        notice["id"] = id;
+        notice["timestamp"] = Now();
+        Append(state, "notices", notice);
+        return Push($"notices/{userId}", new JsonObject { ["notices"] = new JsonArray(notice.DeepClone()) });
     }
 
     /// <summary>Closes every subscription socket and refuses new ones (open = false), or takes them again.</summary>

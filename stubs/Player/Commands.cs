@@ -4,7 +4,7 @@
 //   tap NAME | tap [X Y]      touches the world object NAME (a collider) where a camera shows it, or the screen at pixel
 //                             X, Y (default: its centre): pointer down for a frame, then up, as a finger's tap
 //   back                      the device's back key (Android's back button, Escape): down for a frame, then up
-//   type NAME TEXT            types TEXT into the active input field whose path ends with NAME
+//   type NAME TEXT            types TEXT into the active input field whose path ends with NAME (a slider: moves it to TEXT)
 //   call TYPE.METHOD [ARG..]  calls a public method of an active component, as an editor-wired button would
 //   frames N | wait SECONDS   runs frames (each takes one frame time of real time)
 //   until TEXT [SECONDS]      runs frames until TEXT is on screen (default 30 s); prints "timeout" otherwise
@@ -259,8 +259,16 @@ public class Commands
                 Console.WriteLine("typed into " + path);
                 return;
             }
+            // A slider takes the value as a drag to it would.
+            var slider = gameObject.GetComponents<Slider>().FirstOrDefault();
+            if (slider != null)
+            {
+                slider.value = float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+                Console.WriteLine("slid " + path + " to " + slider.value);
+                return;
+            }
         }
-        throw new InvalidOperationException("no active input field named " + name);
+        throw new InvalidOperationException("no active input field or slider named " + name);
     }
 
     static System.Type TypeNamed(string name)

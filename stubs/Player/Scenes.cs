@@ -324,6 +324,36 @@ public static class Scenes
                 dialog.heroSlots = new[] { Object.Instantiate(BlankAssets.Create<UIDragonItemController>("heroSlot"), dialog.transform, false) };
             }
             dialog.attackButton.onClick.AddListener(dialog.OnAttackPressed);
+            dialog.gatherButton.onClick.AddListener(dialog.OnGatherPressed);
+            dialog.defendButton.onClick.AddListener(dialog.OnDefendPressed);
+            dialog.rallyJoinButton.onClick.AddListener(dialog.OnRallyJoinPressed);
+            dialog.autoFillToggle.onValueChanged.AddListener(dialog.OnAutoToggle);
+        });
+        // The realm's marches: a reward node's actions, the resources sent, the rally time picked, the rallies listed
+        // (a row opens its rally) and the rally's own buttons.
+        BlankAssets.RegisterPrefab<RewardNodePreviewDialogController>(dialog =>
+        {
+            dialog.attackButton.onClick.AddListener(dialog.OnAttackButtonClicked);
+            dialog.scoutButton.onClick.AddListener(dialog.OnScoutButtonClicked);
+            dialog.gatherButton.onClick.AddListener(dialog.OnGatherButtonClicked);
+            dialog.recallButton.onClick.AddListener(dialog.OnRecallButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<SendResourcesDialogController>(dialog => dialog.sendButton.onClick.AddListener(dialog.OnSendButtonClicked));
+        BlankAssets.RegisterPrefab<RallyTimeModalController>(modal =>
+        {
+            if (!(modal.rallyTimeItemPool.poolableObject is RallyTimeItemController))
+            {
+                modal.rallyTimeItemPool.poolableObject = BlankAssets.Create<RallyTimeItemController>("rallyTimeItem");
+            }
+            Button(modal.transform, "continueButton", "Continue").onClick.AddListener(modal.OnContinueButtonClicked);
+        });
+        BlankAssets.RegisterPrefab<RallyTimeItemController>(item => Tap(item.gameObject).AddListener(item.OnCheckMarkContainerClicked));
+        BlankAssets.RegisterPrefab<TroopActivityDialogRallyItemController>(cell => Tap(cell.gameObject).AddListener(cell.OnViewButtonClicked));
+        BlankAssets.RegisterPrefab<TroopActivityRallyInfoDialogController>(dialog =>
+        {
+            dialog.joinButton.onClick.AddListener(dialog.OnJoinClicked);
+            dialog.cancelButton.onClick.AddListener(dialog.OnCancelClicked);
+            dialog.speedupButton.onClick.AddListener(dialog.OnSpeedupClicked);
         });
         BlankAssets.RegisterPrefab<CityDefenceDialogController>(dialog => Button(dialog.transform, "confirmButton", "Confirm").onClick.AddListener(dialog.OnConfirmButtonClicked));
         BlankAssets.RegisterPrefab<SlidingNotificationRecoveryResourcesButtonController>(button => Button(button.transform, "button", "Resource Chest").onClick.AddListener(button.OnClick));
@@ -626,6 +656,8 @@ public static class Scenes
         var competitions = eventHud.gameObject.AddComponent<EventQuestCompetitionDriverFactory>();
         competitions.beginningWarningTime = competitions.endingWarningTime = 3600; // a warning an hour ahead
         eventHud.transform.SetParent(screen.transform, false);
+        // The bottom HUD's troop activity button opens the rallies.
+        Tap(screen.bottomHud.troopActivityButton.gameObject).AddListener(screen.bottomHud.troopActivityButton.OnClick);
         // The chat bar sits on the bottom HUD.
         Spawn<ChatBarController>("ChatBar").transform.SetParent(screen.bottomHud.transform, false);
         // A tap on the conversation overlay goes to the next line.
@@ -649,8 +681,9 @@ public static class Scenes
         };
         // The menu is saved hidden: the screen shows it for a tapped place.
         menu.gameObject.SetActive(false);
-        // The realm discovery's icon for a pin (placeholder art).
-        screen.realmDiscovery.otherIcons = new[] { BlankAssets.Create<Sprite>("pinIcon") };
+        // The realm discovery's icons (placeholder art): the pins' kinds and a march (the fifth); a combat and a gathering.
+        screen.realmDiscovery.otherIcons = Enumerable.Range(0, 5).Select(i => BlankAssets.Create<Sprite>("otherIcon" + i)).ToArray();
+        screen.realmDiscovery.activityIcons = new[] { BlankAssets.Create<Sprite>("combatIcon"), BlankAssets.Create<Sprite>("gatheringIcon") };
         // The realm's pin bar (the centre's coordinate, the pins and the coordinate search) is a part of the screen.
         Spawn<PinBarController>("PinBar").transform.SetParent(screen.transform, false);
         Spawn<BackgroundAudioStateController>("BackgroundAudioState");

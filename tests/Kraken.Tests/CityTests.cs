@@ -158,8 +158,6 @@ public class CityTests
             "until \"Ghoul Camp\" 5",
             "press attackButton",
             "until \"20/200\" 5",
-            // The march dialog also asks for the allies' bonus, which this server does not give.
-            "press continueButton",
             "press SetupMarchDialogController/attackButton",
             "wait 1",
             // The only dragon leads that march: a second one is refused on the client.
@@ -175,7 +173,6 @@ public class CityTests
             "until \"Troll Den\" 5",
             "press attackButton",
             "until \"/200\" 5",
-            "press continueButton",
             "press SetupMarchDialogController/attackButton",
             "wait 6",
             "show LandStore.Instance.userLandStates",

@@ -211,8 +211,9 @@ namespace JALMELIO.UI
             }
 
             dialog.transform.SetAsLastSibling();
-            dialog.gameObject.SetActive(true);
+            // Set up before it is enabled: a dialog's OnEnable may take what Setup gave it.
             dialog.Setup(args);
+            dialog.gameObject.SetActive(true);
             dialog.OnPush();
             dialog.OnShow();
             AbstractDialogController presented = dialog;
