@@ -51,13 +51,14 @@ public class RealmTests
         commands.AddRange(new[] { "press scoutButton", "wait 1" });
         commands.AddRange(Find(26, 49, "giftingButton"));
         commands.AddRange(new[] { "press giftingButton", "until \"carryCapText\" 5", "type SendResourcesDialogResourceCell/sliderMenu/slider 300", "press sendButton", "wait 1" });
-        // A fourth march, to reinforce Leif, is turned away; then the gathering is called back and the dragon leads an attack.
+        // A fourth march, to reinforce Leif, is turned away; the gathering is called back, and once every march is home the
+        // dragon leads an attack.
         commands.AddRange(Find(26, 49, "defendButton"));
         commands.AddRange(new[] { "press defendButton", "until \"No March Slots\" 5", "press continueButton", "back", "wait 1" });
         commands.AddRange(Find(22, 45, "recallButton"));
-        commands.AddRange(new[] { "press recallButton", "wait 9" });
+        commands.AddRange(new[] { "press recallButton", "until \"troopActivityButton/badge/countText: \"0\"\" 30" });
         commands.AddRange(Find(25, 46, "PvePreviewDialogController/title"));
-        commands.AddRange(new[] { "press attackButton", "until \"25/200\" 5", "press SetupMarchDialogController/attackButton", "wait 10",
+        commands.AddRange(new[] { "press attackButton", "until \"25/200\" 5", "press SetupMarchDialogController/attackButton", "until \"Battle Complete\" 20", "wait 1",
             "show CombatStore.Instance.combatResults", "show CombatStore.Instance.scoutResults", "show CombatStore.Instance.gatheringResults", "show TroopStore.Instance.cityTroops", "quit" });
         var output = session.PlayAs(Aldric, commands.ToArray());
         Assert.Contains("seen: No March Slots", output);
