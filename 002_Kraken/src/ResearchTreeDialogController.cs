@@ -27,6 +27,7 @@ public class ResearchTreeDialogController : KrakenDialogController
 
     private RequirementCategory category;
     private Requirement selected;
+    private bool openSpeedup;
     private readonly List<Requirement> requirements = new List<Requirement>();
     private readonly Dictionary<int, ResearchIconWidget> nodes = new Dictionary<int, ResearchIconWidget>();
 
@@ -34,7 +35,7 @@ public class ResearchTreeDialogController : KrakenDialogController
     {
         category = args.Length > 0 ? args[0] as RequirementCategory : null;
         selected = null;
-        bool openSpeedup = false;
+        openSpeedup = false;
 
         if (args.Length > 1 && args[1] is Requirement)
         {
@@ -54,18 +55,18 @@ public class ResearchTreeDialogController : KrakenDialogController
         {
             categoryNameText.text = category != null ? category.name : string.Empty;
         }
+    }
+
+    /// <summary>The tree is built once the dialog is shown, its nodes awake under it.</summary>
+    public override void OnShow()
+    {
+        base.OnShow();
         BuildTree();
         Select(selected);
-
         if (openSpeedup)
         {
             OnSpeedupButtonClicked();
         }
-    }
-
-    public override void OnShow()
-    {
-        base.OnShow();
         Singleton<RequirementStore>.Instance.userRequirements.Observe(OnResearchUpdate);
         Singleton<RequirementStore>.Instance.researches.Observe(OnResearchUpdate);
     }

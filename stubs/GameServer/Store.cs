@@ -160,7 +160,7 @@ public partial class Game
     /// <summary>A shield item cast on the player's city: the shield lasts the item's value longer (from now when none is up).</summary>
     JsonObject ApplyShield(Call call)
     {
-        var site = CitySite(call);
+        var site = CitySite(call.user["userId"]);
         if (Int(site["x"]) != call.Int("target_x") || Int(site["y"]) != call.Int("target_y"))
         {
             throw new GameError(400, "A shield is cast on your own city.");
@@ -186,8 +186,8 @@ public partial class Game
     JsonObject Teleport(Call call)
     {
         int x = call.Int("target_x"), y = call.Int("target_y");
-        var site = CitySite(call);
-        if (Slice(Slice(call.state, "worldState"), "sites").Any(s => Int(s.Value["x"]) == x && Int(s.Value["y"]) == y))
+        var site = CitySite(call.user["userId"]);
+        if (World("sites").Any(s => Int(s.Value["x"]) == x && Int(s.Value["y"]) == y))
         {
             throw new GameError(400, "The place is taken.");
         }
