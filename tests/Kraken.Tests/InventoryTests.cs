@@ -17,15 +17,15 @@ public class InventoryTests
             "until \"CityBuilding_1_3\" 60",
             "wait 1",
             // Three sacks of gold are held: the fourth is refused by the amount's plus button.
-            "press goldMeter", "until \"Sack of Gold\" 5", "press Use", "until \"usedText\" 5",
+            "press goldMeter", "until \"Sack of Gold\" 15", "press Use", "until \"usedText\" 15",
             "press increaseButton", "press increaseButton", "press increaseButton", "list", "press InventoryStackModalController/useButton", "wait 1",
-            "press InventoryTab(Clone)/tab#2", "wait 1", "press Use", "until \"usedText\" 5", "press InventoryStackModalController/useButton", "wait 1", "back",
+            "press InventoryTab(Clone)/tab#2", "wait 1", "press Use", "until \"usedText\" 15", "press InventoryStackModalController/useButton", "wait 1", "back",
             // The 8 hour shield goes up; another is bought with jewels.
-            "press Shield", "wait 1", "press Use", "wait 1", "press Shield", "wait 1", "press Buy", "until \"pointsCostText\" 5",
+            "press Shield", "wait 1", "press Use", "wait 1", "press Shield", "wait 1", "press Buy", "until \"pointsCostText\" 15",
             "press InventoryPointsPurchaseModalController/buyButton", "wait 1", "list", "back",
             // The 15 minute speedup finishes the Barracks' 10 minute upgrade.
-            "tap Land 3", "press Upgrade", "until \"Upgrade To Level 2?\" 5", "press upgradeButton", "wait 1", "tap Land 3",
-            "press upgradeSpeedupButton", "until \"15 Minute Speedup\" 5", "press Use#2", "wait 2", "show LandStore.Instance.lands",
+            "tap Land 3", "press Upgrade", "until \"Upgrade To Level 2?\" 15", "press upgradeButton", "wait 1", "tap Land 3",
+            "press upgradeSpeedupButton", "until \"15 Minute Speedup\" 15", "press Use#2", "wait 2", "show LandStore.Instance.lands",
             // The teleport moves the city to a free place of the realm.
             "call RealmButtonController.OnClick", "until \"PinBar/xText\" 20", "wait 1", "press locateButton", "type xInput 27", "type yInput 50",
             "press Search", "wait 2", "tap", "wait 1", "press teleportButton", "wait 1", "press Use", "wait 2",

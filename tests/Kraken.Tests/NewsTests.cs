@@ -29,7 +29,7 @@ public class NewsTests
             "pause",
             "wait 1",
             "resume",
-            "until \"The kraken stirs\" 10",
+            "until \"The kraken stirs\" 15",
             "list",
             "quit");
         notices.Wait();

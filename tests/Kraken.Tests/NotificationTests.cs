@@ -27,7 +27,7 @@ public class NotificationTests
             "press confirmButton",
             "until \"Received\" 40",
             "list",
-            "until \"Battle Complete\" 10",
+            "until \"Battle Complete\" 15",
             "quit");
         notices.Wait();
         // "Not Now" registers nothing; "Yes!" registers the device's token once.

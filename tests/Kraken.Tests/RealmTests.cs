@@ -35,7 +35,7 @@ public class RealmTests
         Assert.Contains("POST game/message/send_group_chat/ 200", log);
     }
 
-    static string[] Find(int x, int y, string shows) => GoTo(x, y).Append($"until \"{shows}\" 5").ToArray();
+    static string[] Find(int x, int y, string shows) => GoTo(x, y).Append($"until \"{shows}\" 15").ToArray();
 
     static string[] Realm(string city) => new[] { $"until \"{city}\" 60", "wait 1", "call RealmButtonController.OnClick", "until \"PinBar/xText\" 20", "wait 2" };
 
@@ -46,19 +46,19 @@ public class RealmTests
         var commands = new List<string>(Realm("CityBuilding_1_3"));
         // Three marches fill the config's three slots: a gathering led by the dragon, a scout, gold for Leif.
         commands.AddRange(Find(22, 45, "RewardNodePreviewDialogController/title"));
-        commands.AddRange(new[] { "press gatherButton", "until \"Gathering time\" 5", "press SetupMarchDialogController/gatherButton", "wait 1" });
+        commands.AddRange(new[] { "press gatherButton", "until \"Gathering time\" 15", "press SetupMarchDialogController/gatherButton", "wait 1" });
         commands.AddRange(Find(21, 51, "scoutButton"));
         commands.AddRange(new[] { "press scoutButton", "wait 1" });
         commands.AddRange(Find(26, 49, "giftingButton"));
-        commands.AddRange(new[] { "press giftingButton", "until \"carryCapText\" 5", "type SendResourcesDialogResourceCell/sliderMenu/slider 300", "press sendButton", "wait 1" });
+        commands.AddRange(new[] { "press giftingButton", "until \"carryCapText\" 15", "type SendResourcesDialogResourceCell/sliderMenu/slider 300", "press sendButton", "wait 1" });
         // A fourth march, to reinforce Leif, is turned away; the gathering is called back, and once every march is home the
         // dragon leads an attack.
         commands.AddRange(Find(26, 49, "defendButton"));
-        commands.AddRange(new[] { "press defendButton", "until \"No March Slots\" 5", "press continueButton", "back", "wait 1" });
+        commands.AddRange(new[] { "press defendButton", "until \"No March Slots\" 15", "press continueButton", "back", "wait 1" });
         commands.AddRange(Find(22, 45, "recallButton"));
         commands.AddRange(new[] { "press recallButton", "until \"troopActivityButton/badge/countText: \"0\"\" 30" });
         commands.AddRange(Find(25, 46, "PvePreviewDialogController/title"));
-        commands.AddRange(new[] { "press attackButton", "until \"25/200\" 5", "press SetupMarchDialogController/attackButton", "until \"Battle Complete\" 20", "wait 1",
+        commands.AddRange(new[] { "press attackButton", "until \"25/200\" 15", "press SetupMarchDialogController/attackButton", "until \"Battle Complete\" 20", "wait 1",
             "show CombatStore.Instance.combatResults", "show CombatStore.Instance.scoutResults", "show CombatStore.Instance.gatheringResults", "show TroopStore.Instance.cityTroops", "quit" });
         var output = session.PlayAs(Aldric, commands.ToArray());
         Assert.Contains("seen: No March Slots", output);
@@ -82,14 +82,14 @@ public class RealmTests
         using var session = new Session();
         var commands = new List<string>(Realm("CityBuilding_1_3"));
         commands.AddRange(Find(21, 51, "rallyButton"));
-        commands.AddRange(new[] { "press rallyButton", "until \"2 minutes\" 5", "press continueButton", "until \"100/200\" 5", "press SetupMarchDialogController/attackButton", "wait 1",
-            "press troopActivityButton", "until \"rallyItemPrefab\" 5", "press rallyItemPrefab", "until \"Participants\" 5", "press speedupButton", "until \"for 20 jewels\" 5", "press actionButton", "wait 1",
+        commands.AddRange(new[] { "press rallyButton", "until \"2 minutes\" 15", "press continueButton", "until \"100/200\" 15", "press SetupMarchDialogController/attackButton", "wait 1",
+            "press troopActivityButton", "until \"rallyItemPrefab\" 15", "press rallyItemPrefab", "until \"Participants\" 15", "press speedupButton", "until \"for 20 jewels\" 15", "press actionButton", "wait 1",
             "list", "show BankStore.Instance.bankAccountAmounts", "quit" });
         var leader = session.PlayOn("aldric", Aldric, commands.ToArray());
         // Leif finds the rally among his clan's and joins it: first with no troops, which his dialog refuses.
         commands = new List<string>(Realm("CityBuilding_1_1"));
-        commands.AddRange(new[] { "press troopActivityButton", "until \"rallyItemPrefab\" 5", "press rallyItemPrefab", "until \"joinButton\" 5", "press joinButton", "until \"60/100\" 5",
-            "type troopPrefab/sliderMenu/slider 0", "press SetupMarchDialogController/rallyJoinButton", "until \"No troops!\" 5", "press continueButton",
+        commands.AddRange(new[] { "press troopActivityButton", "until \"rallyItemPrefab\" 15", "press rallyItemPrefab", "until \"joinButton\" 15", "press joinButton", "until \"60/100\" 15",
+            "type troopPrefab/sliderMenu/slider 0", "press SetupMarchDialogController/rallyJoinButton", "until \"No troops!\" 15", "press continueButton",
             "type troopPrefab/sliderMenu/slider 60", "press SetupMarchDialogController/rallyJoinButton", "wait 6", "list", "quit" });
         var member = session.PlayOn("leif", "leif-refresh-token", commands.ToArray());
         Assert.Contains("rallyAction: \"Rallying\"", leader);

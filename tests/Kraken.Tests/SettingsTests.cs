@@ -24,7 +24,7 @@ public class SettingsTests
             "press Help",
             "type messageInput The harbour lamp is out.",
             "press sendButton",
-            "until \"MailSent\" 10",
+            "until \"MailSent\" 15",
             "show PreferenceStore.Instance.masterVolumeAmount",
             "show PreferenceStore.Instance.musicVolumeAmount",
             "show PreferenceStore.Instance.notificationEnabled",

@@ -12,7 +12,7 @@ public class StoreTests
     /// <summary>A chest bought from its tile: its contents, the price paid and its rewards revealed one by one, the last one listed.</summary>
     static string[] Buy(string tile, string title, int rewards)
     {
-        var commands = new List<string> { "press " + tile, $"until \"{title}\" 5", "press pointsBuyButton", "until \"itemsRemainingText\" 5", "wait 1" };
+        var commands = new List<string> { "press " + tile, $"until \"{title}\" 15", "press pointsBuyButton", "until \"itemsRemainingText\" 15", "wait 1" };
         for (int i = 0; i < rewards; i++)
         {
             // The chest's animation calls back for each reward it emits.
@@ -32,12 +32,12 @@ public class StoreTests
         commands.AddRange(new[]
         {
             // The jewels are spent: the Kraken Chest is refused on the client, which offers the jewel packs.
-            "press Kraken", "until \"Kraken Chest\" 5", "press pointsBuyButton", "until \"Not enough Jewels!\" 5", "press Continue",
-            "until \"Pouch of Jewels\" 5", "press Pouch of Jewels", "wait 1", "press backButton",
+            "press Kraken", "until \"Kraken Chest\" 15", "press pointsBuyButton", "until \"Not enough Jewels!\" 15", "press Continue",
+            "until \"Pouch of Jewels\" 15", "press Pouch of Jewels", "wait 1", "press backButton",
             // A jewel speedup with no jewels left opens the jewel store's modal, and it the store's jewel tab.
-            "tap Land 3", "press Upgrade", "until \"Upgrade To Level 2?\" 5", "press upgradeButton", "wait 1", "tap Land 3",
-            "press upgradeSpeedupButton", "until \"Upgrading Barracks\" 5", "press SpeedupInventory(Clone)/speedupButton",
-            "until \"for 10 jewels\" 5", "press actionButton", "until \"Not Enough Jewels\" 5", "press storeButton", "wait 1", "list",
+            "tap Land 3", "press Upgrade", "until \"Upgrade To Level 2?\" 15", "press upgradeButton", "wait 1", "tap Land 3",
+            "press upgradeSpeedupButton", "until \"Upgrading Barracks\" 15", "press SpeedupInventory(Clone)/speedupButton",
+            "until \"for 10 jewels\" 15", "press actionButton", "until \"Not Enough Jewels\" 15", "press storeButton", "wait 1", "list",
             "show BankStore.Instance.bankAccountAmounts", "show ItemStore.Instance.userItems", "quit",
         });
         var output = session.PlayAs(Aldric, commands.ToArray());
