@@ -15,8 +15,9 @@ public class CombatAudioController : AudioEmitter
     private bool resultPlayed;
 
     /// <summary>
-    /// Follows the combat: starts the loop once it runs, and ends it with the result when it is
-    /// completed. The result is played once per combat.
+    /// Follows the combat: starts the loop once its activity has started, and ends it with the
+    /// result once the fight is over (the combat completed and its activity ended, as its view plays
+    /// the end). The result is played once per combat.
     /// </summary>
     public void OnCombatUpdate(Combat combat)
     {
@@ -30,7 +31,8 @@ public class CombatAudioController : AudioEmitter
             combatInstanceId = combat.combatInstanceId;
         }
 
-        if (combat.completed)
+        Activity activity = GetComponent<ActivityController>().activity;
+        if (combat.completed && (activity == null || activity.IsEnded))
         {
             if (loopPlaying)
             {
@@ -44,7 +46,7 @@ public class CombatAudioController : AudioEmitter
                 PlayEvent(playerWon ? victoryEventName : defeatEventName);
             }
         }
-        else if (!loopPlaying)
+        else if (!loopPlaying && activity != null && activity.IsStarted)
         {
             loopPlaying = true;
             PlayEvent(battleLoopEventName);

@@ -151,8 +151,8 @@ public class RealmCharacterController : PoolableObject, IRealmTarget {
 	}
 
 	/// <summary>
-	/// Enters the state: the state machine gets the state's event (its actions play the animation),
-	/// and the state's animation is played here too, so a machine without states still shows it.
+	/// Enters the state: the state machine gets the state's event (its actions play the animation);
+	/// a machine that did not enter it (one without the state) leaves the animation to be played here.
 	/// </summary>
 	protected void GoTo(string stateName) {
 		if (currentState == stateName) {
@@ -162,7 +162,9 @@ public class RealmCharacterController : PoolableObject, IRealmTarget {
 		if (fsm != null) {
 			fsm.SendEvent(EVENT_PREFIX + stateName);
 		}
-		PlayStateAnimation(stateName);
+		if (fsm == null || fsm.ActiveStateName != stateName) {
+			PlayStateAnimation(stateName);
+		}
 	}
 
 	private void PlayStateAnimation(string stateName) {
@@ -439,8 +441,8 @@ public class RealmCharacterController : PoolableObject, IRealmTarget {
 		Vector2 position = transform.localPosition;
 		if ((targetPosition - position).magnitude <= ATTACK_RANGE) {
 			moveDestination = null;
-			GoTo(COMBAT_STATE_ATTACKING);
 			currentTarget.SetAttackedBy(this);
+			Attack();
 			return true;
 		}
 		if (!moveDestination.HasValue || (moveDestination.Value - targetPosition).sqrMagnitude > ATTACK_RANGE * ATTACK_RANGE) {

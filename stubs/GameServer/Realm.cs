@@ -47,6 +47,8 @@ public partial class Game
         routes["game/world/get_user_activity"] = call =>
         {
             var key = Key(call.Int("activity_type"), call.Int("activity_id"));
+            // The activity as it is now (gone once it ended).
+            AdvanceWorld();
             return WorldAnswer(call, activities: new[] { KeyValuePair.Create(key, World("activities").FirstOrDefault(a => a.Key == key).Value) });
         };
         routes["game/world/get_small_pve"] = call =>
@@ -213,9 +215,9 @@ public partial class Game
             ["destinationSiteObjectType"] = target["objectType"].DeepClone(), ["destinationSiteObjectId"] = target["objectId"].DeepClone(),
             ["timestamp"] = now,
         };
-        if (rally > 0)
+        if (type == OFFENSIVE)
         {
-            OpenRally(call, march, target, int.Parse(activity), now, start);
+            OpenCombat(call, march, target, int.Parse(activity), now, start, rally > 0);
         }
         foreach (var joined in rallied == null ? new JsonObject[0] : World("activities").Select(a => a.Value.AsObject()).Where(a => a["objectId"].ToString() == activity))
         {
@@ -233,14 +235,14 @@ public partial class Game
     }
 
     /// <summary>
-    /// A rally: the combat at the target (scheduled now, fought when the leader arrives, its end unknown till then) and
-    /// the rally the clan joins at the leader's city until the leader sets out, both of the leader's clan and with room
-    /// for the config's troops.
+    /// An attack's combat at the target (scheduled now, fought when the march arrives, its end unknown till then); a
+    /// rally's also the rally the clan joins at the leader's city until the leader sets out, both of the leader's clan
+    /// and with room for the config's troops.
     /// </summary>
-    void OpenRally(Call call, JsonObject march, JsonObject target, int id, int now, int start)
+    void OpenCombat(Call call, JsonObject march, JsonObject target, int id, int now, int start, bool rally)
     {
         var city = CitySite(call.user["userId"]);
-        foreach (var (type, site, begin) in new[] { (COMBAT, target, Int(march["arrivalTime"])), (RALLY, city, start) })
+        foreach (var (type, site, begin) in new[] { (COMBAT, target, Int(march["arrivalTime"])), (RALLY, city, start) }.Take(rally ? 2 : 1))
         {
             WorldOf(call.state, "activities")[Key(type, id)] = new JsonObject
             {
@@ -252,14 +254,14 @@ public partial class Game
                 ["initiatorMarchObjectType"] = OFFENSIVE, ["initiatorMarchObjectId"] = march["objectId"].DeepClone(),
                 ["targetId"] = target["ownerUserId"]?.DeepClone(), ["targetGroupId"] = target["ownerGroupId"]?.DeepClone(),
                 ["scheduledTime"] = now, ["startTime"] = begin, ["endTime"] = type == RALLY ? begin : null, ["size"] = 0,
-                ["capacity"] = config["realm"]?["rallyCapacity"]?.DeepClone() ?? 0, ["timestamp"] = now,
+                ["capacity"] = rally ? config["realm"]?["rallyCapacity"]?.DeepClone() ?? 0 : null, ["timestamp"] = now,
             };
         }
         // The combat is known (not yet fought) until the leader arrives.
         Slice(Slice(call.state, "reports"), "combats")[id.ToString()] = new JsonObject
         {
             ["combatInstanceId"] = id, ["attackerType"] = PLAYER_SITE, ["attackerId"] = march["ownerUserId"].DeepClone(), ["attackerName"] = march["ownerUsername"]?.DeepClone(),
-            ["defenderType"] = target["objectType"].DeepClone(), ["defenderName"] = target["name"]?.DeepClone(), ["rally"] = true, ["completed"] = false,
+            ["defenderType"] = target["objectType"].DeepClone(), ["defenderName"] = target["name"]?.DeepClone(), ["rally"] = rally, ["completed"] = false,
         };
     }
 
@@ -338,8 +340,8 @@ public partial class Game
         return answer;
     }
 
-    /// <summary>The march heads back from where it is to its owner's city.</summary>
-    void TurnHome(JsonObject march, long now)
+    /// <summary>The march heads back from where it is to its owner's city (setting out after the delay).</summary>
+    void TurnHome(JsonObject march, long now, int delay = 0)
     {
         var city = CitySite(march["ownerUserId"]);
         march["sourceX"] = march["destinationX"].DeepClone();
@@ -355,8 +357,8 @@ public partial class Game
             march.Remove(field);
         }
         march["speed"] = Speed;
-        var arrival = (int)now + MarchSeconds(march["sourceX"], march["sourceY"], city["x"], city["y"]);
-        foreach (var (field, time) in new[] { ("departureTime", now), ("sourceTime", now), ("timestamp", now), ("destinationTime", arrival), ("arrivalTime", arrival) })
+        var arrival = (int)now + delay + MarchSeconds(march["sourceX"], march["sourceY"], city["x"], city["y"]);
+        foreach (var (field, time) in new[] { ("departureTime", now), ("sourceTime", now + delay), ("timestamp", now), ("destinationTime", arrival), ("arrivalTime", arrival) })
         {
             march[field] = (int)time;
         }
@@ -382,13 +384,19 @@ public partial class Game
         }
     }
 
-    /// <summary>Brings every player's marches up to now.</summary>
+    int CombatSeconds => Int(config["realm"]?["combatSeconds"]);
+
+    /// <summary>Brings every player's marches and combats up to now.</summary>
     void AdvanceWorld()
     {
         var now = Now();
         foreach (var user in users.Select(u => u.AsObject()).Where(u => states.ContainsKey(Id(u))))
         {
             var state = states[Id(user)];
+            foreach (var (key, combat) in WorldOf(state, "activities").Where(a => Int(a.Value["objectType"]) == COMBAT && a.Value["endTime"] != null && Int(a.Value["endTime"]) <= now).ToList())
+            {
+                EndActivity(state, key);
+            }
             foreach (var (key, node) in Marches(state).ToList())
             {
                 var march = node.AsObject();
@@ -427,7 +435,7 @@ public partial class Game
                 else if (type != DEFENSIVE && type != RALLY_JOIN && type != GATHERING)
                 {
                     Arrive(user, state, march, type, now);
-                    TurnHome(march, now);
+                    TurnHome(march, now, type == OFFENSIVE ? 2 * CombatSeconds : 0);
                 }
             }
         }
@@ -527,6 +535,7 @@ public partial class Game
                 ["ownerType"] = PLAYER_SITE, ["ownerId"] = side["ownerUserId"].DeepClone(), ["ownerName"] = side["ownerUsername"]?.DeepClone(),
                 ["ownerGroupId"] = side["ownerGroupId"]?.DeepClone(), ["ownerGroupName"] = side["ownerGroupName"]?.DeepClone(), ["side"] = number, ["action"] = 0,
                 ["troops"] = troops, ["attackBase"] = (long)Attack(side), ["attackTotal"] = (long)Attack(side), ["engageTime"] = (int)now,
+                ["heroes"] = new JsonArray(Components(side, DRAGON).Select(c => (JsonNode)new JsonObject { ["heroType"] = c["componentId"].DeepClone(), ["heroRank"] = c["size"].DeepClone(), ["heroTier"] = 1, ["level"] = c["level"].DeepClone() }).ToArray()),
             };
         }
         var participants = new JsonArray(members.Prepend(march).Select(m => (JsonNode)Side(m, 1)).ToArray());
@@ -543,12 +552,13 @@ public partial class Game
         common["defenderType"] = target["objectType"].DeepClone();
         common["defenderId"] = target["ownerUserId"]?.DeepClone() ?? target["objectId"].DeepClone();
         common["defenderName"] = target["name"]?.DeepClone();
-        common["defenderGroupId"] = target["ownerGroupId"]?.DeepClone();
+        // A monster's camp names its level where a city names its clan.
+        common["defenderGroupId"] = (target["ownerGroupId"] ?? (pve != null ? target["level"] : null))?.DeepClone();
         common["siteType"] = target["objectType"].DeepClone();
         common["siteId"] = target["objectId"].DeepClone();
         common["rally"] = Int(march["level"]) == 2;
         common["startTime"] = (int)now;
-        common["endTime"] = (int)now;
+        common["endTime"] = (int)now + CombatSeconds;
         common["completed"] = true;
         common["attackerSuccess"] = won;
         common["result"] = won ? 1 : 0;
@@ -563,9 +573,11 @@ public partial class Game
         {
             side["components"] = new JsonArray(Components(side, DRAGON).Select(c => (JsonNode)c.DeepClone()).ToArray());
         }
-        foreach (var type in new[] { COMBAT, RALLY })
+        // The rally is over; the combat is fought for the config's time, and its march sets out home as long after it.
+        EndActivity(state, Key(RALLY, Int(common["combatInstanceId"])));
+        if (WorldOf(state, "activities")[Key(COMBAT, Int(common["combatInstanceId"]))] is JsonObject fought)
         {
-            EndActivity(state, Key(type, Int(common["combatInstanceId"])));
+            fought["endTime"] = common["endTime"].DeepClone();
         }
         if (Int(march["level"]) == 2)
         {

@@ -852,6 +852,53 @@ public static class Scenes
             }
             dragon.animator.runtimeAnimatorController = flying;
         });
+        RealmCharacterPrefabs();
+    }
+
+    /// <summary>
+    /// The realm's characters as their prefabs and bundles hold them: a state machine on the character's object with a
+    /// state of each of the controller's (its "TO_" events lead there) that plays the state's animation and tells the
+    /// controller, and has it look for a foe, close in and fight each frame; the bundles' animator controllers, whose
+    /// states follow the parameters.
+    /// </summary>
+    static void RealmCharacterPrefabs()
+    {
+        BlankAssets.RegisterAsset(name => new RuntimeAnimatorController { name = name }
+            .AddState("death", "", animator => !animator.GetBool("alive"))
+            .AddState("win", "", animator => animator.GetBool("win"))
+            .AddState("attack", "", animator => animator.GetBool("attacking"))
+            .AddState("walk", "moving", animator => animator.GetBool("moving"))
+            .AddState("idle", "", animator => true));
+        void Character(RealmCharacterController character)
+        {
+            if (character.fsm.gameObject == character.gameObject)
+            {
+                return;
+            }
+            Object.DestroyImmediate(character.fsm.gameObject);
+            character.fsm = character.gameObject.AddComponent<PlayMakerFSM>();
+            void Add(string state, params HutongGames.PlayMaker.FsmStateAction[] actions)
+            {
+                character.fsm.Fsm.AddState(state, actions.Append(new OnFsmStateChange()).ToArray());
+                character.fsm.Fsm.AddGlobalTransition(RealmCharacterController.EVENT_PREFIX + state, state);
+            }
+            foreach (var state in "MarchIdle MarchArrived MarchEntered SiteHovering".Split(' '))
+            {
+                Add(state, new PlayIdleAction());
+            }
+            foreach (var state in "MarchMoving MarchArriving MarchEntering MarchReturning CombatDeploying".Split(' '))
+            {
+                Add(state, new PlayMoveAction());
+            }
+            Add("CombatTargeting", new PlayIdleAction(), new OnCharacterTargeting { everyFrame = true });
+            Add("CombatRunning", new PlayMoveAction(), new OnCharacterRunning());
+            Add("CombatAttacking", new PlayAttackAction(), new OnCharacterAttacking());
+            Add("CombatCelebrating", new PlayWinAction());
+            Add("CombatDead", new PlayDeathAction());
+        }
+        BlankAssets.RegisterPrefab<RealmCharacterController>(Character);
+        BlankAssets.RegisterPrefab<RealmTroopController>(Character);
+        BlankAssets.RegisterPrefab<RealmDragonController>(Character);
     }
 
     /// <summary>The height a row's layout element gives it.</summary>
@@ -1113,6 +1160,9 @@ public static class Scenes
         layout.gameObject.tag = "SceneLoadingController";
         realm.cameraController.gameObject.SetActive(false);
         realm.gameObject.AddComponent<RealmInputController>().realmCamera = realm.cameraController;
+        // The combat and gathering pools copy the scene's activity prefabs.
+        realm.combatPool.poolableObject = realm.combatActivityPrefab;
+        realm.gatheringPool.poolableObject = realm.gatheringActivityPrefab;
     }
 }
 

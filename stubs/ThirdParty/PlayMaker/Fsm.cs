@@ -113,10 +113,12 @@ namespace HutongGames.PlayMaker
 			if (StartState != null) SwitchState(GetState(StartState));
 		}
 
-		/// <summary>Sends an event: the active state's transition for it, else a global one, is taken.</summary>
+		/// <summary>Sends an event: the active state's transition for it, else a global one, is taken. An FSM sent one
+		/// before its first frame (a pooled copy set up as it is taken) starts then.</summary>
 		public void Event(string eventName)
 		{
-			if (!Started || eventName == null) return;
+			if (eventName == null || !Started && ((object)Owner == null || !Owner.isActiveAndEnabled)) return;
+			Start();
 			string target;
 			if (ActiveState != null && ActiveState.transitions.TryGetValue(eventName, out target)
 				|| globalTransitions.TryGetValue(eventName, out target))

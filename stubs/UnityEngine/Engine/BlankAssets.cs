@@ -79,6 +79,14 @@ namespace UnityEngine
 			lock (s_ComponentByName) s_ComponentByName[name] = typeof(T);
 		}
 
+		static readonly Dictionary<Type, Func<string, Object>> s_Contents = new Dictionary<Type, Func<string, Object>>();
+
+		// What the asset files of a type hold where a placeholder would be blank (an animator controller's graph), by name.
+		public static void RegisterAsset<T>(Func<string, T> content) where T : Object
+		{
+			lock (s_Contents) s_Contents[typeof(T)] = content;
+		}
+
 		static readonly Dictionary<Type, Action<Component>> s_Wiring = new Dictionary<Type, Action<Component>>();
 
 		// What a prefab file holds beyond its references: the editor-wired events (a button's onClick calling its
@@ -328,6 +336,9 @@ namespace UnityEngine
 			if (type == typeof(AudioClip)) return new AudioClip { length = 1f };
 			if (typeof(TextAsset).IsAssignableFrom(type)) return new TextAsset(TextFile(name));
 			if (type.IsAbstract || !typeof(Object).IsAssignableFrom(type)) return null;
+			Func<string, Object> content;
+			lock (s_Contents) s_Contents.TryGetValue(type, out content);
+			if (content != null) return content(ShortName(name));
 			try { return (Object)Runtime.CreateObject(type); }
 			catch (Exception) { return null; }
 		}
