@@ -15,9 +15,8 @@ public class CombatAudioController : AudioEmitter
     private bool resultPlayed;
 
     /// <summary>
-    /// Follows the combat: starts the loop once its activity has started, and ends it with the
-    /// result once the fight is over (the combat completed and its activity ended, as its view plays
-    /// the end). The result is played once per combat.
+    /// Follows the combat: starts the loop once it runs, and ends it with the result when it is
+    /// completed. The result is played once per combat.
     /// </summary>
     public void OnCombatUpdate(Combat combat)
     {
@@ -31,8 +30,7 @@ public class CombatAudioController : AudioEmitter
             combatInstanceId = combat.combatInstanceId;
         }
 
-        Activity activity = GetComponent<ActivityController>().activity;
-        if (combat.completed && (activity == null || activity.IsEnded))
+        if (combat.completed)
         {
             if (loopPlaying)
             {
@@ -46,7 +44,7 @@ public class CombatAudioController : AudioEmitter
                 PlayEvent(playerWon ? victoryEventName : defeatEventName);
             }
         }
-        else if (!loopPlaying && activity != null && activity.IsStarted)
+        else if (!loopPlaying)
         {
             loopPlaying = true;
             PlayEvent(battleLoopEventName);

@@ -50,7 +50,7 @@ public class RealmCharacterAnimator : MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Uses the loaded controller, given the parameters set while it loaded (the character may walk already).
+	/// Uses the loaded controller; the character starts idle.
 	/// </summary>
 	public void SetupAnimator(RuntimeAnimatorController animatorController) {
 		if (this == null) {
@@ -62,7 +62,7 @@ public class RealmCharacterAnimator : MonoBehaviour {
 		if (unityAnimator != null && animatorController != null) {
 			unityAnimator.runtimeAnimatorController = animatorController;
 		}
-		Parameters.Reapply();
+		PlayIdleAnimation();
 	}
 
 	/// <summary>

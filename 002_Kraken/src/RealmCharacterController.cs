@@ -151,8 +151,8 @@ public class RealmCharacterController : PoolableObject, IRealmTarget {
 	}
 
 	/// <summary>
-	/// Enters the state: the state machine gets the state's event (its actions play the animation);
-	/// a machine that did not enter it (one without the state) leaves the animation to be played here.
+	/// Enters the state: the state machine gets the state's event (its actions play the animation),
+	/// and the state's animation is played here too, so a machine without states still shows it.
 	/// </summary>
 	protected void GoTo(string stateName) {
 		if (currentState == stateName) {
@@ -162,9 +162,7 @@ public class RealmCharacterController : PoolableObject, IRealmTarget {
 		if (fsm != null) {
 			fsm.SendEvent(EVENT_PREFIX + stateName);
 		}
-		if (fsm == null || fsm.ActiveStateName != stateName) {
-			PlayStateAnimation(stateName);
-		}
+		PlayStateAnimation(stateName);
 	}
 
 	private void PlayStateAnimation(string stateName) {

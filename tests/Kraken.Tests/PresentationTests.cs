@@ -48,6 +48,21 @@ public class PresentationTests
         Assert.Contains("POST game/city/attack_land_pve 200", log);
         Assert.Contains("POST game/city/start_building_construction/ 200", log);
     }
+
+    [Fact]
+    public void ARealmBattlePlaysItsTroopsAttacksAndItsSounds()
+    {
+        using var session = new Session();
+        var output = session.PlayAs("aldric-refresh-token",
+            "until \"CityBuilding_1_3\" 60", "wait 1", "call RealmButtonController.OnClick", "until \"PinBar/xText\" 20", "wait 2",
+            "press locateButton", "type xInput 25", "type yInput 46", "press Search", "wait 2", "tap",
+            "until \"PvePreviewDialogController/title\" 15", "press attackButton", "until \"25/200\" 15",
+            "press SetupMarchDialogController/attackButton", "wait 8", "record combatActivityPrefab", "record event:/animation/realm", "quit");
+        // The attack's spearmen ran at the Goblin Camp's and fought them, each sounding its first strike.
+        Assert.Matches(@"combatActivityPrefab\(Clone\)/characterContainer/Spearman/unityAnimator \[animator .*walk > .*attack; on: alive, attacking", output);
+        Assert.Contains("audio: start event:/animation/realm/troop/spearman/attack", output);
+        Assert.Contains("audio: start event:/animation/realm/combat/victory", output);
+    }
 }
 
 /// <summary>
