@@ -439,8 +439,8 @@ public class RealmCharacterController : PoolableObject, IRealmTarget {
 		Vector2 position = transform.localPosition;
 		if ((targetPosition - position).magnitude <= ATTACK_RANGE) {
 			moveDestination = null;
-			GoTo(COMBAT_STATE_ATTACKING);
 			currentTarget.SetAttackedBy(this);
+			Attack();
 			return true;
 		}
 		if (!moveDestination.HasValue || (moveDestination.Value - targetPosition).sqrMagnitude > ATTACK_RANGE * ATTACK_RANGE) {
