@@ -1,7 +1,9 @@
 // Part of the game server stand-in: allies. Each player's ally record ("ally" in its state: cost, attack bonus per
-// biome, the owner's user id) is hired for its cost in gold and dropped for a share of it back (config.json's
-// "ally"); the owner's totals ("allyStatsInfo") follow from the allies it holds. Unlootable resources are collected
-// into the player's resources. Another player's profile carries its user, clan link, ally record and ally totals.
+// biome, the owner's user id) is hired for its cost in gold while the player has a free ally slot (the
+// ally_slots_addition of its buildings and requirements in the tech tree) and dropped for a share of it back
+// (config.json's "ally"); the owner's totals ("allyStatsInfo") follow from the allies it holds. Unlootable resources
+// are collected into the player's resources. Another player's profile carries its user, clan link, ally record and
+// ally totals.
 using System.Text.Json.Nodes;
 
 public partial class Game
@@ -93,9 +95,10 @@ public partial class Game
         return stats;
     }
 
-    /// <summary>Takes (or with a negative amount gives) gold: resource 1 of the player's state.</summary>
-    static void PayGold(JsonObject state, long amount)
+    /// <summary>Takes (or with a negative amount gives) gold: resource 1 of the player's state, brought up to date.</summary>
+    void PayGold(JsonObject state, long amount)
     {
+        SettleCity(state);
         var gold = Record(Record(state, "resources"), "1");
         var left = (long)Num(gold["amount"]) - amount;
         if (left < 0)
@@ -124,9 +127,22 @@ public partial class Game
         {
             throw new GameError(400, "The ally's cost has changed");
         }
+        if (OwnedBy(Id(call.user)).Count() >= AllySlots(call.state))
+        {
+            throw new GameError(400, "All your ally slots are taken");
+        }
         PayGold(call.state, AllyCost(id));
         record["ownerId"] = call.user["userId"].DeepClone();
         return AllyAnswer(call, id);
+    }
+
+    /// <summary>The ally slots the buildings standing and the requirements reached give (their ally_slots_addition).</summary>
+    int AllySlots(JsonObject state)
+    {
+        var buildings = Child(state, "lands").Select(l => l.Value?["userBuilding"]).Where(b => b != null)
+            .Select(b => TechTreeNode("buildings", b["levelRegenUnitId"].ToString())?["stats"]?[b["level"].ToString()]);
+        var requirements = Child(state, "userRequirements").Select(r => TechTreeNode("requirements", r.Key)?["levels"]?[r.Value["level"].ToString()]);
+        return buildings.Concat(requirements).Sum(stats => Int(stats?["attributes"]?["ally_slots_addition"]));
     }
 
     string OwnAlly(Call call)
@@ -148,6 +164,7 @@ public partial class Game
 
     JsonObject CollectUnlootable(Call call)
     {
+        SettleCity(call.state);
         foreach (var resource in Record(call.state, "unlootableResources").ToList())
         {
             var held = Record(Record(call.state, "resources"), resource.Key);

@@ -97,6 +97,7 @@ public partial class Game
     {
         var group = call.Int("group_id");
         var price = config["game"]["postGroupCommentPrice"] as JsonArray ?? throw new GameError(400, "The walls are closed");
+        SettleCity(call.state);
         for (var i = 0; i < price.Count; i++)
         {
             var amount = call.state["resources"]?[(i + 1).ToString()]?["amount"];

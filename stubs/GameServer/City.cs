@@ -82,7 +82,10 @@ public partial class Game
         }
     }
 
-    /// <summary>A built level stands on the land; a knock-down (level 0) leaves the building's rubble.</summary>
+    /// <summary>
+    /// A built level stands on the land; a knock-down (level 0) leaves the building's rubble. The building's count
+    /// requirement (its stats name it) then holds how many of it stand.
+    /// </summary>
     void CompleteConstruction(JsonObject state, string landId, JsonObject land, JsonObject construction)
     {
         land.Remove("construction");
@@ -93,6 +96,12 @@ public partial class Game
         landState["state"] = BUILT;
         landState["buildingId"] = buildingId;
         landState["buildingLevel"] = level;
+        var countId = Int(TechTreeNode("buildings", buildingId.ToString())?["stats"]?[level.ToString()]?["countRequirementId"]);
+        if (countId > 0)
+        {
+            var standing = Child(state, "lands").Count(l => Int(l.Value?["userBuilding"]?["levelRegenUnitId"]) == buildingId && Int(l.Value?["userBuilding"]?["level"]) > 0);
+            Child(state, "userRequirements")[countId.ToString()] = new JsonObject { ["requirementId"] = countId, ["level"] = standing };
+        }
     }
 
     JsonNode TechTreeNode(string table, string id) => techTree[table]?[id];
@@ -121,7 +130,7 @@ public partial class Game
         return land;
     }
 
-    /// <summary>The answer of a city call: the lands asked for and their states, the resources and the jewels.</summary>
+    /// <summary>The answer of a city call: the lands asked for and their states, the resources, the jewels and the requirements.</summary>
     JsonObject CityAnswer(Call call, params int[] landIds)
     {
         SettleCity(call.state);
@@ -141,6 +150,7 @@ public partial class Game
             ["user_troops"] = Child(call.state, "userTroops").DeepClone(),
             ["combats"] = Child(call.state, "combats").DeepClone(),
             ["user_heroes"] = call.state["userHeroes"]?.DeepClone(),
+            ["user_requirements"] = Child(call.state, "userRequirements").DeepClone(),
         };
     }
 

@@ -2,7 +2,8 @@
 // a clan is "groupInfo" in its state (the clan's id and the player's rank: 1 owner, 2 officer, 3 member, 4 asked to
 // join). What a rank may do is the tech tree's "rolesAndPermissions"; an action the caller's rank lacks is refused.
 // A request to join a clan that doesn't take everyone is a notice to the clan's players who may accept it. Clan
-// chests are "userClanChests" in the player's state; collecting one adds its resource rewards.
+// chests are "userClanChests" in the player's state; collecting one adds its resource rewards. The clan chest stats
+// (level, experience, keys) are the clan's ("clanChestRewardStats" of users.json's clan), shared by its members.
 using System.Text.Json.Nodes;
 
 public partial class Game
@@ -29,7 +30,7 @@ public partial class Game
         routes["game/group/set_member_role"] = call => GroupMember(SetRole(call, ChangeRole, call.Int("role") == Officer ? Officer : Member, false));
         routes["game/group/drop_member"] = call => Leave(states[MemberOf(call, Allowed(call, KickMember), false)]);
         routes["game/group/change_group_owner"] = ChangeGroupOwner;
-        routes["game/clan_reward/get_user_clan_chest_reward_stats"] = call => call.state["userClanChestRewardStats"]?.DeepClone().AsObject() ?? new JsonObject();
+        routes["game/clan_reward/get_user_clan_chest_reward_stats"] = call => ClanChestStats(call.state) ?? new JsonObject();
         routes["game/clan_reward/collect_user_clan_chest"] = CollectClanChest;
     }
 
@@ -96,6 +97,18 @@ public partial class Game
         return id;
     }
 
+    /// <summary>The chest stats of the player's clan: the clan's own, which every member gets; none outside a clan.</summary>
+    JsonObject ClanChestStats(JsonObject state)
+    {
+        if (Rank(state) is < Owner or >= Pending)
+        {
+            return null;
+        }
+        var stats = GroupById(GroupOf(state))["clanChestRewardStats"].DeepClone().AsObject();
+        stats["groupId"] = GroupOf(state);
+        return stats;
+    }
+
     static JsonObject Leave(JsonObject state)
     {
         state.Remove("groupInfo");
@@ -143,6 +156,7 @@ public partial class Game
             throw new GameError(400, "No such chest to collect");
         }
         chest["collected"] = true;
+        SettleCity(call.state);
         foreach (var reward in chest["rewards"] as JsonArray ?? new JsonArray())
         {
             if (reward["rewardType"].GetValue<int>() == 2)

@@ -142,11 +142,12 @@ public partial class Game
 
     /// <summary>
     /// Adds the rewards to the player's resources (RESOURCE), jewels (JEWEL) and items (ITEM) and answers what was
-    /// collected with the changed slices.
+    /// collected with the changed slices. The resources are brought up to date first.
     /// </summary>
-    static JsonObject GiveRewards(Call call, JsonArray rewards)
+    JsonObject GiveRewards(Call call, JsonArray rewards)
     {
         rewards ??= new JsonArray();
+        SettleCity(call.state);
         foreach (var reward in rewards)
         {
             var id = reward["rewardId"].ToString();
@@ -154,7 +155,7 @@ public partial class Game
             switch (reward["rewardType"].GetValue<int>())
             {
                 case 1:
-                    call.state["bankAccounts"][id] = (call.state["bankAccounts"][id]?.GetValue<int>() ?? 0) + amount;
+                    call.state["bankAccounts"][id] = Long(call.state["bankAccounts"][id]) + amount;
                     break;
                 case 2:
                     var resource = call.state["resources"][id];

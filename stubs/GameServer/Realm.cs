@@ -153,6 +153,7 @@ public partial class Game
         var target = World("sites").Select(s => s.Value.AsObject()).FirstOrDefault(s => Int(s["x"]) == x && Int(s["y"]) == y) ?? throw new GameError(400, $"Nothing stands at X: {x} Y: {y}.");
         var troops = JsonNode.Parse(call.Text("troops") ?? "{}").AsObject().Where(t => Num(t.Value) > 0).ToList();
         var heroes = JsonNode.Parse(call.Text("heroes") ?? "[]").AsArray().Select(h => Int(h)).ToList();
+        SettleCity(call.state);
         var pool = Troops(call.state, CITY_POOL, "1");
         if (type != SCOUTING && type != RESOURCE && troops.Count == 0)
         {
@@ -455,6 +456,7 @@ public partial class Game
             hero.Remove("locationType");
             hero.Remove("locationId");
         }
+        SettleCity(state);
         foreach (var load in Components(march, LOAD))
         {
             AddResource(state, Int(load["componentId"]), Num(load["size"]));
@@ -499,6 +501,7 @@ public partial class Game
         else if (type == RESOURCE && owner != null)
         {
             var data = new JsonObject { ["from_username"] = user["username"]?.DeepClone(), ["message"] = $"{user["username"]} sent you resources." };
+            SettleCity(owner);
             foreach (var load in Components(march, LOAD))
             {
                 AddResource(owner, Int(load["componentId"]), Num(load["size"]));
@@ -660,6 +663,7 @@ public partial class Game
         IEnumerable<KeyValuePair<string, JsonNode>> activities = null, IEnumerable<KeyValuePair<string, JsonNode>> sites = null)
     {
         AdvanceWorld();
+        SettleCity(call.state);
         JsonObject Copy(IEnumerable<KeyValuePair<string, JsonNode>> objects) => new JsonObject((objects ?? new JsonObject()).Select(o => KeyValuePair.Create(o.Key, o.Value?.DeepClone())));
         var shown = Copy(marches);
         var shownActivities = Copy(activities);

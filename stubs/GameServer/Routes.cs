@@ -115,6 +115,7 @@ public partial class Game
             ["gameState"] = state.DeepClone(),
             ["startupNotice"] = startupNotice?.DeepClone(),
         };
+        packet["gameState"]["userClanChestRewardStats"] = ClanChestStats(state);
         if (techTree["version"].GetValue<int>() != clientVersion)
         {
             packet["tech_tree"] = techTree.DeepClone();

@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -15,8 +16,10 @@ public class ClanTests
         using var session = new Session();
         var output = session.PlayAs(Aldric,
             "until \"CityBuilding_1_3\" 60",
+            "show ResourceStore.Instance.serverResources",
             "press alliesButton",
-            "wait 1",
+            "until \"ownedCount: \"1/2\"\" 15",
+            "until \"Gisela\" 15",
             "press searchModeButton",
             "type usernameInput Edda",
             "wait 1",
@@ -25,6 +28,16 @@ public class ClanTests
             "press hireButton",
             "press continueButtonLabel",
             "until \"allyOwnerUserName: \"Aldric\" 15",
+            "press ProfileDialogController/closeButton",
+            // Both of the Town Hall's ally slots are taken: a third hire is refused.
+            "type usernameInput Thora",
+            "wait 1",
+            "press m_Content/allyPrefab/viewButton",
+            "until \"allyValue: \"650\" 15",
+            "press hireButton",
+            "press continueButtonLabel",
+            "until \"All your ally slots are taken\" 15",
+            "press AlertModalController/continueButton",
             "press ProfileDialogController/closeButton",
             "type usernameInput Jorun",
             "wait 1",
@@ -39,18 +52,24 @@ public class ClanTests
             "until \"profitText: \"250\" 15",
             "press noticeFooter/profitButton",
             "wait 1",
+            "show ResourceStore.Instance.serverResources",
             "show AllyStore.Instance.Stats.count",
             "show AllyStore.Instance.Stats.totalCost",
             "show AllyStore.Instance.unlootableResources",
             "quit");
         Assert.Contains("seen: allyOwnerUserName: \"Aldric", output);
         Assert.Contains("seen: Not currently owned.", output);
+        Assert.Contains("seen: All your ally slots are taken", output);
+        // The profit adds to the resources brought up to date: the food grown since the login is kept.
+        var food = Regex.Matches(output, "serverResources = .*\"2\":\\{\"amount\":([0-9.]+)").Select(m => double.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+        Assert.True(food[1] > food[0], $"food {food[0]} -> {food[1]}");
         Assert.Contains("Stats.count = 1", output);
         Assert.Contains("Stats.totalCost = 400", output);
         Assert.Contains("unlootableResources = {}", output);
         var log = session.ServerLog;
         Assert.Contains("POST game/ally/search_allies_by_username/ 200", log);
         Assert.Contains("POST game/ally/buy_ally/ 200", log);
+        Assert.Contains("POST game/ally/buy_ally/ 400", log);
         Assert.Contains("POST game/ally/drop_ally/ 200", log);
         Assert.Contains("POST game/resource/collect_unlootable_resources/ 200", log);
     }
@@ -197,6 +216,9 @@ public class ClanTests
         Assert.Contains("xpAmountText: \"XP: 350/600\"", output);
         Assert.Contains("chests = {}", output);
         Assert.Equal(2, Count(session.ServerLog, "POST game/clan_reward/collect_user_clan_chest/ 200"));
+        // A member without chest stats of his own sees his clan's.
+        var eskil = session.PlayAs("eskil-refresh-token", "until \"CityBuilding_1_1\" 60", "press chestsButton", "until \"XP: 120/200\" 15", "quit");
+        Assert.Contains("seen: XP: 120/200", eskil);
     }
 
     /// <summary>The ally list orders an ally's biome bonuses highest first.</summary>

@@ -15,9 +15,25 @@ public class TutorialTests
             "until \"CityBuilding_1_1\" 60",
             "wait 2",
             "press realmMenuButton/button",
+            // The Farm, then the Barracks: each construction's count requirement completes its stage.
+            "tap Land 2",
+            "until \"Grows food.\" 15",
+            "press buildButton",
+            "until \"Farm?\" 15",
+            "press upgradeButton",
+            "until \"CityBuilding_2_1\" 20",
+            "tap Land 3",
+            "until \"Trains troops.\" 15",
+            "press buildButton#2",
+            "until \"Barracks?\" 15",
+            "press upgradeButton",
+            "until \"CityBuilding_3_1\" 20",
+            "wait 2",
+            "list",
             "quit");
-        // Stage 1 (build a farm) highlights land 2: the bottom HUD is locked until it is done.
+        // Stage 1 (build a farm) highlights land 2: the bottom HUD is locked until the stages are done.
         Assert.Contains("error: realmMenuButton/button is not interactable", newcomer);
+        Assert.Contains("Screen/bottomHud/realmMenuButton/button [button]", newcomer);
         var aldric = session.PlayAs("aldric-refresh-token",
             "until \"CityBuilding_1_3\" 60",
             "wait 3",
@@ -30,7 +46,8 @@ public class TutorialTests
         Assert.Contains("Screen/bottomHud/realmMenuButton/button [button]", aldric);
         Assert.Contains("TUTORIAL Aldric completed 1/1", session.ServerLog);
         Assert.Contains("TUTORIAL Aldric completed 1/2", session.ServerLog);
-        Assert.DoesNotContain("TUTORIAL Newcomer", session.ServerLog);
+        Assert.Contains("TUTORIAL Newcomer completed 1/1", session.ServerLog);
+        Assert.Contains("TUTORIAL Newcomer completed 1/2", session.ServerLog);
     }
 
     [Fact]
