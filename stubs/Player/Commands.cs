@@ -7,12 +7,12 @@
 //   type NAME TEXT            types TEXT into the active input field whose path ends with NAME (a slider: moves it to TEXT)
 //   call TYPE.METHOD [ARG..]  calls a public method of an active component, as an editor-wired button would
 //   frames N | wait SECONDS   runs frames (each takes one frame time of real time)
-//   until TEXT [SECONDS]      runs frames until TEXT is on screen (default 30 s); prints "timeout" otherwise
+//   until TEXT [SECONDS]      runs frames until TEXT is on screen or in the record (default 30 s); prints "timeout" otherwise
 //   objects TYPE              the active objects holding a component of TYPE
 //   show TYPE.MEMBER[.MEMBER] a value of the game's state, as an inspector shows it (e.g. UserStore.Instance.gameUser)
 //   record [NAME]             what would be seen and heard, where it holds NAME: the state machines' states and the
-//                             animators' states (in order), set bools and triggers of the active objects, and the audio
-//                             events started, stopped and cued
+//                             animators' states (in order), set bools and triggers, the particle effects playing or not
+//                             of the active objects, and the audio events started, stopped and cued
 //   pause | resume            the app goes to the background and comes back (OnApplicationPause, as the OS makes Unity send)
 //   quit
 using System.Reflection;
@@ -49,7 +49,7 @@ public class Commands
                 case "until": Until(rest); break;
                 case "objects": Objects(rest); break;
                 case "show": Show(rest); break;
-                case "record": Record(rest); break;
+                case "record": Console.Write(Record(rest)); break;
                 case "pause": EngineLoop.Pause(true); Console.WriteLine("paused"); break;
                 case "resume": EngineLoop.Pause(false); Console.WriteLine("resumed"); break;
                 case "quit": return false;
@@ -91,7 +91,7 @@ public class Commands
             seconds = seconds > 0 ? seconds : 30f;
         }
         var deadline = DateTime.UtcNow.AddSeconds(seconds);
-        while (!Screen().Contains(text))
+        while (!Screen().Contains(text) && !Record("").Contains(text))
         {
             if (DateTime.UtcNow > deadline)
             {
@@ -315,24 +315,30 @@ public class Commands
         Console.WriteLine(expression + " = " + (value == null ? "null" : value is string || value.GetType().IsPrimitive ? value.ToString() : Newtonsoft.Json.JsonConvert.SerializeObject(value, settings)));
     }
 
-    static void Record(string name)
+    static string Record(string name)
     {
+        var output = new StringBuilder();
         foreach (var (path, gameObject) in Active().Where(a => a.path.Contains(name)))
         {
             foreach (var fsm in gameObject.GetComponents<PlayMakerFSM>())
             {
-                Console.WriteLine($"{path} [fsm {fsm.ActiveStateName}]");
+                output.AppendLine($"{path} [fsm {fsm.ActiveStateName}]");
             }
             foreach (var animator in gameObject.GetComponents<Animator>())
             {
                 var on = animator.parameters.Where(p => p.type == AnimatorControllerParameterType.Bool && animator.GetBool(p.name)).Select(p => p.name);
-                Console.WriteLine($"{path} [animator {string.Join(" > ", animator.StateHistory)}; on: {string.Join(", ", on)}; triggers: {string.Join(", ", animator.TriggerHistory)}]");
+                output.AppendLine($"{path} [animator {string.Join(" > ", animator.StateHistory)}; on: {string.Join(", ", on)}; triggers: {string.Join(", ", animator.TriggerHistory)}]");
+            }
+            foreach (var particles in gameObject.GetComponents<ParticleSystem>())
+            {
+                output.AppendLine($"{path} [particles {(particles.isPlaying ? "playing" : "stopped")}]");
             }
         }
         foreach (var entry in FMODUnity.RuntimeManager.EventLog.Where(e => e.Contains(name)))
         {
-            Console.WriteLine("audio: " + entry);
+            output.AppendLine("audio: " + entry);
         }
+        return output.ToString();
     }
 
     static void Call(string rest)

@@ -92,6 +92,13 @@ public static class Scenes
         });
         BlankAssets.RegisterPrefab<TimerQuestDialogController>(dialog =>
         {
+            // Each tab's refresh timer and quest slots sit in that tab's view.
+            Move(dialog.cityView, dialog.cityRefreshTimerMount, dialog.cityQuestMount);
+            Move(dialog.clanView, dialog.clanRefreshTimerMount, dialog.clanQuestMount);
+            // The tabs' toggles are one group, the city's on as the dialog opens on it.
+            dialog.cityTimerQuestToggle.isOn = true;
+            var group = dialog.GetComponent<UnityEngine.UI.ToggleGroup>() ?? dialog.gameObject.AddComponent<UnityEngine.UI.ToggleGroup>();
+            dialog.cityTimerQuestToggle.group = dialog.clanTimerQuestToggle.group = group;
             dialog.cityTimerQuestToggle.onValueChanged.AddListener(on => { if (on) dialog.ShowCityTimerQuests(); });
             dialog.clanTimerQuestToggle.onValueChanged.AddListener(on => { if (on) dialog.ShowClanTimerQuests(); });
             Tap(dialog.dialogBackButton).AddListener(dialog.OnBackButtonClicked);
@@ -256,6 +263,7 @@ public static class Scenes
             Button(cell.transform, "viewButton", "View").onClick.AddListener(cell.OnViewButtonClicked);
         });
         BlankAssets.RegisterPrefab<ClanHubDialogController>(hub => Tabs(hub.OnTabClicked, hub.infoTab, hub.clanChestTab));
+        BlankAssets.RegisterPrefab<NoClanDialogController>(view => Button(view.transform, "findClanButton", "Find a Clan").onClick.AddListener(view.FindClan));
         BlankAssets.RegisterPrefab<ClanJoinDialogController>(dialog => Button(dialog.transform, "searchButton", "Search").onClick.AddListener(dialog.OnSearchButtonClicked));
         BlankAssets.RegisterPrefab<ClanSummaryViewController>(cell =>
         {
@@ -568,6 +576,23 @@ public static class Scenes
             modal.rewardAnimationPool.poolableObject = BlankAssets.Create<ChestRevealRewardController>("ChestRevealReward");
             Tap(modal.gameObject).AddListener(modal.RevealChestReward);
         });
+        // The chest's animator: its Open clip and each bounce's clip call EmitReward on the chest as they play; once
+        // opened it stays open.
+        AnimationClip Emitting(string name, float length, float time)
+        {
+            var clip = new AnimationClip { name = name, length = length };
+            clip.AddEvent(new AnimationEvent { functionName = "EmitReward", time = time });
+            return clip;
+        }
+        var chest = new RuntimeAnimatorController()
+            .AddState("chest_bounce", "", animator => animator.GetBool("Bounce"), Emitting("chest_bounce", 0.6f, 0.3f))
+            .AddState("chest_opening", "", animator => animator.GetBool("Open"), Emitting("chest_opening", 1.2f, 0.8f))
+            .AddState("chest_open", "", animator => animator.StateHistory.Contains("chest_opening"))
+            .AddState("chest_closed", "", animator => true);
+        BlankAssets.RegisterPrefab<ChestRevealAnimationHooks>(hooks => hooks.GetComponent<Animator>().runtimeAnimatorController = chest);
+        // The treasure smith's city prefab (building 7) holds its controller and the effect it plays while a chest unlocks.
+        BlankAssets.NamePrefab<TreasureSmithController>("CityBuilding_7_1");
+        BlankAssets.RegisterPrefab<TreasureSmithController>(smith => Part<ParticleSystem>(smith.transform, "unlockingParticles").playOnAwake = false);
     }
 
     /// <summary>The inventory's rows (use, buy and use, none owned) and its modals (how many to use, how many to buy).</summary>

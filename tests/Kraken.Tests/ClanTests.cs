@@ -123,13 +123,20 @@ public class ClanTests
         }
     }
 
-    /// <summary>Job 19: a player without a clan finds one by name and joins it.</summary>
+    /// <summary>Job 19: a player without a clan finds the clans from the clan hub, then one by name and joins it.</summary>
     [Fact]
     public void APlayerWithoutAClanFindsOneAndJoinsIt()
     {
         using var session = new Session();
         var output = session.PlayAs("brenna-refresh-token",
             "until \"CityBuilding_1_1\" 60",
+            // The clan hub's no-clan view finds the clans too.
+            "press chestsButton",
+            "until \"Find a Clan\" 15",
+            "press Find a Clan",
+            "until \"ClanJoinDialogController/tableView/m_Content/summaryPrefab/title\" 15",
+            "back",
+            "back",
             "press topHud/profileButton",
             "press clanButton",
             "until \"Kraken Watch\" 15",
@@ -141,6 +148,7 @@ public class ClanTests
             "show GroupStore.Instance.groupInfo.val.groupName",
             "show GroupStore.Instance.groupInfo.val.role",
             "quit");
+        Assert.Contains("seen: ClanJoinDialogController/tableView/m_Content/summaryPrefab/title", output);
         Assert.Contains("groupName = Iron Wolves", output);
         Assert.Contains("groupInfo.val.role = 3", output);
         var log = session.ServerLog;

@@ -29,7 +29,10 @@ public class PresentationTests
             "press buildButton",
             "until \"Rebuild Farm?\" 15",
             "press upgradeButton",
-            "wait 7",
+            // The Farm stands and the builder is home again; the dragon's attack is over.
+            "until \"Land 4/buildingLocation/CityBuilding_2_1\" 30",
+            "until \"CityCharacter_Builder(Clone) [fsm Idle]\" 30",
+            "until \"attack > fly\" 30",
             "record Builder",
             "record Dragon",
             // A second press while the realm loads is ignored.

@@ -56,17 +56,22 @@ public class QuestTests
             "wait 1",
             "list",
             "press clanTimerQuestToggle",
-            "wait 1",
+            "until \"Hold the Walls\" 15",
             "list",
+            // The clan tab's start button starts its clan quest.
+            "press startButton",
+            "until \"clanQuestMount/timerQuestViewPrefab(Clone)/collectButton\" 15",
             "quit");
         var collected = After(output, "press collectButton");
         Assert.DoesNotContain("Escort the Merchant", collected.Substring(0, collected.IndexOf("> press clanTimerQuestToggle")));
         Assert.Contains("cityQuestMount/timerQuestViewPrefab(Clone)/titleText: \"Clear the Old Mine\"", collected);
         Assert.Matches("cityRefreshTimerMount/refreshTimerPrefab\\(Clone\\)/counter: \"59m", output);
         Assert.Contains("clanQuestMount/timerQuestViewPrefab(Clone)/titleText: \"Hold the Walls\"", After(output, "list"));
+        Assert.DoesNotContain("cityQuestMount", After(output, "press clanTimerQuestToggle"));
         var log = session.ServerLog;
         Assert.Contains("POST game/duration_quests/start_city_quest/ 200", log);
         Assert.Contains("POST game/duration_quests/collect_city_quest/ 200", log);
+        Assert.Contains("POST game/duration_quests/start_clan_quest/ 200", log);
     }
 
     [Fact]

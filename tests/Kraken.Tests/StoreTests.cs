@@ -9,16 +9,18 @@ public class StoreTests
 
     static int Count(string log, string text) => Regex.Matches(log, Regex.Escape(text)).Count;
 
-    /// <summary>A chest bought from its tile: its contents, the price paid and its rewards revealed one by one, the last one listed.</summary>
-    static string[] Buy(string tile, string title, int rewards)
+    /// <summary>
+    /// A chest bought from its tile: its contents, the price paid and its rewards revealed one by one by presses (the
+    /// chest's animation emits one each), the last one listed.
+    /// </summary>
+    static string[] Buy(string tile, string title, int rewards, string last)
     {
-        var commands = new List<string> { "press " + tile, $"until \"{title}\" 15", "press pointsBuyButton", "until \"itemsRemainingText\" 15", "wait 1" };
-        for (int i = 0; i < rewards; i++)
+        var commands = new List<string> { "press " + tile, $"until \"{title}\" 15", "press pointsBuyButton", "until \"chestPlacement/UI_Chest_\" 15" };
+        for (int left = rewards - 1; left >= 0; left--)
         {
-            // The chest's animation calls back for each reward it emits.
-            commands.AddRange(new[] { "press ChestRevealModalController", "call ChestRevealAnimationHooks.EmitReward", "wait 1" });
+            commands.AddRange(new[] { "press ChestRevealModalController", $"until \"itemsRemainingText: \"{left}\"\" 15" });
         }
-        commands.AddRange(new[] { "list", "press ChestRevealModalController", "wait 1" });
+        commands.AddRange(new[] { $"until \"rewardDetailsReveal/titleText: \"{last}\"\" 15", "list", "press ChestRevealModalController", "wait 1" });
         return commands.ToArray();
     }
 
@@ -27,8 +29,8 @@ public class StoreTests
     {
         using var session = new Session();
         var commands = new List<string> { "until \"CityBuilding_1_3\" 60", "wait 1", "press Shop", "wait 1", "press chestTab/tab" };
-        commands.AddRange(Buy("Wooden", "Wooden Chest", 2));
-        commands.AddRange(Buy("Iron", "Iron Chest", 2));
+        commands.AddRange(Buy("Wooden", "Wooden Chest", 2, "Food"));
+        commands.AddRange(Buy("Iron", "Iron Chest", 2, "Shield Charge 8hr"));
         commands.AddRange(new[]
         {
             // The jewels are spent: the Kraken Chest is refused on the client, which offers the jewel packs.
@@ -65,14 +67,19 @@ public class StoreTests
             "until \"CityBuilding_1_3\" 60",
             "show ChestStore.Instance.unlockings",
             "show TimerTrackingController.Instance.timers",
+            "until \"CityBuilding_7_1(Clone)/unlockingParticles [particles playing]\" 15",
             "wait 28",
             "show ChestStore.Instance.unlockings",
             "show ChestStore.Instance.chests",
             "show TimerTrackingController.Instance.timers",
+            "record CityBuilding_7",
             "quit");
         Assert.Matches("unlockings = \\{\"11\":\\{\"rewardContainerInstanceId\":11", output);
         Assert.Contains("\"Unlocking\":{\"rewardContainerInstanceId\":11", output);
         Assert.Contains("unlockings = {}", output);
+        // The treasure smith's effect plays while the chest unlocks, and stops once it is done.
+        Assert.Contains("seen: CityBuilding_7_1(Clone)/unlockingParticles [particles playing]", output);
+        Assert.Contains("CityBuilding_7_1(Clone)/unlockingParticles [particles stopped]", output.Split("> record")[1]);
         Assert.Contains("chests = {\"11\":{\"instanceId\":11,\"rewardContainerId\":1,\"state\":2", output);
         Assert.Equal(1, Count(session.ServerLog, "POST game/poll/unlocking/ 200"));
     }

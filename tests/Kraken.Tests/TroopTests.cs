@@ -59,6 +59,8 @@ public class TroopTests
             "tap Land 3",
             "press Train",
             "until \"Train Spearman: \" 15",
+            // The slider is set to the most that can be trained once the dialog has its troop.
+            "until \"trainingCountText: \"30\"\" 15",
             "type sliderMenu/slider 1",
             "press trainButton",
             "until \"Spearman: 1 trained\" 15",
@@ -134,6 +136,7 @@ public class TroopTests
             "tap Land 3",
             "press Train",
             "until \"Train Spearman: \" 15",
+            "until \"trainingCountText: \"6\"\" 15",
             "type sliderMenu/slider 10",
             "press trainButton",
             "until \"Not Enough Resources\" 15",

@@ -1,4 +1,4 @@
-// Stand-in for Unity's animation types (Animator, AnimatorStateInfo, StateMachineBehaviour, Animation, AnimationClip, AnimationCurve, Keyframe...): parameters and states are kept and recorded, curves really evaluate; nothing moves.
+// Stand-in for Unity's animation types (Animator, AnimatorStateInfo, StateMachineBehaviour, Animation, AnimationClip, AnimationEvent, AnimationCurve, Keyframe...): parameters and states are kept and recorded, a state's clip calls its events, curves really evaluate; nothing moves.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -35,14 +35,20 @@ namespace UnityEngine
 	}
 
 	// The controller asset's graph as the editor saves it, reduced to what is seen: the base layer's states in order,
-	// the first whose condition holds on an animator's parameters being the one it plays, with its tag and behaviours.
+	// the first whose condition holds on an animator's parameters being the one it plays, with its tag, its clip (the
+	// motion) and behaviours.
 	public class RuntimeAnimatorController : Object
 	{
-		internal readonly List<(string name, string tag, Func<Animator, bool> when, StateMachineBehaviour[] behaviours)> m_States = new List<(string, string, Func<Animator, bool>, StateMachineBehaviour[])>();
+		internal readonly List<(string name, string tag, Func<Animator, bool> when, AnimationClip motion, StateMachineBehaviour[] behaviours)> m_States = new List<(string, string, Func<Animator, bool>, AnimationClip, StateMachineBehaviour[])>();
 
 		public RuntimeAnimatorController AddState(string name, string tag, Func<Animator, bool> when, params StateMachineBehaviour[] behaviours)
 		{
-			m_States.Add((name, tag, when, behaviours));
+			return AddState(name, tag, when, null, behaviours);
+		}
+
+		public RuntimeAnimatorController AddState(string name, string tag, Func<Animator, bool> when, AnimationClip motion, params StateMachineBehaviour[] behaviours)
+		{
+			m_States.Add((name, tag, when, motion, behaviours));
 			return this;
 		}
 	}
@@ -59,9 +65,14 @@ namespace UnityEngine
 	// The animator keeps the parameters and states it is given, records triggers (TriggerHistory) and played states
 	// (StateHistory), and reports the last state played as current, its normalized time running with Time at one
 	// second a loop. With a controller, a change of its parameters moves it to the controller's state that fits them
-	// (its behaviours told of the exit and the entry), the triggers being used up by the move.
+	// (its behaviours told of the exit and the entry), the triggers being used up by the move. A state's clip runs with
+	// the frame loop while the animator is active: it calls the events it lists on its object's scripts as their times
+	// pass, and once a clip that does not loop is over the animator moves on to the state that fits (a state that
+	// still fits plays again).
 	public class Animator : Behaviour
 	{
+		static readonly List<Animator> s_Playing = new List<Animator>();
+
 		sealed class Param
 		{
 			public AnimatorControllerParameterType Type;
@@ -72,6 +83,8 @@ namespace UnityEngine
 			public string Name = "";
 			public string Tag = "";
 			public float StartTime;
+			public AnimationClip Clip;
+			public float ClipTime;
 		}
 
 		readonly Dictionary<string, Param> m_Params = new Dictionary<string, Param>();
@@ -134,15 +147,16 @@ namespace UnityEngine
 		}
 		public void ResetTrigger(string name) { Param p; if (m_Params.TryGetValue(name, out p)) p.Value = 0f; }
 
-		// Moves to the controller's first state that fits the parameters, when that is another one.
-		void Follow()
+		// Moves to the controller's first state that fits the parameters, when that is another one (or the same one
+		// again once its clip is over).
+		void Follow(bool clipOver = false)
 		{
 			if ((object)runtimeAnimatorController == null) return;
 			foreach (var state in runtimeAnimatorController.m_States)
 			{
 				if (!state.when(this)) continue;
 				LayerState s = Layer(0);
-				if (state.name == s.Name) return;
+				if (state.name == s.Name && !clipOver) return;
 				foreach (var left in runtimeAnimatorController.m_States)
 					if (left.name == s.Name) foreach (StateMachineBehaviour b in left.behaviours) b.OnStateExit(this, GetCurrentAnimatorStateInfo(0), 0);
 				Play(state.name, 0);
@@ -169,10 +183,36 @@ namespace UnityEngine
 			int dot = n.LastIndexOf('.');
 			s.Name = dot >= 0 ? n.Substring(dot + 1) : n;
 			s.Tag = "";
+			s.Clip = null;
 			if ((object)runtimeAnimatorController != null)
-				foreach (var state in runtimeAnimatorController.m_States) if (state.name == s.Name) s.Tag = state.tag;
+				foreach (var state in runtimeAnimatorController.m_States) if (state.name == s.Name) { s.Tag = state.tag; s.Clip = state.motion; }
 			s.StartTime = Time.time - (float.IsInfinity(normalizedTime) ? 0f : normalizedTime);
 			m_StateHistory.Add(s.Name);
+			if ((object)s.Clip == null || layer > 0) return;
+			s.ClipTime = (float.IsInfinity(normalizedTime) ? 0f : normalizedTime) * s.Clip.length;
+			if (!s_Playing.Contains(this)) s_Playing.Add(this);
+		}
+
+		// Runs the base layer's clips of the active animators by a frame: the events whose time passed are called, a
+		// clip that does not loop and is over moves its animator on.
+		internal static void RunClips()
+		{
+			foreach (Animator animator in s_Playing.ToArray())
+			{
+				LayerState s = animator.Layer(0);
+				if (animator.m_Destroyed || (object)s.Clip == null) { s_Playing.Remove(animator); continue; }
+				if (!animator.isActiveAndEnabled) continue;
+				AnimationClip clip = s.Clip;
+				float from = s.ClipTime;
+				s.ClipTime += Time.deltaTime * animator.speed;
+				bool loops = clip.wrapMode == WrapMode.Loop || clip.wrapMode == WrapMode.PingPong;
+				foreach (AnimationEvent e in clip.events)
+					if (e.time >= from && e.time < s.ClipTime && (object)s.Clip == clip && !animator.m_Destroyed)
+						animator.m_GameObject.SendMessage(e.functionName, null, SendMessageOptions.RequireReceiver);
+				if ((object)s.Clip != clip || animator.m_Destroyed) continue;
+				if (loops && s.ClipTime >= clip.length) s.ClipTime -= clip.length;
+				else if (!loops && s.ClipTime >= clip.length) { s.Clip = null; animator.Follow(true); }
+			}
 		}
 		public void Play(int stateNameHash) { Play(stateNameHash, -1, float.NegativeInfinity); }
 		public void Play(int stateNameHash, int layer) { Play(stateNameHash, layer, float.NegativeInfinity); }
@@ -259,10 +299,21 @@ namespace UnityEngine
 		}
 	}
 
+	// A call that a clip makes to its animator's object at a time of the clip (seconds).
+	public sealed class AnimationEvent
+	{
+		public string functionName { get; set; }
+		public float time { get; set; }
+	}
+
 	public sealed class AnimationClip : Object
 	{
+		readonly List<AnimationEvent> m_Events = new List<AnimationEvent>();
+
 		public float length { get; set; } = 1f;
 		public WrapMode wrapMode { get; set; }
+		public AnimationEvent[] events { get { return m_Events.ToArray(); } set { m_Events.Clear(); if (value != null) m_Events.AddRange(value); } }
+		public void AddEvent(AnimationEvent evt) { m_Events.Add(evt); }
 	}
 
 	// Legacy Animation: plays its clip (or a named one) for the clip's length, or until stopped when it loops.

@@ -33,6 +33,8 @@ namespace UnityEngine
 			if (typeof(Component).IsAssignableFrom(type))
 			{
 				if (type.IsAbstract || type.IsInterface) { Type guess = ComponentNamed(shortName); if (guess == null || !type.IsAssignableFrom(guess)) return null; type = guess; }
+				Type named;
+				lock (s_ComponentByName) if (s_NamedPrefabs.TryGetValue(shortName, out named) && type.IsAssignableFrom(named)) type = named;
 				return MakePrefab(shortName, type);
 			}
 			if (typeof(ScriptableObject).IsAssignableFrom(type)) return Settings(type, shortName);
@@ -73,10 +75,13 @@ namespace UnityEngine
 			}
 		}
 
-		// The component that the prefab file of this name holds, where the name does not say it (a character's prefab).
+		static readonly Dictionary<string, Type> s_NamedPrefabs = new Dictionary<string, Type>();
+
+		// The component that the prefab file of this name holds, where the name does not say it (a character's prefab,
+		// a building's whose controller is a kind of the one asked for).
 		public static void NamePrefab<T>(string name) where T : Component
 		{
-			lock (s_ComponentByName) s_ComponentByName[name] = typeof(T);
+			lock (s_ComponentByName) s_ComponentByName[name] = s_NamedPrefabs[name] = typeof(T);
 		}
 
 		static readonly Dictionary<Type, Func<string, Object>> s_Contents = new Dictionary<Type, Func<string, Object>>();

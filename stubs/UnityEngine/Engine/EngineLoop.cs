@@ -1,4 +1,4 @@
-// Stand-in for Unity's player loop: EngineLoop runs frames (Start, Update, coroutines, Invoke timers, LateUpdate, end of frame, Destroy).
+// Stand-in for Unity's player loop: EngineLoop runs frames (Start, Update, coroutines, Invoke timers, animation clips, LateUpdate, end of frame, Destroy).
 using System;
 using System.Collections;
 using System.Collections.Concurrent;
@@ -41,6 +41,7 @@ namespace UnityEngine
 				if (hook != null) Runtime.Guard(hook);
 				Runtime.RunCoroutines(false);
 				Runtime.RunInvokes();
+				Animator.RunClips();
 				Runtime.RunMessage("LateUpdate");
 				Runtime.RunCoroutines(true);
 				Runtime.RunDestroys();
