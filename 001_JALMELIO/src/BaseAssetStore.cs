@@ -176,24 +176,31 @@ public abstract class BaseAssetStore : BaseStore<BaseAssetStore>
     }
 
     /// <summary>
-    /// Gives a fresh copy of the asset, which belongs to the receiver.
+    /// Gives a fresh copy of the asset, which belongs to the receiver: at once when the asset is loaded
+    /// already, else once it is read.
     /// </summary>
     public void GetManagedAssetAsync<T>(string assetName, Action<T> callback) where T : Component
     {
-        GetAssetAsync<T>(this, assetName, prefab => {
-            if (callback != null) {
-                callback(prefab != null ? Object.Instantiate(prefab) : null);
-            }
-        });
+        GetManagedCopy(assetName, callback);
     }
 
     public void GetManagedAssetAsync(string assetName, Action<GameObject> callback)
     {
-        GetAssetAsync<GameObject>(this, assetName, prefab => {
+        GetManagedCopy(assetName, callback);
+    }
+
+    private void GetManagedCopy<T>(string assetName, Action<T> callback) where T : Object
+    {
+        Action<T> copy = prefab => {
             if (callback != null) {
                 callback(prefab != null ? Object.Instantiate(prefab) : null);
             }
-        });
+        };
+        if (assets.ContainsKey(CacheKey(assetName, typeof(T)))) {
+            copy(GetAsset<T>(this, assetName));
+            return;
+        }
+        GetAssetAsync<T>(this, assetName, copy);
     }
 
     /// <summary>

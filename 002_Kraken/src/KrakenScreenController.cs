@@ -78,6 +78,13 @@ public class KrakenScreenController : BaseKrakenScreenController
         }
     }
 
+    protected override void Start()
+    {
+        base.Start();
+        // The realm menu woke with the screen; it shows only for a tapped place.
+        HideRealmMenu();
+    }
+
     protected override void OnDestroy()
     {
         if (Instance == this)
@@ -203,11 +210,12 @@ public class KrakenScreenController : BaseKrakenScreenController
         {
             return;
         }
-        // A menu open for another object closes first, dropping that object's observers.
+        // A menu open for another object closes first, dropping that object's observers; the menu holds the new
+        // selection before it is enabled, so the observers it registers then follow that site or march.
         HideRealmMenu();
+        realmContextControl.Show(site, march, tile);
         realmContextControl.gameObject.SetActive(true);
         realmContextControl.transform.SetAsLastSibling();
-        realmContextControl.Show(site, march, tile);
     }
 
     #endregion

@@ -295,7 +295,8 @@ public class RealmCameraController : MonoBehaviour
 		{
 			OnPositionChanged();
 		}
-		RealmCoordinate coordinate = currentCenter;
+		// The coordinate told is the tile of the UI's focus, which the pin bar shows.
+		RealmCoordinate coordinate = currentUiCenter;
 		if (coordinate != lastCoordinate)
 		{
 			lastCoordinate = coordinate;

@@ -123,8 +123,8 @@ public class RealmContextControlController : AbstractViewController
     }
 
     /// <summary>
-    /// Show runs while the menu is already enabled, so the observers registered in OnEnable use the
-    /// selection that was current then.
+    /// Show runs before the menu is enabled, so the observers registered in OnEnable use this
+    /// selection.
     /// </summary>
     public void Show(Site site, March march, RealmLayoutTileController tile)
     {

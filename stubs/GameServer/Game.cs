@@ -47,11 +47,15 @@ public partial class Game
         techTree = Load("tech_tree");
         config = Load("config");
         newGameState = Load("new_game_state");
-        foreach (var user in users)
+        foreach (var user in users.Where(u => File.Exists(Path.Combine(dataDir, "game_state_" + u["userId"] + ".json"))))
         {
-            // A player with no state file of its own (one that others only meet) starts as a new player does.
-            var file = Path.Combine(dataDir, "game_state_" + user["userId"] + ".json");
-            states[user["userId"].ToString()] = File.Exists(file) ? Load("game_state_" + user["userId"]) : newGameState.DeepClone().AsObject();
+            states[user["userId"].ToString()] = Load("game_state_" + user["userId"]);
+        }
+        // A player with no state file of its own (one that others only meet) starts as a new player does, its city
+        // on a place the state files leave free.
+        foreach (var user in users.Where(u => !states.ContainsKey(u["userId"].ToString())))
+        {
+            states[user["userId"].ToString()] = NewState(user.AsObject());
         }
         AddRoutes();
         AddAllyRoutes();

@@ -102,6 +102,18 @@ public partial class Game
 
     JsonObject CitySite(JsonNode userId) => Site(PLAYER_SITE, Int(userId));
 
+    /// <summary>
+    /// A free place for a new city on the island of the game's realm map (land at x 20 to 29, y 44 to 53), from its
+    /// northern row down: no site of the realm stands there, nor one of a data file user's own state.
+    /// </summary>
+    (int x, int y) FreePlace()
+    {
+        var taken = World("sites").Select(s => s.Value)
+            .Concat(users.SelectMany(u => (u["state"]?["worldState"]?["sites"] as JsonObject ?? new JsonObject()).Select(s => s.Value)))
+            .Select(s => (Int(s["x"]), Int(s["y"]))).ToHashSet();
+        return Enumerable.Range(44, 10).Reverse().SelectMany(y => Enumerable.Range(20, 10).Select(x => (x, y))).First(place => !taken.Contains(place));
+    }
+
     JsonObject StateOf(JsonNode userId) => states[userId.ToString()];
 
     /// <summary>A field of a march's description: target name, target clan id and tag, activity id, activity leader id.</summary>
@@ -561,7 +573,8 @@ public partial class Game
         common["endTime"] = (int)now + CombatSeconds;
         common["completed"] = true;
         common["attackerSuccess"] = won;
-        common["result"] = won ? 1 : 0;
+        // A monster camp beaten is a kill (CombatResult.PVE_KILL); a battle with a player is a normal one.
+        common["result"] = won && pve != null ? 1 : 0;
         common["targetSurvival"] = !won || pve == null;
         common["participants"] = participants;
         if (owner != null)

@@ -83,16 +83,27 @@ public partial class Game
         return LoginPacket(user, call.Int("version", -1));
     }
 
-    /// <summary>A new player's state, whose city on the world map is the player's own.</summary>
+    /// <summary>
+    /// A new player's state, whose city on the world map is the player's own: keyed by the player's id (its
+    /// siteObjectId), as large as the player's power, where the realm holds it already or else on a free place.
+    /// </summary>
     JsonObject NewState(JsonObject user)
     {
         var state = newGameState.DeepClone().AsObject();
-        foreach (var site in (state["worldState"]?["sites"] as JsonObject) ?? new JsonObject())
-        {
-            site.Value["ownerUserId"] = user["userId"].DeepClone();
-            site.Value["ownerUsername"] = user["username"]?.DeepClone();
-            site.Value["name"] = user["username"]?.DeepClone();
-        }
+        var sites = WorldOf(state, "sites");
+        var site = sites.Single().Value.AsObject();
+        sites.Clear();
+        var (x, y) = FreePlace();
+        site["objectId"] = user["userId"].DeepClone();
+        site["ownerUserId"] = user["userId"].DeepClone();
+        site["ownerUsername"] = user["username"]?.DeepClone();
+        site["name"] = user["username"]?.DeepClone();
+        site["size"] = user["power"]?.DeepClone();
+        site["x"] = x;
+        site["y"] = y;
+        var key = Key(PLAYER_SITE, Int(user["userId"]));
+        sites[key] = World("sites").FirstOrDefault(s => s.Key == key).Value?.DeepClone() ?? site;
+        state["userCity"]["siteObjectId"] = user["userId"].DeepClone();
         return state;
     }
 

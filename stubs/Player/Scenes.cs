@@ -151,6 +151,8 @@ public static class Scenes
             pin.addPinButton.onClick.AddListener(pin.OnAddPinClicked);
             pin.removePinButton.onClick.AddListener(pin.OnRemovePinClicked);
         });
+        // A gathering's owner indicator: neutral, friendly (the player's or the clan's) and enemy.
+        BlankAssets.RegisterPrefab<GatheringActivityController>(gathering => gathering.siteOwnerIndicators = new[] { "neutral", "friendly", "enemy" }.Select(owner => BlankAssets.Create<Sprite>(owner + "Indicator")).ToArray());
         BlankAssets.RegisterPrefab<BattleReportDialogController>(dialog => Button(dialog.footer, "shareButton", "Share").onClick.AddListener(dialog.OnShareButtonClicked));
         BlankAssets.RegisterPrefab<ScoutReportDialogController>(dialog => dialog.shareButton.onClick.AddListener(dialog.OnShareButtonClicked));
         // A chat link is a button over the link's text, which reads "View" where Setup names no coordinate.
@@ -1048,6 +1050,8 @@ public static class Scenes
         eventHud.transform.SetParent(screen.transform, false);
         // The bottom HUD's troop activity button opens the rallies.
         Tap(screen.bottomHud.troopActivityButton.gameObject).AddListener(screen.bottomHud.troopActivityButton.OnClick);
+        // Its realm button goes to the realm, or back to the city.
+        screen.bottomHud.realmMenuButton.button.onClick.AddListener(screen.bottomHud.realmMenuButton.OnClick);
         // The chat bar sits on the bottom HUD.
         Spawn<ChatBarController>("ChatBar").transform.SetParent(screen.bottomHud.transform, false);
         // A tap on the conversation overlay goes to the next line.
@@ -1069,8 +1073,7 @@ public static class Scenes
             Row<RealmContextControlSiteButtonItemController>(menu.contextMenuBody, "siteButtons"),
             Row<RealmContextControlMarchButtonItemController>(menu.contextMenuBody, "marchButtons"),
         };
-        // The menu is saved hidden: the screen shows it for a tapped place.
-        menu.gameObject.SetActive(false);
+        // The menu is saved shown, so that it and its rows wake with the screen, which hides it until a place is tapped.
         // The realm discovery's icons (placeholder art): the pins' kinds and a march (the fifth); a combat and a gathering.
         screen.realmDiscovery.otherIcons = Enumerable.Range(0, 5).Select(i => BlankAssets.Create<Sprite>("otherIcon" + i)).ToArray();
         screen.realmDiscovery.activityIcons = new[] { BlankAssets.Create<Sprite>("combatIcon"), BlankAssets.Create<Sprite>("gatheringIcon") };
@@ -1090,6 +1093,9 @@ public static class Scenes
         var navigation = Spawn<NavigationController>("Navigation");
         navigation.loadingMessage.transform.SetParent(navigation.transitionOverlay.transform, false);
         navigation.progressBar.transform.SetParent(navigation.transitionOverlay.transform, false);
+        // Its realm camera is left unassigned: the realm scene's camera tells it its own.
+        Object.DestroyImmediate(navigation.realmCameraController.gameObject);
+        navigation.realmCameraController = null;
         // The bottom HUD follows the tutorial's locks; the frame-time metrics watch the scene once it is there.
         screen.GetComponentInChildren<BottomHudController>(true)?.gameObject.AddComponent<TutorialUIRoot>();
         Spawn<Metrics.FPSMetricsController>("FPSMetrics");
@@ -1146,7 +1152,7 @@ public static class Scenes
     static void Realm(Scene scene)
     {
         // The scene's realm objects share one camera and one range; the layout is the scene's loading controller, a
-        // root object. The camera waits inactive until the realm is entered.
+        // root object. The camera is saved active: it is the navigation's realm camera once the scene is loaded.
         var realm = Spawn<RealmController>("Realm");
         var layout = realm.layoutController;
         var props = realm.propLayoutController;
@@ -1158,7 +1164,6 @@ public static class Scenes
         layout.rangeController = props.rangeController = realm.rangeController;
         layout.transform.SetParent(null, false);
         layout.gameObject.tag = "SceneLoadingController";
-        realm.cameraController.gameObject.SetActive(false);
         realm.gameObject.AddComponent<RealmInputController>().realmCamera = realm.cameraController;
         // The combat and gathering pools copy the scene's activity prefabs.
         realm.combatPool.poolableObject = realm.combatActivityPrefab;

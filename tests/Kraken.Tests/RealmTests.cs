@@ -16,14 +16,19 @@ public class RealmTests
     public void PinsTwoPlacesSharesOneAndRefusesAPlacePinnedBefore()
     {
         using var session = new Session();
-        var commands = new List<string> { "until \"CityBuilding_1_3\" 60", "wait 2", "call RealmButtonController.OnClick", "until \"PinBar/xText\" 20", "wait 2" };
+        var commands = new List<string> { "until \"CityBuilding_1_3\" 60", "wait 2", "press realmMenuButton/button", "until \"PinBar/xText\" 20", "wait 2" };
         commands.AddRange(GoTo(25, 45));
         commands.AddRange(new[] { "press addPinButton", "type input Camp site", "press Pin", "wait 1" });
         commands.AddRange(GoTo(27, 50));
         // A second press before the first answer: the server finds the place pinned.
-        commands.AddRange(new[] { "press addPinButton", "type input North shore", "press Pin", "press Pin", "wait 2", "list", "press shareButton", "wait 2", "press pinsButton", "wait 1", "list", "quit" });
+        commands.AddRange(new[] { "press addPinButton", "type input North shore", "press Pin", "press Pin", "wait 2", "list", "press shareButton", "wait 2", "press pinsButton", "wait 1", "list",
+            "back", "press realmMenuButton/button", "until \"CityBuilding_1_3\" 30", "quit" });
         var output = session.PlayAs(Aldric, commands.ToArray());
         Assert.Contains("header/whiteArialNameLabel: \"Kraken Vale\"", output);
+        // On this first visit the pin bar follows the realm's camera, whose focus is on the place searched.
+        Assert.Contains("PinBar/xText: \"27\"", output);
+        Assert.Contains("PinBar/yText: \"49\"", output);
+        Assert.Equal(2, Regex.Matches(output, "seen: CityBuilding_1_3").Count);
         Assert.Contains("message: \"A pin already exists for X: 27 Y: 50.\"", output);
         Assert.Contains("pinController/removePinButton [button]", output);
         Assert.Contains("PinDialogController/header: \"2/10\"", output);
@@ -62,6 +67,8 @@ public class RealmTests
             "show CombatStore.Instance.combatResults", "show CombatStore.Instance.scoutResults", "show CombatStore.Instance.gatheringResults", "show TroopStore.Instance.cityTroops", "quit" });
         var output = session.PlayAs(Aldric, commands.ToArray());
         Assert.Contains("seen: No March Slots", output);
+        Assert.DoesNotContain("at GatheringActivityController", output);
+        Assert.DoesNotContain("at UIDragonItemController", output);
         Assert.Matches("combatResults = .*\"defenderName\":\"Goblin Camp\".*\"attackerSuccess\":true", output);
         Assert.Matches("scoutResults = .*\"targetName\":\"Mads\".*\"res1\":500", output);
         Assert.Matches("gatheringResults = .*\"amountGathered\":[1-9]", output);
@@ -102,6 +109,28 @@ public class RealmTests
         Assert.Contains("POST game/points/buy_march_speedup/ 200", log);
         Assert.Single(Regex.Matches(log, "send_user_rally_join_march 200"));
         Assert.Contains("game/world/poll_clan_rally_state 200", log);
+    }
+
+    [Fact]
+    public void AScoutOnBrennasCityRecalledShowsItsReturnAndAWonAttackOnDorranIsABattle()
+    {
+        using var session = new Session();
+        var commands = new List<string>(Realm("CityBuilding_1_3"));
+        commands.AddRange(Find(29, 48, "scoutButton"));
+        commands.AddRange(new[] { "list", "press scoutButton", "wait 1", "call MarchController.OnClick", "until \"recallButton\" 15", "press recallButton", "until \"Returning from\" 15", "list" });
+        commands.AddRange(Find(28, 45, "attackButton"));
+        commands.AddRange(new[] { "press attackButton", "until \"SetupMarchDialogController/attackButton\" 15", "press SetupMarchDialogController/attackButton", "until \"Battle Complete\" 30",
+            "show CombatStore.Instance.combatResults", "quit" });
+        var output = session.PlayAs(Aldric, commands.ToArray());
+        Assert.Contains("header/whiteArialNameLabel: \"Brenna\"", output);
+        Assert.Contains("header/goldDescription: \"800\"", output);
+        // The menu follows the march it shows: once it turned home, no recall is offered.
+        var returning = output.Substring(output.IndexOf("seen: Returning from"));
+        returning = returning.Substring(0, returning.IndexOf("> press locateButton"));
+        Assert.Contains("marchDetail/action: \"Returning from\"", returning);
+        Assert.DoesNotContain("recallButton", returning);
+        Assert.Matches("combatResults = .*\"defenderName\":\"Dorran\",[^{]*\"attackerSuccess\":true,\"result\":0", output);
+        Assert.Single(Regex.Matches(session.ServerLog, "recall_user_march"));
     }
 
     /// <summary>The stores a march check reads: the config's march slots, the player's city (on the realm or not), the marches out.</summary>
