@@ -203,7 +203,8 @@ public class ActivityMenuItem : PoolableObject
 	}
 
 	/// <summary>
-	/// Finishes a free timer, asks for help on a helpable one, otherwise speeds it up.
+	/// Finishes a free timer, asks for help on a helpable one, otherwise opens the speedup modal,
+	/// which offers the speed-up items (where the row has them) and the jewel speedup.
 	/// </summary>
 	public void OnSpeedupClicked()
 	{
@@ -219,9 +220,15 @@ public class ActivityMenuItem : PoolableObject
 		{
 			Run(datum.helpCallback);
 		}
+		else if (datum.speedupCallback != null)
+		{
+			ObserverCallback items = datum.selectCounterCallback;
+			ObserverCallback speedup = datum.speedupCallback;
+			StoreService.SpeedupStoreLink(tracker, items != null, () => Run(items), () => Run(speedup));
+		}
 		else
 		{
-			Run(datum.speedupCallback ?? datum.selectCounterCallback);
+			Run(datum.selectCounterCallback);
 		}
 	}
 

@@ -323,6 +323,16 @@ public static class Scenes
                 button.transform.SetParent(row.transform, false);
             }
         });
+        // An activity menu row: the row runs its action, its icon opens its feature, its timer the speed-up items, and its
+        // speedup button the speedup; the timer's bar sits in the container shown while a timer runs.
+        BlankAssets.RegisterPrefab<ActivityMenuItem>(row =>
+        {
+            Move(row.timerContainer, row.progressBar);
+            Tap(row.gameObject).AddListener(row.OnItemClicked);
+            Tap(row.icon.gameObject).AddListener(row.OnLinkClicked);
+            Tap(row.timerContainer).AddListener(row.OnTimerClicked);
+            row.speedupButton.onClick.AddListener(row.OnSpeedupClicked);
+        });
         BlankAssets.RegisterPrefab<BuildingListDialogItemController>(item =>
         {
             item.buildButton.onClick.AddListener(item.Build);

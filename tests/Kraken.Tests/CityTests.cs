@@ -22,6 +22,14 @@ public class CityTests
             "until \"Upgrade To Level 2?\" 15",
             "press upgradeButton",
             "wait 1",
+            // The activity menu's row opens the land; its speedup button the speedup modal.
+            "back",
+            "press Upgrading",
+            "until \"BARRACKS\" 15",
+            "press activityMenu/menuContentContainer/poolableObject(Clone)/speedupButton",
+            "until \"Finish Barracks lv2 now?\" 15",
+            "press closeButton",
+            "back",
             "tap Land 4",
             "until \"Upgrading Barracks - level 2\" 15",
             "press SpeedupInventory(Clone)/speedupButton",
@@ -45,6 +53,7 @@ public class CityTests
             "show BankStore.Instance.bankAccountAmounts",
             "quit");
         var log = session.ServerLog;
+        Assert.Contains("seen: Finish Barracks lv2 now?", output);
         Assert.Contains("seen: Can't Construct", output);
         Assert.Contains("\"3\":{\"userBuilding\":{\"levelRegenUnitId\":3,\"level\":2},\"construction\":null", output);
         Assert.Contains("\"4\":{\"userBuilding\":{\"levelRegenUnitId\":2,\"level\":1},\"construction\":null", output);

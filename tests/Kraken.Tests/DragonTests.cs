@@ -94,7 +94,7 @@ public class DragonTests
             "press relicToggle",
             "until \"CRAFT\" 15",
             // The Ember Scale: three Ember Shards are needed, one is owned; the Ember Crown breaks into it.
-            "press poolableObject(Clone)#1",
+            "press relicLayout/poolableObject(Clone)#1",
             "until \"Ember Crown\" 15",
             "press equippableRelicPrefab(Clone)/button",
             "until \"enough materials\" 15",
@@ -106,7 +106,7 @@ public class DragonTests
             "press equippableRelicPrefab(Clone)/button",
             "wait 1",
             // The Tide Pearl, crafted from two Pearl Shards.
-            "press poolableObject(Clone)#2",
+            "press relicLayout/poolableObject(Clone)#2",
             "until \"Tide Pearl\" 15",
             "press equippableRelicPrefab(Clone)/button",
             "until \"EQUIP\" 15",
