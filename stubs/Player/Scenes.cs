@@ -340,6 +340,11 @@ public static class Scenes
         });
         BlankAssets.RegisterPrefab<BuildingActionDialogController>(dialog =>
         {
+            // The timer image's map holds a look for the tracker that waits for its construction, as for an unstarted one.
+            if (!dialog.timerImage.timerImageMap.Any(map => map.state == TimerState.STATE_UNUSED))
+            {
+                dialog.timerImage.timerImageMap = dialog.timerImage.timerImageMap.Prepend(ImageTimerDriver.TimerImageMap.CreateMap(TimerState.STATE_UNUSED, ProgressBarStyleEnum.PROGRESS_BAR_STYLE_YELLOW)).ToArray();
+            }
             dialog.upgradeButton.onClick.AddListener(dialog.OnUpgradeConfirmed);
             Button(dialog.transform, "destroyButton", "Destroy").onClick.AddListener(dialog.OnDestroyClicked);
         });
