@@ -1,8 +1,9 @@
 // Part of the Player: the typed commands that stand for a player's touches.
 //   list                      what is on screen: active objects with their texts, buttons and input fields
 //   press NAME|TEXT[#N]       presses the active button or toggle whose object path ends with NAME or whose label is TEXT (the Nth)
-//   tap NAME | tap [X Y]      touches the world object NAME (a collider) where a camera shows it, or the screen at pixel
-//                             X, Y (default: its centre): pointer down for a frame, then up, as a finger's tap
+//   tap NAME | tap [X Y]      touches the world object NAME (a collider) where a camera shows it (dragging the world
+//                             toward it first where none does), or the screen at pixel X, Y (default: its centre):
+//                             pointer down for a frame, then up, as a finger's tap
 //   back                      the device's back key (Android's back button, Escape): down for a frame, then up
 //   type NAME TEXT            types TEXT into the active input field whose path ends with NAME (a slider: moves it to TEXT)
 //   call TYPE.METHOD [ARG..]  calls a public method of an active component, as an editor-wired button would
@@ -200,18 +201,49 @@ public class Commands
             return;
         }
         var collider = Find<Collider2D>(rest);
-        foreach (var camera in Object.FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).OrderBy(c => c != Camera.main))
+        for (var drags = 0; ; drags++)
         {
-            var screenPoint = camera.WorldToScreenPoint(collider.bounds.center);
-            var onScreen = screenPoint.z > 0 && screenPoint.x >= 0 && screenPoint.x <= UnityEngine.Screen.width && screenPoint.y >= 0 && screenPoint.y <= UnityEngine.Screen.height;
-            var hit = Physics2D.GetRayIntersection(camera.ScreenPointToRay(screenPoint));
-            if (onScreen && hit.collider != null && Within(hit.collider.transform, collider.transform))
+            foreach (var camera in Object.FindObjectsOfType<Camera>().Where(c => c.isActiveAndEnabled).OrderBy(c => c != Camera.main))
             {
-                Touch(screenPoint, collider.name);
-                return;
+                var screenPoint = camera.WorldToScreenPoint(collider.bounds.center);
+                var onScreen = screenPoint.z > 0 && screenPoint.x >= 0 && screenPoint.x <= UnityEngine.Screen.width && screenPoint.y >= 0 && screenPoint.y <= UnityEngine.Screen.height;
+                var hit = Physics2D.GetRayIntersection(camera.ScreenPointToRay(screenPoint));
+                if (onScreen && hit.collider != null && Within(hit.collider.transform, collider.transform))
+                {
+                    Touch(screenPoint, collider.name);
+                    return;
+                }
             }
+            // Off the screen: the finger drags the world toward the main camera's centre, as a player looks for it.
+            if (drags == 5 || Camera.main == null)
+            {
+                throw new InvalidOperationException("no camera shows " + rest);
+            }
+            Drag(Camera.main.WorldToScreenPoint(collider.bounds.center));
         }
-        throw new InvalidOperationException("no camera shows " + rest);
+    }
+
+    /// <summary>
+    /// A finger's drag from the screen's centre that would bring the point there (a third of the screen at most): it
+    /// moves in steps over frames and lifts, and the world glides on until it stops.
+    /// </summary>
+    void Drag(Vector3 point)
+    {
+        var centre = new Vector3(UnityEngine.Screen.width / 2f, UnityEngine.Screen.height / 2f, 0f);
+        var way = new Vector3(centre.x - point.x, centre.y - point.y, 0f);
+        way *= Math.Min(1f, UnityEngine.Screen.height / 3f / way.magnitude);
+        Input.mousePosition = centre;
+        Input.SetMouseButton(0, true);
+        Frames(1);
+        // The world glides on for nine times the last step after the finger lifts, so the steps are nineteenths of the way.
+        for (var step = 1; step <= 10; step++)
+        {
+            Input.mousePosition = centre + way * step / 19f;
+            Frames(1);
+        }
+        Input.SetMouseButton(0, false);
+        Frames(30);
+        Console.WriteLine("dragged " + way.x + " " + way.y);
     }
 
     void Touch(Vector3 point, string name)

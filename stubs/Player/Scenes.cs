@@ -735,6 +735,7 @@ public static class Scenes
             Button(menu.transform, "chestsButton", "Clan Chests").onClick.AddListener(menu.OnChestsButtonClick);
             Button(menu.transform, "timerQuestButton", "Timer Quests").onClick.AddListener(menu.OnTimerQuestButtonClick);
             Button(menu.transform, "dragonButton", "Dragons").onClick.AddListener(menu.OnDragonButtonClick);
+            Button(menu.transform, "researchMenuButton", "Research").onClick.AddListener(menu.OnResearchButtonClick);
         });
         BlankAssets.RegisterPrefab<SettingsDialogController>(dialog =>
         {
@@ -1156,6 +1157,9 @@ public static class Scenes
         Object.Destroy(input.cityCamera.gameObject);
         layout.cityCamera = input.cityCamera = camera;
         layout.cameraConstraints.panConstraints.gameObject.layer = 2;
+        // The camera pans over the city's grid of lands, from its first row down to its third (lands 1 to 15).
+        layout.cameraConstraints.panConstraints.size = new Vector2(4 * CityLayoutController.LAND_SIZE, 2 * CityLayoutController.LAND_SIZE);
+        layout.cameraConstraints.panConstraints.offset = new Vector2(0f, -CityLayoutController.LAND_SIZE);
     }
 
     static void Realm(Scene scene)
