@@ -18,6 +18,11 @@ public static class Scenes
         SceneManager.RegisterScene("Realm", 3, Realm);
         // The restart holds nothing the code looks up: it stays loaded while the others unload and Splash loads again.
         SceneManager.RegisterScene("Restart", 4, scene => { });
+        // The project's script execution order: the text timers wake before the views that clean them in their Awake.
+        foreach (var script in new[] { typeof(TextTimerDriver), typeof(TMPTimerDriver) })
+        {
+            EngineLoop.SetExecutionOrder(script, -100);
+        }
         Prefabs();
     }
 
@@ -1019,9 +1024,10 @@ public static class Scenes
         // The app-store purchases go through the billing plug-in's controller, app-wide as the application.
         application.AddComponent<JALMELIO.IAP.BaseIAPController>();
         Spawn<StringContainerController>("StringContainer").transform.SetParent(application.transform);
-        Spawn<AssetContainerController>("AssetContainer").transform.SetParent(application.transform);
         Spawn<AudioController>("AudioController").transform.SetParent(application.transform);
         application.SetActive(true);
+        // Each scene holds the asset container that its views read; the one of a scene torn down gives way to the next.
+        Spawn<AssetContainerController>("AssetContainer");
         Spawn<KrakenSplashScreenController>("SplashScreen");
         Spawn<LoginController>("Login");
     }
@@ -1109,6 +1115,8 @@ public static class Scenes
         // The bottom HUD follows the tutorial's locks; the frame-time metrics watch the scene once it is there.
         screen.GetComponentInChildren<BottomHudController>(true)?.gameObject.AddComponent<TutorialUIRoot>();
         Spawn<Metrics.FPSMetricsController>("FPSMetrics");
+        // The scene's asset container, the last of its objects to go when the scene is torn down.
+        Spawn<AssetContainerController>("AssetContainer");
     }
 
     static void City(Scene scene)

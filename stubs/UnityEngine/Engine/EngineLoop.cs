@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 
@@ -51,6 +52,10 @@ namespace UnityEngine
 			finally { InFrame = false; }
 		}
 
+		// The project's Script Execution Order (a script's order, 0 by default): of the objects that come alive together,
+		// the scripts of a lower order wake and are enabled first.
+		public static void SetExecutionOrder(Type script, int order) { Runtime.s_ExecutionOrder[script] = order; }
+
 		// Sends OnApplicationQuit to every live MonoBehaviour.
 		public static void Quit() { Runtime.Broadcast("OnApplicationQuit", null); Application.s_IsQuitting = true; }
 		// Sends OnApplicationPause(paused) to every live MonoBehaviour.
@@ -81,6 +86,7 @@ namespace UnityEngine
 		static readonly List<Object> s_DestroyQueue = new List<Object>();
 		static readonly List<KeyValuePair<Object, float>> s_TimedDestroys = new List<KeyValuePair<Object, float>>();
 		static readonly Dictionary<(Type, string, int), MethodInfo> s_Methods = new Dictionary<(Type, string, int), MethodInfo>();
+		internal static readonly Dictionary<Type, int> s_ExecutionOrder = new Dictionary<Type, int>();
 
 		// ---- reflection ----
 		internal static IEnumerable<Type> SafeTypes(Assembly a)
@@ -223,10 +229,15 @@ namespace UnityEngine
 		{
 			if (s_SuspendActivation > 0) { if (!s_Suspended.Contains(root)) s_Suspended.Add(root); return; }
 			List<GameObject> all = new List<GameObject>(root.Hierarchy(false));
+			List<Behaviour> behaviours = new List<Behaviour>();
+			foreach (GameObject go in all)
+				foreach (Component c in go.m_Components)
+					if (c is Behaviour) behaviours.Add((Behaviour)c);
+			foreach (Behaviour b in behaviours.OrderBy(b => { int order; s_ExecutionOrder.TryGetValue(b.GetType(), out order); return order; }))
+				if (b.m_GameObject.activeInHierarchy) AwakeAndEnable(b);
 			foreach (GameObject go in all)
 				foreach (Component c in go.m_Components.ToArray())
 				{
-					if (c is Behaviour && go.activeInHierarchy) AwakeAndEnable((Behaviour)c);
 					ParticleSystem ps = c as ParticleSystem;
 					if ((object)ps != null && ps.playOnAwake && !ps.isPlaying && go.activeInHierarchy) ps.Play(false);
 				}
