@@ -18,6 +18,11 @@ public static class Scenes
         SceneManager.RegisterScene("Realm", 3, Realm);
         // The restart holds nothing the code looks up: it stays loaded while the others unload and Splash loads again.
         SceneManager.RegisterScene("Restart", 4, scene => { });
+        // The project's script execution order: the text timers wake before the views that clean them in their Awake.
+        foreach (var script in new[] { typeof(TextTimerDriver), typeof(TMPTimerDriver) })
+        {
+            EngineLoop.SetExecutionOrder(script, -100);
+        }
         Prefabs();
     }
 
@@ -333,6 +338,16 @@ public static class Scenes
                 button.transform.SetParent(row.transform, false);
             }
         });
+        // An activity menu row: the row runs its action, its icon opens its feature, its timer the speed-up items, and its
+        // speedup button the speedup; the timer's bar sits in the container shown while a timer runs.
+        BlankAssets.RegisterPrefab<ActivityMenuItem>(row =>
+        {
+            Move(row.timerContainer, row.progressBar);
+            Tap(row.gameObject).AddListener(row.OnItemClicked);
+            Tap(row.icon.gameObject).AddListener(row.OnLinkClicked);
+            Tap(row.timerContainer).AddListener(row.OnTimerClicked);
+            row.speedupButton.onClick.AddListener(row.OnSpeedupClicked);
+        });
         BlankAssets.RegisterPrefab<BuildingListDialogItemController>(item =>
         {
             item.buildButton.onClick.AddListener(item.Build);
@@ -340,6 +355,11 @@ public static class Scenes
         });
         BlankAssets.RegisterPrefab<BuildingActionDialogController>(dialog =>
         {
+            // The timer image's map holds a look for the tracker that waits for its construction, as for an unstarted one.
+            if (!dialog.timerImage.timerImageMap.Any(map => map.state == TimerState.STATE_UNUSED))
+            {
+                dialog.timerImage.timerImageMap = dialog.timerImage.timerImageMap.Prepend(ImageTimerDriver.TimerImageMap.CreateMap(TimerState.STATE_UNUSED, ProgressBarStyleEnum.PROGRESS_BAR_STYLE_YELLOW)).ToArray();
+            }
             dialog.upgradeButton.onClick.AddListener(dialog.OnUpgradeConfirmed);
             Button(dialog.transform, "destroyButton", "Destroy").onClick.AddListener(dialog.OnDestroyClicked);
         });
@@ -747,6 +767,7 @@ public static class Scenes
             Button(menu.transform, "chestsButton", "Clan Chests").onClick.AddListener(menu.OnChestsButtonClick);
             Button(menu.transform, "timerQuestButton", "Timer Quests").onClick.AddListener(menu.OnTimerQuestButtonClick);
             Button(menu.transform, "dragonButton", "Dragons").onClick.AddListener(menu.OnDragonButtonClick);
+            Button(menu.transform, "researchMenuButton", "Research").onClick.AddListener(menu.OnResearchButtonClick);
         });
         BlankAssets.RegisterPrefab<SettingsDialogController>(dialog =>
         {
@@ -1030,9 +1051,10 @@ public static class Scenes
         // The app-store purchases go through the billing plug-in's controller, app-wide as the application.
         application.AddComponent<JALMELIO.IAP.BaseIAPController>();
         Spawn<StringContainerController>("StringContainer").transform.SetParent(application.transform);
-        Spawn<AssetContainerController>("AssetContainer").transform.SetParent(application.transform);
         Spawn<AudioController>("AudioController").transform.SetParent(application.transform);
         application.SetActive(true);
+        // Each scene holds the asset container that its views read; the one of a scene torn down gives way to the next.
+        Spawn<AssetContainerController>("AssetContainer");
         Spawn<KrakenSplashScreenController>("SplashScreen");
         Spawn<LoginController>("Login");
     }
@@ -1124,6 +1146,8 @@ public static class Scenes
         // The bottom HUD follows the tutorial's locks; the frame-time metrics watch the scene once it is there.
         screen.GetComponentInChildren<BottomHudController>(true)?.gameObject.AddComponent<TutorialUIRoot>();
         Spawn<Metrics.FPSMetricsController>("FPSMetrics");
+        // The scene's asset container, the last of its objects to go when the scene is torn down.
+        Spawn<AssetContainerController>("AssetContainer");
     }
 
     static void City(Scene scene)
@@ -1172,6 +1196,9 @@ public static class Scenes
         Object.Destroy(input.cityCamera.gameObject);
         layout.cityCamera = input.cityCamera = camera;
         layout.cameraConstraints.panConstraints.gameObject.layer = 2;
+        // The camera pans over the city's grid of lands, from its first row down to its third (lands 1 to 15).
+        layout.cameraConstraints.panConstraints.size = new Vector2(4 * CityLayoutController.LAND_SIZE, 2 * CityLayoutController.LAND_SIZE);
+        layout.cameraConstraints.panConstraints.offset = new Vector2(0f, -CityLayoutController.LAND_SIZE);
     }
 
     static void Realm(Scene scene)
