@@ -275,6 +275,14 @@ public class CityLayoutController : SingletonBehaviour<CityLayoutController>
 		{
 			return;
 		}
+		// A collectable land's drops burst from its bubble, which stays locked (inactive, its burst driver not started
+		// when it was built then) while another land is selected: a tap on it then takes that selection off, as a tap
+		// on the ground does, and the bubble shows for the next tap.
+		if (landController != null && selectedLandId != -1 && selectedLandId != landId && landController.State == CityLayoutLandController.OwnedState.COLLECTABLE)
+		{
+			landId = -1;
+			landController = null;
+		}
 		bool changed = selectedLandId != landId;
 		selectedLandId = landId;
 		// The land acts on the tap (its menu, the list to build from, a camp's preview, its drops collected) before

@@ -82,7 +82,12 @@ public class CityTests
             "until \"Finish #5 Land now?\" 15",
             "press closeButton",
             "back",
+            // Land 5's clearing ends while Land 4 is selected, its bubble locked: the first tap takes that selection off.
+            "tap Land 4",
             "wait 7",
+            "back",
+            "tap Land 5",
+            "wait 1",
             "tap Land 5",
             "wait 1",
             // The second clearing (ten minutes) finished with jewels.
@@ -110,6 +115,7 @@ public class CityTests
         Assert.Equal(2, Count(log, "POST game/city/start_land_exploration/ 200"));
         Assert.Equal(1, Count(log, "POST game/city/speedup_land_exploration/ 200"));
         Assert.Equal(2, Count(log, "POST game/city/collect_land_drops/ 200"));
+        Assert.DoesNotContain("RewardBurstingCollectingAnimationControllerDriver", output);
     }
 
     static double[] Amounts(string output, int nth) =>
