@@ -117,7 +117,8 @@ public class RealmTests
         using var session = new Session();
         var commands = new List<string>(Realm("CityBuilding_1_3"));
         commands.AddRange(Find(29, 48, "scoutButton"));
-        commands.AddRange(new[] { "list", "press scoutButton", "until \"March (USER_SCOUTING\" 15", "call MarchController.OnClick", "until \"recallButton\" 15", "press recallButton", "until \"Returning from\" 15", "list" });
+        // The scout is recalled two seconds on its way, so its way home takes as long and the menu shows its return.
+        commands.AddRange(new[] { "list", "press scoutButton", "until \"March (USER_SCOUTING\" 15", "wait 2", "call MarchController.OnClick", "until \"recallButton\" 15", "press recallButton", "until \"Returning from\" 15", "list" });
         commands.AddRange(Find(28, 45, "attackButton"));
         commands.AddRange(new[] { "press attackButton", "until \"SetupMarchDialogController/attackButton\" 15", "press SetupMarchDialogController/attackButton", "until \"Battle Complete\" 30",
             "show CombatStore.Instance.combatResults", "quit" });
