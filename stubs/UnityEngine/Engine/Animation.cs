@@ -312,7 +312,7 @@ namespace UnityEngine
 
 		public float length { get; set; } = 1f;
 		public WrapMode wrapMode { get; set; }
-		public AnimationEvent[] events { get { return m_Events.ToArray(); } set { m_Events.Clear(); if (value != null) m_Events.AddRange(value); } }
+		public AnimationEvent[] events { get { return m_Events.ToArray(); } }
 		public void AddEvent(AnimationEvent evt) { m_Events.Add(evt); }
 	}
 
