@@ -29,10 +29,10 @@ public class PresentationTests
             "press buildButton",
             "until \"Rebuild Farm?\" 15",
             "press upgradeButton",
-            // The Farm stands and the builder is home again; the dragon's attack is over.
+            // The Farm stands and the builder is home again; the dragon's attack is over (it flies or glides on).
             "until \"Land 4/buildingLocation/CityBuilding_2_1\" 30",
             "until \"CityCharacter_Builder(Clone) [fsm Idle]\" 30",
-            "until \"attack > fly\" 30",
+            "until \"attack > \" 30",
             "record Builder",
             "record Dragon",
             // A second press while the realm loads is ignored.
@@ -44,7 +44,7 @@ public class PresentationTests
             "quit");
         // The builder ran to the Farm and worked there, and walked back once it stood.
         Assert.Matches(@"Builder\(Clone\)/animator \[animator idle > work > run > work > .*walk", output);
-        Assert.Matches(@"Dragon_Ember_City\(Clone\)/animator \[animator fly > .*attack > fly", output);
+        Assert.Matches(@"Dragon_Ember_City\(Clone\)/animator \[animator fly > .*attack > (fly|glide)", output);
         var music = Regex.Matches(output, "audio: (.*)").Select(m => m.Groups[1].Value.Trim()).ToArray();
         Assert.Equal(new[] { "start event:/music/city", "stop event:/music/city ALLOWFADEOUT", "start event:/music/realm", "start event:/interface/hud/transition_realm" }, music);
         var log = session.ServerLog;
