@@ -278,9 +278,9 @@ public abstract class BaseApplication : SingletonBehaviour<BaseApplication>
     public void ApplicationLoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single)
     {
         SceneManager.LoadScene(sceneBuildIndex, mode);
-        // The active scene name is passed because loading by index gives no name. In Additive mode
-        // this may not be the scene that was just loaded.
-        OnSceneChanged(SceneManager.GetActiveScene().name);
+        // The name is taken from the scene path in the build settings, because loading by index
+        // gives no name.
+        OnSceneChanged(System.IO.Path.GetFileNameWithoutExtension(SceneUtility.GetScenePathByBuildIndex(sceneBuildIndex)));
     }
 
     public void ApplicationLoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)

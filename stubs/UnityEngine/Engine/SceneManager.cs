@@ -132,6 +132,13 @@ namespace UnityEngine.SceneManagement
 			return new Scene(d == null ? 0 : d.Handle);
 		}
 
+		// The build settings' path of a scene, as SceneUtility gives it; empty where no scene has the index.
+		internal static string ScenePathFor(int buildIndex)
+		{
+			Builder b = s_Builders.FirstOrDefault(x => x.BuildIndex == buildIndex);
+			return b == null ? "" : "Assets/Scenes/" + b.Name + ".unity";
+		}
+
 		static Builder FindBuilder(string name)
 		{
 			string n = name;
@@ -242,5 +249,10 @@ namespace UnityEngine.SceneManagement
 				if (p.Operation != null) { p.Operation.SetProgress(0.9f); s_ToFinish.Add(p.Operation); }
 			}
 		}
+	}
+
+	public static class SceneUtility
+	{
+		public static string GetScenePathByBuildIndex(int buildIndex) { return SceneManager.ScenePathFor(buildIndex); }
 	}
 }
