@@ -14,6 +14,7 @@ using BestHTTP;
 public class BestHttpRemoteClient : RemoteClient
 {
 	private WebSocket webSocket;
+	private WebSocket connectingWebSocket;
 	private readonly Queue<JALMELIO.Tuple<string, string>> messageQueue = new Queue<JALMELIO.Tuple<string, string>>();
 
 	public BestHttpRemoteClient(RemoteClientConfiguration hostConfig, bool secure = true, bool async = true, int timeout = 5, bool allowUseExistingConnection = false)
@@ -337,6 +338,7 @@ public class BestHttpRemoteClient : RemoteClient
 		webSocket.StartPingThread = true;
 		
 		this.SetupWebSocketCallbacks(webSocket);
+		connectingWebSocket = webSocket;
 		
 		webSocket.Open();
 	}
@@ -346,6 +348,17 @@ public class BestHttpRemoteClient : RemoteClient
 		if (!reconnect)
 		{
 			Disconnecting = true;
+		}
+
+		if (connectingWebSocket != null)
+		{
+			ClearWebSocketCallbacks(connectingWebSocket);
+			try
+			{
+				connectingWebSocket.Close();
+			}
+			catch (Exception) {}
+			connectingWebSocket = null;
 		}
 
 		if (webSocket != null)
@@ -408,6 +421,7 @@ public class BestHttpRemoteClient : RemoteClient
 	private void InternalWebSocketOnOpen(WebSocket ws)
 	{
 		webSocket = ws;
+		connectingWebSocket = null;
 		OnSubscriptionConnected();
 	}
 
