@@ -69,10 +69,10 @@ public class CoroutineRunner : SingletonBehaviour<CoroutineRunner>
 		}
 	}
 
-	private IEnumerator ExecuteCoroutine(MonoBehaviour owner, CoroutineFunction coroutineFunction)
+	private IEnumerator ExecuteCoroutine(MonoBehaviour owner, CoroutineFunction trackedFunction, CoroutineFunction coroutineFunction)
 	{
 		var coroutines = GetRunningCoroutines(owner);
-		coroutines.Add(coroutineFunction);
+		coroutines.Add(trackedFunction);
 
 		var enumerator = coroutineFunction();
 		while (enumerator.MoveNext())
@@ -82,7 +82,7 @@ public class CoroutineRunner : SingletonBehaviour<CoroutineRunner>
 
 		// Reached only on normal completion; a stop or an exception leaves the entry behind until
 		// StopCoroutine removes it.
-		coroutines.Remove(coroutineFunction);
+		coroutines.Remove(trackedFunction);
 	}
 
 	public void StartCoroutine(
@@ -98,7 +98,7 @@ public class CoroutineRunner : SingletonBehaviour<CoroutineRunner>
 		var alreadyRunning = IsCoroutineRunning(owner, coroutineFunction);
 		if (!alreadyRunning)
 		{
-			var wrappedCoroutine = owner.StartCoroutine(ExecuteCoroutine(owner, coroutineFunction));
+			var wrappedCoroutine = owner.StartCoroutine(ExecuteCoroutine(owner, coroutineFunction, coroutineFunction));
 			wrappedCoroutines[coroutineFunction] = wrappedCoroutine;
 		}
 	}
@@ -119,7 +119,7 @@ public class CoroutineRunner : SingletonBehaviour<CoroutineRunner>
 			var wrappedCoroutineFunction = new CoroutineFunction(() =>
 				CoroutineUtility.IteratorWithCompletionCallback(new CoroutineUtility.IteratorCreator(coroutineFunction.Invoke), callback)
 			);
-			var wrappedCoroutine = owner.StartCoroutine(ExecuteCoroutine(owner, wrappedCoroutineFunction));
+			var wrappedCoroutine = owner.StartCoroutine(ExecuteCoroutine(owner, coroutineFunction, wrappedCoroutineFunction));
 			// Stored under the caller's delegate, not the wrapper, so StopCoroutine can find it
 			// with the same key.
 			wrappedCoroutines[coroutineFunction] = wrappedCoroutine;
