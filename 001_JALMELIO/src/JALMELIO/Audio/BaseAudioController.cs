@@ -293,6 +293,10 @@ namespace JALMELIO.Audio
                         // CueEvent. One-shots are left for FMOD to finish.
                         events[name] = eventInstance;
                     }
+                    else
+                    {
+                        eventInstance.release();
+                    }
                 }
             }
         }
