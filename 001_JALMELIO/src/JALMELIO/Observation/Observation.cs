@@ -232,14 +232,17 @@ namespace JALMELIO.Observation {
         public bool Remove(TValue item)
         {
             var added = new List<TValue> { };
-            // The item is reported as removed even when Remove returns false because it was not
-            // present, and observers are notified either way.
+            // The item is reported as removed only when Remove returns true; if it was not
+            // present, observers are not notified.
             var removed = new List<TValue> { item };
 
             var success = backingList.Remove(item);
             
-            NotifyDiffObservers(added, removed);
-            NotifyObservers();
+            if (success)
+            {
+                NotifyDiffObservers(added, removed);
+                NotifyObservers();
+            }
             return success;
         }
 
