@@ -153,7 +153,11 @@ namespace JALMELIO.UI
 				// Ensure the rect mask is synced with the layer mask
 				if (newParent != parentMask && parentMask != null)
 				{
+					// Cleared during the call so the empty, invalid rect the mask sends on removal
+					// takes the no-clipping branch of SetClipRect instead of clipping everything.
+					subscribed = false;
 					parentMask.RemoveClippable(this);
+					subscribed = true;
 				}
 
 				if (newParent != null)
