@@ -100,26 +100,32 @@ public abstract class RemoteClient
 
     public void AddResponseHook<T>( string key, object caller, ResponseHookCallback<T> dataCallback, JsonConverter typeConverter = null, ResponseHookCallback<T> postDataCallback = null )
     {
-        var group = responseHooks.GetValueOrDefault( key );
-        if( null == group )
+        lock ( responseHooks )
         {
-            group = new Dictionary<object, IResponseHookMeta>();
-            responseHooks[key] = group;
-        }
+            var group = responseHooks.GetValueOrDefault( key );
+            if( null == group )
+            {
+                group = new Dictionary<object, IResponseHookMeta>();
+                responseHooks[key] = group;
+            }
 
-        var newMeta = new ResponseHookMeta<T>( dataCallback, typeConverter, postDataCallback );
-        // One hook per caller per key; adding again with the same caller replaces the earlier
-        // hook.
-        responseHooks[key][caller] = newMeta;
+            var newMeta = new ResponseHookMeta<T>( dataCallback, typeConverter, postDataCallback );
+            // One hook per caller per key; adding again with the same caller replaces the earlier
+            // hook.
+            responseHooks[key][caller] = newMeta;
+        }
     }
 
     public void RemoveResponseHook( string key, object caller )
     {
-        var group = responseHooks.GetValueOrDefault( key );
-
-        if ( null != group )
+        lock ( responseHooks )
         {
-            group.Remove( caller );
+            var group = responseHooks.GetValueOrDefault( key );
+
+            if ( null != group )
+            {
+                group.Remove( caller );
+            }
         }
     }
 
@@ -128,9 +134,12 @@ public abstract class RemoteClient
     /// </summary>
     public void ClearResponseHooks( object caller )
     {
-        foreach ( var group in responseHooks.Values )
+        lock ( responseHooks )
         {
-            group.Remove( caller );
+            foreach ( var group in responseHooks.Values )
+            {
+                group.Remove( caller );
+            }
         }
     }
 
@@ -142,14 +151,24 @@ public abstract class RemoteClient
     {
         // We're doing it in two phases because we can't allow either JSON serialization or unity calls inside the dispatch thread.
         List<Tuple<IResponseHookMeta, object>> hooks = new List<Tuple<IResponseHookMeta, object>>();
-        foreach ( var pair in responseHooks )
+        // The hooks are copied under the lock, as the main thread may add or remove hooks meanwhile; the data is
+        // converted outside it.
+        var groups = new List<KeyValuePair<string, List<IResponseHookMeta>>>();
+        lock ( responseHooks )
+        {
+            foreach ( var pair in responseHooks )
+            {
+                groups.Add( new KeyValuePair<string, List<IResponseHookMeta>>( pair.Key, new List<IResponseHookMeta>( pair.Value.Values ) ) );
+            }
+        }
+        foreach ( var pair in groups )
         {
             // Each hook key is a JSON path token; hooks whose key is absent from the object are
             // skipped.
             var data = obj.SelectToken( pair.Key );
             if ( data != null )
             {
-                foreach ( var hook in pair.Value.Values )
+                foreach ( var hook in pair.Value )
                 {
                     object obj1 = null;
                     try
