@@ -875,6 +875,9 @@ public class AttributeStore : KrakenBaseStore<AttributeStore> {
                 workingDictionary = querySpecificHeroAbilityMultiplierCache;
             }
 
+            if (heroTypes == queryHeroTypes) {
+                return heroTypes;
+            }
             queryHeroTypes.Clear();
 
             int heroTypeCount = heroTypes.Count;
@@ -895,6 +898,7 @@ public class AttributeStore : KrakenBaseStore<AttributeStore> {
                 // do not scale its own multiplier; it is appended back afterwards, so the list
                 // order can change between calls.
                 queryHeroTypes.Remove(heroType);
+                Dictionary<int, float> outerDictionary = workingDictionary;
                 heroAbilityMultiplier = Singleton<AttributeStore>.Instance.Query(
                     AttributeType.HERO_ABILITY_MULTIPLIER,
                     0f,
@@ -903,6 +907,7 @@ public class AttributeStore : KrakenBaseStore<AttributeStore> {
                     AttributeModifier.ALL,
                     queryHeroTypes,
                     GetHeroIndexLookup(heroType));
+                workingDictionary = outerDictionary;
                 queryHeroTypes.Add(heroType);
                 runningHeroQuery = false;
 
