@@ -84,7 +84,7 @@ public class BaseQuest : IComparable<BaseQuest>
     }
 
     /// <summary>
-    /// ClanTimerQuest has no branch here and maps to NON_QUEST.
+    /// Classes without a branch here map to NON_QUEST.
     /// </summary>
     public static QuestType GetQuestTypeForClass([NotNull] Type questClassType)
     {
@@ -96,6 +96,10 @@ public class BaseQuest : IComparable<BaseQuest>
         else if (questClassType == typeof(CityTimerQuest))
         {
             type = QuestType.CITY_TIMER_QUEST;
+        }
+        else if (questClassType == typeof(ClanTimerQuest))
+        {
+            type = QuestType.CLAN_TIMER_QUEST;
         }
         else if (questClassType == typeof(RealmQuest))
         {
