@@ -58,7 +58,7 @@ public class BattleReportDialogDragonItemController : PoolableObject
             rankIcon.sprite = sprite;
         });
 
-        name.text = heroTier.name;
+        name.text = heroTier != null ? heroTier.name : string.Empty;
         level.text = string.Format("{0}", combatHero.level);
         if(expandText) {
             tier.text = string.Format("Tier {0}", combatHero.heroTier);
