@@ -206,17 +206,18 @@ public class BuildingController : CityStructureController
 	}
 
 	/// <summary>
-	/// The list is not emptied and decorativePivot is not reset, so calling Setup again after
-	/// clearing keeps stale entries.
+	/// Destroys all decoratives and the pivot, and empties the list so Setup can run again.
 	/// </summary>
 	public void ClearDecoratives()
 	{
 		foreach (var obj in decorativeList)
 			DestroyImmediate(obj);
+		decorativeList.Clear();
 
 		if (decorativePivot != null)
 		{
 			DestroyImmediate(decorativePivot.gameObject);
+			decorativePivot = null;
 		}
 	}
 
