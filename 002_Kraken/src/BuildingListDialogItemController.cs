@@ -140,6 +140,7 @@ public class BuildingListDialogItemController : PoolableObject
 
         this.buildButton.gameObject.SetActive(false);
         this.infoButton.gameObject.SetActive(true);
+        this.infoButton.interactable = true;
 
         benefitText.gameObject.SetActive(false);
         restrictionText.gameObject.SetActive(true);
