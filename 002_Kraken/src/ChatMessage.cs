@@ -111,7 +111,15 @@ public class ChatMessage
                 }
 
                 // Everything after the first '#' is JSON, so the type name cannot contain '#'.
-                _objectData = JsonConvert.DeserializeObject(message.Substring(contentStartIndex + 1), type);
+                try
+                {
+                    _objectData = JsonConvert.DeserializeObject(message.Substring(contentStartIndex + 1), type);
+                }
+                catch (JsonException e)
+                {
+                    JALMELIO.Utility.Logging.LogWarning("{0}: Cannot parse objectType \"{1}\": {2}", JALMELIO.Utility.Logging.GetLogPrefix(this), typeString, e.Message);
+                    return;
+                }
                 if (type == typeof(GroupMemberChange))
                 {
                     _objectType = Type.GROUP_MEMBER_CHANGE;

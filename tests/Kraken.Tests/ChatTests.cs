@@ -78,6 +78,10 @@ public class ChatTests
         var unknown = new GroupChat { message = "view://System.String#\"x\"" };
         Assert.Equal(ChatMessage.Type.NONE, unknown.objectType);
         Assert.Null(unknown.objectData);
+        // A report cut short is no object either.
+        var cut = new GroupChat { message = "view://CombatShallow#{\"id\":" };
+        Assert.Equal(ChatMessage.Type.NONE, cut.objectType);
+        Assert.Null(cut.objectData);
     }
 
     [Fact]
