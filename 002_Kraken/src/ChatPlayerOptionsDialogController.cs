@@ -47,7 +47,7 @@ public class ChatPlayerOptionsDialogController : KrakenDialogController
         }
 
         // A two-argument call with a null packet or a packet without a user falls back to the
-        // local player and reads the message from the first argument.
+        // local player and reads the message from the last argument.
         if (args.Length == 2 && args[0] != null && ((OtherUserPacket)args[0]).otherUser != null)
         {
             OtherUserPacket packet = (OtherUserPacket)args[0];
@@ -59,7 +59,7 @@ public class ChatPlayerOptionsDialogController : KrakenDialogController
         {
             otherUser = null;
             userId = userStore.gameUser.userId;
-            chatMessage = (ChatMessage)args[0];
+            chatMessage = (ChatMessage)args[args.Length - 1];
         }
 
         User user;
