@@ -306,8 +306,8 @@ public class ChatService : AbstractPointsService
       MatchCollection innerMatches = Regex.Matches(message.Substring(matchIndex, matchLength), nonWhitespaceAdjacentDigitRegex, RegexOptions.IgnoreCase);
       int xLocation = -1;
       int yLocation = -1;
-      // The first number found becomes x and the second y. In the "34y12x" form this takes 34 as
-      // x, so the digits are read in written order, not by their letters.
+      // The first number found becomes x and the second y. In the "34y12x" form the two are
+      // swapped afterwards, so each value follows its letter.
       foreach (Match innerMatch in innerMatches)
       {
         if (xLocation == -1)
@@ -318,6 +318,14 @@ public class ChatService : AbstractPointsService
         {
           int.TryParse(innerMatch.Groups[1].Value, out yLocation);
         }
+      }
+
+      // Group 6 is the y-first alternative of the outer pattern.
+      if (match.Groups[6].Success)
+      {
+        int swapLocation = xLocation;
+        xLocation = yLocation;
+        yLocation = swapLocation;
       }
 
       // if x or y are out of range return the message unformatted
