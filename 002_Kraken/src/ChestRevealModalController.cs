@@ -154,7 +154,7 @@ public class ChestRevealModalController : KrakenModalController
     public void RevealChestReward() {
 		// pendingChestOpen stays true on an empty queue, so an empty chest goes straight to the
 		// closing branch.
-		if (pendingChestOpen && rewardQueue.Count > 0) {
+		if (pendingChestOpen && rewardQueue.Count > 0 && chestController != null) {
 			chestController.StartChestRevealAnimation(EmitNewChestReward);
 			pendingChestOpen = false;
 		} else if (rewardQueue.Count > 0) {
@@ -212,6 +212,9 @@ public class ChestRevealModalController : KrakenModalController
 	/// chestPlacement; the scale is copied first so the instance matches the placement.
 	/// </summary>
 	private void ChestPrefabCallback(GameObject chestPrefab) {
+		if (displayPacket == null || chestController != null) {
+			return;
+		}
 		GameObject chestObject = GameObject.Instantiate(chestPrefab);
         chestController = chestObject.GetComponent<ChestRevealAnimationHooks>();        
         chestController.transform.localScale = chestPlacement.localScale;
@@ -297,9 +300,11 @@ public class ChestRevealModalController : KrakenModalController
         displayPacket = null;
 
 		// Called with a null callback before the chest object is destroyed.
-		chestController.StartChestRevealAnimation(null);
-		GameObject.Destroy(chestController.gameObject);
-		chestController = null;
+		if (chestController != null) {
+			chestController.StartChestRevealAnimation(null);
+			GameObject.Destroy(chestController.gameObject);
+			chestController = null;
+		}
 		
 		rewardQueue.Clear();
 		
