@@ -178,6 +178,7 @@ public class ChestRevealRewardController : PoolableObject
 
         assetStore.ClearQueriedAssets(this);
         rewardIcon.sprite = null;
+        _reward = null;
         return base.Destroy();
     }    
 }
