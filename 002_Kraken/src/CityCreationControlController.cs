@@ -43,8 +43,9 @@ public class CityCreationControlController : JALMELIO.UI.AbstractViewController
 		base.OnEnable ();
 		if(this.landId > 0){
 			Singleton<LandStore>.Instance.lands.ObserveKey (this.landId, this.OnLandUpdate);
-			// Only the bonus key is observed here. The addition key is added once OnLandUpdate
-			// resolves the resource type.
+			// The addition and bonus keys are observed for the current resource type. OnLandUpdate
+			// re-keys them when it resolves the resource type.
+			Singleton<AttributeStore>.Instance.attributes.ObserveKey (Singleton<AttributeStore>.Instance.GetAttributeKey(string.Format("res{0}_per_tap_addition", (int)this.resType)), this.OnAttributeUpdate);
 			Singleton<AttributeStore>.Instance.attributes.ObserveKey (Singleton<AttributeStore>.Instance.GetAttributeKey(string.Format("res{0}_per_tap_bonus", (int)this.resType)), this.OnAttributeUpdate);
 		}
 	}
@@ -54,6 +55,8 @@ public class CityCreationControlController : JALMELIO.UI.AbstractViewController
 		base.OnDisable ();
 		
 		Singleton<LandStore>.Instance.lands.RemoveObservationOnKey (this.landId, this.OnLandUpdate);
+		Singleton<AttributeStore>.Instance.attributes.RemoveObservationOnKey (Singleton<AttributeStore>.Instance.GetAttributeKey(string.Format("res{0}_per_tap_addition", (int)this.resType)), this.OnAttributeUpdate);
+		Singleton<AttributeStore>.Instance.attributes.RemoveObservationOnKey (Singleton<AttributeStore>.Instance.GetAttributeKey(string.Format("res{0}_per_tap_bonus", (int)this.resType)), this.OnAttributeUpdate);
 	}
 
 	protected void ResetLandObserver(int oldLandId, int newLandId){
