@@ -135,8 +135,10 @@ public class CityGoalHUDController : BaseQuestHudController {
             goalTitle.text = quest.title;
             goalDescription.text = questInfo.msg;
 
-            // Only one of the two buttons is switched on. Neither is switched off here, so ResetUI
-            // is what clears them.
+            // Only one of the two buttons is switched on. Both are switched off here first, so a
+            // button from an earlier update does not stay visible.
+            collectButton.gameObject.SetActive(false);
+            goalButton.gameObject.SetActive(false);
             if (CurrentQuest.rewardsPending) {
                 collectButton.gameObject.SetActive(true);
             }

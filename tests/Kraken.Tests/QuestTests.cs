@@ -17,7 +17,7 @@ public class QuestTests
             "until \"jewelAmountTextPool/container/poolableObject(Clone): \"25\"\" 15",
             "press CityGoalHud/content",
             "wait 1",
-            "press collectButton",
+            "press taskInfoCityBriefPrefab(Clone)/collectButton",
             "wait 1",
             "press dialogBackButton",
             "press CityGoalHud/collectButton",
@@ -34,9 +34,11 @@ public class QuestTests
         var log = session.ServerLog;
         Assert.Contains("POST game/quests/collect_story_quest_rewards/ 200", log);
         Assert.Contains("POST game/quests/collect_city_quest_rewards/ 200", log);
-        // The goal's button stays after its level is collected: pressed again, the goal is not finished.
-        Assert.Contains("POST game/quests/collect_city_quest_rewards/ 400", log);
-        Assert.Contains("message: \"Raise a Farm is not finished\"", After(output, "list"));
+        // Once its level is collected, the goal's next step is unfinished: the HUD offers the goal, not its collection.
+        Assert.Contains("nothing active named CityGoalHud/collectButton", output);
+        Assert.Contains("Screen/CityGoalHud/goalButton [button]", After(output, "list"));
+        Assert.DoesNotContain("CityGoalHud/collectButton [button]", After(output, "list"));
+        Assert.DoesNotContain("POST game/quests/collect_city_quest_rewards/ 400", log);
         // The city timer quest started before the session: its tracker ran out and the quest is done, its rewards waiting.
         Assert.Contains("\"started\":true,\"expired\":false,\"completed\":true,\"rewardsPending\":true", output);
         Assert.Contains("\"QUESTING_CITY_TIMER_QUEST_ACTIVE\":{\"301\":{\"ID\":301,\"State\":" + (int)TimerState.STATE_FINISHED, output);
