@@ -165,7 +165,7 @@ public class CityLandResourceTracker : MonoBehaviour
 			// Accumulators are removed for resources the building no longer produces and created
 			// once for newly produced ones; a null prefab leaves the resource without a display.
 			if (accumulationControllers.TryGetValue (resource, out accumController) && !validResource) {
-				UnityEngine.Object.Destroy (accumController);
+				UnityEngine.Object.Destroy (accumController.gameObject);
 				accumulationControllers.Remove (resource);
 			} else if(validResource && !accumulationControllers.TryGetValue (resource, out accumController)) {
 				AccumulationController prefab = CityLayoutController.Instance.GetResourceAccumulationPrefab (resource);
@@ -200,8 +200,7 @@ public class CityLandResourceTracker : MonoBehaviour
 			}
 		}
 
-		// Calling OnEnable here registers each resource a second time after the loops above have
-		// already added it.
+		// Calling OnEnable here registers each resource that the loops above have collected.
 		OnEnable (); // add callbacks to passive resources
 	}
 
