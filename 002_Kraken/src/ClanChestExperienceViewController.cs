@@ -14,9 +14,9 @@ public class ClanChestExperienceViewController : Tacticsoft.TableViewCell {
 		if (stats != null) {
 			if (stats.levelExperienceEnd != null) {
 				nextLevelInfo.text = "Next level: " + (stats.level + 1);
-				// The bar total is the end value itself while progress is measured from
-				// levelExperienceStart.
-				progressBarStyle.Setup((int) stats.levelExperienceEnd);
+				// The bar total is the span from levelExperienceStart to the end value, and
+				// progress is measured from levelExperienceStart.
+				progressBarStyle.Setup((int) (stats.levelExperienceEnd - stats.levelExperienceStart));
 				progressBarStyle.SetProgress(stats.experience - stats.levelExperienceStart);
 			} else {
 				nextLevelInfo.text = "Level " + stats.level;
