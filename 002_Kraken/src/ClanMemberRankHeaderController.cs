@@ -29,7 +29,7 @@ public class ClanMemberRankHeaderController : TableViewCell {
 		// before the labels are valid.
 		AssetStore.Instance.ClearQueriedAssets(this);
 		roleContainer = null;
-		rankIcon = null;
+		rankIcon.sprite = null;
 	}
 
 }
