@@ -213,6 +213,7 @@ public class CombatReportDialogController : KrakenDialogController
         {
             this.siteLoaded = true;
             OnSiteUpdate();
+            if (attackClicked) OnAttackButtonClicked();
         }
         else
         {
