@@ -22,12 +22,15 @@ public class CraftingTimerTracker : AbstractTimerTracker {
 				UserExperienceUnit	userEquipment;
 				Singleton<EquipmentStore>.Instance.userEquipment.TryGetValue(crafting.equipmentId, out userEquipment);
 
-				//	If either assets fail to mach, set the defaults
-				SpeedupIcon = assetStore.GetDefaultEquipmentIcon(this, userEquipment.ExperienceUnit.GetValidSlot());
-				
-				//	Load the equipment's icon (if any - otherwise it will set the default icon).
-				assetStore.ClearQueriedAssets(this);
-				assetStore.GetEquipmentAssetAsync(this, userEquipment.ExperienceUnit, userEquipment.ExperienceUnit.GetValidSlot(), OnIconUpdate);
+				if(userEquipment != null)
+				{
+					//	If either assets fail to mach, set the defaults
+					SpeedupIcon = assetStore.GetDefaultEquipmentIcon(this, userEquipment.ExperienceUnit.GetValidSlot());
+					
+					//	Load the equipment's icon (if any - otherwise it will set the default icon).
+					assetStore.ClearQueriedAssets(this);
+					assetStore.GetEquipmentAssetAsync(this, userEquipment.ExperienceUnit, userEquipment.ExperienceUnit.GetValidSlot(), OnIconUpdate);
+				}
 			}
 		}
 
