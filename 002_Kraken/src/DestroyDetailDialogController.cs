@@ -167,7 +167,7 @@ public class DestroyDetailDialogController : KrakenDialogController
 		if(underDestruction != under_destruction || under_destruction || refreshTopCard)
 		{
 			underDestruction = under_destruction;
-			UpdateDestruction(newLand.construction);
+			UpdateDestruction(under_destruction ? newLand.construction : null);
 		}
 	}
 
