@@ -99,9 +99,9 @@ public class DialogTrayStateController : MonoBehaviour
 
 	public void BeginTransition(State targetState, EnterDelegate enterCallback = null)
 	{
-        // Ignores a request for the state already shown or one already queued during a pending
-        // animation.
-        if(currentState.state == targetState || (intendedState.state == targetState && transitionPending))
+        // Ignores a request for the state already shown when idle, or one already queued during a
+        // pending animation.
+        if((currentState.state == targetState && !transitionPending) || (intendedState.state == targetState && transitionPending))
 		{
 			return;
 		}
@@ -146,7 +146,8 @@ public class DialogTrayStateController : MonoBehaviour
 		{
 			// Simply replace the intended state with the current state, the next tranisition
 			// will check for this discrepancy
-			intendedState = currentState;
+			intendedState.state = currentState.state;
+			intendedState.enterCallback = currentState.enterCallback;
 		}
 	}
 
