@@ -130,7 +130,7 @@ public abstract class DragonDioramaDialogController : TableViewMarchItemControll
             }
         }
 
-        // Descending by delta, attribute by attribute in list order. Ties return 1, so the order
+        // Descending by delta, attribute by attribute in list order. Ties return 0, so the order
         // of equal heroes is not stable.
         userHeroes.Sort((UserHero a, UserHero b) => {
             int comparison;
@@ -143,7 +143,7 @@ public abstract class DragonDioramaDialogController : TableViewMarchItemControll
                 if (comparison != 0) return comparison;
             }
 
-            return 1;
+            return 0;
         });
 
         OnHeroOptionsChanged();
