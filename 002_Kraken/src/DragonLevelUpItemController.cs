@@ -138,16 +138,18 @@ public class DragonLevelUpItemController : MonoBehaviour {
     }
 
     /// <summary>
-    /// Picks the segment for the current range: first goes from the old XP to the level top, last
-    /// from the level bottom to the new XP, and any between fills a whole level.
+    /// Picks the segment for the current range: first goes from the old XP to the level top (or to
+    /// the new XP when no level is gained), last from the level bottom to the new XP, and any
+    /// between fills a whole level.
     /// </summary>
     private void StartRollUpProgressBar() {
 
         // Start rolling up to the next level
         if (animatingDragonLevelRange.lowerId == originalDragonLevelId) {
-            long xpLeftToAdd = animatingDragonLevelRange.upperLevel.experienceRequired - originalUserHero.experience;
+            long segmentEnd = originalDragonLevelId == targetDragonLevelId ? newUserHero.experience : animatingDragonLevelRange.upperLevel.experienceRequired;
+            long xpLeftToAdd = segmentEnd - originalUserHero.experience;
 
-            RollUpProgressBar(originalUserHero.experience, animatingDragonLevelRange.upperLevel.experienceRequired, animatingDragonLevelRange);
+            RollUpProgressBar(originalUserHero.experience, segmentEnd, animatingDragonLevelRange);
             // Example: 500 gained, 120 needed to finish the first level, label counts 500 to 380.
             StartXPAddedAnimation(experienceGained - experienceUsed, experienceGained - experienceUsed - xpLeftToAdd);
 
