@@ -36,6 +36,9 @@ public class DragonSpireDialogDragonItemController : PoolableObject {
 	private GameObject hatchAnimationGameObject;
 	private GameObject pillageSign;
 	private readonly List<GameObject> showcases = new List<GameObject>();
+	private int showcaseGeneration = 0;
+	private int dragonGeneration = 0;
+	private int pillageSignGeneration = 0;
 
 	/// <summary>
 	/// While hidden, only the data is stored; assets load later when SetVisibility(true) runs
@@ -152,7 +155,12 @@ public class DragonSpireDialogDragonItemController : PoolableObject {
 	private void LoadShowcase(int id, Vector3 offset) {
 		var assetName = string.Format("DragonspireCarousel{0}", id);
 		var fullAssetName = AssetStore.GetAssetName(AssetChannel.UI, assetName);
+		var generation = showcaseGeneration;
 		AssetStore.Instance.GetManagedAssetAsync(fullAssetName, (instance) => {
+			if (instance != null && generation != showcaseGeneration) {
+				Object.Destroy(instance);
+				return;
+			}
 			if (instance != null) {
 				instance.transform.SnapTo(transform, showcaseLocation);
 				instance.transform.localPosition += offset;
@@ -162,6 +170,7 @@ public class DragonSpireDialogDragonItemController : PoolableObject {
 	}
 
 	private void DestroyShowcaseObjects() {
+		showcaseGeneration++;
 		foreach (var item in showcases) {
 			Object.Destroy(item);
 		}
@@ -172,9 +181,16 @@ public class DragonSpireDialogDragonItemController : PoolableObject {
 		private void SetupPillageSign() {
 			DestroyPillageSignObject();
 			if (userHero.IsAway()) {
+				var generation = pillageSignGeneration;
 				assetStore.GetManagedAssetAsync(
 					AssetStore.GetAssetName(AssetChannel.UI, "DragonspirePillageSign"),
-					OnPillageSignLoaded);
+					(sign) => {
+						if (sign != null && generation != pillageSignGeneration) {
+							Object.Destroy(sign);
+							return;
+						}
+						OnPillageSignLoaded(sign);
+					});
 			}
 		}
 
@@ -187,6 +203,7 @@ public class DragonSpireDialogDragonItemController : PoolableObject {
 		}
 
 		private void DestroyPillageSignObject() {
+			pillageSignGeneration++;
 			if (pillageSign != null) {
 				Object.Destroy(pillageSign);
 				pillageSign = null;
@@ -206,15 +223,32 @@ public class DragonSpireDialogDragonItemController : PoolableObject {
 
 		// An active hero shows its current rank's UI dragon, while an inactive one shows the
 		// rank-1 egg asset ("Shard").
+		var generation = dragonGeneration;
 		if (userHero.active) { // Show Dragon
 			assetStore.GetManagedAssetAsync<UIDragonController>(
 				AssetStore.GetAssetName(AssetChannel.Dragon, userHero.HeroRank.displayedAsset, "UI"),
-				OnDragonAssetLoaded);
+				(dragon) => {
+					if (generation != dragonGeneration) {
+						if (dragon != null) {
+							Object.Destroy(dragon.gameObject);
+						}
+						return;
+					}
+					OnDragonAssetLoaded(dragon);
+				});
 		}
 		else { // Show Egg
 			assetStore.GetManagedAssetAsync(
 				AssetStore.GetAssetName(AssetChannel.Dragon, GetDragonEggDisplayedAsset(userHero.heroType), "Shard"),
-				OnEggAssetLoaded);
+				(egg) => {
+					if (generation != dragonGeneration) {
+						if (egg != null) {
+							Object.Destroy(egg);
+						}
+						return;
+					}
+					OnEggAssetLoaded(egg);
+				});
 		}
 	}
 
@@ -258,6 +292,7 @@ public class DragonSpireDialogDragonItemController : PoolableObject {
 	}
 
 	private void DestroyDragonObjects() {
+		dragonGeneration++;
 		if (uiDragonController != null) {
 			Object.Destroy(uiDragonController.gameObject);
 			uiDragonController = null;
