@@ -118,7 +118,7 @@ public class DragonSpireDialogRelicItemController : PoolableObject {
 
 		// Set Item Count
 		if (starCountText != null) {
-			starCountText.text = relic.relicCounterUnit.stars.ToString();
+			starCountText.text = relic.relicCounterUnit != null ? relic.relicCounterUnit.stars.ToString() : string.Empty;
 		}
 
 		// Fetch Icon
