@@ -30,12 +30,12 @@ public class DurationQuestRefreshTimerTracker : AbstractTimerTracker {
 		
 		if(timerType == TimerType.QUESTING_CITY_DURATION_QUEST_REFRESH)
 		{
-			return model.cityQuestUpdate.duration;
+			return model.cityQuestUpdate != null ? model.cityQuestUpdate.duration : -1;
 		}
 		
 		if(timerType == TimerType.QUESTING_CLAN_DURATION_QUEST_REFRESH)
 		{
-			return model.clanQuestUpdate.duration;
+			return model.clanQuestUpdate != null ? model.clanQuestUpdate.duration : -1;
 		}
 		
 		return -1;
