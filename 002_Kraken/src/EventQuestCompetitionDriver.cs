@@ -84,7 +84,7 @@ public class EventQuestCompetitionDriver : BaseQuestDriver
                 foreach(int lvl in userCompetition.uncollectedLevels) {
                     CompetitionReward reward = competitionInstance.GetCompetitionReward(userCompetition.classId, lvl);
 
-                    string msg = String.Format((lvl == lastIndex && competitionInstance.competition.properties.rewardMessage != null) ? competitionInstance.competition.properties.rewardMessage : "You earned a {0} reward!" , reward.properties.rankName);
+                    string msg = reward != null ? String.Format((lvl == lastIndex && competitionInstance.competition.properties.rewardMessage != null) ? competitionInstance.competition.properties.rewardMessage : "You earned a {0} reward!" , reward.properties.rankName) : "You earned a reward!";
                     //old quest info is null because current doesn't have uncollectedLevels
                     questInfoManager.EnqueueQuestInfo(new QuestInfoData(QuestInfoData.Type.REWARD_PENDING, msg, this, audioAsset, true, lvl));
                 }
@@ -107,6 +107,9 @@ public class EventQuestCompetitionDriver : BaseQuestDriver
                     String audioAsset = competitionInstance.competition.properties.rewardMessageAudioAsset != null ? competitionInstance.competition.properties.rewardMessageAudioAsset : competitionInstance.competition.properties.defaultAudioAsset;
                     questInfoManager.EnqueueQuestInfo(new QuestInfoData(QuestInfoData.Type.REWARD_PENDING, msg, this, audioAsset, true, lvl));
                 }
+            } else if (currentUserCompetition != null && userCompetition == null) {
+                //progress is gone, nothing is left to collect
+                questInfoManager.RemoveQuestInfoFromQueue(this, QuestInfoData.Type.REWARD_PENDING);
             } else if (currentUserCompetition != null && currentUserCompetition.uncollectedLevels.Count > userCompetition.uncollectedLevels.Count) {
                 //remove from front
                 questInfoManager.RemoveQuestInfoFromQueue(this, QuestInfoData.Type.REWARD_PENDING, currentUserCompetition.uncollectedLevels[0]);
