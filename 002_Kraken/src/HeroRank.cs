@@ -195,10 +195,13 @@ public class HeroRank
 
         bool hasAttribute = false;
         var abilities = Abilities;
-        // A null entry from Abilities, meaning an unknown ability id, would throw here on
-        // ability.attributes.
+        // A null entry from Abilities, meaning an unknown ability id, is skipped.
         foreach (var ability in abilities)
         {
+            if (ability == null)
+            {
+                continue;
+            }
             foreach (var abilityAttributeKey in ability.attributes.Keys)
             {
                 if (matchingAbilityKeys.Contains(abilityAttributeKey))
@@ -234,8 +237,12 @@ public class HeroRank
         else
         {
             HeroRank lastRankObject = null;
-            // Walks ranks 1..Count, so a gap in the numbering hides the highest rank.
-            int rankNum = rankToValueMap.Count;
+            // Walks ranks 1..highest rank number, skipping any gaps in the numbering.
+            int rankNum = 0;
+            foreach (int key in rankToValueMap.Keys)
+            {
+                rankNum = Math.Max(rankNum, key);
+            }
             for (int i = 1; i <= rankNum; i++)
             {
                 HeroRank rankObject;
