@@ -5,7 +5,7 @@ using TMPro;
 
 /// <summary>
 /// Dialog for logging in or linking an account by email and password; args[0] true means login,
-/// otherwise link.
+/// otherwise (including no args) link.
 /// </summary>
 public class JalmelioIdLoginDialogController : KrakenDialogController
 {
@@ -23,10 +23,10 @@ public class JalmelioIdLoginDialogController : KrakenDialogController
 
     public override void Setup(params object[] args)
     {
+        // With no args, the dialog opens in link mode.
+        isLogin = false;
         if (args.Length > 0)
         {
-            // With no args, isLogin stays false or keeps the value from earlier use, since it is
-            // not reset here.
             isLogin = (bool)args[0];
         }
     }
