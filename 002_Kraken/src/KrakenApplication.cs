@@ -263,7 +263,7 @@ public class KrakenApplication : BaseApplication {
             }
             yield return new WaitForEndOfFrame();
 
-            for (int i = 0; i < SceneManager.sceneCount; i++) {
+            for (int i = SceneManager.sceneCount - 1; i >= 0; i--) {
                 var scene = SceneManager.GetSceneAt(i);
                 if (scene.name != "Restart") {
                     SceneManager.UnloadScene(scene);
