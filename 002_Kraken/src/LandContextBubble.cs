@@ -82,6 +82,7 @@ public class LandContextBubble : MonoBehaviour {
         {
             // A negative id hides the bubble without subscribing. Observers removed above are not
             // added back.
+            this.landId = landId;
             this.gameObject.SetActive(false);
             return;
         }
@@ -118,7 +119,7 @@ public class LandContextBubble : MonoBehaviour {
         }
     }
 
-    void OnDisable()
+    void OnDestroy()
     {
         if (subscribed)
         {
@@ -126,6 +127,10 @@ public class LandContextBubble : MonoBehaviour {
             SingletonBehaviour<TutorialController>.Instance.activeHooksByType.RemoveObservationOnKey(TutorialHook.HookType.HIGHLIGHT_LAND, this.OnTutorialUpdate);
             subscribed = false;
         }
+    }
+
+    void OnDisable()
+    {
         // Icons are released whenever the bubble is disabled, so a later enable needs a new
         // OnLandUpdate to reload them.
         this.Clean();
@@ -373,7 +378,7 @@ public class LandContextBubble : MonoBehaviour {
         {
             this.text.gameObject.SetActive(true);
         }
-        if (this.image.gameObject.activeSelf || this.text.gameObject.activeSelf)
+        if ((this.image.gameObject.activeSelf || this.text.gameObject.activeSelf) && !this.Locked)
         {
             this.gameObject.SetActive(true);
         }
