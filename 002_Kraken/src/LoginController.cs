@@ -31,6 +31,7 @@ public class LoginController : MonoBehaviour {
     private bool shouldUpdate = false;
     private bool newUser = false;
     private bool firstUpdate = true;
+    private ExponentialBackoff loginBackOff;
 
     private Metrics.TimingMetricContext assetDownloadContext;
 
@@ -262,9 +263,11 @@ public class LoginController : MonoBehaviour {
     private void LoginWithRetry() {
         Logging.Log("{0}: Logging in...", Logging.GetLogPrefix(this));
 
-        // A new backoff is built on every call, so as a retry re-enters here, the delay does not
-        // obviously grow across attempts.
-        var backOff = new ExponentialBackoff(5.0f, 2.0f, 120.0f);
+        // The backoff is kept across retries so the delay grows with each failed attempt.
+        if (loginBackOff == null) {
+            loginBackOff = new ExponentialBackoff(5.0f, 2.0f, 120.0f);
+        }
+        var backOff = loginBackOff;
         
         KrakenAnswers.Instance.StartLogin("login");
 
@@ -273,6 +276,7 @@ public class LoginController : MonoBehaviour {
                 // Both callbacks reset the forced response log location so it applies only to this
                 // login request.
                 SingletonBehaviour<BaseApplication>.Instance.remoteClient.forceResponseLogLocation = null;
+                loginBackOff = null;
 
                 // A response without an access token still counts as a completed request; it is
                 // reported as an unsuccessful login.
