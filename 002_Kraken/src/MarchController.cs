@@ -118,10 +118,9 @@ public class MarchController : PoolableObject, IClickListener
 
             if(oldMarch == null || march.state == MarchState.MEDIC)
             {
-                // Dragons are kept here and only troops are cleared. CreateCharacters then adds a
-                // fresh set of dragons to the dragons set and positionInfo, alongside the ones
-                // kept.
-                ClearCharacters(true, false);
+                // Troops and dragons are both cleared here. CreateCharacters then adds a
+                // fresh set of dragons to the dragons set and positionInfo.
+                ClearCharacters();
                     
                 CreateCharacters();
 
