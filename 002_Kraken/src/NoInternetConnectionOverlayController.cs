@@ -86,6 +86,10 @@ public class NoInternetConnectionOverlayController : AbstractViewController {
     /// Updates the no internet connection overlay based on internet and subscription connectivity.
     /// </summary>
     private void OnConnectivityUpdate() {
+        // The stores outlive this overlay; ignore updates once it has been destroyed.
+        if (this == null) {
+            return;
+        }
         bool hasInternet = Singleton<ConnectivityStore>.Instance.InternetConnected;
         bool hasSubscription = Singleton<ConnectivityStore>.Instance.SubscriptionConnected;
         // Shown only while a connection is missing and the message is not suppressed. Internet
