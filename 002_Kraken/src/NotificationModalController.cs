@@ -34,6 +34,9 @@ public class NotificationModalController : KrakenModalController {
 		List<UnlockItem> reward = (List<UnlockItem>) args[3];
 
 		ItemImageContainer.gameObject.SetActive(false);
+		foreach (ItemImageController oldImage in ItemImageContainer.GetComponentsInChildren<ItemImageController>(true)) {
+			if (oldImage != itemImageController) Destroy(oldImage.gameObject);
+		}
 
 		// An empty list keeps the image area hidden and centres the text.
 		if (reward.Count == 0) {
