@@ -209,8 +209,11 @@ public class PollController : SingletonBehaviour<PollController> {
 		}
 
 		// Stops every coroutine this behaviour started, including delayed retries, fallback loops
-		// and the ping loop.
+		// and the ping loop. Their handles are dropped too, so StartFallbackPolling and
+		// StartPinging can start them again on the next enable.
 		StopAllCoroutines ();
+		fallbackPollingCoroutines.Clear ();
+		pingCoroutine = null;
 		polling = false;
 		// Listeners are copied first because Destroy removes each one from pollListeners, which
 		// would break a loop over the dictionary itself.
@@ -235,9 +238,6 @@ public class PollController : SingletonBehaviour<PollController> {
 
 	public void StopFallbackPolling() {
 		if (fallbackPollingCoroutines.Count > 0) {
-			// The handles are not cleared elsewhere, so after StopAllCoroutines in OnDisable the
-			// list still has entries and StartFallbackPolling will skip until StopFallbackPolling
-			// runs.
 			foreach (Coroutine c in fallbackPollingCoroutines) {
 				StopCoroutine (c);
 			}
@@ -1207,8 +1207,8 @@ public class PollController : SingletonBehaviour<PollController> {
 			);
 		}
 
-		// A march linked to this activity is checked too, starting with zero back-off, which
-		// doubling leaves at zero, so its retries run without delay.
+		// A march linked to this activity is checked too, starting with the default back-off,
+		// which doubles on each retry.
 		var marchesByWorldModelTypeDict = Singleton<RealmStore>.Instance.marchesByWorldModelType;
 		Dictionary<RealmKey, March> marchesByRealmKey;
 		marchesByWorldModelTypeDict.TryGetValue(WorldModelType.ACTIVITY, out marchesByRealmKey);
@@ -1216,7 +1216,7 @@ public class PollController : SingletonBehaviour<PollController> {
 		{
 			var march = marchesByRealmKey.GetValueOrNull(activity.key);
 			if (march != null)
-				PollMarch(march.marchType, march.objectId, march, 0, GetCompletionPollDelay());
+				PollMarch(march.marchType, march.objectId, march, DEFAULT_INITIAL_BACKOFF, GetCompletionPollDelay());
 		}
 
 		if (pollActivityData)
