@@ -55,7 +55,7 @@ public class PrerequisiteSetDisplay : MonoBehaviour
 								// Sets at the third level and deeper recurse into a new pooled set
 								// display instead of being flattened here.
 								PrerequisiteSetDisplay setPrereq = SingletonBehaviour<SharedUIPoolSingleton>.Instance.prerequisiteSetDisplayPool.GetObject<PrerequisiteSetDisplay>();
-								setPrereq.Setup(subInnerPrereq as SetPrerequisite, nameDelegate, valueDelegate, hotlinkDelegate, subInnerPrereq.type == PrerequisiteType.SET_ALL ? "And" : "Or", overallMet);
+								setPrereq.Setup(subInnerPrereq as SetPrerequisite, nameDelegate, valueDelegate, hotlinkDelegate, set.type == PrerequisiteType.SET_ALL ? "And" : "Or", overallMet);
 								setPrereq.transform.SetParent(transform, false);
 								break;
 							case PrerequisiteType.ACHIEVEMENT:
