@@ -818,8 +818,8 @@ public class ProfileDialogController : KrakenDialogController
             }
 
             dropButton.gameObject.SetActive(otherUser.ally != null && otherUser.ally.OwnedByMe);
-            // Hire is always the inverse of drop.
-            hireButton.gameObject.SetActive(!dropButton.gameObject.activeSelf);
+            // Hire is the inverse of drop whenever ally data is present.
+            hireButton.gameObject.SetActive(otherUser.ally != null && !otherUser.ally.OwnedByMe);
         }
     }
 
