@@ -58,6 +58,7 @@ public class PushNotificationService {
 
         NPBinding.NotificationService.UnregisterForRemoteNotifications();
 
+        NPBinding.NotificationService.CancelAllLocalNotification();
         notifications.Clear();
     }
 
