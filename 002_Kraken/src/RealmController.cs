@@ -885,7 +885,7 @@ public class RealmController : SingletonBehaviour<RealmController> {
 		// The default index is the last slot; the scan below moves the layer before the first
 		// child found with a smaller y.
 		var index = canvasTransform.childCount - 1;
-		foreach (Transform child in transform) {
+		foreach (Transform child in canvasTransform) {
 			var childY = child.localPosition.y;
 			if (childY < y) {
 				index = child.GetSiblingIndex();
