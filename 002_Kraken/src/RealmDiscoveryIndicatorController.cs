@@ -122,9 +122,8 @@ public class RealmDiscoveryIndicatorController : MonoBehaviour
 	{
 		if (NavigationController.Instance != null)
 		{
-			// Only unhooks while still in the realm view; outside it the flag was already cleared
-			// by CameraUpdate.
-			if (cameraSubscribed && NavigationController.Instance.inRealmView)
+			// Unhooks the camera handlers whenever they are still attached.
+			if (cameraSubscribed)
 			{
 				RealmCameraController r = NavigationController.Instance.realmCameraController;
 
@@ -157,7 +156,16 @@ public class RealmDiscoveryIndicatorController : MonoBehaviour
         }
         else
         {
-            // Leaving the realm view only clears the flag and does not remove handlers.
+            // Leaving the realm view removes the handlers and clears the flag.
+            if (cameraSubscribed)
+            {
+                RealmCameraController r = NavigationController.Instance.realmCameraController;
+                if (r != null)
+                {
+                    r.OnPositionChanged -= OnCameraViewUpdate;
+                    r.OnFieldOfViewChanged -= OnCameraViewUpdate;
+                }
+            }
             cameraSubscribed = false;
         }
     }
