@@ -76,6 +76,7 @@ public class ReinforcementReportDialogController : CombatReportDialogController,
         {
             combat = args[1] as Combat;
             processedCombatData = combat.processedData;
+            participantTableView.dataSource = this;
         }
 
         // Setup the actual dialog
@@ -89,8 +90,8 @@ public class ReinforcementReportDialogController : CombatReportDialogController,
     {
         base.Awake();
 
-        // The table's data source is only assigned when a combat exists at Awake; without it the
-        // table never asks this dialog for rows.
+        // The table's data source is assigned here when a combat exists at Awake, and in Setup
+        // once a combat is supplied; without it the table never asks this dialog for rows.
         if (combat != null)
         {
             participantTableView.dataSource = this;
@@ -240,9 +241,9 @@ public class ReinforcementReportDialogController : CombatReportDialogController,
 
     private TableViewCell GetPrefabForRow(TableView tableView, int row)
     {
-        // Row 0 and the row right after the last attacker participant are headers; every other row
+        // Row 0 and the row right after the last user participant are headers; every other row
         // is a participant.
-        if (row == 0 || row == combat.processedData.attacker.participants.Count + 1)
+        if (row == 0 || row == UserCollection.participants.Count + 1)
         {
             return participantHeaderPrefab;
         }
