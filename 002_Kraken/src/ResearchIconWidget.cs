@@ -288,7 +288,10 @@ public class ResearchIconWidget : MonoBehaviour
                     OverrideMaterials(darkenMaterial);
 
                     // Set level
-                    levelDisplayText.color = darkenColor;
+                    if (levelDisplayEnabled)
+                    {
+                        levelDisplayText.color = darkenColor;
+                    }
 
                     // Set ring
                     if (itemAsset.ringAsset != null)
