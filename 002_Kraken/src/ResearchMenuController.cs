@@ -25,9 +25,10 @@ public class ResearchMenuController : KrakenDialogController, IClearableSingleto
 
     protected override void Awake() {
         base.Awake();
-        // A duplicate is destroyed, yet Instance is still overwritten by it below.
+        // A duplicate is destroyed and leaves the existing Instance in place.
         if (Instance != null && Instance != this) {
             Destroy(this.gameObject);
+            return;
         }
 
         Instance = this;
