@@ -64,6 +64,7 @@ public class RewardGenericUIController : PoolableObject
 		if (emit)
 		{
 			this.transform.localScale = Vector3.zero;
+			this.animator.enabled = true;
 		}
 		else
 		{
