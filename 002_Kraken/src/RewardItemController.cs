@@ -20,7 +20,7 @@ public class RewardItemController : PoolableObject
     public class RewardDisplayStyle
     {
         /// <summary>
-        /// Shared instance; note that Setup can set showAmount to false on the style it receives.
+        /// Shared instance; Setup does not modify the style it receives.
         /// </summary>
         public static readonly RewardDisplayStyle DEFAULT = new RewardDisplayStyle(false, true, false);
 
@@ -97,19 +97,20 @@ public class RewardItemController : PoolableObject
         );
 
         var rewardText = Reward.GetValue(rewardType, rewardId);
+        var showAmount = style.showAmount;
 
         // With amountAsDetail, the amount moves into the detail line only when the reward has no
         // value text of its own, and the separate amount is then suppressed.
         if (style.amountAsDetail && string.IsNullOrEmpty(rewardText))
         {
             rewardText = rewardAmount;
-            style.showAmount = false;
+            showAmount = false;
         }
 
         this.detail.text = rewardText;
         this.detailContainer.SetActive(!string.IsNullOrEmpty(rewardText));
 
-        if (style.showAmount)
+        if (showAmount)
         {
             this.amount.text = string.Format("<size={0}>x</size>{1}", -AMOUNT_TEXT_SIZE_DIFF, rewardAmount);
         }
