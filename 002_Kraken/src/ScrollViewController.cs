@@ -197,7 +197,7 @@ public class ScrollViewController : UIBehaviour, IBeginDragHandler, IEndDragHand
 
     /// <summary>
     /// Takes ownership of the given transforms by reparenting them under contentView; the current
-    /// page index is kept and the view scrolls back to it.
+    /// page index is kept, clamped to the new page count, and the view scrolls back to it.
     /// </summary>
     public void UpdatePages(List<Transform> pages)
     {
@@ -212,9 +212,8 @@ public class ScrollViewController : UIBehaviour, IBeginDragHandler, IEndDragHand
 
         pageCount = pages.Count;
 
-        // The old index is not clamped, so if the new list is shorter it can point past the last
-        // page.
-        SetCurrentPage(this.currentPage);
+        // The old index is clamped, so if the new list is shorter it moves to the last page.
+        SetCurrentPage(Mathf.Clamp(this.currentPage, 0, Mathf.Max(0, this.pageCount - 1)));
     }
 
     /// <summary>
