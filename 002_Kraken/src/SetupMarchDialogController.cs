@@ -217,6 +217,7 @@ public class SetupMarchDialogController : DragonDioramaDialogController, ITableV
         gatherButton.SetUnactionableAction(OnGatherNotActionable);
         defendButton.SetUnactionableAction(OnDefendNotActionable);
         rallyJoinButton.SetUnactionableAction(OnRallyJoinNotActionable);
+        userLandPve = null;
         if (mode == Mode.SITE) {
             site = (Site) args[1];
             marchType = (MarchType) args[2];
@@ -998,6 +999,7 @@ public class SetupMarchDialogController : DragonDioramaDialogController, ITableV
                 }
                 UpdateSelectedTroops();
             }
+            shouldAutoFill = false;
         }
     }
 
@@ -1317,6 +1319,14 @@ public class SetupMarchDialogController : DragonDioramaDialogController, ITableV
     }
 
     protected override void OnDragonSelectionUpdate() {
+        if (marchType == MarchType.USER_OFFENSIVE_STATIC || marchType == MarchType.USER_GATHERING || userLandPve != null) {
+            marchCap = (ulong) Singleton<AttributeStore>.Instance.Query(AttributeType.MARCH_TROOP_CAP, 0f, AttributeContext.NONE, AttributeTarget.GENERAL, AttributeModifier.ALL, selectedHeros.Keys.ToList(), null, true, true, true);
+            if (mode == Mode.ACTIVITY) {
+                marchCap = activity != null ? (ulong) Mathf.Min(marchCap, (activity.capacity ?? 0) - (activity.size ?? 0)) : 0;
+            }
+            UpdateTroopCaps();
+            troopCountText.text = String.Format("{0}/{1}", selectedTroopsCount, marchCap);
+        }
         int marchHeroSlots = (int) Singleton<AttributeStore>.Instance.GetValueForAttributeKey(AttributeKey.MARCH_HERO_SLOTS_ADDITION);
         dragonTabLayout.statText = string.Format("{0}/{1}", selectedHeros.Count, marchHeroSlots);
         UpdateActionButtons();
@@ -1325,8 +1335,8 @@ public class SetupMarchDialogController : DragonDioramaDialogController, ITableV
 
     public ulong GetRemainingMarchCap(Troop troop) {
         // This is the cap still free plus what this troop already holds, so a row can be raised up
-        // to its own share. It wraps around if the selection is over the cap.
-        return (marchCap - selectedTroopsCount) + selectedTroops.GetValueOrDefault(troop.id);
+        // to its own share. If the selection is over the cap, no free cap is counted.
+        return (marchCap > selectedTroopsCount ? marchCap - selectedTroopsCount : 0) + selectedTroops.GetValueOrDefault(troop.id);
     }
 
     private void UpdateTroopCaps() {
