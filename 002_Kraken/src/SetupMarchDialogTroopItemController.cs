@@ -95,6 +95,7 @@ public class SetupMarchDialogTroopItemController : TableViewCell, ISliderMenuAct
             tutorialMinus.Clean();
         }
 
+        _troopTrigger = null;
         AssetStore.Instance.ClearQueriedAssets(this);
         base.StoreForReuse();
     }
