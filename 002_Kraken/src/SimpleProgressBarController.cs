@@ -19,6 +19,7 @@ public class SimpleProgressBarController : MonoBehaviour
   public void Setup(int startDate, int completionDate)
   {
     running = true;
+    complete = false;
     completionDateTime = KrakenUtility.TimestampToDateTime(completionDate);
     // At least 1 second, so a start equal to or after the completion does not divide by zero.
     totalDuration = Mathf.Max(completionDate - startDate, 1);
