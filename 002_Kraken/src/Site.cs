@@ -126,7 +126,7 @@ public class Site : RealmObject, IQuadTreeObject
           // Moves straight from Bottom to Top in the inner columns. With Bottom 2 and Top 6, only
           // rows 2 and 6 are visited there.
           if (i > range.Left && i < range.Right)
-            j += range.Top - range.Bottom;
+            j += Math.Max(1, range.Top - range.Bottom);
           else
             j++;
         }
