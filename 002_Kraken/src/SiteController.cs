@@ -672,6 +672,7 @@ public class SiteController : PoolableObject, IClickListener
 
             assetStore.GetAssetAsync<RealmTitanController>(this, assetName, delegate (RealmTitanController prefab)
             {
+                if (titan != null) Destroy(titan.gameObject);
                 titan = Instantiate(prefab);
 
                 titan.transform.SetParent(titanContainer);
