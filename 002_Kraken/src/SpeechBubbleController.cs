@@ -326,9 +326,11 @@ public class SpeechBubbleController : MonoBehaviour
             }
             else
             {
-                // HidePrompt clears the target too, so a replacement set while the bubble was
-                // visible is dropped, not shown after the hide.
+                // HidePrompt clears the target too, so the replacement is kept aside and restored,
+                // and it is shown after the hide ends.
+                QuestInfoData pendingTarget = targetQuestInfoData;
                 HidePrompt();
+                targetQuestInfoData = pendingTarget;
             }
         }
     }
