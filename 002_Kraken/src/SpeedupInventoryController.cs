@@ -635,6 +635,7 @@ public class SpeedupInventoryController : AbstractInventoryController
         {
             if (abstractTimerTracker != null)
             {
+                EnableToasts(abstractTimerTracker);
                 abstractTimerTracker.RemoveStateObservation(OnTimerStateUpdate);
                 abstractTimerTracker = null;
             }
