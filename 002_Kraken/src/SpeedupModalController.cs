@@ -98,6 +98,12 @@ public class SpeedupModalController : KrakenModalController
 			titleText.text = tracker.SpeedupTitle;
 			contentText.text = tracker.SpeedupMessage;
 
+			if (buildingController != null)
+			{
+				Destroy(buildingController.gameObject);
+				buildingController = null;
+			}
+
 			if(tracker.GetTimerType() == TimerType.CONSTRUCTION)
 			{
 				contentIcon.enabled = false;
@@ -115,6 +121,7 @@ public class SpeedupModalController : KrakenModalController
 			else
 			{
 				researchWidget.gameObject.SetActive(false);
+				contentIcon.enabled = true;
 
 				tracker.GetSpeedupIcon(this, (Sprite icon) => {
 					contentIcon.sprite = icon;
