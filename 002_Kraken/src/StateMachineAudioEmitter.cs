@@ -67,7 +67,7 @@ public abstract class StateMachineAudioEmitter< TObjectType, TStateTypeEnum, TSt
 
 			// Returns null when the object type is invalid, null or not in the map; callers skip
 			// playback in that case.
-			if( currentObjectTypeValid && currentObjectType != null )
+			if( stateLoopingEventsMap != null && currentObjectTypeValid && currentObjectType != null )
 			{
 				stateLoopingEventsMap.TryGetValue( currentObjectType, out events );
 			}
