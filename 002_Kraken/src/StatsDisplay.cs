@@ -103,13 +103,13 @@ public class StatsDisplay : MonoBehaviour, ICollectionViewDataSource
 		int order = first.CategorySortOrder.CompareTo(second.CategorySortOrder);
 		if (order != 0) return order;
 
-		order = (first.Category != null) ? first.Category.CompareTo(second.Category) : (second.Category != null) ? 1 : 0;
+		order = (first.Category != null) ? ((second.Category != null) ? first.Category.CompareTo(second.Category) : -1) : (second.Category != null) ? 1 : 0;
 		if (order != 0) return order;
 
 		order = first.SortOrder.CompareTo(second.SortOrder);
 		if (order != 0) return order;
 
-		order = (first.DisplayName != null) ? first.DisplayName.CompareTo(second.DisplayName) : (second.DisplayName != null) ? 1 : 0;
+		order = (first.DisplayName != null) ? ((second.DisplayName != null) ? first.DisplayName.CompareTo(second.DisplayName) : -1) : (second.DisplayName != null) ? 1 : 0;
 		if (order != 0) return order;
 
 		return first.GetHashCode().CompareTo(second.GetHashCode());
