@@ -40,8 +40,9 @@ public class StoreMenuHeaderController : StoreMenuCellController {
             this.title.colorGradient = new TMPro.VertexGradient(Color.white);
         }
 
-        // Each call adds the refresh handler again, so a header set up more than once refreshes
-        // the store once per time it was added.
+        // The refresh handler is removed before it is added again, so a header set up more than
+        // once refreshes the store only once, and not at all when no timer is shown.
+        this.refreshTimerController.OnTimerFinishedAction -= OnRefreshTimerFinished;
         if(promoEndDateTime != null) {
             this.refreshTimerController.StartTicking(promoEndDateTime.Value, "Now");
             this.refreshTimerController.OnTimerFinishedAction += OnRefreshTimerFinished;

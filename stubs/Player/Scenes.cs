@@ -565,6 +565,17 @@ public static class Scenes
             menu.bundleTab.AddTabView(menu.bundleTab.tableView.gameObject);
             Button(menu.transform, "backButton", "Back").onClick.AddListener(menu.OnBackButtonClick);
         });
+        // A section header's promotion timer is a TMP timer text in its timer view.
+        BlankAssets.RegisterPrefab<StoreMenuHeaderController>(header =>
+        {
+            if (header.refreshTimerController == null)
+            {
+                var timer = new GameObject("refreshTimer", typeof(RectTransform));
+                timer.AddComponent<TMPro.TextMeshProUGUI>();
+                timer.transform.SetParent(header.timerView.transform, false);
+                header.refreshTimerController = timer.AddComponent<TimerTMPController>();
+            }
+        });
         BlankAssets.RegisterPrefab<StoreMenuGridRowController>(row =>
         {
             row.gridLayout.constraintCount = 3;
