@@ -28,6 +28,7 @@ public class StoreMenuSpecialBundleItemController : StoreMenuRowController {
 
     AbstractProductDetails product;
     Prime31.IAPProduct listing;
+    int backgroundLoadVersion;
 
     ObjectPool rewardItemPool;
     List<RewardItemController> rewardItems = new List<RewardItemController>();
@@ -51,10 +52,14 @@ public class StoreMenuSpecialBundleItemController : StoreMenuRowController {
         this.rewardItemPool = storeMenuController.rewardItemPool;
 
         if(!string.IsNullOrEmpty(product.backgroundAsset)) {
+            int requestVersion = backgroundLoadVersion;
             AssetStore.Instance.GetAssetAsync(
                 this, 
                 AssetStore.GetAssetName(AssetChannel.Store, "Tile", product.backgroundAsset),
                 delegate(Sprite sprite) {
+                    if(requestVersion != backgroundLoadVersion) {
+                        return;
+                    }
                     // If the art fails to load, the title is shown even when it is normally drawn
                     // into the background.
                     if(sprite != null) {
@@ -169,6 +174,7 @@ public class StoreMenuSpecialBundleItemController : StoreMenuRowController {
     }
 
     public override void StoreForReuse() {
+        backgroundLoadVersion++;
         background.overrideSprite = null;
         // Placeholder shown until the next Setup fills in the price.
         cost.text = "…";
