@@ -215,7 +215,7 @@ public class StoreMenuTabController : TabController, JALMELIO.UI.ISectionedTable
             if (cat1 != null)
                 return cat1.CompareTo(cat2); // 1 > 2, smaller index goes first
             else if (cat2 != null)
-                return cat2.CompareTo(cat1); // 1 < 2, bigger index goes last
+                return -cat2.CompareTo(cat1); // 1 < 2, bigger index goes last
             else
                 return 0; // 1 = 2
         });
