@@ -393,8 +393,9 @@ public class SubscriptionController : SingletonBehaviour<SubscriptionController>
                 {
                     // Errors are caught so one failure does not end the coroutine and stop future
                     // expiry checks.
+                    var expiredSegmentIds = new HashSet<int>(pendingExpiredSegmentIds);
                     SubscribeSegments(true);
-                    SingletonBehaviour<PollController>.Instance.ExpirePolledSegments(pendingExpiredSegmentIds);
+                    SingletonBehaviour<PollController>.Instance.ExpirePolledSegments(expiredSegmentIds);
                 }
                 catch (Exception e)
                 {
