@@ -63,7 +63,7 @@ public class TaskInfoViewController : MonoBehaviour
 		// A full refresh, including going back to the first swipe page, happens only when a
 		// different quest takes this view's place; refreshing the same quest keeps the page the
 		// player is on.
-		bool forceUpdate = _quest == null ||
+		bool forceUpdate = _quest == null || quest == null ||
 									 _quest.GetQuestType() != quest.GetQuestType() ||
 									 _quest.questInstanceId != quest.questInstanceId;
 
@@ -87,14 +87,17 @@ public class TaskInfoViewController : MonoBehaviour
 
 	protected virtual void SetupDetailWithQuest(BaseQuest quest)
 	{
-		SetupRewards(quest.rewards);
-		SetupActions(quest);
+		SetupRewards(quest != null ? quest.rewards : new List<Reward>());
+		if (quest != null)
+			SetupActions(quest);
+		else
+			actionsView.SetActive(false);
 	}
 
 	protected virtual void SetupEmpty()
 	{
 		taskTitleText.text = "No task available!";
-		taskTitleText.gameObject.SetActive(false);
+		taskTitleText.gameObject.SetActive(true);
 		viewDetailsButton.gameObject.SetActive(false);
 		swipeView.gameObject.SetActive(false);
 
@@ -184,7 +187,8 @@ public class TaskInfoViewController : MonoBehaviour
 			if (rewardsTitleText != null)
 				rewardsTitleText.text = "Quest Rewards";
 		} else {
-			swipeView.SetCurrentPage(0);
+			if (swipeView != null)
+				swipeView.SetCurrentPage(0);
 		}
 
 		SetupDetailWithQuest(quest);
