@@ -161,6 +161,7 @@ public class TaskListDialogController : KrakenDialogController
             Destroy(child.gameObject);
         }
         wrapperCells.Clear();
+        data.Clear();
     }
 
 	// Sort wrapperCells and add/remove animations for transition if items inserted/removed
