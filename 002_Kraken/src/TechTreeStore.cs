@@ -285,6 +285,7 @@ public class TechTreeStore : KrakenBaseStore<TechTreeStore> {
 			this.clanChestToWorldPveDropMap = null;
 			this.sortedRoles = null;
 			this.unfoldings = null;
+			this._validTutorialTracks = null;
 		}
 	}
 
