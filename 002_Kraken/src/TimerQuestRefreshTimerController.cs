@@ -37,6 +37,7 @@ public class TimerQuestRefreshTimerController : MonoBehaviour
 
     public void StartTimerTracking(TimerQuestDialogController.ViewState view)
     {
+        StopTimerTracking();
         this.view = view;
         // Refresh trackers are looked up with instance id 0, unlike per-quest active timers, which
         // use the quest's id.
