@@ -246,7 +246,7 @@ public class TimerTrackingController : SingletonBehaviour<TimerTrackingControlle
     public ScheduledCallback ScheduleCallbackFromNow(TimerScheduledCallback callback, float offsetSeconds, ScheduledCallback existingCallback = null)
     {
         // The float sum is truncated to whole seconds: a timestamp of 1000 plus 2.7 gives 1002.
-        return ScheduleCallback(callback, (int)(Singleton<TimeSyncStore>.Instance.CurrentClientTimestamp + offsetSeconds), existingCallback);
+        return ScheduleCallback(callback, (int)(Singleton<TimeSyncStore>.Instance.CurrentClientTimestamp + offsetSeconds - Singleton<TimeSyncStore>.Instance.ClientServerTimeDifference.TotalSeconds), existingCallback);
     }
 
     public ScheduledCallback ScheduleCallback(TimerScheduledCallback callback, int executeTime, ScheduledCallback existingCallback = null)
@@ -545,9 +545,9 @@ public class TimerTrackingController : SingletonBehaviour<TimerTrackingControlle
                 AbstractTimerTracker tracker = timers[type].GetValueOrNull(trackerId);
                 if (tracker != null)
                 {
-                    // Short-circuiting means that once one model has changed, UpdateModel is not
-                    // called on later existing trackers in the same pass.
-                    modelDidChange = modelDidChange || tracker.UpdateModel(getTrackerModel(item));
+                    // UpdateModel is called on every existing tracker, even after an earlier model
+                    // has changed in the same pass.
+                    modelDidChange = tracker.UpdateModel(getTrackerModel(item)) || modelDidChange;
                 }
                 else
                 {
@@ -827,7 +827,7 @@ public class TimerTrackingController : SingletonBehaviour<TimerTrackingControlle
     public void OnEnergyUpdate()
     {
         UpdateTimerType<Energy>(TimerType.ENERGY, Singleton<ResourceStore>.Instance.userEnergy.Values,
-            (trackerId) => Singleton<ResourceStore>.Instance.userEnergy[trackerId].TimeToFull <= 0,
+            (trackerId) => Singleton<ResourceStore>.Instance.userEnergy.ContainsKey(trackerId) && Singleton<ResourceStore>.Instance.userEnergy[trackerId].TimeToFull > 0,
             (model) => EnergyTimerExtension.GetID(model),
             (trackerId, model) => model.TimeToFull > 0 ? EnergyTimerExtension.CreateTracker(model, trackerId) : null);
     }
@@ -851,13 +851,21 @@ public class TimerTrackingController : SingletonBehaviour<TimerTrackingControlle
         {
             if (timers[timerType].Count > 0)
             {
-                // Trackers dropped here are not cleaned; resume handles the remaining trackers.
-                timers[timerType].Remove(pair => !userMarchIds.Contains(pair.Key));
+                // Trackers dropped here are cleaned; resume handles the remaining trackers.
+                var removedItems = timers[timerType].Remove(pair => !userMarchIds.Contains(pair.Key));
+                foreach (KeyValuePair<int, AbstractTimerTracker> removed in removedItems)
+                {
+                    removed.Value.Clean();
+                }
             }
         }
         if (timers[TimerType.REALM_MARCH_DELAY].Count > 0)
         {
-            timers[TimerType.REALM_MARCH_DELAY].Remove(pair => !userMarchIds.Contains(pair.Key));
+            var removedItems = timers[TimerType.REALM_MARCH_DELAY].Remove(pair => !userMarchIds.Contains(pair.Key));
+            foreach (KeyValuePair<int, AbstractTimerTracker> removed in removedItems)
+            {
+                removed.Value.Clean();
+            }
         }
 
         if (began)
@@ -874,10 +882,14 @@ public class TimerTrackingController : SingletonBehaviour<TimerTrackingControlle
         {
             if (timers[timerType].Count > 0)
             {
-                timers[timerType].Remove(pair =>
+                var removedItems = timers[timerType].Remove(pair =>
                 {
                     return !Singleton<RealmStore>.Instance.userActivities.ContainsKey(RealmObject.GetObjectKey((int)timerToActivity[timerType], pair.Key));
                 });
+                foreach (KeyValuePair<int, AbstractTimerTracker> removed in removedItems)
+                {
+                    removed.Value.Clean();
+                }
             }
         }
 
