@@ -63,6 +63,7 @@ public class TroopActivityDialogRallyItemController : Tacticsoft.TableViewCell
         this.combatActivity = combatActivity;
         this.parent = parent;
 
+        initiatorMarch = null;
         Dictionary<RealmKey, March> marches = null;
         // The initiator is found among marches heading to the attacked site; without it nothing
         // below can be filled, so the cell stays at "Loading...".
@@ -248,9 +249,9 @@ public class TroopActivityDialogRallyItemController : Tacticsoft.TableViewCell
     }
 
     public void OnViewButtonClicked() {
-        // Own clan rallies open the info dialog with the rally point; others pass the defended
-        // site, which may be null.
-        if (combatActivity.OwnedByMyClan) {
+        // Rallies owned by me or my clan open the info dialog with the rally point; others pass
+        // the defended site, which may be null.
+        if (combatActivity.OwnedByMeOrMyClan) {
             KrakenScreenController.Instance.ShowDialog<TroopActivityRallyInfoDialogController>(combatActivity,
                                                                                                rallyActivity,
                                                                                                initiatorMarch);
