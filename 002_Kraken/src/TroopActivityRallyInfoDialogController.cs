@@ -43,6 +43,10 @@ public class TroopActivityRallyInfoDialogController : TableViewMarchItemControll
 
     private Site defendingSite;
 
+    // True from OnShow to OnHide. A shown dialog that is set up again (BaseScreenController reuses
+    // the top dialog without hiding it) is hidden first, so the observers of its old args go.
+    private bool shown;
+
     /// <summary>
     /// Expansion is stored by row index, not by march, so when rows shift after a rebuild the
     /// expanded state stays with the row position.
@@ -83,6 +87,11 @@ public class TroopActivityRallyInfoDialogController : TableViewMarchItemControll
 
     public override void Setup(params object[] args)
     {
+        if (shown)
+        {
+            OnHide();
+        }
+
         initiatorName.text = "Loading...";
         totalTroopDetail.text = "Loading...";
         myTroopDetail.text = "Loading...";
@@ -128,6 +137,8 @@ public class TroopActivityRallyInfoDialogController : TableViewMarchItemControll
 
     public override void OnShow()
     {
+        shown = true;
+
         // observing the activities is also observing for site service.
 
         // observe CombatActivity for changes.
@@ -173,6 +184,7 @@ public class TroopActivityRallyInfoDialogController : TableViewMarchItemControll
 
     public override void OnHide()
     {
+        shown = false;
         base.OnHide();
 
         // stop observing changes.
