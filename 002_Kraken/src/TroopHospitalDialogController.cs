@@ -98,6 +98,7 @@ public class TroopHospitalDialogController : KrakenDialogController, ISliderMenu
 	private ulong totalInjured;
 
 	private int openingPage;
+	private int? openingTroopId;
 	private ulong selectedInjuredAmount;
 	private bool selectedCanUseEnergy;
 	private bool healingInProgress;
@@ -123,7 +124,7 @@ public class TroopHospitalDialogController : KrakenDialogController, ISliderMenu
 			KrakenScreenController.Instance.ShowAlertModal("No Troops Selected!", "You must select at least 1 troop to heal them.");
 		});
 
-		// This applies an openingPage that Setup chose before the dialog became active. Setup
+		// This applies the openingPage that ReloadData chose for the healing troop. Setup
 		// scrolls directly in the case where the dialog is already active.
 		scrollView.SetCurrentPage(this.openingPage);
 	}
@@ -142,13 +143,13 @@ public class TroopHospitalDialogController : KrakenDialogController, ISliderMenu
 			if (scrollToHealingTroop)
 			{
 				// Only the first entry in the enumeration is looked at, because the loop always
-				// breaks after one pass. If that entry has no troop id, openingPage keeps its
-				// previous value.
+				// breaks after one pass. Its troop's page is found in ReloadData, once the carousel
+				// is built; with no troop id, openingPage keeps its previous value.
 				foreach (var kvp in TroopStore.Instance.troopHealings)
 				{
 					if (kvp.Value.troopId != null)
 					{
-						this.openingPage = kvp.Value.troopId.Value;
+						this.openingTroopId = kvp.Value.troopId;
 					}
 					break;
 				}
@@ -324,7 +325,13 @@ public class TroopHospitalDialogController : KrakenDialogController, ISliderMenu
 			var item = GetItemForPage(i);
 			scrollViewItems.Add(item);
 			pageObjects.Add(item.transform);
+			if (openingTroopId == troops[i].id)
+			{
+				openingPage = i;
+				scrollView.SetCurrentPage(i);
+			}
 		}
+		openingTroopId = null;
 
 		// The pages are rebuilt first, and then the current page is re-evaluated against the new
 		// list.
@@ -780,8 +787,8 @@ public class TroopHospitalDialogController : KrakenDialogController, ISliderMenu
 		var injuredAmount = TroopStore.Instance.cityInjuredTroops.GetValueOrDefault(troop.id);
 
 		// Determine how many healable units we can get with our available resources
-		long healableUnits1 = 0;
-		long healableUnits2 = 0;
+		long healableUnits1 = long.MaxValue;
+		long healableUnits2 = long.MaxValue;
 
 		if (troop.healingRes1 > 0)
 		{
@@ -792,10 +799,10 @@ public class TroopHospitalDialogController : KrakenDialogController, ISliderMenu
 			healableUnits2 = (long)Mathf.Floor(res2 / troop.healingRes2);
 		}
 
-		// Either resource alone is taken as enough. The result is the larger of the two counts,
+		// Both resources must cover the heal. The result is the smaller of the two counts,
 		// capped at the injured count. For example, res1 1000 at 50 each gives 20, res2 300 at 10
-		// each gives 30, and 25 injured gives 25. A resource with a cost of 0 contributes 0 units.
-		return (long)Mathf.Min(injuredAmount, Mathf.Max(healableUnits1, healableUnits2));
+		// each gives 30, and 25 injured gives 20. A resource with a cost of 0 does not limit the count.
+		return (long)Mathf.Min(injuredAmount, Mathf.Min(healableUnits1, healableUnits2));
 	}
 
 	static long GetEnergyHealableUnits(Troop troop, TroopStats troopStats, int energyAmount)
