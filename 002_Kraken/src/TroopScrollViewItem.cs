@@ -26,6 +26,7 @@ public class TroopScrollViewItem : PoolableObject
     private bool isLoaded;
     private bool isHealing;
     private bool isTraining;
+    private int loadVersion;
 
     private readonly List<GameObject> showcases = new List<GameObject>();
     private readonly List<GameObject> fxInstances = new List<GameObject>();
@@ -91,8 +92,18 @@ public class TroopScrollViewItem : PoolableObject
             // Load before the callback fires does not spawn a second unit. The lock state is
             // captured here; a later Load call only toggles the overlay and never regreys the
             // loaded unit.
+            var version = loadVersion;
             CityTroopController.ConstuctFromBundleAsync(this.troop.id, unitBundleName, (controller) =>
             {
+                if (version != loadVersion)
+                {
+                    if (controller != null)
+                    {
+                        Destroy(controller.gameObject);
+                    }
+                    return;
+                }
+
                 if (controller != null)
                 {
                     // Change parent to match with view
@@ -183,6 +194,7 @@ public class TroopScrollViewItem : PoolableObject
         isTraining = false;
         isHealing = false;
         isLoaded = false;
+        loadVersion++;
     }
 
     public bool IsLoaded
