@@ -368,7 +368,7 @@ public class TroopService : AbstractPointsService {
 		
 		// Query starts at 1 so subtracting 1 leaves the pure modifier; for example, a result of
 		// 1.25 gives a 0.25 bonus.
-		float allModifier = Singleton<AttributeStore>.Instance.Query(attribute, 1f, AttributeContext.NONE, AttributeTarget.TROOPS, AttributeModifier.ALL, null, indexedTargets) - 1f;
+		float allModifier = Singleton<AttributeStore>.Instance.Query(attribute, 1f, context, AttributeTarget.TROOPS, AttributeModifier.ALL, heroTypes, indexedTargets) - 1f;
 		float abilityPowerBonus = Singleton<AttributeStore>.Instance.QuerySingleIndexed(AttributeType.ABILITY_POWER, 1f, AttributeContext.NONE, AttributeTarget.TROOPS, AttributeModifier.ALL, AttributeTarget.PER_TROOP, troop.id) - 1f;
 		
 		// Ability power scales the troop's own bonus and affix abilities, not the base stat.
