@@ -38,6 +38,8 @@ public class TutorialUIItem : MonoBehaviour, IPoolableLifecycleListener, ISelect
     private bool interactable = true;
     private bool ignoreParent = false;
     private bool? shouldBeForcedActive = null;
+    private bool? activeBeforeForced = null;
+    private bool? selectableActiveBeforeForced = null;
 
 
     private float forcedAlpha = 1;
@@ -314,12 +316,27 @@ public class TutorialUIItem : MonoBehaviour, IPoolableLifecycleListener, ISelect
         if (shouldBeForcedActive != null)
         {
             // Only DISABLE_GAMEOBJECT and HIGHLIGHT_GAMEOBJECT change the active state. With no
-            // such hook, the active state is left as it is rather than restored.
+            // such hook, the active state from before the forcing is restored.
+            if (activeBeforeForced == null)
+            {
+                activeBeforeForced = gameObject.activeSelf;
+                selectableActiveBeforeForced = selectable != null ? selectable.gameObject.activeSelf : (bool?)null;
+            }
             gameObject.SetActive((bool)shouldBeForcedActive);
             if (selectable != null)
             {
                 selectable.gameObject.SetActive((bool)shouldBeForcedActive);
             }
+        }
+        else if (activeBeforeForced != null)
+        {
+            gameObject.SetActive((bool)activeBeforeForced);
+            if (selectable != null && selectableActiveBeforeForced != null)
+            {
+                selectable.gameObject.SetActive((bool)selectableActiveBeforeForced);
+            }
+            activeBeforeForced = null;
+            selectableActiveBeforeForced = null;
         }
     }
 
