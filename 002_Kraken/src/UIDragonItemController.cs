@@ -158,6 +158,11 @@ public class UIDragonItemController : MonoBehaviour
 	{
 		if (dragon != null)
 		{
+			if (_userHero == null)
+			{
+				Object.Destroy(dragon.gameObject);
+				return;
+			}
 			controller = dragon;
 			Transform transform = dragon.transform;
 			// The model starts at the raised offset so its entrance slides it down to the slot
