@@ -23,8 +23,8 @@ public class UnfoldingService {
 			title = "Ooops";
 		}
 		
-		// This uses the indexer, unlike IsUnfolded, so a key missing from userUnfoldings throws.
-		int unfoldingLevel = Singleton<UnfoldingStore> .Instance.userUnfoldings[key];
+		// Like IsUnfolded, a key missing from userUnfoldings counts as level 0.
+		int unfoldingLevel = Singleton<UnfoldingStore> .Instance.userUnfoldings.GetValueOrDefault(key, 0);
 		if (unfoldingLevel < level) {
 			PrerequisiteSet prerequisites = null;
 			// If no unfolding matches the level, prerequisites stays null and is dereferenced
