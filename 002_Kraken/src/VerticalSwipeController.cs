@@ -37,11 +37,11 @@ public class VerticalSwipeController : MonoBehaviour
         transform.rotation = Quaternion.Euler(CAMERA_ANGLE, 0.0f, 0.0f);
 
         // These three offsets are the world points under the bottom, centre and top of the screen,
-        // relative to the centre; bounds and targets subtract them so they refer to screen edges
+        // relative to the camera; bounds and targets subtract them so they refer to screen edges
         // rather than the camera position.
         minOffset = (Vector3)ScreenToWorldPoint(new Vector2(Screen.width / 2, 0));
-        offset = (Vector3)ScreenToWorldPoint(new Vector2(Screen.width / 2, Screen.height / 2));
         maxOffset = (Vector3)ScreenToWorldPoint(new Vector2(Screen.width / 2, Screen.height));
+        offset = (Vector3)ScreenToWorldPoint(new Vector2(Screen.width / 2, Screen.height / 2));
 
         // Moat thresholds are given relative to screen edges and converted to camera Y once here,
         // so this must run only once per instance.
@@ -150,7 +150,7 @@ public class VerticalSwipeController : MonoBehaviour
                 translateY = cameraMinY - transform.position.y;
             }
 
-            transform.Translate(0, translateY, 0);
+            transform.Translate(0, translateY, 0, Space.World);
         }
     }
 
