@@ -116,6 +116,11 @@ public class DragonRelicModalController : KrakenModalController {
     private void ShowRelicItems() {
         ClearRelicItems();
 
+        if (relic.relicCounterUnit == null) {
+            Logging.LogError("No relic item found.");
+            return;
+        }
+
         // Owned, unequipable or equipped relics only get the equip row; otherwise break and craft
         // chains are shown.
         if (relic.state == DragonRelic.State.OWNED || relic.state == DragonRelic.State.UNEQUIPABLE || relic.state == DragonRelic.State.EQUIPPED) {
