@@ -32,9 +32,8 @@ public class PinBarController : JALMELIO.UI.AbstractViewController {
     protected override void OnDisable()
     {
         base.OnDisable();
-        // Detaching is only attempted in realm view with a live camera controller; the flag is
-        // cleared only inside that branch.
-        if (cameraSubscribed && SingletonBehaviour<NavigationController>.Instance.inRealmView)
+        // Detaches whenever the handler is still attached, if the camera controller is still live.
+        if (cameraSubscribed)
         {
             var realmCamera = SingletonBehaviour<NavigationController>.Instance.realmCameraController;
             if (realmCamera != null)
@@ -65,8 +64,12 @@ public class PinBarController : JALMELIO.UI.AbstractViewController {
         }
         else
         {
-            // Leaving realm view clears the flag without detaching, so a later entry attaches
-            // again.
+            // Leaving realm view detaches the handler and clears the flag, so a later entry attaches
+            // it once again.
+            if (cameraSubscribed && (SingletonBehaviour<NavigationController>.Instance.realmCameraController != null))
+            {
+                SingletonBehaviour<NavigationController>.Instance.realmCameraController.OnCoordinateChanged -= OnCameraCoordinateUpdate;
+            }
             cameraSubscribed = false;
         }
     }
