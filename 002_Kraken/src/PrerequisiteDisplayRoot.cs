@@ -95,7 +95,7 @@ public class PrerequisiteDisplayRoot : MonoBehaviour
 							// A third level of nesting is drawn by one set row rather than being
 							// expanded further.
 							PrerequisiteSetDisplay @object = SingletonBehaviour<SharedUIPoolSingleton>.Instance.prerequisiteSetDisplayPool.GetObject<PrerequisiteSetDisplay>();
-							@object.Setup(prerequisite2 as SetPrerequisite, nameDelegate, valueDelegate, hotlinkDelegate, (prerequisite2.type == PrerequisiteType.ALL_OF) ? "And" : "Or", overallMet);
+							@object.Setup(prerequisite2 as SetPrerequisite, nameDelegate, valueDelegate, hotlinkDelegate, (setPrerequisite2.type == PrerequisiteType.ALL_OF) ? "And" : "Or", overallMet);
 							@object.transform.SetParent(base.transform, worldPositionStays: false);
 							break;
 						}
