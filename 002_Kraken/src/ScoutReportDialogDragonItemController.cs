@@ -64,7 +64,7 @@ public class ScoutReportDialogDragonItemController : MonoBehaviour, IPoolableLif
 		{
 			rankIcon.sprite = sprite;
 		}, true);
-		name.text = heroTier.name;
+		name.text = heroTier != null ? heroTier.name : string.Empty;
 		level.text = string.Format("{0}", scoutHero.level);
 		tier.text = string.Format("Tier {0}", scoutHero.heroTier);
 		rank.text = string.Format("Rank {0}", scoutHero.heroRank);
