@@ -19,6 +19,7 @@ public class StoreMenuDailyChestItemController : MonoBehaviour, IPoolableLifecyc
     public GameObject purchasedText;
 
     LocalStoreProductDetails product;
+    int loadVersion;
 
     private BasePoolableObject _poolableComponent;
     public BasePoolableObject poolableComponent {
@@ -33,6 +34,7 @@ public class StoreMenuDailyChestItemController : MonoBehaviour, IPoolableLifecyc
 
     public void SetupWithProduct(LocalStoreProductDetails product) {
         this.product = product;
+        int requestVersion = loadVersion;
 
         // With no background asset the tile keeps whatever sprite it already has.
         if(!string.IsNullOrEmpty(product.backgroundAsset)) {
@@ -40,6 +42,9 @@ public class StoreMenuDailyChestItemController : MonoBehaviour, IPoolableLifecyc
                 this, 
                 AssetStore.GetAssetName(AssetChannel.Store, "Tile", product.backgroundAsset),
                 delegate(Sprite sprite) {
+                    if(requestVersion != loadVersion) {
+                        return;
+                    }
                     // A failed load leaves the current background in place.
                     if(sprite != null) {
                         background.overrideSprite = sprite;
@@ -57,6 +62,9 @@ public class StoreMenuDailyChestItemController : MonoBehaviour, IPoolableLifecyc
             // The amount is truncated to a whole number before formatting, so 12.9 shows as 12.
             this.cost.text = KrakenUtility.FormatDecimal((long)c.amount);
             AssetStore.Instance.GetRewardIconAssetAsync(this, c.costType, c.costId, SizeVarientSprite.Size.SMALL, delegate(Sprite sprite) {
+                if(requestVersion != loadVersion) {
+                    return;
+                }
                 this.costIcon.overrideSprite = sprite;
             });
         }
@@ -94,6 +102,7 @@ public class StoreMenuDailyChestItemController : MonoBehaviour, IPoolableLifecyc
     /// another product.
     /// </summary>
     public void OnReturnToPool() {
+        loadVersion++;
         AssetStore.Instance.ClearQueriedAssets(this);
     }
 
