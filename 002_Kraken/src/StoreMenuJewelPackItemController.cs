@@ -19,6 +19,7 @@ public class StoreMenuJewelPackItemController : MonoBehaviour, IPoolableLifecycl
     GameObject parent;
     AppStoreProductDetails product;
     Prime31.IAPProduct listing;
+    int backgroundLoadVersion;
 
     private BasePoolableObject _poolableComponent;
     public BasePoolableObject poolableComponent {
@@ -37,10 +38,14 @@ public class StoreMenuJewelPackItemController : MonoBehaviour, IPoolableLifecycl
 
         // With no background asset, or if loading fails, the tile keeps its current sprite.
         if(!string.IsNullOrEmpty(product.backgroundAsset)) {
+            int requestVersion = backgroundLoadVersion;
             AssetStore.Instance.GetAssetAsync(
                 this, 
                 AssetStore.GetAssetName(AssetChannel.Store, "Tile", product.backgroundAsset),
                 delegate(Sprite sprite) {
+                    if(requestVersion != backgroundLoadVersion) {
+                        return;
+                    }
                     if(sprite != null) {
                         background.overrideSprite = sprite;
                     }
@@ -86,6 +91,7 @@ public class StoreMenuJewelPackItemController : MonoBehaviour, IPoolableLifecycl
 
     public void OnReturnToPool() {
         // The background is cleared so a reused tile does not show the previous product's art.
+        backgroundLoadVersion++;
         background.overrideSprite = null;
         AssetStore.Instance.ClearQueriedAssets(this);
     }
