@@ -567,15 +567,7 @@ public static class Scenes
         });
         // A section header's promotion timer is a TMP timer text in its timer view.
         BlankAssets.RegisterPrefab<StoreMenuHeaderController>(header =>
-        {
-            if (header.refreshTimerController == null)
-            {
-                var timer = new GameObject("refreshTimer", typeof(RectTransform));
-                timer.AddComponent<TMPro.TextMeshProUGUI>();
-                timer.transform.SetParent(header.timerView.transform, false);
-                header.refreshTimerController = timer.AddComponent<TimerTMPController>();
-            }
-        });
+            header.refreshTimerController = Part<TimerTMPController>(header.timerView.transform, "refreshTimer"));
         BlankAssets.RegisterPrefab<StoreMenuGridRowController>(row =>
         {
             row.gridLayout.constraintCount = 3;
