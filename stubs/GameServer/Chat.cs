@@ -16,6 +16,8 @@ public partial class Game
             ["group_chats"] = Since(call, "groupChats", "id", call.Int("group_chat_last_id", 0) + 1),
             // A comment changed in the second of the last one seen is still sent: the store replaces it by id.
             ["group_comments"] = Since(call, "groupComments", "lastModifyTime", call.Int("group_comment_last_modify_time", 0)),
+            // The clan's topic too: a member whose socket missed its push (not yet subscribed, or cut off) catches up here.
+            ["group_topic"] = call.state["groupTopic"]?.DeepClone(),
         };
         routes["game/poll/mail"] = call => new JsonObject { ["mails"] = Since(call, "mails", "id", call.Int("last_id", 0) + 1) };
         routes["game/message/update_group_topic"] = UpdateGroupTopic;

@@ -69,6 +69,31 @@ public class ChatTests
     }
 
     [Fact]
+    public void AClanMemberWhoseConnectionMissedTheTopicsPushHasItFromTheChatPoll()
+    {
+        using var session = new Session();
+        var maren = Task.Run(() => session.PlayOn("maren", "maren-refresh-token",
+            "until \"CityBuilding_1_1\" 60",
+            "press chatButton",
+            "press groupTab",
+            "until \"Muster at dawn\" 60",
+            "quit"));
+        session.WaitForServerLog("WS SUBSCRIBE game/subscribe/group_chat");
+        session.Admin("sockets", "open=false");
+        session.PlayOn("aldric", "aldric-refresh-token",
+            "until \"CityBuilding_1_3\" 60",
+            "press chatButton",
+            "press groupTab",
+            "press topicButton",
+            "type topicInput Muster at dawn",
+            "press Save",
+            "wait 1",
+            "quit");
+        session.Admin("sockets", "open=true");
+        Assert.Contains("seen: Muster at dawn", maren.Result);
+    }
+
+    [Fact]
     public void ASharedReportOrARemovedMessageShowsItsOwnLineAndAnUnknownTypeIsNoObject()
     {
         var combat = new GroupChat { message = "view://CombatShallow#{}" };
