@@ -120,8 +120,9 @@ public class RealmTests
         // The scout is recalled two seconds on its way, so its way home takes as long and the menu shows its return.
         commands.AddRange(new[] { "list", "press scoutButton", "until \"March (USER_SCOUTING\" 15", "wait 2", "call MarchController.OnClick", "until \"recallButton\" 15", "press recallButton", "until \"Returning from\" 15", "list" });
         commands.AddRange(Find(28, 45, "attackButton"));
+        // The battle's toast comes with the notice's push, the report with a world answer that may be handled a moment later.
         commands.AddRange(new[] { "press attackButton", "until \"SetupMarchDialogController/attackButton\" 15", "press SetupMarchDialogController/attackButton", "until \"Battle Complete\" 30",
-            "show CombatStore.Instance.combatResults", "quit" });
+            "wait 3", "show CombatStore.Instance.combatResults", "quit" });
         var output = session.PlayAs(Aldric, commands.ToArray());
         Assert.Contains("header/whiteArialNameLabel: \"Brenna\"", output);
         Assert.Contains("header/goldDescription: \"800\"", output);
