@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Sockets;
+using System.Security.Cryptography.X509Certificates;
 using UnityEngine;
 using Org.BouncyCastle.Crypto.Tls;
 using Org.BouncyCastle.Asn1.X509;
@@ -29,9 +30,25 @@ public class BestHttpRemoteClient : RemoteClient
 		public CertificateVerifyer()
 		{}
 
+		/// <summary>
+		/// The server's certificate must lead to a root the device trusts and name the host asked for.
+		/// </summary>
 		public bool IsValid(Uri serverUri, X509CertificateStructure[] certs)
 		{
-			return true;
+			if (serverUri == null || certs == null || certs.Length == 0)
+			{
+				return false;
+			}
+			using (var chain = new X509Chain())
+			{
+				chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+				for (int i = 1; i < certs.Length; i++)
+				{
+					chain.ChainPolicy.ExtraStore.Add(new X509Certificate2(certs[i].GetEncoded()));
+				}
+				var serverCertificate = new X509Certificate2(certs[0].GetEncoded());
+				return chain.Build(serverCertificate) && serverCertificate.MatchesHostname(serverUri.Host);
+			}
 		}
 	}
 

@@ -5,8 +5,9 @@ using System.Security.Cryptography.X509Certificates;
 using System.Text.Json.Nodes;
 
 var builder = WebApplication.CreateBuilder(args);
-// The client posts over HTTPS and accepts any certificate: a self-signed one made at start serves the https:// URLs.
-builder.WebHost.ConfigureKestrel(kestrel => kestrel.ConfigureHttpsDefaults(https => https.ServerCertificate = SelfSigned()));
+// The client posts over HTTPS and checks the certificate: one issued at start by the stand-in CA of data/, which the
+// Player's device trusts, serves the https:// URLs.
+builder.WebHost.ConfigureKestrel(kestrel => kestrel.ConfigureHttpsDefaults(https => https.ServerCertificate = Issued()));
 builder.Logging.SetMinimumLevel(LogLevel.Warning);
 var app = builder.Build();
 var game = new Game(Path.Combine(AppContext.BaseDirectory, "data"));
@@ -94,10 +95,17 @@ app.MapPost("/{**path}", async (HttpContext ctx, string path) =>
 app.Lifetime.ApplicationStopping.Register(() => game.SetSockets(false));
 app.Run();
 
-static X509Certificate2 SelfSigned()
+static X509Certificate2 Issued()
 {
-    using var key = RSA.Create(2048);
-    var request = new CertificateRequest("CN=127.0.0.1", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-    using var certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1));
-    return X509CertificateLoader.LoadPkcs12(certificate.Export(X509ContentType.Pfx), null);
+    using var authority = X509Certificate2.CreateFromPemFile(Path.Combine(AppContext.BaseDirectory, "data", "stand-in-ca.pem"));
+    using var key = ECDsa.Create(ECCurve.NamedCurves.nistP256);
+    var request = new CertificateRequest("CN=127.0.0.1", key, HashAlgorithmName.SHA256);
+    var names = new SubjectAlternativeNameBuilder();
+    names.AddIpAddress(System.Net.IPAddress.Loopback);
+    names.AddIpAddress(System.Net.IPAddress.IPv6Loopback);
+    names.AddDnsName("localhost");
+    request.CertificateExtensions.Add(names.Build());
+    using var certificate = request.Create(authority, DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddYears(1), RandomNumberGenerator.GetBytes(8));
+    using var withKey = certificate.CopyWithPrivateKey(key);
+    return X509CertificateLoader.LoadPkcs12(withKey.Export(X509ContentType.Pfx), null);
 }

@@ -11,6 +11,9 @@ for (int i = 0; i + 1 < args.Length; i += 2)
 {
     options[args[i].TrimStart('-')] = args[i + 1];
 }
+// Stands for the device's trust store, which holds the server stand-in's certificate authority: the root file is read
+// from the process's environment when the first server certificate is checked.
+setenv("SSL_CERT_FILE", Path.Combine(AppContext.BaseDirectory, "stand-in-ca.pem"), 1);
 var data = Path.GetFullPath(options.GetValueOrDefault("data") ?? Path.Combine(Directory.GetCurrentDirectory(), "UnityData"));
 Environment.SetEnvironmentVariable("KRAKEN_DATA_DIR", data);
 // The game's own settings files ship beside the Player; the run's folder gets a copy, as a build's StreamingAssets.
@@ -68,3 +71,6 @@ while ((line = input.ReadLine()) != null)
     }
 }
 EngineLoop.Quit();
+
+[System.Runtime.InteropServices.DllImport("libc")]
+static extern int setenv(string name, string value, int overwrite);

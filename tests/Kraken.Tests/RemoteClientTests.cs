@@ -1,8 +1,15 @@
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using Newtonsoft.Json.Linq;
+using Org.BouncyCastle.Asn1;
+using Org.BouncyCastle.Asn1.X509;
 using UnityEngine;
 using Xunit;
 
-/// <summary>RemoteClient parses what the subscription socket sends and hands each key to its response hooks.</summary>
+/// <summary>
+/// RemoteClient parses what the subscription socket sends and hands each key to its response hooks; its requests take
+/// only a server certificate that a trusted root issued.
+/// </summary>
 public class RemoteClientTests
 {
     static void FramesUntil(Func<bool> done)
@@ -67,5 +74,15 @@ public class RemoteClientTests
         EngineLoop.RunFrames(5);
 
         Assert.Equal(new[] { "new" }, seen);
+    }
+
+    [Fact]
+    public void AServerCertificateThatNoTrustedRootIssuedIsRefused()
+    {
+        using var key = ECDsa.Create();
+        using var selfSigned = new CertificateRequest("CN=127.0.0.1", key, HashAlgorithmName.SHA256).CreateSelfSigned(DateTimeOffset.UtcNow.AddDays(-1), DateTimeOffset.UtcNow.AddDays(1));
+        var certs = new[] { X509CertificateStructure.GetInstance(Asn1Object.FromByteArray(selfSigned.RawData)) };
+
+        Assert.False(BestHttpRemoteClient.DEFAULT_CERT_VERIFYER.IsValid(new Uri("https://127.0.0.1/"), certs));
     }
 }
