@@ -134,6 +134,7 @@ public class CombatReportDialogController : KrakenDialogController
     {
         siteLoading = false;
         siteLoaded = false;
+        if (attackClicked) ActivityIndicatorController.StopActivityIndicator(gameObject);
         attackClicked = false;
         UpdateSite();
     }
@@ -161,6 +162,7 @@ public class CombatReportDialogController : KrakenDialogController
         site = null;
         siteLoaded = false;
         siteLoading = false;
+        if (attackClicked) ActivityIndicatorController.StopActivityIndicator(gameObject);
         attackClicked = false;
         base.OnPop();
     }
@@ -195,6 +197,7 @@ public class CombatReportDialogController : KrakenDialogController
             {
                 this.OnAttackButtonClicked(null);
             }
+            if (attackClicked) ActivityIndicatorController.StopActivityIndicator(gameObject);
             attackClicked = false;
         }
     }
@@ -237,9 +240,10 @@ public class CombatReportDialogController : KrakenDialogController
                     (data, message) =>
                     {
                         JALMELIO.Utility.Logging.LogError("Error when polling world state: " + message);
-                        // On failure the pending click is dropped, so a later press starts a new
-                        // poll.
+                        // On failure the pending click and its spinner are dropped, so a later
+                        // press starts a new poll.
                         this.siteLoading = false;
+                        if (attackClicked) ActivityIndicatorController.StopActivityIndicator(gameObject);
                         attackClicked = false;
                     }
                 )

@@ -23,7 +23,14 @@ public class ReportTests
             Open(7, "BattleReportDialogController"),
             Open(6, "BattleReportDialogController"),
             Open(5, "ScoutReportDialogController"),
-            Open(4, "GatheringReportDialogController"),
+            // An attack pressed before the report's site is loaded waits for it under a spinner, gone with the answer.
+            "press m_Content/CombatMenuCell/viewButton#4",
+            "call GatheringReportDialogController.OnAttackButtonClicked",
+            "wait 1",
+            "list",
+            "show ActivityIndicatorController.IsRunning",
+            "press continueButton",
+            "press GatheringReportDialogController/closeButton",
             Open(3, "ScoutedReportDialogController"),
             Open(2, "ReinforcementReportDialogController"),
             Open(1, "ResourceReportDialogController"),
@@ -39,6 +46,8 @@ public class ReportTests
         Assert.Contains("bannerText: \"Defeat\"", output);
         Assert.Contains("troopTitleText: \"Enemy Troops (90)\"", output);
         Assert.Contains("locationNameText: \"Gold Mine\"", output);
+        Assert.Contains("AlertModalController/title: \"The Enemy Has Fled!\"", output);
+        Assert.Contains("ActivityIndicatorController.IsRunning = False", output);
         Assert.Contains("were scouted by <color=#00000000>Brenna</color>!", output);
         Assert.Contains("descText: \"Your troops came back from defending", output);
         Assert.Contains("resourcesText: \"Gold: 500", output);
