@@ -142,16 +142,19 @@ public class GooglePlayLoginController : BaseSocialLoginController
 
     private void OnLoginFailure()
     {
+        this.OnLoginFailure(null, "Could not link with Google Play. Try again later.");
+    }
+
+    /// <summary>
+    /// Every failure, of the sign-in or of a server request, ends the login and its indicator.
+    /// </summary>
+    private void OnLoginFailure(JObject data, string message)
+    {
 		Kraken.Utility.KrakenAnswers.Instance.EndLogin ("googleplay", false);
         if (gameObject != null)
         {
             ActivityIndicatorController.StopActivityIndicator(gameObject);
         }
-        this.OnLoginFailure(null, "Could not link with Google Play. Try again later.");
-    }
-
-    private void OnLoginFailure(JObject data, string message)
-    {
         loginButton.interactable = true;
         ShowError(message);
     }

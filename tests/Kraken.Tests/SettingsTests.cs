@@ -159,10 +159,13 @@ public class SettingsTests
     public void ANewDeviceLogsInWithTheAccountOfAService()
     {
         using var session = new Session();
-        session.PlayerOptions = "--facebook facebook-token-aldric";
+        session.PlayerOptions = "--facebook facebook-token-aldric --google-play gpgs-code-nobody";
         var output = session.Play(
             "until \"usernameField\" 30",
             "press Log in",
+            "press Google Play",
+            "wait 1",
+            "show ActivityIndicatorController.IsRunning",
             "press Facebook",
             "wait 1",
             "list",
@@ -174,6 +177,9 @@ public class SettingsTests
             "until \"CityBuilding_1_1\" 60",
             "show UserStore.Instance.gameUser.username",
             "quit");
+        // The server refuses the device's Play Games account: the login ends, its spinner with it.
+        Assert.Contains("ActivityIndicatorController.IsRunning = False", output);
+        Assert.Contains("EVENT Login__method_googleplay__success_False", session.ServerLog);
         // The device's Facebook account is linked to no user yet: the player stays at the new user screen.
         Assert.Contains("No existing users were found linked to this Facebook account.", output);
         Assert.Contains("gameUser.username = Eskil", output);
