@@ -142,6 +142,8 @@ public class BuildingListDialogItemController : PoolableObject
         this.infoButton.gameObject.SetActive(true);
         this.infoButton.interactable = true;
 
+        restrictionText.text = buildingConstructability.countFailureMessage;
+
         benefitText.gameObject.SetActive(false);
         restrictionText.gameObject.SetActive(true);
 

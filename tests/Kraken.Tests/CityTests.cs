@@ -37,6 +37,7 @@ public class CityTests
             "press actionButton",
             // A second Watchtower needs Town Hall level 4: refused on the client.
             "until \"Watchtower\" 15",
+            "list",
             "press infoButton",
             "until \"Rebuild Watchtower?\" 15",
             "press upgradeButton",
@@ -55,6 +56,8 @@ public class CityTests
         var log = session.ServerLog;
         Assert.Contains("seen: Finish Barracks lv2 now?", output);
         Assert.Contains("seen: Can't Construct", output);
+        // The locked row gives what it waits for.
+        Assert.Contains("poolableObject(Clone)/restrictionText: \"Town Hall lvl 4\"", output);
         Assert.Contains("\"3\":{\"userBuilding\":{\"levelRegenUnitId\":3,\"level\":2},\"construction\":null", output);
         Assert.Contains("\"4\":{\"userBuilding\":{\"levelRegenUnitId\":2,\"level\":1},\"construction\":null", output);
         Assert.Contains("bankAccountAmounts = {\"2\":140}", output);
