@@ -123,9 +123,9 @@ public class RewardBurstingCollectingAnimationController : AbstractViewControlle
         float delay = 0f;
 
         Reward lastBurstRewards = null;
-        // This pass picks the reward that carries the callback. It is the last reward seen, except
-        // that the first resource or jewel reached while the delay is still zero is skipped and
-        // adds one interval to the delay.
+        // This pass picks the reward that carries the callback: the last reward other than a
+        // resource or jewel, as those burst at once and the others after them. The first resource
+        // or jewel adds one interval to the delay.
         foreach (Reward reward in rewards)
         {
             if (reward.rewardType == Reward.Type.RESOURCE || reward.rewardType == Reward.Type.JEWEL)
@@ -133,8 +133,8 @@ public class RewardBurstingCollectingAnimationController : AbstractViewControlle
                 if (delay == 0f)
                 {
                     delay += rewardsOtherThanResourceBurstingInterval;
-                    continue;
                 }
+                continue;
             }
 
             lastBurstRewards = reward;
@@ -142,6 +142,14 @@ public class RewardBurstingCollectingAnimationController : AbstractViewControlle
 
         // Falls back to the first reward when no reward was picked.
         Reward lastRewardToReturn = lastBurstRewards != null? lastBurstRewards: rewards[0];
+
+        // The counter is raised before the coroutines start, so it is already up when one of them
+        // ends at once and lowers it.
+        if (blocking)
+        {
+            blockingLayer.SetActive(true);
+            blockingLayerCount++;
+        }
 
         foreach (Reward reward in rewards)
         {
@@ -160,14 +168,6 @@ public class RewardBurstingCollectingAnimationController : AbstractViewControlle
             {
                 delay += rewardsOtherThanResourceBurstingInterval;
             }
-        }
-
-        // The counter is raised after the coroutines start, so it is already up before any of them
-        // can lower it.
-        if (blocking)
-        {
-            blockingLayer.SetActive(true);
-            blockingLayerCount++;
         }
     }
 
