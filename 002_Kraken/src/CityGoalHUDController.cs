@@ -156,6 +156,8 @@ public class CityGoalHUDController : BaseQuestHudController {
 
     public void ResetUI()
     {
+        // No quest is left to show or act on, so the banner hides and stays hidden.
+        CurrentQuest = null;
         goalTitle.text = string.Empty;
         goalDescription.text = string.Empty;
 
