@@ -24,9 +24,20 @@ public class PowerButtonController : JALMELIO.UI.AbstractViewController {
 
         UpdatePowerText();
 
-        // Hidden right after subscribing; the observers stay registered, so the text keeps
-        // updating while hidden.
+        // Hidden right after subscribing; the observers stay registered until the button is
+        // destroyed, so the text keeps updating while hidden.
         this.gameObject.SetActive(false);
+    }
+
+    protected override void OnDestroy()
+    {
+        base.OnDestroy();
+
+        Singleton<AttributeStore>.Instance.attributes.RemoveObservationOnKey(AttributeKey.RESEARCH_POWER_ADDITION, OnPowerUpdate);
+        Singleton<AttributeStore>.Instance.attributes.RemoveObservationOnKey(AttributeKey.BUILDING_POWER_ADDITION, OnPowerUpdate);
+        Singleton<AttributeStore>.Instance.attributes.RemoveObservationOnKey(AttributeKey.EQUIPMENT_POWER_ADDITION, OnPowerUpdate);
+        Singleton<TroopStore>.Instance.cityTroops.RemoveObservation(OnTroopUpdate);
+        Singleton<TroopStore>.Instance.marchTroops.RemoveObservation(OnTroopUpdate);
     }
 
     private void OnPowerUpdate(object oldValue, object newValue)
