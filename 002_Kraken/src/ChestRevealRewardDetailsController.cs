@@ -337,9 +337,9 @@ public class ChestRevealRewardDetailsController : MonoBehaviour
 
             // Each step fills at most up to the cap; for example, with 3 owned, a cap of 5 and 4
             // units left, the bar rolls from 3 to 5 and 2 units are counted as shown.
-            int displayedAmount  = Mathf.Min(cap, currentAmount + (currentReward.amount - rewardAmountRemaining));
-            // Clamped only after displayedAmount is taken, so a negative owned amount still shifts
-            // the target; only the starting point and the consumed count use zero.
+            // A negative owned amount counts as zero here too, so the target never falls below the
+            // starting point and the consumed count always grows.
+            int displayedAmount  = Mathf.Min(cap, Mathf.Max(0, currentAmount) + (currentReward.amount - rewardAmountRemaining));
             if (currentAmount < 0)
             {
                 currentAmount = 0;
