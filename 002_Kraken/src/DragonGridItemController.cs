@@ -135,8 +135,8 @@ public class DragonGridItemController : MonoBehaviour, IPoolableLifecycleListene
 
     private void UpdateSelection()
     {
-        // Only a selected tile registers its trigger. Deselecting removes it and drops the cached
-        // trigger, so the next selection creates a new one.
+        // Only a selected tile registers its trigger. Deselecting removes it but keeps the cached
+        // trigger, so the next selection registers it again with this tile's hero type.
         if (TutorialController.RunningInstance != null)
         {
             if (selected)
@@ -146,7 +146,6 @@ public class DragonGridItemController : MonoBehaviour, IPoolableLifecycleListene
             else if (_heroTrigger != null)
             {
                 TutorialController.Instance.RemoveTrigger(_heroTrigger, true);
-                _heroTrigger = null;
             }
         }
 
