@@ -23,7 +23,7 @@ public class LandUnlock
     /// <summary>
     /// A land counts as cleared only if it is in LandStore with no landPve, is not unexplored and
     /// has no exploration running. Every land in requireAll must be cleared, and at least one in
-    /// requireAny.
+    /// requireAny when it lists any.
     /// </summary>
     public bool IsMet()
     {
@@ -42,9 +42,8 @@ public class LandUnlock
             }
         }
 
-        // With an empty requireAny, met stays false, so the result is false whatever requireAll
-        // holds.
-        bool met = false;
+        // An empty requireAny asks for nothing more, so requireAll alone decides.
+        bool met = this.requireAny.Count == 0;
         for (int j = 0; j < this.requireAny.Count; j++)
         {
             if (Singleton<LandStore>.Instance.lands
