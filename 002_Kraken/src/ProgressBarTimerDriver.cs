@@ -66,6 +66,9 @@ public class ProgressBarTimerDriver : MonoBehaviour
     //bind this behavoir to a specific tracker
     public void Setup(AbstractTimerTracker tracker, int? forcedValue = null)
     {
+        // Set first, so the state pushed by OnEnable below already uses the new forced value.
+        this.forcedValue = forcedValue;
+
         if (this.tracker != null && this.tracker != tracker)
         {
             OnDisable();
@@ -86,9 +89,6 @@ public class ProgressBarTimerDriver : MonoBehaviour
             progressBar.SetProgress(0);
             OnStateUpdate(TimerState.STATE_UNSTARTED);
         }
-
-        // Set last, so the state pushed by OnEnable above still sees the previous forced value.
-        this.forcedValue = forcedValue;
     }
 
     //update the progress bar based upon tracker remaining time
