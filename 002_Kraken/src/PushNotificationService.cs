@@ -204,7 +204,11 @@ public class PushNotificationService {
 
     private static void OnRemoteNotificationsRegistered(string deviceToken, string error) {
         if (String.IsNullOrEmpty(error)) {
+#if UNITY_IOS
+            PushNotificationManager.EnableAPNS(
+#else
             PushNotificationManager.EnableGCM(
+#endif
                 deviceToken,
                 new RemoteSuccessCallback<JObject>(OnKrakenRegistrationSuccess),
                 new RemoteFailureCallback<JObject>(OnKrakenRegistrationFailure)
