@@ -43,8 +43,8 @@ public class RealmLoadingIndicatorController : AbstractViewController
     }
 
     /// <summary>
-    /// The show branch runs only when inactive and the hide branch only when active, so repeated
-    /// calls do not restart the timer.
+    /// The show branch runs only when inactive, so repeated calls do not restart the timer; the
+    /// hide branch also cancels a delayed show that has not fired yet.
     /// </summary>
     private void UpdateState()
     {
@@ -67,9 +67,9 @@ public class RealmLoadingIndicatorController : AbstractViewController
             if (gameObject.activeSelf)
             {
                 gameObject.SetActive(false);
-                // Also drops a delayed show still pending from an earlier request.
-                CancelInvoke("ActivateWithDelay");
             }
+            // Also drops a delayed show still pending from an earlier request.
+            CancelInvoke("ActivateWithDelay");
         }
     }
 
